@@ -1,0 +1,16 @@
+using System;
+using Tools.Lighting.Data;
+using Tools.Math;
+
+namespace TORDAVAN.UserClient.Data
+{
+    /// <summary>
+    /// Event payload carrying no data; only the fact that a change happened is reported.
+    /// </summary>
+    public class Position3DChangedEventArgs : EventArgs
+    {
+        public Position3DChangedEventArgs() : base()
+        {
+        }
+    }
+}

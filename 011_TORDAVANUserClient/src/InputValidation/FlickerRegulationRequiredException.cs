@@ -1,0 +1,11 @@
+using TORDAVAN.UserClient.Commands;
+
+namespace TORDAVAN.UserClient.InputValidation
+{
+    public class FlickerRegulationRequiredException : InputValidationException
+    {
+        public FlickerRegulationRequiredException(Command command) : base(command)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using TORDAVAN.UserClient.Commands;
+
+namespace TORDAVAN.UserClient.InputValidation
+{
+    public class FrequencyRequiredException : InputValidationException
+    {
+        public FrequencyRequiredException(Command command) : base(command)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using TORDAVAN.UserClient.Commands;
+
+namespace TORDAVAN.UserClient.InputValidation
+{
+    public class LightFunctionRequiredException : InputValidationException
+    {
+        public LightFunctionRequiredException(Command command) : base(command)
+        {
+        }
+    }
+}

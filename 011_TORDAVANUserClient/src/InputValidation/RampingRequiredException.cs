@@ -1,0 +1,11 @@
+using TORDAVAN.UserClient.Commands;
+
+namespace TORDAVAN.UserClient.InputValidation
+{
+    public class RampingRequiredException : InputValidationException
+    {
+        public RampingRequiredException(Command command) : base(command)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using TORDAVAN.UserClient.Commands;
+
+namespace TORDAVAN.UserClient.InputValidation
+{
+    public class SupplyModeRequiredException : InputValidationException
+    {
+        public SupplyModeRequiredException(Command command) : base(command)
+        {
+        }
+    }
+}

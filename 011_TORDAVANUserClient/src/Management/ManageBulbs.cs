@@ -1,0 +1,33 @@
+namespace TORDAVAN.UserClient.Management
+{
+    using VELNENEX.Core;
+	using VELNENEX.Core.Commands;
+	using VELNENEX.Core.Object;
+    using VELNENEX.Core.Popup;
+    using VELNENEX.Forms;
+	using VELNENEX.Forms.Common;
+    using VELNENEX.Forms.Common.FileBrowser;
+    using VELNENEX.Forms.Controls.Selectionbox;
+	using VELNENEX.Forms.Controls.Text;
+	using VELNENEX.Forms.Modules.Login;
+
+    using Dataobjects;
+    using Datatypes;
+    using Environment.Methods;
+    using Exception;
+    using VELNENEX.Forms.Controls.Desktop;
+    using Utils;
+
+	/// <summary>
+	/// Management page for bulbs; it adds nothing to DesktopExplorer beyond its class ID.
+	/// </summary>
+	public class ManageBulbs : VELNENEX.Forms.Controls.Desktop.DesktopExplorer
+	{
+		public static readonly VELNENEX.Core.ObjectID _ClassID = new VELNENEX.Core.ObjectID("c8b77665-85ab-4423-bcf2-0741af9e7e79");
+
+		public ManageBulbs(VELNENEX.Core.IComplexProperty parent) : 
+			base(parent)
+		{
+		}
+	}
+}

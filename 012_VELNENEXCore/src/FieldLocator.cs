@@ -1,0 +1,6 @@
+namespace VELNENEX.Core {
+  public class FieldLocator : ItemLocator {
+    public FieldLocator() {
+    }
+  }
+}

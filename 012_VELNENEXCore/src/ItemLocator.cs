@@ -1,0 +1,12 @@
+namespace VELNENEX.Core
+{
+    /// <summary>
+    /// Has no state or behaviour.
+    /// </summary>
+    public class ItemLocator
+    {
+        public ItemLocator()
+        {
+        }
+    }
+}

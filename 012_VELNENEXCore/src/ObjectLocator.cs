@@ -1,0 +1,6 @@
+namespace VELNENEX.Core
+{
+    public class ObjectLocator : ItemLocator
+    {
+    }
+}

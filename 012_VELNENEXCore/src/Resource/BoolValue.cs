@@ -1,0 +1,26 @@
+using VELNENEX.Core.Attributes;
+using VELNENEX.Core.Status.Exceptions;
+using VELNENEX.Core.Types;
+
+namespace VELNENEX.Core.Resource
+{
+    public partial class BoolValue : Value
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Resource value object holding one boolean.
+        /// </summary>
+        public BoolValue(IComplexProperty parent) : base(parent) {}
+
+        #endregion
+
+        #region Public methods
+
+        public override void _Initialize()
+        {
+            base._Initialize();
+        }
+        #endregion
+    }
+}
