@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 using OpenCvSharp;
 using Xunit;
 
@@ -6,10 +10,62 @@ namespace ELVIFEN.Camera.Tests
     public class CameraControllerTests
     {
         [Fact]
-        public void Smoke()
+        public void GrabsFramesOfAVideoFile()
         {
-            using (var m = new Mat(4, 4, MatType.CV_8UC1, new Scalar(3)))
-                Assert.Equal(3, m.Get<byte>(1, 1));
+            string file = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N") + ".avi");
+            using (var writer = new VideoWriter(file, FourCC.MJPG, 25, new Size(64, 48)))
+            {
+                Assert.True(writer.IsOpened());
+                for (int i = 0; i < 20; i++)
+                    using (var frame = new Mat(48, 64, MatType.CV_8UC3, new Scalar(10 * i, 100, 200)))
+                        writer.Write(frame);
+            }
+            try
+            {
+                var controller = new CameraController();
+                Assert.True(controller.Initialized);
+                var frames = new List<Mat>();
+                var done = new ManualResetEventSlim();
+                controller.OnNewFrame += (s, m) => { lock (frames) { frames.Add(m); if (frames.Count == 5) done.Set(); } };
+                controller.Capture = new VideoCapture(file);
+                controller.Start();
+                Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                controller.Stop();
+                lock (frames)
+                {
+                    Assert.Equal(new Size(64, 48), frames[0].Size());
+                    Assert.Same(frames[frames.Count - 1], controller.CurrentFrame);
+                    Assert.InRange(frames[0].Get<Vec3b>(10, 10).Item1, 95, 105);
+                }
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void NoDeviceGivesNoFrame()
+        {
+            var controller = new CameraController();
+            int raised = 0;
+            controller.OnNewFrame += (s, m) => raised++;
+            controller.CurrentFrame = null;
+            controller.Start();
+            Thread.Sleep(100);
+            controller.Stop();
+            Assert.Equal(0, raised);
+            Assert.Null(controller.CurrentFrame);
+        }
+
+        [Fact]
+        public void LaserDetectorReturnsTheInputImage()
+        {
+            using (var image = new Mat(40, 40, MatType.CV_8UC3, Scalar.Black))
+            {
+                Cv2.Circle(image, new Point(20, 20), 3, Scalar.Red, -1);
+                IOperator op = new LaserDetector();
+                List<Mat> result = op.Run(image);
+                Assert.Single(result);
+                Assert.Same(image, result[0]);
+            }
         }
     }
 }
