@@ -242,7 +242,7 @@ namespace ELVIFEN.Mathnet.Numerics
             if (axis.L2Norm() != 1)
             {
                 // A zero length axis makes this division produce NaN entries.
-                mat = axis.Normalize(axis.L2Norm());
+                mat = axis.Normalize(2);
             }
             double c = Math.Cos(radangle);
             double s = Math.Sin(radangle);
