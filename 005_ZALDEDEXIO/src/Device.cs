@@ -270,6 +270,7 @@ namespace ZALDEDEX.IO {
 
 					} catch (Exception e) {
 						Log.Error(string.Format("{0}: \"{1}\" during setting Connection of {2}", e.GetType().Name, e.Message, this.GetType()));
+						this.m_link = null;
 						ConnectionState = ConnectionState.Disconnected;
 						throw;
 					}
@@ -773,10 +774,9 @@ namespace ZALDEDEX.IO {
 		/// </summary>
 		DATATYPE GetData(DATATYPE data) {
 			if (LastDataGeneric != null && GetDataDelay != 0) {
-				// .Milliseconds is only the 0 to 999 ms part of the elapsed time. Example: with a
-				// delay of 200 and 1.05 s elapsed, sleep is 200 - 50 = 150 even though more time
-				// has passed.
-				int sleep = GetDataDelay - (DateTime.Now - LastDataGeneric.TimeLast).Milliseconds;
+				// Waits only for the rest of the delay since the last reading; the elapsed time is
+				// capped so a long pause (or a reading without a time) gives no wait.
+				int sleep = GetDataDelay - (int)Math.Min((DateTime.Now - LastDataGeneric.TimeLast).TotalMilliseconds, GetDataDelay);
 				if (sleep > 0) System.Threading.Thread.Sleep(sleep);
 			}
 			// Passing null allocates a fresh reading; GetValidReading passes the previous one back

@@ -25,7 +25,7 @@ namespace ZALDEDEX.IO {
         // Testing Reading Type
         public static Boolean IsQuantity(Type reading) {
             if(reading != null) do {
-                    if(reading.IsGenericType && reading.GetGenericTypeDefinition() == typeof(Reading<>)) {
+                    if(reading.IsGenericType && (reading.GetGenericTypeDefinition() == typeof(Reading<>) || reading.GetGenericTypeDefinition() == typeof(ResponseData<>))) {
                         Type arg = reading.GetGenericArguments()[0];
                         return arg == typeof(Quantities.Quantity) || arg.IsSubclassOf(typeof(ZALDEDEX.Quantities.Quantity));
                     }

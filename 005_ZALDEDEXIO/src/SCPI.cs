@@ -236,15 +236,16 @@ namespace ZALDEDEX.IO
             switch (Adapter)
             {
                 case ISocketAdapter sa:
-                    // The adapter's socket is bound and put into listening with a backlog of 1 on
-                    // each address of matching family.
+                    // A listening socket is bound to the adapter's address and put into listening
+                    // with a backlog of 1 on each address of matching family.
+                    var listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     foreach (var hostAddress in sa.Uri.HostNameType == UriHostNameType.Dns ? System.Net.Dns.GetHostAddresses(sa.Uri.Host) : new System.Net.IPAddress[] {System.Net.IPAddress.Parse(sa.Uri.Host) })
                     {
-                        if (hostAddress.AddressFamily == sa.Socket.AddressFamily)
+                        if (hostAddress.AddressFamily == listener.AddressFamily)
                         {
-                            sa.Socket.Bind(new System.Net.IPEndPoint(hostAddress, sa.Uri.Port));
+                            listener.Bind(new System.Net.IPEndPoint(hostAddress, sa.Uri.Port));
                             Log.Debug($"Bind({hostAddress})");
-                            sa.Socket.Listen(1);
+                            listener.Listen(1);
                         }
                     }
                     DoReceive = () =>
@@ -261,7 +262,7 @@ namespace ZALDEDEX.IO
                             {
                                 se = null;
                                 Log.Debug("Wait for connect ...");
-                                handler = sa.Socket.Accept();
+                                handler = listener.Accept();
                                 Log.Debug("Connected");
                                 handler.ReceiveTimeout = 500;
                                 handler.SendTimeout = 500;
@@ -274,7 +275,8 @@ namespace ZALDEDEX.IO
                             }
                             catch (SocketException e)
                             {
-                                if (e.SocketErrorCode == SocketError.TimedOut)
+                                // Mono reports a receive timeout as WouldBlock.
+                                if (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.WouldBlock)
                                 {
                                     l = 0;
                                     continue;

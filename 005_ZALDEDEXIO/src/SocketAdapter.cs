@@ -44,7 +44,8 @@ namespace ZALDEDEX.IO
         {
             if (socketError != SocketError.Success)
             {
-                if (socketError == SocketError.TimedOut)
+                // Mono reports a receive timeout on a blocking socket as WouldBlock.
+                if (socketError == SocketError.TimedOut || socketError == SocketError.WouldBlock)
                 {
                     throw new TimeoutException("");
                 }

@@ -14,11 +14,6 @@ namespace ZALDEDEX.IO.ELVIFEN
         public static readonly double[,] A16pm180_Pos;
         public static readonly double[,] A20pm220_Neg;
         public static readonly double[,] A20pm220_Pos;
-        private static readonly ILog Log;
-        /// <summary>
-        /// Tuple order is the negative-rotation table first, then the positive one.
-        /// </summary>
-        private static readonly Dictionary<AngularEncoder, (double[,] neg, double[,] pos)> encoderLookupDict;
         public static readonly double[,] A17pm288_Neg;
         public static readonly double[,] A17pm288_Pos;
         public static readonly double[,] A18pm288_Neg;

@@ -28,7 +28,7 @@ namespace SYREREX
         /// But this property cannot be in the base class AOBase since there it may be visible
         /// as IsNull by the COM interface 
         /// </summary>
-        protected ZALDEDEX.IO.IDevice ELVIFEN42Device { get => (ZALDEDEX.IO.IDevice)m_WrappedObject; set => m_WrappedObject = value; }
+        protected internal ZALDEDEX.IO.IDevice ELVIFEN42Device { get => (ZALDEDEX.IO.IDevice)m_WrappedObject; set => m_WrappedObject = value; }
 
 
         /// <summary>

@@ -9,6 +9,7 @@ namespace SYREREX
     public enum ErrCode : short
     {
         NoError = 0,
+        UnknownError = 32,
         FileIO      = 64,
         Arg         = 128,
         DeviceIO    = 256,

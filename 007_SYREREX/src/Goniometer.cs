@@ -18,7 +18,7 @@ namespace SYREREX
 
         public Goniometer() : base()
         {
-            goniometer = new ZALDEDEX.IO.ELVIFEN.Goniometer(ZALDEDEX.IO.ELVIFEN.Goniometer.GoniType.GENERAL);
+            goniometer = new ZALDEDEX.IO.ELVIFEN.Goniometer(ZALDEDEX.IO.ELVIFEN.Goniometer.GoniType.GOH1200);
         }
 
         public void Connect(string GoniometerUnitUri, string ControlUnitUri)

@@ -56,7 +56,7 @@ namespace SYREREX
             {
                 // The channel value is converted to double because that is the type COM clients
                 // receive; it reports the last stored data and does not start a new measurement.
-                return (double)ZALDEDEX_I1000SD.LastDataGeneric.ChannelA;
+                return (double)((ZALDEDEX.IO.ELVIFEN.I1000SD.Data)ZALDEDEX_I1000SD.LastDataGeneric).ChannelA;
             }
         }
 
@@ -67,7 +67,7 @@ namespace SYREREX
         {
             get
             {
-                return (double)ZALDEDEX_I1000SD.LastDataGeneric.ChannelB;
+                return (double)((ZALDEDEX.IO.ELVIFEN.I1000SD.Data)ZALDEDEX_I1000SD.LastDataGeneric).ChannelB;
             }
         }
     }

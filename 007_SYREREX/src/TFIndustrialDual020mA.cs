@@ -29,7 +29,7 @@ namespace SYREREX
         /// </summary>
         public void GetCurrent(ref float Sensor0, ref float Sensor1)
         {
-            ((ZALDEDEX.IO.Tinkerforge.TFIndustrialDual020mA)ELVIFEN42Device).GetCurrent(ref Sensor0, ref Sensor1);
+            ((ZALDEDEX.IO.Tinkerforge.TFIndustrialDual020mA)ELVIFEN42Device).GetCurrent(out Sensor0, out Sensor1);
         }
     }
 

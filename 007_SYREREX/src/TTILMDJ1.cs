@@ -21,7 +21,7 @@ namespace SYREREX
         /// The helper executable is looked up beside this assembly, so both must be deployed in the
         /// same folder.
         /// </summary>
-        private static readonly string TTHelperEXE = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\SYREREX.DataProcessor.exe";
+        private static readonly string TTHelperEXE = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "SYREREX.DataProcessor.exe");
         private AnonymousPipe _pipe;
         /// <summary>
         /// The pipe and the helper process are created on first use, so constructing this object

@@ -107,7 +107,7 @@ namespace ZALDEDEX.IO.BelektroniG
             // Die installierte Firmware Version beschaffen.
             WriteCommand("N3");
             // The number is formatted in groups, e.g. 1002003 shows as 01.002.003.
-            Version = $"{ReceiveInt32():00.000.000}";
+            Version = $"{ReceiveInt32():00\\.000\\.000}";
         }
 
         protected override void GetData(ISERIAL adapter, ResponseData<Temperature> data)

@@ -123,6 +123,11 @@ namespace ZALDEDEX.IO.Conrad
 
         public int RelayCount => 8 * m_boards.Length;
 
+        /// <summary>
+        /// The relay card has no measurement; the reading stays empty.
+        /// </summary>
+        protected override void GetData(ISERIAL adapter, Response data) { }
+
         public uint RelayStatus
         {
             get

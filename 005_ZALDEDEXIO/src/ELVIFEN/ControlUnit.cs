@@ -12,7 +12,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 		/// The low two bits give the mode: 1 Auto, 2 Stop, 3 Manual, and 0 is shown as Manual. The
 		/// power-unit bits are active low, so 0x01 reads as Auto with both power units on.
 		/// </summary>
-		public new class Data: Device<ControlUnit.Data, IGPIB>.ResponseData<byte>
+		public new class Data: ResponseData<byte>
 		{
 			public bool AutoSwitch => (Data & 3) == 1;
 

@@ -15,7 +15,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 		/// two decimals, and optionally two more value/status pairs. Only the value and the two
 		/// angles are kept.
 		/// </summary>
-		public new class Data: Device<GoniometerUnit.Data, IGPIB>.ResponseData<string>
+		public new class Data: ResponseData<string>
 		{
             #region static/const
 

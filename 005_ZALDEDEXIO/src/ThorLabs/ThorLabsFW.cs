@@ -134,5 +134,12 @@ namespace ZALDEDEX.IO.ThorLabs
         /// Local position used only while the adapter is ITEXT; it starts at 1.
         /// </summary>
         int SimuStepperPosition = 1;
+
+        /// <summary>
+        /// The filter wheel has no measurement; the reading stays empty.
+        /// </summary>
+        protected override void GetData(ISERIAL adapter, Response data) { }
+
+        protected override void GetData(ITEXT adapter, Response data) { }
     }
 }

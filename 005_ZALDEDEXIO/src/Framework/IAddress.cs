@@ -1,0 +1,7 @@
+namespace ZALDEDEX.IO {
+	/// <summary>
+	/// Marker for bus addresses (GPIB, CAN, SPI, ...).
+	/// </summary>
+	public interface IAddress {
+	}
+}

@@ -1,0 +1,5 @@
+namespace ZALDEDEX.IO {
+	[IsAdapterTypeInterface(typeof(CAN))]
+	public interface ICAN : IAdapterBus<ICAN, CANid> {
+	}
+}

@@ -1,0 +1,5 @@
+namespace ZALDEDEX.IO {
+	[IsAdapterTypeInterface(typeof(GPIB))]
+	public interface IGPIB : IAdapterBus<IGPIB, GpibAddr> {
+	}
+}

@@ -1,0 +1,6 @@
+namespace ZALDEDEX.IO {
+	public interface IReading {
+		object DataObj { get; }
+		bool IsValid { get; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace ZALDEDEX.IO {
+	[IsAdapterTypeInterface(typeof(TCP))]
+	public interface ITCP : IAdapterDirect<ITCP> {
+	}
+}

@@ -1,0 +1,5 @@
+namespace ZALDEDEX.IO {
+	[IsAdapterTypeInterface(typeof(UDP))]
+	public interface IUDP : IAdapterDirect<IUDP> {
+	}
+}

@@ -1,0 +1,9 @@
+namespace ZALDEDEX.IO {
+	/// <summary>
+	/// Whether a sensor input is open (no sensor connected).
+	/// </summary>
+	public enum OpenCircuitState {
+		No,
+		Yes
+	}
+}
