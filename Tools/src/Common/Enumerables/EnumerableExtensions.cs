@@ -46,5 +46,20 @@ namespace Tools.Common.Enumerables
             }
             return true;
         }
+
+        /// <summary>True if every item is greater than the one before it; true for fewer than two items.</summary>
+        public static bool IsStrictlyIncreasing<T>(this IEnumerable<T> source) where T : IComparable<T>
+        {
+            bool first = true;
+            T previous = default(T);
+            foreach (T item in source)
+            {
+                if (!first && item.CompareTo(previous) <= 0)
+                    return false;
+                previous = item;
+                first = false;
+            }
+            return true;
+        }
     }
 }

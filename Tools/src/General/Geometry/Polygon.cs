@@ -113,8 +113,8 @@ namespace Tools.General.Geometry
         /// <summary>
         /// Polygon at the distance <paramref name="distance"/> from this one: every edge is moved
         /// by the distance along its normal (to the right of the edge direction for a positive
-        /// distance, which is outwards for a clockwise polygon) and neighbouring moved edges are
-        /// joined at their intersection.
+        /// distance, which is inwards for a clockwise and outwards for a counter-clockwise polygon,
+        /// y axis up) and neighbouring moved edges are joined at their intersection.
         /// </summary>
         public Polygon AequiDist(float distance)
         {
