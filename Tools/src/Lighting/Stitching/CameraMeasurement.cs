@@ -31,7 +31,7 @@ namespace Tools.Lighting.Stitching
 
         public GoniometerPosition GoniometerPosition { get; private set; }
 
-        public bool HasData
+        public bool IsDataValid
         {
             get { return _data != null && _data.GetLength(0) > 0 && _data.GetLength(1) > 0; }
         }
@@ -78,7 +78,7 @@ namespace Tools.Lighting.Stitching
         internal bool TryGetValue(double dutH, double dutV, out float value)
         {
             value = float.NaN;
-            if (!HasData)
+            if (!IsDataValid)
                 return false;
             const double tolerance = 1e-9;
             if (dutH < DutMinH - tolerance || dutH > DutMaxH + tolerance || dutV < DutMinV - tolerance || dutV > DutMaxV + tolerance)

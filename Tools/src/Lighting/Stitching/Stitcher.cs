@@ -108,7 +108,7 @@ namespace Tools.Lighting.Stitching
         /// <summary>True if there are measurements and all hold image data.</summary>
         public bool IsReadyForStitching()
         {
-            return NoOfPictures > 0 && AllMeasurements.All(m => m.HasData);
+            return NoOfPictures > 0 && AllMeasurements.All(m => m.IsDataValid);
         }
 
         /// <summary>The DUT range that the usable fields of all measurements span together.</summary>
