@@ -486,7 +486,7 @@ namespace ELVIFEN.Camera.Calibration
         /// <summary>
         /// Shared by all instances; changing these affects every calibrator in the process.
         /// </summary>
-        public static SolvePnPFlags pnpflags = OpenCvSharp.SolvePnPFlags.Iterative;
+        public static SolvePnPMethod pnpflags = OpenCvSharp.SolvePnPMethod.Iterative;
         public static bool useextrinsicguess = false;
 
         public Size ImageSize
@@ -674,7 +674,7 @@ namespace ELVIFEN.Camera.Calibration
                 double calibStepSize = 0.01;
                 // Count-only criteria, so only the 200 iterations apply and the 0.01 epsilon is
                 // ignored.
-                var cterm = new TermCriteria(CriteriaType.Count, calibStepNum, calibStepSize);
+                var cterm = new TermCriteria(CriteriaTypes.Count, calibStepNum, calibStepSize);
 
                 // flatten remaining data
                 var physicalpoints = new Point3f[DetectedTargets.Count][];

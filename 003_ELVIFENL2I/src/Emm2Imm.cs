@@ -2,18 +2,13 @@ using System;
 using System.Threading.Tasks;
 using ELVIFEN.Camera.Calibration;
 using ELVIFEN.Tools.Data;
-using ELVIFEN.Tools.Gdi;
 using ELVIFEN.OpenCVSharp;
-using ELVIFEN.GeneralPhotometry.Conversions;
 using ELVIFEN.GeneralPhotometry.Raytracing;
-using ELVIFEN.GeneralPhotometry.Units;
 using System.IO;
 using log4net;
 using System.Reflection;
-using static ELVIFEN.GeneralPhotometry.Conversions.Prototypes;
 using OpenCvSharp;
 using MathNet.Numerics.Distributions;
-using ELVIFEN.Tools.DataWriter;
 using Point = ELVIFEN.GeneralPhotometry.Raytracing.Point;
 using Vector = ELVIFEN.GeneralPhotometry.Raytracing.Vector;
 

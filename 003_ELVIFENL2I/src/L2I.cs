@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using OpenCvSharp;
-using OpenCvSharp.Blob;
 using ELVIFEN.OpenCVSharp;
 
 namespace ELVIFEN.L2I

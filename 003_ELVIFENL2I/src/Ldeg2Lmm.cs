@@ -236,7 +236,7 @@ namespace ELVIFEN.L2I
             {
                 stats = new double[] { dx1.Min(), dx1.Max(), Arrays.Mean(dx1), dy1.Min(), dy1.Max(), Arrays.Mean(dy1) };
             }
-            else if (calibrationtarget is LORBEVIA9Points)
+            else if (calibrationtarget is LORBEVIA9Points || calibrationtarget is DOELaserPattern)
             {
                 stats = new double[] { dx1.Min(), dx1.Max(), Arrays.Mean(dx1), dy1.Min(), dy1.Max(), Arrays.Mean(dy1) };
             }
@@ -758,7 +758,7 @@ namespace ELVIFEN.L2I
             int numberOfClusters = numberofincidences;
             int maxiterations = 50;
             double epsilon = 0.01;
-            TermCriteria criteria = new TermCriteria(CriteriaType.Count, maxiterations, epsilon);
+            TermCriteria criteria = new TermCriteria(CriteriaTypes.Count, maxiterations, epsilon);
             List<Point2f> result = null;
             var okdfzg = new List<double>();
             var moin = new List<double>();

@@ -404,13 +404,23 @@ namespace ELVIFEN.Camera.Calibration.Targets
                 {
                     for (int i = 0; i < PatternHeight; i++)
                     {
-                        positions[j, i] = new Point2f();
+                        positions[j, i] = new Point2f((j + 0.5f) * pixelwidth / PatternWidth, (i + 0.5f) * pixelheight / PatternHeight);
                         toret.DrawCircle(positions[j, i], circlesize, Scalar.White, -1);
                     }
                 }
 
             }
             return toret;
+        }
+
+        public object Clone()
+        {
+            return new LEDDotBoard()
+            {
+                PatternHeight = this.PatternHeight,
+                PatternWidth = this.PatternWidth,
+                ElementDistance = this.ElementDistance
+            };
         }
     }
 }

@@ -700,7 +700,7 @@ namespace ELVIFEN.L2I.Calibrations
 
                 // q = L / E for each pixel. For example, 100 cd/m² over 314 lx gives about 0.318,
                 // which is about 1/π, matching an ideal diffuse wall.
-                var newMat = CalibrationWallLuminance / CalibrationWallIlluminance;
+                var newMat = (Mat)(CalibrationWallLuminance / CalibrationWallIlluminance);
                 // TozeroInv with threshold float.MaxValue sets pixels above float's range to 0.
                 // Such values come from division by very small illuminance. NaN results are not
                 // affected.

@@ -130,10 +130,10 @@ namespace ELVIFEN.L2I.Calibrations
             {
                 if (_wallImageGeometryWorldCoords == null)
                 {
-                    var left = -WallImageGeometry.Right();
-                    var right = -WallImageGeometry.Left();
-                    var bottom = WallImageGeometry.Bottom();
-                    var top = WallImageGeometry.Top();
+                    var left = -WallImageGeometry.Right;
+                    var right = -WallImageGeometry.Left;
+                    var bottom = WallImageGeometry.Bottom;
+                    var top = WallImageGeometry.Top;
                     var width = right - left;
                     var height = bottom - top;
                     _wallImageGeometryWorldCoords = new Rect2f(left, top, width, height);
@@ -432,7 +432,7 @@ namespace ELVIFEN.L2I.Calibrations
         {
             List<double[]> rvecs = new List<double[]>();
             List<double[]> tvecs = new List<double[]>();
-            SolvePnPFlags solvepnpflags = SolvePnPFlags.Iterative;
+            SolvePnPMethod solvepnpflags = SolvePnPMethod.Iterative;
             var foo = Math.Min(detectedcalibrationpoints.GetLength(0), detectedcalibrationpoints.GetLength(1)) / 2;
             for (int i = 0; i < foo; i++)
             {
@@ -473,7 +473,7 @@ namespace ELVIFEN.L2I.Calibrations
             try
             {
                 var dm = (double[])null;
-                Cv2.SolvePnP(calibrationtarget.PhysicalPoints.Flatten2D(true), detectedcalibrationpoints.Flatten2D(true), cameracalibration.CameraMatrix, dm, ref rvecretavgsecond, ref tvecretavgsecond, false, SolvePnPFlags.UPNP);
+                Cv2.SolvePnP(calibrationtarget.PhysicalPoints.Flatten2D(true), detectedcalibrationpoints.Flatten2D(true), cameracalibration.CameraMatrix, dm, ref rvecretavgsecond, ref tvecretavgsecond, false, SolvePnPMethod.UPNP);
                 for (int i = 0; i < tvecretavgsecond.Length; i++)
                 {
                     rvecretavgsecond[i] *= (180d / Math.PI);

@@ -35,6 +35,7 @@ namespace ELVIFEN.L2I.Calibrations.WallCalibrationPatterns
         /// <summary>
         /// 预设测试点矩阵宽度
         /// </summary>
+        [JsonProperty]
         public int PatternWidth
         {
             get
@@ -54,6 +55,7 @@ namespace ELVIFEN.L2I.Calibrations.WallCalibrationPatterns
         /// <summary>
         /// 预设测试点矩阵高度
         /// </summary>
+        [JsonProperty]
         public int PatternHeight
         {
             get
@@ -184,6 +186,7 @@ namespace ELVIFEN.L2I.Calibrations.WallCalibrationPatterns
         /// <summary>
         /// 理论平面坐标系类型
         /// </summary>
+        [JsonProperty(TypeNameHandling = TypeNameHandling.Objects)]
         public ISystemOfPlanes CoordinateSystem { get => _coordinateSystem; set => _coordinateSystem = value; }
         private ISystemOfPlanes _coordinateSystem = new AAlphaSystem();
 

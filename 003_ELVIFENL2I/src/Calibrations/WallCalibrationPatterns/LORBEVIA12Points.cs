@@ -31,12 +31,12 @@ namespace ELVIFEN.L2I.Calibrations.WallCalibrationPatterns
         {
             TheoHeight = theo_height;
             OriginalHVDistanceData = HangleVangleDistance;
-            SortAngleAngleDistance(HangleVangleDistance, theo_height, ref _physicalPoints, ref _pointAngles);
+            SortAngleAngleDistance(HangleVangleDistance, theo_height, out _physicalPoints, out _pointAngles);
         }
 
         public LORBEVIA12Points(IEnumerable<Point3f> physicalpoints)
         {
-            SortPhysicalPoints(physicalpoints, ref _physicalPoints, ref _pointAngles);
+            SortPhysicalPoints(physicalpoints, out _physicalPoints, out _pointAngles);
         }
     }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the capture kinds of the TechnoTeam LabSoft wrapper.
+namespace ELVIFEN.TechnoTeam.LabSoftWrapper
+{
+    public enum CaptureTypes
+    {
+        GREY
+    }
+}
