@@ -205,7 +205,7 @@ namespace VELNENEX.Core
 		public virtual IContainerValueProperty<ObjectID> _prop_Read
 		{
 			// Creates the property on first access; Read and _prop_Read share this one instance.
-			get { if (_m_prop_Read == null) _CreateProperty(_fieldID_Read, out _m_prop_Read); return _m_prop_Read; }
+			get { if (_m_prop_Read == null) _CreateProperty(_fieldID_Read, ref _m_prop_Read); return _m_prop_Read; }
 			internal set { _m_prop_Read = value; }
 		}
 
@@ -236,7 +236,7 @@ namespace VELNENEX.Core
 
 		public virtual IContainerValueProperty<ObjectID> _prop_Write
 		{
-			get { if (_m_prop_Write == null) _CreateProperty(_fieldID_Write, out _m_prop_Write); return _m_prop_Write; }
+			get { if (_m_prop_Write == null) _CreateProperty(_fieldID_Write, ref _m_prop_Write); return _m_prop_Write; }
 			internal set { _m_prop_Write = value; }
 		}
 

@@ -2,6 +2,8 @@ using log4net;
 using VELNENEX.Core.Resource;
 using VELNENEX.Core.Storage;
 using VELNENEX.Core.Types;
+using Type = System.Type;
+using String = System.String;
 using Tools.General;
 using Tools.General.Dependency;
 using Tools.General.Reflection;
@@ -126,7 +128,7 @@ namespace VELNENEX.Core
     /// Application object loaded for the signed-in user; it resolves options, views and resources
     /// through the user's default search list and holds the connection to the repository.
     /// </summary>
-    public class Application : Object, Tools.General.Dependency.IGroupBarrier, Resource.IResourceProvider
+    public class Application : Object, IGroupBarrier, Resource.IResourceProvider
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -1167,7 +1169,7 @@ namespace VELNENEX.Core
         {
             // Created lazily on first access from the field ID; the getter never returns null
             // after that.
-            get { if (_m_prop_Root == null) this._CreateProperty<IValueProperty<ObjectID>>(_fieldID_Root, out _m_prop_Root); return _m_prop_Root; }
+            get { if (_m_prop_Root == null) this._CreateProperty<IValueProperty<ObjectID>>(_fieldID_Root, ref _m_prop_Root); return _m_prop_Root; }
             set { _m_prop_Root = value; }
         }
         private IValueProperty<ObjectID> _m_prop_Root;
@@ -1185,7 +1187,7 @@ namespace VELNENEX.Core
         public static readonly System.Guid _fieldID_User = new System.Guid("4D0F6198-45D1-463F-908F-0A0B6A67585F");
         public virtual IValueProperty<ObjectID> _prop_User
         {
-            get { if (_m_prop_User == null) this._CreateProperty<IValueProperty<ObjectID>>(_fieldID_User, out _m_prop_User); return _m_prop_User; }
+            get { if (_m_prop_User == null) this._CreateProperty<IValueProperty<ObjectID>>(_fieldID_User, ref _m_prop_User); return _m_prop_User; }
             set { _m_prop_User = value; }
         }
         private IValueProperty<ObjectID> _m_prop_User;

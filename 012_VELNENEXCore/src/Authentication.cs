@@ -54,7 +54,7 @@ namespace VELNENEX.Core
         public virtual IValueProperty<String> _prop_Password
         {
             // The property is created on first access with the password field ID and then kept.
-            get { if (_m_prop_Password == null) this._CreateProperty<IValueProperty<String>>(_fieldID_Password, out _m_prop_Password); return _m_prop_Password; }
+            get { if (_m_prop_Password == null) this._CreateProperty<IValueProperty<String>>(_fieldID_Password, ref _m_prop_Password); return _m_prop_Password; }
             set { _m_prop_Password = value; }
         }
         private IValueProperty<String> _m_prop_Password;

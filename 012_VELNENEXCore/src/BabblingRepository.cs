@@ -19,13 +19,13 @@ namespace VELNENEX.Core
         // the server. This guarantees unique ids and avoids having a seperate class for handling them
         override public IPropertyBase _DirectPropertyCreation(IPropertyFactory factory, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex)
         {
-            IPropertyBase babblingProp = factory._CreateBabblingProperty( valueType, parent, parentIndexType, parentIndex);
+            IPropertyBase babblingProp = factory._CreateBabblingProperty( valueType, parent, parentIndexType, parentIndex, null, null);
             return babblingProp;
         }
 
         override public void _DirectPropertyCreation<T>(IPropertyFactory factory, bool isHeaderProperty, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex, ref T prop)
         {
-            prop = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex) as T;
+            prop = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex, null, null) as T;
         }
 
         // methods to comply with the IModificationAgent interface - if we have a parentrepository, forward the calls

@@ -1,5 +1,5 @@
 using System;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace VELNENEX.Core
 {

@@ -118,7 +118,7 @@ namespace VELNENEX.Core {
         /// <summary>
         /// Compare two BlobID objects for equality.
         /// </summary>
-        public override bool Equals(Object o) {
+        public override bool Equals(object o) {
             // Only a boxed BlobID can match; null or any other type gives false.
             return o is BlobID && Equals((BlobID)o);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VELNENEX.Core.Types;
+using String = System.String;
 using VELNENEX.Core.Expression;
 using System.IO;
 using VELNENEX.Core.Tasks;

@@ -104,7 +104,7 @@ namespace VELNENEX.Core
 
 				foreach(IPAddress address in allAdresses)
 				{
-					var server = new TCPServer<TCPServerClient<Connection>, Connection>(this,m_Repository);
+					var server = new VELNENEX.Core.Storage.TCPServer<TCPServerClient<Connection>, Connection>(this,m_Repository);
 					server.Start(address, options.Port);
 				}
 			}
@@ -133,7 +133,7 @@ namespace VELNENEX.Core
 				{
 					foreach(IPAddress address in allAddresses)
 					{
-						var server = new TCPServer<TCPServerClient<Connection>, Connection>(this,m_Repository);
+						var server = new VELNENEX.Core.Storage.TCPServer<TCPServerClient<Connection>, Connection>(this,m_Repository);
 						server.Start(address, options.Port);
 					}
 				}

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using VELNENEX.Core.Types.Common;
 using VELNENEX.Core.Types.Common.MCF;
-using VELNENEX.Core.Types.Type;
+using static VELNENEX.Core.Types.Type;
 using VELNENEX.Core.Types.Value;
 
 namespace VELNENEX.Core

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using VELNENEX.Core.Types.Common;
 using VELNENEX.Core.Types.Common.MCF;
-using VELNENEX.Core.Types.Type;
+using static VELNENEX.Core.Types.Type;
 
 namespace VELNENEX.Core
 {

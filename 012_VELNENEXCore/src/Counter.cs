@@ -3,7 +3,7 @@ using VELNENEX.Core.Types.Basic;
 using VELNENEX.Core.Types.Common;
 using VELNENEX.Core.Types.Common.MCF;
 using VELNENEX.Core.Types.Object_;
-using VELNENEX.Core.Types.Type;
+using static VELNENEX.Core.Types.Type;
 using VELNENEX.Core.Types.Value;
 
 namespace VELNENEX.Core

@@ -150,7 +150,7 @@ namespace VELNENEX.Core
         {
             foreach (ObjectID objID in objects)
             {
-                Core.Types.Type._Object obj = repository.tryGet<Core.Types.Type._Object>(objID);
+                Core.Object obj = repository.tryGet<Core.Object>(objID);
                 if (obj != null)
                 {
                     Log.InfoFormat(" {0} ID; {1}", obj.Name, objID);
@@ -174,11 +174,11 @@ namespace VELNENEX.Core
                 TraverseContext traverse = new TraverseContext(repository);
                 traverse.TryGet = true;
                 traverse.Traverse<object, TraverseContext>(start, 
-                    (TraverseContext context, Core.Types.Type._Object current) =>
+                    (TraverseContext context, Core.Object current) =>
                     {
                         member.Add(current.ObjectID);
                     },
-                    (TraverseContext context, Core.Types.Type._Object current, Core.Types.Type._Object child) =>
+                    (TraverseContext context, Core.Object current, Core.Object child) =>
                     {
                         // Barrier objects are neither descended into nor added, so the result
                         // stops at the barrier's edge.
@@ -209,7 +209,7 @@ namespace VELNENEX.Core
         /// <param name="groupID"></param>
         /// <param name="obj"></param>
         /// <returns></returns>
-        private GroupInfo AddToGroup(ObjectID groupID, Core.Types.Type._Object obj)
+        private GroupInfo AddToGroup(ObjectID groupID, Core.Object obj)
         {
             // Invalid group IDs and null objects are ignored and return null, so callers must
             // tolerate null.
@@ -232,7 +232,7 @@ namespace VELNENEX.Core
         /// register a info object in context of a group leader object. The object contain the group member hierarchy
         /// </summary>
         /// <param name="obj"></param>
-        public void RegisterGroup(Core.Types.Type._Object obj, GroupMemberData data, bool modified)
+        public void RegisterGroup(Core.Object obj, GroupMemberData data, bool modified)
         {
             if (obj!= null)
             {
@@ -252,7 +252,7 @@ namespace VELNENEX.Core
         /// register a object to his group leader (dynamic part). If the object or the leader not persistent they will merge together
         /// </summary>
         /// <param name="obj"></param>
-        public void Register(Core.Types.Type._Object obj, bool modified)
+        public void Register(Core.Object obj, bool modified)
         {
             // obj must not be null here; obj._GroupID is read before AddToGroup checks it.
             GroupInfo groupInfo = AddToGroup(obj._GroupID, obj);
@@ -264,7 +264,7 @@ namespace VELNENEX.Core
         /// unregister the object from the group leader
         /// </summary>
         /// <param name="obj"></param>
-        public void Unregister(Core.Types.Type._Object obj)
+        public void Unregister(Core.Object obj)
         {
             if (obj != null)
             {
@@ -307,7 +307,7 @@ namespace VELNENEX.Core
         /// <param name="member">new group member</param>
         /// <param name="oldGroupID">prior account</param>
         /// <param name="newGroupID">new group id</param>
-        public void GroupModified(Core.Types.Type._Object member, ObjectID oldGroupID, ObjectID newGroupID)
+        public void GroupModified(Core.Object member, ObjectID oldGroupID, ObjectID newGroupID)
         {
             if (oldGroupID.IsValid()) // have been a valid group
             {
@@ -392,7 +392,7 @@ namespace VELNENEX.Core
         /// </summary>
         /// <param name="srcGroup"></param>
         /// <param name="dstGroupID"></param>
-        protected void MoveGroupMember(Core.Types.Type._Object srcGroup, ObjectID dstGroupID)
+        protected void MoveGroupMember(Core.Object srcGroup, ObjectID dstGroupID)
         {
             if (srcGroup != null && dstGroupID.IsValid())
             {
@@ -446,12 +446,12 @@ namespace VELNENEX.Core
             // Assigning the same ID again changes nothing.
             if (prop.Value != oldID)  // if a real change happend
             {
-                Core.Types.Type._Object dbgSrcObject = prop._This;
+                Core.Object dbgSrcObject = prop._This;
 
                 IRepository dbgSrcRpo = prop._This._Repository;
 
                 
-                Core.Types.Type._Object newObject = prop._This._Repository.tryGet<Core.Types.Type._Object>(prop.Value);
+                Core.Object newObject = prop._This._Repository.tryGet<Core.Object>(prop.Value);
 
                 // early treatment of group leader
                 if ( newObject != null && newObject._Repository == dbgSrcRpo) // not null and value ist a object in the same repository
@@ -500,7 +500,7 @@ namespace VELNENEX.Core
         }
 
 
-        private void Degroup(Core.Types.Type._Object src, ObjectID removedID)
+        private void Degroup(Core.Object src, ObjectID removedID)
         {
 
 
@@ -508,7 +508,7 @@ namespace VELNENEX.Core
             {
                 IRepository thisRepo = src._Repository;
 
-                Core.Types.Type._Object removedObject = ((IObjectAccess)thisRepo).TryGet<Core.Types.Type._Object>(removedID);
+                Core.Object removedObject = ((IObjectAccess)thisRepo).TryGet<Core.Object>(removedID);
                 if (removedObject != null)
                 {
                     // Only objects in the same repository and the same group as src are separated;
@@ -576,7 +576,7 @@ namespace VELNENEX.Core
                 IObjectProperty groupLeaderProperty = m_Repository.TryGetObject(groupID);
                 // Looked up through TryGetObject, so a leader in another repository can still be
                 // printed.
-                Core.Types.Type._Object groupLeader = groupLeaderProperty != null ? groupLeaderProperty.ObjectValue : null;
+                Core.Object groupLeader = groupLeaderProperty != null ? groupLeaderProperty.ObjectValue : null;
                 if (groupLeader == null)
                 {
                     Log.Warn(String.Format( "GroupLeader not found: {0}", groupID));
@@ -639,9 +639,9 @@ namespace VELNENEX.Core
         /// <param name="groupID"></param>
         /// <param name="name"></param>
         /// <returns></returns>
-        public Core.Types.Type._Object FindMember(IDependenceTarget target,ObjectID groupID, String name)
+        public Core.Object FindMember(IDependenceTarget target,ObjectID groupID, String name)
         {
-            Core.Types.Type._Object value = null;
+            Core.Object value = null;
             if (target != null && groupID.IsValid() && !String.IsNullOrEmpty(name))
             {
                 IRepository repository = m_Repository;
@@ -662,7 +662,7 @@ namespace VELNENEX.Core
                             GroupMemberInfo memberInfo = resultEntry.Members[0]; // find name found in list
                             // The member can have a name entry without resolving in this
                             // repository; value is then null, but the target is still recorded.
-                            value = ((IObjectAccess)m_Repository).TryGet<Core.Types.Type._Object>(memberInfo.MemberID);
+                            value = ((IObjectAccess)m_Repository).TryGet<Core.Object>(memberInfo.MemberID);
                         }
                         resultEntry.AddTarget(target);
                     }

@@ -1,5 +1,5 @@
 using System;
-using VELNENEX.Core.Types.Type;
+using static VELNENEX.Core.Types.Type;
 
 namespace VELNENEX.Core
 {

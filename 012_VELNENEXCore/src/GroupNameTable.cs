@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using VELNENEX.Core.Types.Type;
+using static VELNENEX.Core.Types.Type;
 
 namespace VELNENEX.Core
 {

@@ -2,7 +2,7 @@ using VELNENEX.Core.Exceptions;
 using VELNENEX.Core.Expression;
 using VELNENEX.Core.Modification;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Core.Types.Persistence;
 using System;
 using System.Collections;
@@ -13,7 +13,6 @@ using VELNENEX.Core.Query.Code;
 
 namespace VELNENEX.Core 
 {
-	using Int32_FieldType = ComplexType.Member<System.Int32>;
 	using Type = VELNENEX.Core.Types.Type;
 
 	/// <summary>

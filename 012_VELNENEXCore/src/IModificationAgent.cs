@@ -2,7 +2,7 @@ using log4net;
 using VELNENEX.Core.ConnectionConfiguration;
 using VELNENEX.Core.Modification;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Core.Types.Persistence;
 using System;
 

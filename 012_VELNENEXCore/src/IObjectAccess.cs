@@ -7,6 +7,7 @@ namespace VELNENEX.Core
 		/// Typed access; TryGet is the form that can fail without throwing.
 		/// </summary>
 		T TryGet<T>(ObjectID objectId) where T : Object;
+		IObjectProperty TryGetObject(ObjectID objectID);
 
 		T Create<T>() where T : Object;
 		T Create<T>(ObjectID classId) where T : Object;

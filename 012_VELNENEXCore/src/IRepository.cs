@@ -1,7 +1,7 @@
 using VELNENEX.Core.Storage;
 using VELNENEX.Core.Storage.Message;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System;
 using System.Collections.Generic;
 using System.Threading;

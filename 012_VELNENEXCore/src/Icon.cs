@@ -3,7 +3,8 @@ using System.IO;
 
 namespace VELNENEX.Core
 {
-    using Types.Blob;
+    using static Types.Blob;
+    using SimpleIcon = Types.SimpleIcon;
 
     public class Icon : Object
     {
@@ -106,7 +107,7 @@ namespace VELNENEX.Core
                 // Created on first access and reused afterwards.
                 if (_m_prop_Images == null)
                 {
-                    this._CreateProperty(_fieldID_Images, out _m_prop_Images);
+                    this._CreateProperty(_fieldID_Images, ref _m_prop_Images);
                 }
                 return _m_prop_Images;
             }

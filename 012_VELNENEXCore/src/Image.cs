@@ -1,6 +1,6 @@
 using System;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace VELNENEX.Core
 {
@@ -42,7 +42,7 @@ namespace VELNENEX.Core
                 if (_m_prop_Data == null)
                 {
 
-                    this._CreateProperty(_fieldID_Data, out _m_prop_Data);
+                    this._CreateProperty(_fieldID_Data, ref _m_prop_Data);
                 }
                 return _m_prop_Data;
             }

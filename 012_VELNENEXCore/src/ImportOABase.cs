@@ -67,7 +67,7 @@ namespace VELNENEX.Core
         {
             // Created on first access from the field ID and cached for later reads.
             if (_m_prop_BaseClass == null)
-                _CreateProperty(_fieldID_BaseClass, out _m_prop_BaseClass);
+                _CreateProperty(_fieldID_BaseClass, ref _m_prop_BaseClass);
             return _m_prop_BaseClass;
         }
         set

@@ -13,11 +13,11 @@ using IniParser.Model;
 using IniParser.Parser;
 using log4net;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using DateTime = System.DateTime;
+using static VELNENEX.Core.Types.Blob;
 using Tools.General;
 using Tools.General.Parser;
 using Container = VELNENEX.Core.Types.Container;
-using DataType = VELNENEX.Core.Types.DataType;
 using ObjectType = VELNENEX.Core.Types.ObjectType;
 
 namespace VELNENEX.Core {

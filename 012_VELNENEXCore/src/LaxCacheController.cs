@@ -414,7 +414,7 @@ namespace VELNENEX.Core
         /// the upper threshold. During a purge it keeps enlarging batches until the heap falls to
         /// the lower threshold, then lets caches hold again.
         /// </summary>
-        private void PurgeTestTimerElapsed(Object sender, ElapsedEventArgs e)
+        private void PurgeTestTimerElapsed(object sender, ElapsedEventArgs e)
         {
             try
             {

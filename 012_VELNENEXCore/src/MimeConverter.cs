@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using VELNENEX.Core.Properties;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace VELNENEX.Core
 {

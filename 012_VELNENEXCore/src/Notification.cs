@@ -1,6 +1,5 @@
 using VELNENEX.Core.Exceptions;
 
-using Value_FieldType = VELNENEX.Core.Types.ComplexType.Value_FieldType;
 
 namespace VELNENEX.Core
 {

@@ -1,6 +1,7 @@
 using System;
 using VELNENEX.Core.Modification;
 using VELNENEX.Core.Types;
+using DateTime = System.DateTime;
 using Tools.General;
 
 namespace VELNENEX.Core
@@ -53,7 +54,7 @@ namespace VELNENEX.Core
 		}
 		
 		internal ObjectProperty (IRepository repository, ObjectID objectID, ObjectID classID, ComplexType complexValueType)
-		: this (repository, objectID, classID, complexValueType, false, ComplexValue._CreateReason.New, false, Object._ObjectFlags.mHeaderPresent | Object._ObjectFlags.mBodyPresent)
+		: this (repository, objectID, classID, complexValueType, false, Core.ComplexValue._CreateReason.New, false, Object._ObjectFlags.mHeaderPresent | Object._ObjectFlags.mBodyPresent)
 		{
 		}
 		

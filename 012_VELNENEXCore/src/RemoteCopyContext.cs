@@ -4,6 +4,7 @@ using Tools.General;
 using VELNENEX.Core.Expression;
 using VELNENEX.Core.Modification;
 using VELNENEX.Core.Types;
+using DateTime = System.DateTime;
 
 namespace VELNENEX.Core
 {

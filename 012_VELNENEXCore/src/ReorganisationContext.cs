@@ -74,11 +74,11 @@ namespace VELNENEX.Core
                 if (m_Done.ContainsKey(o) == false)
                 {
                     m_Done.Add(o, true);
-                    m_Repository.get<VELNENEX.Core.Types.Object>(o); // Fetch, Decrypt, ...
+                    m_Repository.get<VELNENEX.Core.Object>(o); // Fetch, Decrypt, ...
                     IComplexProperty ip = m_Repository.getLocalObject(o);
                     if (ip != null)
                     {
-                        VELNENEX.Core.Types.Object co = ip.ComplexValue as VELNENEX.Core.Types.Object;
+                        VELNENEX.Core.Object co = ip.ComplexValue as VELNENEX.Core.Object;
                         ((VELNENEX.Core.Types.Type)ip.ComplexValueType)._Reorganize(this, ip);
                     }
                     else
@@ -97,11 +97,11 @@ namespace VELNENEX.Core
             if (m_Done.ContainsKey(objID) == false)
             {
                 m_Done.Add(objID, true);
-                m_Repository.get<VELNENEX.Core.Types.Object>(objID); // Fetch, Decrypt, ...
+                m_Repository.get<VELNENEX.Core.Object>(objID); // Fetch, Decrypt, ...
                 IComplexProperty ip = m_Repository.getLocalObject(objID);
                 if (ip != null)
                 {
-                    VELNENEX.Core.Types.Object co = ip.ComplexValue as VELNENEX.Core.Types.Object;
+                    VELNENEX.Core.Object co = ip.ComplexValue as VELNENEX.Core.Object;
                     ((VELNENEX.Core.Types.Type)ip.ComplexValueType)._Reorganize(this, ip);
                 }
                 else
@@ -122,7 +122,7 @@ namespace VELNENEX.Core
             {
                 System.Console.WriteLine(@"Reorganize Object : {0}", objID);
                 IComplexProperty ip = m_Repository.getObject(objID);
-                VELNENEX.Core.Types.Object o = ip.ComplexValue as VELNENEX.Core.Types.Object;
+                VELNENEX.Core.Object o = ip.ComplexValue as VELNENEX.Core.Object;
                 m_Group = o.Group;
 
                 this.ProcessObject(objID);

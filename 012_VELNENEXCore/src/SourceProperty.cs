@@ -27,6 +27,14 @@ namespace VELNENEX.Core
 			_Value = initExpression;
 		}
 
+		/// <summary> form used by the property factories; an initial value of the value type is taken over </summary>
+		public SourceProperty(VELNENEX.Core.Types.Type propertyType, IPropertyBase parent, TParentIndexType parentIndex, object initExpression, Delegate expression)
+		: this (propertyType, parent, parentIndex)
+		{
+			if (initExpression is TPropertyType)
+				_Value = (TPropertyType)initExpression;
+		}
+
 		public override string ToString ()
 		{
 			if (typeof (TPropertyType).IsValueType)

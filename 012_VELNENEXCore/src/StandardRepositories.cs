@@ -5,6 +5,7 @@ using VELNENEX.Core.Storage;
 using System.Threading;
 using System.Diagnostics;
 using VELNENEX.Core.Types;
+using String = System.String;
 using VELNENEX.Core.Actions;
 
 namespace VELNENEX.Core
@@ -114,13 +115,13 @@ namespace VELNENEX.Core
 
         override public IPropertyBase _DirectPropertyCreation(IPropertyFactory factory, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex)
         {
-            IPropertyBase babblingProp = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex);
+            IPropertyBase babblingProp = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex, null, null);
             return babblingProp;
         }
 
         override public void _DirectPropertyCreation<T>(IPropertyFactory factory, bool isHeaderProperty, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex, ref T prop)
         {
-            prop = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex) as T;
+            prop = factory._CreateBabblingProperty(valueType, parent, parentIndexType, parentIndex, null, null) as T;
         }
 
         public override bool ClientHasInterest(ObjectID objectID, Guid fieldID)
@@ -253,13 +254,13 @@ namespace VELNENEX.Core
 
         override public IPropertyBase _DirectPropertyCreation(IPropertyFactory factory, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex)
         {
-            IPropertyBase sourceProp = factory._CreateSourceProperty(valueType, parent, parentIndexType, parentIndex);
+            IPropertyBase sourceProp = factory._CreateSourceProperty(valueType, parent, parentIndexType, parentIndex, null, null);
             return sourceProp;
         }
 
         override public void _DirectPropertyCreation<T>(IPropertyFactory factory, bool isHeaderProperty, VELNENEX.Core.Types.Type valueType, IPropertyBase parent, System.Type parentIndexType, object parentIndex, ref T prop)
         {
-            prop = factory._CreateSourceProperty(valueType, parent, parentIndexType, parentIndex) as T;
+            prop = factory._CreateSourceProperty(valueType, parent, parentIndexType, parentIndex, null, null) as T;
         }
     }
 }

@@ -7,7 +7,7 @@ using VELNENEX.Core.Resource;
 using VELNENEX.Core.Expression;
 using VELNENEX.Core.Storage;
 using VELNENEX.Core.Actions;
-using VELNENEX.Core.User;
+using static VELNENEX.Core.User;
 
 namespace VELNENEX.Core
 {
@@ -404,7 +404,7 @@ namespace VELNENEX.Core
             // For the remaining kinds, a Fields container is created here before InitField appends
             // to it. The later InitField calls use _prop_Fields directly and fail if it is not
             // set.
-            bExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, bExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            bExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, bExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             // The Expression field always uses StringTypeID, whatever the value kind, because it
             // holds source text. Only the Result field's type changes between kinds.
             ExpressionValue<Boolean>._field_Expression = InitField<ExpressionTextField>(bExpression._Value._prop_Fields, "Expression",
@@ -423,7 +423,7 @@ namespace VELNENEX.Core
             dbExpression.Value._UnderlyingType = typeof(ExpressionValue<double>);
             dbExpression.Value.Name = "Expression<Double>";
             dbExpression.Value.Group = dbExpression.Value.ObjectID;
-            dbExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, dbExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            dbExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, dbExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             ExpressionValue<double>._field_Expression = InitField<ExpressionTextField>(dbExpression._Value._prop_Fields, "Expression",
                 ExpressionValue<int>._fieldID_Expression, Standard.StringTypeID);
             ExpressionValue<double>._field_Result = InitField<ExpressionResultField>(dbExpression._Value._prop_Fields, "Result",
@@ -440,7 +440,7 @@ namespace VELNENEX.Core
             flExpression.Value._UnderlyingType = typeof(ExpressionValue<float>);
             flExpression.Value.Name = "Expression<Float>";
             flExpression.Value.Group = flExpression.Value.ObjectID;
-            flExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, flExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            flExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, flExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             ExpressionValue<float>._field_Expression = InitField<ExpressionTextField>(flExpression._Value._prop_Fields, "Expression",
                 ExpressionValue<int>._fieldID_Expression, Standard.StringTypeID);
             ExpressionValue<float>._field_Result = InitField<ExpressionResultField>(flExpression._Value._prop_Fields, "Result",
@@ -458,7 +458,7 @@ namespace VELNENEX.Core
             sExpression.Value._UnderlyingType = typeof(ExpressionValue<string>);
             sExpression.Value.Name = "Expression<String>";
             sExpression.Value.Group = sExpression.Value.ObjectID;
-            sExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, sExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            sExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, sExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             ExpressionValue<string>._field_Expression = InitField<ExpressionTextField>(sExpression._Value._prop_Fields, "Expression",
                 ExpressionValue<int>._fieldID_Expression, Standard.StringTypeID);
             ExpressionValue<string>._field_Result = InitField<ExpressionResultField>(sExpression._Value._prop_Fields, "Result",
@@ -476,7 +476,7 @@ namespace VELNENEX.Core
             blExpression.Value._UnderlyingType = typeof(ExpressionValue<VELNENEX.Core.Types.Blob.BlobData>);
             blExpression.Value.Name = "Expression<Blob>";
             blExpression.Value.Group = blExpression.Value.ObjectID;
-            blExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, blExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            blExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, blExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             ExpressionValue<VELNENEX.Core.Types.Blob.BlobData>._field_Expression = InitField<ExpressionTextField>(blExpression._Value._prop_Fields, "Expression",
                 ExpressionValue<int>._fieldID_Expression, Standard.StringTypeID);
             ExpressionValue<VELNENEX.Core.Types.Blob.BlobData>._field_Result = InitField<ExpressionResultField>(blExpression._Value._prop_Fields, "Result",
@@ -494,7 +494,7 @@ namespace VELNENEX.Core
             oExpression.Value._UnderlyingType = typeof(ExpressionValue<ObjectID>);
             oExpression.Value.Name = "Expression<Object>";
             oExpression.Value.Group = oExpression.Value.ObjectID;
-            oExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.Types.ComplexField, System.Guid>(_ContainerComplexFieldType, oExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
+            oExpression.Value._prop_Fields = new ContainerSourceProperty<VELNENEX.Core.ComplexField, System.Guid>(_ContainerComplexFieldType, oExpression, VELNENEX.Core.Types.ComplexType._fieldID_Fields);
             ExpressionValue<ObjectID>._field_Expression = InitField<ExpressionTextField>(oExpression._Value._prop_Fields, "Expression",
                 ExpressionValue<int>._fieldID_Expression, Standard.StringTypeID);
             ExpressionValue<ObjectID>._field_Result = InitField<ExpressionResultField>(oExpression._Value._prop_Fields, "Result",
@@ -723,7 +723,7 @@ namespace VELNENEX.Core
             ((IContainerBase)ReadOnlyACL.Overrides).Extend(Standard.ComplexOverrideTypeID);
             // Extend appends a new override element, so the one just added is always the last, at
             // Count - 1. Reading any other index would change an override defined earlier.
-            VELNENEX.Core.Types.ComplexOverride roaclOverride = ReadOnlyACL.Overrides[ReadOnlyACL.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride roaclOverride = ReadOnlyACL.Overrides[ReadOnlyACL.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             roaclOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             // The override expression is evaluated by the expression language and calls the
             // UserRoot intrinsic, which InitializeStandardFunctions registers on the Object class.
@@ -736,7 +736,7 @@ namespace VELNENEX.Core
             ReadOnlyACL.Name = "ACL-R-World-R";
             ReadOnlyACL.Group = ReadOnlyACL.ObjectID;
             ((IContainerBase)ReadOnlyACL.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            roaclOverride = ReadOnlyACL.Overrides[ReadOnlyACL.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            roaclOverride = ReadOnlyACL.Overrides[ReadOnlyACL.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             roaclOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             roaclOverride.Expression = "UserRoot().Name+\"(R)World(R)\"";
             AddDictionary(classes_int, ReadOnlyACL.ObjectID);
@@ -747,7 +747,7 @@ namespace VELNENEX.Core
             ReadWriteACL.Name = "ACL-RW";
             ReadWriteACL.Group = ReadWriteACL.ObjectID;
             ((IContainerBase)ReadWriteACL.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride rwaclOverride = ReadWriteACL.Overrides[ReadWriteACL.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride rwaclOverride = ReadWriteACL.Overrides[ReadWriteACL.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             rwaclOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             rwaclOverride.Expression = "UserRoot().Name+\"(RW)\"";
             AddDictionary(classes_int, ReadWriteACL.ObjectID);
@@ -758,7 +758,7 @@ namespace VELNENEX.Core
             ReadWriteACL.Name = "ACL-RW-World-R";
             ReadWriteACL.Group = ReadWriteACL.ObjectID;
             ((IContainerBase)ReadWriteACL.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            rwaclOverride = ReadWriteACL.Overrides[ReadWriteACL.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            rwaclOverride = ReadWriteACL.Overrides[ReadWriteACL.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             rwaclOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             rwaclOverride.Expression = "UserRoot().Name+\"(RW)World(R)\"";
             AddDictionary(classes_int, ReadWriteACL.ObjectID);
@@ -769,7 +769,7 @@ namespace VELNENEX.Core
             rwIdentifier.Name = "Identifier-Write";
             rwIdentifier.Group = rwIdentifier.ObjectID;
             ((IContainerBase)rwIdentifier.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride rwiOverride = rwIdentifier.Overrides[rwIdentifier.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride rwiOverride = rwIdentifier.Overrides[rwIdentifier.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             rwiOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             rwiOverride.Expression = "UserRoot().Name+\"-Write\"";
             AddDictionary(classes_int, rwIdentifier.ObjectID);
@@ -901,7 +901,7 @@ namespace VELNENEX.Core
             action.BaseType = Standard.ObjectClassID;
             action.Name = "Connection";
             action.Group = action.ObjectID;
-            action.AddField("User", typeof(ObjectID), VELNENEX.Core.User.User._ClassID,
+            action.AddField("User", typeof(ObjectID), VELNENEX.Core.User._ClassID,
                 null, VELNENEX.Core.Storage.Connection._fieldID_User);
             action.AddField("Source", typeof(string), Standard.StringTypeID,
                 null, VELNENEX.Core.Storage.Connection._fieldID_Source);
@@ -910,14 +910,14 @@ namespace VELNENEX.Core
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
             // The Connection class gets a Name override evaluated by ToString(), so a connection's
             // displayed name is always computed rather than stored.
-            VELNENEX.Core.Types.ComplexOverride override1 = action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride override1 = action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             override1.BaseField = VELNENEX.Core.Object._fieldID_Name;
             override1.Expression = "ToString()";
             AddDictionary(classes_int, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                           VELNENEX.Core.Storage.ConnectionManager._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Storage.ConnectionManager);
+                           VELNENEX.Core.ConnectionManager._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.ConnectionManager);
             action.BaseType = Standard.DictionaryClassID;
             action.Name = "ConnectionManager";
             action.Group = action.ObjectID;
@@ -931,7 +931,7 @@ namespace VELNENEX.Core
             action.Group = action.ObjectID;
             action.AddField("Root", typeof(ObjectID), Standard.DictionaryClassID,
                 null, VELNENEX.Core.Application._fieldID_Root);
-            action.AddField("User", typeof(ObjectID), VELNENEX.Core.User.User._ClassID,
+            action.AddField("User", typeof(ObjectID), VELNENEX.Core.User._ClassID,
                 null, VELNENEX.Core.Application._fieldID_User);
             // Application is filed under the public Classes folder, while its Service, Server and
             // Standalone subclasses go under Internal.
@@ -981,15 +981,15 @@ namespace VELNENEX.Core
             // override below uses it.
             action.AddIntrinsic("Internal", Standard.DictionaryClassID);
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride ilNameOverride = 
-                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride ilNameOverride = 
+                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             ilNameOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             // Init sets the starting value of Name when an object of this class is created. Here
             // it is the string literal "Internal", quoted so the expression evaluates to a string.
             ilNameOverride.Init = "\"Internal\"";
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride il1Override =
-                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride il1Override =
+                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             // A second override on a base field given by a fixed GUID; its value is computed by
             // the Internal() intrinsic declared above.
             il1Override.BaseField = new System.Guid("7D51A693-822F-4470-8AC6-1BD332743E95");
@@ -1006,14 +1006,14 @@ namespace VELNENEX.Core
             // "Connections", and the same fixed base field computed by Connections().
             action.AddIntrinsic("Connections", Standard.DictionaryClassID);
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride collNameOverride =
-                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride collNameOverride =
+                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             collNameOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             collNameOverride.Init = "\"Connections\"";
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
             // The variable is reused for the second override. By then the first override has been
             // fully set, so overwriting the local variable does not change it.
-            collNameOverride = action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            collNameOverride = action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             collNameOverride.BaseField = new System.Guid("7D51A693-822F-4470-8AC6-1BD332743E95");
             collNameOverride.Expression = "Connections()";
             AddDictionary(classes_int, action.ObjectID);
@@ -1028,8 +1028,8 @@ namespace VELNENEX.Core
             VELNENEX.Core.CopyCollection._field_Groups = action.AddField("Groups", (System.Type)null, Standard.ContainerObjectTypeTypeID,
                 null, VELNENEX.Core.CopyCollection._fieldID_Groups);
             ((IContainerBase)action.Overrides).Extend(Standard.ComplexOverrideTypeID);
-            VELNENEX.Core.Types.ComplexOverride override3 =
-                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.Types.ComplexOverride;
+            VELNENEX.Core.ComplexOverride override3 =
+                action.Overrides[action.Overrides.Count - 1] as VELNENEX.Core.ComplexOverride;
             override3.BaseField = VELNENEX.Core.Object._fieldID_Name;
             // The copy's name is derived from the referenced object. A reference named "Report"
             // gives "Report (Copy)".
@@ -1177,89 +1177,89 @@ namespace VELNENEX.Core
             AddDictionary(styles_dict, standard_style.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                VELNENEX.Core.Types.Option._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.Option);
+                VELNENEX.Core.Option._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.Option);
             action.BaseType = Standard.ObjectClassID;
             action.Name = "Option";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.Option._field_MenuText = action.AddField(
-                "MenuText", typeof(string), Standard.StringTypeID, null, VELNENEX.Core.Types.Option._fieldID_MenuText);
-            VELNENEX.Core.Types.Option._field_Dialog = action.AddField(
-                "Dialog", typeof(ObjectID), Standard.ObjectClassID, null, VELNENEX.Core.Types.Option._fieldID_Dialog);
+            VELNENEX.Core.Option._field_MenuText = action.AddField(
+                "MenuText", typeof(string), Standard.StringTypeID, null, VELNENEX.Core.Option._fieldID_MenuText);
+            VELNENEX.Core.Option._field_Dialog = action.AddField(
+                "Dialog", typeof(ObjectID), Standard.ObjectClassID, null, VELNENEX.Core.Option._fieldID_Dialog);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionBool._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionBool);
-            action.BaseType = VELNENEX.Core.Types.Option._ClassID;
+                            VELNENEX.Core.OptionBool._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionBool);
+            action.BaseType = VELNENEX.Core.Option._ClassID;
             action.Name = "OptionBool";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.OptionBool._field_Checked = action.AddField("Checked", typeof(bool), Standard.BoolTypeID,
-                null, VELNENEX.Core.Types.OptionBool._fieldID_Checked);
+            VELNENEX.Core.OptionBool._field_Checked = action.AddField("Checked", typeof(bool), Standard.BoolTypeID,
+                null, VELNENEX.Core.OptionBool._fieldID_Checked);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionID._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionID);
-            action.BaseType = VELNENEX.Core.Types.Option._ClassID;
+                            VELNENEX.Core.OptionID._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionID);
+            action.BaseType = VELNENEX.Core.Option._ClassID;
             action.Name = "OptionID";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.OptionID._field_Value = action.AddField("Value", typeof(ObjectID), Standard.ObjectClassID,
-                null, VELNENEX.Core.Types.OptionID._fieldID_Value);
+            VELNENEX.Core.OptionID._field_Value = action.AddField("Value", typeof(ObjectID), Standard.ObjectClassID,
+                null, VELNENEX.Core.OptionID._fieldID_Value);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionString._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionString);
-            action.BaseType = VELNENEX.Core.Types.Option._ClassID;
+                            VELNENEX.Core.OptionString._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionString);
+            action.BaseType = VELNENEX.Core.Option._ClassID;
             action.Name = "OptionString";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.OptionString._field_Value = action.AddField("Value", typeof(string), Standard.StringTypeID,
-                null, VELNENEX.Core.Types.OptionString._fieldID_Value);
+            VELNENEX.Core.OptionString._field_Value = action.AddField("Value", typeof(string), Standard.StringTypeID,
+                null, VELNENEX.Core.OptionString._fieldID_Value);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionInt32._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionInt32);
-            action.BaseType = VELNENEX.Core.Types.Option._ClassID;
+                            VELNENEX.Core.OptionInt32._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionInt32);
+            action.BaseType = VELNENEX.Core.Option._ClassID;
             action.Name = "OptionInt32";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.OptionInt32._field_Value = action.AddField("Value", typeof(int), Standard.Int32TypeID,
-                null, VELNENEX.Core.Types.OptionInt32._fieldID_Value);
+            VELNENEX.Core.OptionInt32._field_Value = action.AddField("Value", typeof(int), Standard.Int32TypeID,
+                null, VELNENEX.Core.OptionInt32._fieldID_Value);
             AddDictionary(classes_dict, action.ObjectID);
 
             // OptionIntUpDown derives from OptionInt32 and adds no fields, so it reuses the
             // inherited Value.
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionIntUpDown._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionIntUpDown);
-            action.BaseType = VELNENEX.Core.Types.OptionInt32._ClassID;
+                            VELNENEX.Core.OptionIntUpDown._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionIntUpDown);
+            action.BaseType = VELNENEX.Core.OptionInt32._ClassID;
             action.Name = "OptionIntUpDown";
             action.Group = action.ObjectID;
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.Types.OptionFloat._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.Types.OptionFloat);
-            action.BaseType = VELNENEX.Core.Types.Option._ClassID;
+                            VELNENEX.Core.OptionFloat._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.OptionFloat);
+            action.BaseType = VELNENEX.Core.Option._ClassID;
             action.Name = "OptionFloat";
             action.Group = action.ObjectID;
-            VELNENEX.Core.Types.OptionFloat._field_Value = action.AddField("Value", typeof(float), Standard.FloatTypeID,
-                null, VELNENEX.Core.Types.OptionFloat._fieldID_Value);
+            VELNENEX.Core.OptionFloat._field_Value = action.AddField("Value", typeof(float), Standard.FloatTypeID,
+                null, VELNENEX.Core.OptionFloat._fieldID_Value);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
-                            VELNENEX.Core.User.UserInfo._ClassID, false);
-            action._UnderlyingType = typeof(VELNENEX.Core.User.UserInfo);
+                            VELNENEX.Core.UserInfo._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.UserInfo);
             action.BaseType = Standard.ObjectClassID;
             action.Name = "UserInfo";
             action.Group = action.ObjectID;
-            VELNENEX.Core.User.UserInfo._field_UserName = action.AddField("UserName", (System.Type)null,
-                Standard.StringTypeID, null, VELNENEX.Core.User.UserInfo._fieldID_UserName);
-            VELNENEX.Core.User.UserInfo._field_LoggedIn = action.AddField("LoggedIn", (System.Type)null,
-                Standard.DateTimeTypeID, null, VELNENEX.Core.User.UserInfo._fieldID_LoggedIn);
-            VELNENEX.Core.User.UserInfo._field_Active = action.AddField("Active", (System.Type)null, Standard.BoolTypeID,
-                null, VELNENEX.Core.User.UserInfo._fieldID_Active);
+            VELNENEX.Core.UserInfo._field_UserName = action.AddField("UserName", (System.Type)null,
+                Standard.StringTypeID, null, VELNENEX.Core.UserInfo._fieldID_UserName);
+            VELNENEX.Core.UserInfo._field_LoggedIn = action.AddField("LoggedIn", (System.Type)null,
+                Standard.DateTimeTypeID, null, VELNENEX.Core.UserInfo._fieldID_LoggedIn);
+            VELNENEX.Core.UserInfo._field_Active = action.AddField("Active", (System.Type)null, Standard.BoolTypeID,
+                null, VELNENEX.Core.UserInfo._fieldID_Active);
             AddDictionary(classes_dict, action.ObjectID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
@@ -1592,8 +1592,8 @@ namespace VELNENEX.Core
         /// field is placed at the index equal to the count before the add: with 3 fields present it
         /// lands at index 3. Expression and Init start as null.
         /// </summary>
-        public VELNENEX.Core.Types.ComplexField InitField<TFieldType>(IContainerValueProperty<VELNENEX.Core.Types.ComplexField> fields,
-            string name, Guid fieldID, VELNENEX.Core.Types.Type fieldType, VELNENEX.Core.Types.ObjectID typedID)
+        public VELNENEX.Core.ComplexField InitField<TFieldType>(IContainerValueProperty<VELNENEX.Core.ComplexField> fields,
+            string name, Guid fieldID, VELNENEX.Core.Types.Type fieldType, VELNENEX.Core.ObjectID typedID)
             where TFieldType : ComplexField
         {
             int num = fields._Value.Count;
@@ -1602,11 +1602,11 @@ namespace VELNENEX.Core
             IValueProperty<ComplexField> fieldProp = new FieldProperty<TFieldType>(fields, num, _ComplexField);
             fields._Value.Add(fieldProp);
             IPropertyBase valuebase = (IPropertyBase)fields._Value[num];
-            fields._Value[num]._Value._prop_FieldID = new SourceProperty<System.Guid, System.Guid>(_FieldIDType, valuebase, VELNENEX.Core.Types.ComplexField._fieldID_FieldID, fieldID);
-            fields._Value[num]._Value._prop_Name = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.Types.ComplexField._fieldID_Name, name);
-            fields._Value[num]._Value._prop_DataType = new SourceProperty<ObjectID, System.Guid>(_TypeClass, valuebase, VELNENEX.Core.Types.ComplexField._fieldID_DataType, typedID);
-            fields._Value[num]._Value._prop_Expression = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.Types.ComplexField._fieldID_Expression, null);
-            fields._Value[num]._Value._prop_Init = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.Types.ComplexField._fieldID_Init, null);
+            fields._Value[num]._Value._prop_FieldID = new SourceProperty<System.Guid, System.Guid>(_FieldIDType, valuebase, VELNENEX.Core.ComplexField._fieldID_FieldID, fieldID);
+            fields._Value[num]._Value._prop_Name = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.ComplexField._fieldID_Name, name);
+            fields._Value[num]._Value._prop_DataType = new SourceProperty<ObjectID, System.Guid>(_TypeClass, valuebase, VELNENEX.Core.ComplexField._fieldID_DataType, typedID);
+            fields._Value[num]._Value._prop_Expression = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.ComplexField._fieldID_Expression, null);
+            fields._Value[num]._Value._prop_Init = new SourceProperty<string, System.Guid>(_StringType, valuebase, VELNENEX.Core.ComplexField._fieldID_Init, null);
             // With a null fieldType only the DataType ID is recorded, and _FieldType and
             // _UnderlyingFieldType stay unset.
             if (fieldType != null)
@@ -1620,8 +1620,8 @@ namespace VELNENEX.Core
         /// <summary>
         /// Overload without a field type: only the typed ID is stored.
         /// </summary>
-        public VELNENEX.Core.Types.ComplexField InitField<TFieldType>(IContainerValueProperty<VELNENEX.Core.Types.ComplexField> fields,
-            string name, Guid fieldID, VELNENEX.Core.Types.ObjectID typedID)
+        public VELNENEX.Core.ComplexField InitField<TFieldType>(IContainerValueProperty<VELNENEX.Core.ComplexField> fields,
+            string name, Guid fieldID, VELNENEX.Core.ObjectID typedID)
             where TFieldType : ComplexField
         {
             return InitField<TFieldType>(fields, name, fieldID, null, typedID);
@@ -1785,15 +1785,15 @@ namespace VELNENEX.Core
             iContainerInterface.Value._ComponentType = iInterfaceType.Value;
             /* ComplexField */
             ObjectProperty<ComplexType> iComplexFieldType = new ObjectProperty<VELNENEX.Core.Types.ComplexType>(_ObjectType, repository, Standard.ComplexFieldTypeID, Standard.ComplexTypeID, iComplexType.Value);
-            iComplexFieldType.Value._UnderlyingType = typeof(VELNENEX.Core.Types.ComplexField);
+            iComplexFieldType.Value._UnderlyingType = typeof(VELNENEX.Core.ComplexField);
             ObjectProperty<VELNENEX.Core.Types.Container> iArrayContainerComplexFieldType = new ObjectProperty<VELNENEX.Core.Types.Container>(_ObjectType, repository, Standard.ArrayComplexFieldTypeTypeID, Standard.ArrayClassID, iArrayClass.Value);
-            iArrayContainerComplexFieldType.Value._UnderlyingType = typeof(ContainerValue<IValueProperty<VELNENEX.Core.Types.ComplexField>>);
+            iArrayContainerComplexFieldType.Value._UnderlyingType = typeof(ContainerValue<IValueProperty<VELNENEX.Core.ComplexField>>);
             iArrayContainerComplexFieldType.Value._ComponentType = iComplexFieldType.Value;
             /* ComplexOverride */
             ObjectProperty<ComplexType> iComplexOverrideType = new ObjectProperty<VELNENEX.Core.Types.ComplexType>(_ObjectType, repository, Standard.ComplexOverrideTypeID, Standard.ComplexTypeID, iComplexType.Value);
-            iComplexOverrideType.Value._UnderlyingType = typeof(VELNENEX.Core.Types.ComplexOverride);
+            iComplexOverrideType.Value._UnderlyingType = typeof(VELNENEX.Core.ComplexOverride);
             ObjectProperty<VELNENEX.Core.Types.Container> iArrayContainerComplexOverrideType = new ObjectProperty<VELNENEX.Core.Types.Container>(_ObjectType, repository, Standard.ArrayComplexOverrideTypeTypeID, Standard.ArrayClassID, iArrayClass.Value);
-            iArrayContainerComplexOverrideType.Value._UnderlyingType = typeof(ContainerValue<IValueProperty<VELNENEX.Core.Types.ComplexOverride>>);
+            iArrayContainerComplexOverrideType.Value._UnderlyingType = typeof(ContainerValue<IValueProperty<VELNENEX.Core.ComplexOverride>>);
             iArrayContainerComplexOverrideType.Value._ComponentType = iComplexOverrideType.Value;
             /* Parameter */
             ObjectProperty<ComplexType> iParameterType = new ObjectProperty<VELNENEX.Core.Types.ComplexType>(_ObjectType, repository, Standard.ParameterTypeID, Standard.ComplexTypeID, iComplexType.Value);
@@ -1847,7 +1847,7 @@ namespace VELNENEX.Core
             /* Icon */
             ObjectProperty<VELNENEX.Core.Types.ObjectType> iIconClass = new ObjectProperty<ObjectType>(
                 _ObjectType, repository, Standard.IconTypeID, Standard.ObjectTypeID, iObjectType.Value);
-            iIconClass.Value._UnderlyingType = typeof(VELNENEX.Core.Types.Icon);
+            iIconClass.Value._UnderlyingType = typeof(VELNENEX.Core.Icon);
 
             ObjectProperty<ObjectType> objectFlagClass = new ObjectProperty<ObjectType>(_ObjectType, repository,
                 ObjectFlag._ClassID, Standard.ObjectTypeID, iObjectType.Value);
@@ -1899,11 +1899,11 @@ namespace VELNENEX.Core
             /* Complete complex declarations */
             InitField<ComplexFieldInternal>(iInterfaceFieldType.Value._prop_Fields, "Name", InterfaceField._fieldID_Name, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
             InitField<ComplexFieldInternal>(iInterfaceFieldType.Value._prop_Fields, "DataType", InterfaceField._fieldID_DataType, iTypeClass._Value, Standard.TypeClassID);
-            InitField<ComplexFieldFieldID>(iComplexFieldType.Value._prop_Fields, "FieldID", VELNENEX.Core.Types.ComplexField._fieldID_FieldID, (VELNENEX.Core.Types.Type)_FieldIDType, Standard.FieldIDTypeID);
-            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Name", VELNENEX.Core.Types.ComplexField._fieldID_Name, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
-            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "DataType", VELNENEX.Core.Types.ComplexField._fieldID_DataType, iTypeClass._Value, Standard.TypeClassID);
-            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Expression", VELNENEX.Core.Types.ComplexField._fieldID_Expression, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
-            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Init", VELNENEX.Core.Types.ComplexField._fieldID_Init, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
+            InitField<ComplexFieldFieldID>(iComplexFieldType.Value._prop_Fields, "FieldID", VELNENEX.Core.ComplexField._fieldID_FieldID, (VELNENEX.Core.Types.Type)_FieldIDType, Standard.FieldIDTypeID);
+            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Name", VELNENEX.Core.ComplexField._fieldID_Name, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
+            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "DataType", VELNENEX.Core.ComplexField._fieldID_DataType, iTypeClass._Value, Standard.TypeClassID);
+            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Expression", VELNENEX.Core.ComplexField._fieldID_Expression, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
+            InitField<ComplexFieldInternal>(iComplexFieldType.Value._prop_Fields, "Init", VELNENEX.Core.ComplexField._fieldID_Init, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
             /* Object */
             iObject.Value._prop_Fields = new ContainerSourceProperty<ComplexField, System.Guid>(_ContainerComplexFieldType, iObject, ComplexType._fieldID_Fields);
             InitField<ComplexFieldName>(iObject.Value._prop_Fields, "Name", Core.Object._fieldID_Name, iStringType._Value, Standard.StringTypeID);
@@ -1935,9 +1935,9 @@ namespace VELNENEX.Core
             /* Container */
             InitField<ComplexFieldInternal>(iArrayClass.Value._prop_Fields, "ComponentType", VELNENEX.Core.Types.Container._fieldID_ComponentType, iTypeClass._Value, Standard.TypeClassID);
             /* Container<ComplexOverride> */
-            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "BaseField", VELNENEX.Core.Types.ComplexOverride._fieldID_BaseField, iOverrideFieldIDType._Value, Standard.ComplexTypeID);
-            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "Expression", VELNENEX.Core.Types.ComplexOverride._fieldID_Expression, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
-            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "Init", VELNENEX.Core.Types.ComplexOverride._fieldID_Init, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
+            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "BaseField", VELNENEX.Core.ComplexOverride._fieldID_BaseField, iOverrideFieldIDType._Value, Standard.ComplexTypeID);
+            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "Expression", VELNENEX.Core.ComplexOverride._fieldID_Expression, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
+            InitField<ComplexFieldInternal>(iComplexOverrideType.Value._prop_Fields, "Init", VELNENEX.Core.ComplexOverride._fieldID_Init, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
 
             /* Parameter */
             InitField<ComplexFieldInternal>(iParameterType.Value._prop_Fields, "Name", Core.Types.Parameter._fieldID_Name, (VELNENEX.Core.Types.Type)iStringType._Value, Standard.StringTypeID);
@@ -1953,7 +1953,7 @@ namespace VELNENEX.Core
             /* Intrinsic */
             InitField<ComplexFieldInternal>(iIntrinsicType.Value._prop_Fields, "Static", Core.Types.Intrinsic._fieldID_Static, (VELNENEX.Core.Types.Type)iBoolType._Value, Standard.BoolTypeID);
             /* Dictionary */
-            Core.Dictionary._field_Objects = InitField<Core.Types.ComplexField>(iDictionaryClass.Value._prop_Fields, "Objects", Core.Dictionary._fieldID_Objects, iContainerObjectType._Value, Standard.ContainerObjectTypeTypeID);
+            Core.Dictionary._field_Objects = InitField<Core.ComplexField>(iDictionaryClass.Value._prop_Fields, "Objects", Core.Dictionary._fieldID_Objects, iContainerObjectType._Value, Standard.ContainerObjectTypeTypeID);
             /* ACL */
             InitField<ComplexField>(iACLClass.Value._prop_Fields, "Read", Core.ACL._fieldID_Read, iContainerIdentifierType._Value, Standard.ContainerIdentifierTypeID);
             InitField<ComplexField>(iACLClass.Value._prop_Fields, "Write", Core.ACL._fieldID_Write, iContainerIdentifierType._Value, Standard.ContainerIdentifierTypeID);
@@ -1961,7 +1961,7 @@ namespace VELNENEX.Core
             InitField<ComplexField>(iSimpleIconType.Value._prop_Fields, "Size", SimpleIcon._fieldID_Size, iInt32Type._Value, Standard.Int32TypeID);
             InitField<ComplexField>(iSimpleIconType.Value._prop_Fields, "Image", SimpleIcon._fieldID_Image, iBlobType._Value, Standard.BlobTypeID);
 
-            InitField<ComplexField>(iIconClass.Value._prop_Fields, "Images", Core.Types.Icon._fieldID_Images, iContainerSimpleIconType._Value, Standard.ContainerSimpleIconTypeID);
+            InitField<ComplexField>(iIconClass.Value._prop_Fields, "Images", Core.Icon._fieldID_Images, iContainerSimpleIconType._Value, Standard.ContainerSimpleIconTypeID);
 
             /* Prepare Second Pass Initializations */
             /* Object */
@@ -1995,14 +1995,14 @@ namespace VELNENEX.Core
             iInterfaceType.Value.Group = iInterfaceType.Value.ObjectID;
             /* ComplexField */
             InitComplexType(iComplexFieldType);
-            iComplexFieldType.Value.PrebuiltType = typeof(VELNENEX.Core.Types.ComplexField).FullName;
+            iComplexFieldType.Value.PrebuiltType = typeof(VELNENEX.Core.ComplexField).FullName;
             iComplexFieldType.Value.BaseType = Standard.NullObjectID;
             iComplexFieldType.Value.Name = "ComplexField";
             iComplexFieldType.Value.Group = iComplexFieldType.Value.ObjectID;
             MyAddObject(Standard.ComplexFieldTypeID, iComplexFieldType);
             /* ComplexOverride */
             InitComplexType(iComplexOverrideType);
-            iComplexOverrideType.Value.PrebuiltType = typeof(VELNENEX.Core.Types.ComplexOverride).FullName;
+            iComplexOverrideType.Value.PrebuiltType = typeof(VELNENEX.Core.ComplexOverride).FullName;
             iComplexOverrideType.Value.BaseType = Standard.NullObjectID;
             iComplexOverrideType.Value.Name = "ComplexOverride";
             iComplexOverrideType.Value.Group = iComplexOverrideType.Value.ObjectID;
@@ -2378,7 +2378,7 @@ namespace VELNENEX.Core
             ((IContainerBase)authenticationClass.Overrides).Extend(Standard.ComplexOverrideTypeID);
             // The override just appended is the last element. Its Name expression is the constant
             // string "Authentication".
-            Core.Types.ComplexOverride authenticationNameOverride = authenticationClass.Overrides[authenticationClass.Overrides.Count - 1];
+            Core.ComplexOverride authenticationNameOverride = authenticationClass.Overrides[authenticationClass.Overrides.Count - 1];
             authenticationNameOverride.BaseField = VELNENEX.Core.Object._fieldID_Name;
             authenticationNameOverride.Expression = "\"Authentication\"";
 
@@ -2585,7 +2585,7 @@ namespace VELNENEX.Core
             AddDictionary(newTypesDict, VELNENEX.Core.Types.HashedString._TypeID);
             AddDictionary(PrivateClassesDict, VELNENEX.Core.Authentication._ClassID);
             AddDictionary(newClassDict, Standard.ToolClassID);
-            AddDictionary(newClassDict, VELNENEX.Core.User.User._ClassID);
+            AddDictionary(newClassDict, VELNENEX.Core.User._ClassID);
             AddDictionary(newClassDict, Standard.SimpleIconTypeID);
             AddDictionary(newClassDict, Standard.IconTypeID);
             AddDictionary(newClassDict, KeyValue._ClassID);

@@ -38,6 +38,12 @@ namespace VELNENEX.Core
 		{
 			m_Expression = expression;
 		}
+
+		/// <summary> form used by the property factories </summary>
+		public TargetProperty (VELNENEX.Core.Types.Type propertyType, IPropertyBase parent, TParentIndexType parentIndex, object initExpression, Delegate expression)
+		: this(propertyType, parent, parentIndex, initExpression is TPropertyType ? (TPropertyType)initExpression : default(TPropertyType), expression as ExpressionDelegate<TPropertyType>)
+		{
+		}
 		
 		public static int MaxRecursions
 		{

@@ -1,14 +1,17 @@
-using Identifier = VELNENEX.Core.Types.Identifier;
+using Identifier = VELNENEX.Core.Identifier;
 using Value = VELNENEX.Core.Resource.Value;
-using Dictionary = VELNENEX.Core.Types.Dictionary;
+using Dictionary = VELNENEX.Core.Dictionary;
 using ObjectType = VELNENEX.Core.Types.ObjectType;
 using log4net;
 using VELNENEX.Core.Types;
+using DateTime = System.DateTime;
+using UInt64 = System.UInt64;
+using TimeSpan = System.TimeSpan;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using User = VELNENEX.Core.Types.User;
+using User = VELNENEX.Core.User;
 
 namespace VELNENEX.Core;
 
@@ -440,7 +443,7 @@ public class Tool : Identifier, ICapped, Resource.IResourceProvider
             newServiceIdent.Group = newServiceIdent.ObjectID;
         }
 
-        var defaultReadonlyCreated = authorization._Create<ACL>(ACL._ClassID_R_World_R, null, out var newDefaultReadonlyAclCreated);
+        var defaultReadonlyCreated = authorization._Create<ACL>(Core.ACL._ClassID_R_World_R, null, out var newDefaultReadonlyAclCreated);
         if (newDefaultReadonlyAclCreated)
         {
             defaultReadonlyCreated.Group = defaultReadonlyCreated.ObjectID;
@@ -449,7 +452,7 @@ public class Tool : Identifier, ICapped, Resource.IResourceProvider
             defaultReadonlyCreated.Read.Append(Standard.IdentifierClassID, Standard.WorldIdentifierID);
         }
 
-        var defaultCreatedRWWorldR = authorization._Create<ACL>(ACL._ClassID_RW_World_R, null, out var newdefaultCreatedRWWorldRCreated);
+        var defaultCreatedRWWorldR = authorization._Create<ACL>(Core.ACL._ClassID_RW_World_R, null, out var newdefaultCreatedRWWorldRCreated);
         if (newdefaultCreatedRWWorldRCreated)
         {
             defaultCreatedRWWorldR.Group = defaultCreatedRWWorldR.ObjectID;
@@ -459,7 +462,7 @@ public class Tool : Identifier, ICapped, Resource.IResourceProvider
             defaultCreatedRWWorldR.Write.Append(Standard.IdentifierClassID, newServiceIdent.ObjectID);
         }
 
-        var defaultCreatedR = authorization._Create<ACL>(ACL._ClassID_R, null, out var newdefaultCreatedRCreated);
+        var defaultCreatedR = authorization._Create<ACL>(Core.ACL._ClassID_R, null, out var newdefaultCreatedRCreated);
         if (newdefaultCreatedRCreated)
         {
             defaultCreatedR.Group = defaultCreatedR.ObjectID;
@@ -467,7 +470,7 @@ public class Tool : Identifier, ICapped, Resource.IResourceProvider
             defaultCreatedR.Read.Append(Standard.IdentifierClassID, newServiceIdent.ObjectID);
         }
 
-        var defaultCreatedRW = authorization._Create<ACL>(ACL._ClassID_RW, null, out var newdefaultCreatedRWCreated);
+        var defaultCreatedRW = authorization._Create<ACL>(Core.ACL._ClassID_RW, null, out var newdefaultCreatedRWCreated);
         if (newdefaultCreatedRWCreated)
         {
             defaultCreatedRW.Group = defaultCreatedRW.ObjectID;

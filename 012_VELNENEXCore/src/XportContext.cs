@@ -561,7 +561,7 @@ namespace VELNENEX.Core
                     underway.Push(entry);
                     // Follows only Type uses, so this pass orders a type's type dependencies and
                     // ignores its objects.
-                    foreach (var use in entry.Uses)
+                    foreach (Entry use in entry.Uses)
                     {
                         if (use.GetData() is Type)
                         {
@@ -596,7 +596,7 @@ namespace VELNENEX.Core
         /// </summary>
         private void OrderTypeChilds(Entry entry, HashedList<Entry> sequence, HashedStack<Entry> underway)
         {
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (!(use.GetData() is Type))
                 {
@@ -604,7 +604,7 @@ namespace VELNENEX.Core
                 }
             }
 
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (use.GetData() is Type)
                 {
@@ -649,7 +649,7 @@ namespace VELNENEX.Core
         private void OrderNonTypeChilds(Entry entry, HashedList<Entry> sequence, HashedStack<Entry> underway)
         {
 
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (!(use.GetData() is Type))
                 {
@@ -657,7 +657,7 @@ namespace VELNENEX.Core
                 }
             }
 
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (use.GetData() is Type)
                 {
@@ -689,7 +689,7 @@ namespace VELNENEX.Core
 
         private void OrderObjectChilds(Entry entry, HashedList<Entry> sequence, HashedStack<Entry> underway)
         {
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (!(use.GetData() is Type))
                 {
@@ -697,7 +697,7 @@ namespace VELNENEX.Core
                 }
             }
 
-            foreach (var use in entry.Uses)
+            foreach (Entry use in entry.Uses)
             {
                 if (use.GetData() is Type)
                 {

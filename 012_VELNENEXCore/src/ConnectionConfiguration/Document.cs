@@ -109,7 +109,7 @@ namespace VELNENEX.Core.ConnectionConfiguration
         /// </summary>
         private void BackUp(string filePath, BackupStrategy backupStrategy)
         {
-            if (backupStrategy == BackupStrategy.NoBackup)
+            if (backupStrategy == BackupStrategy.None)
                 return;
 
             if (!File.Exists(filePath))

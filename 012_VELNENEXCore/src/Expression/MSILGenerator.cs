@@ -88,13 +88,13 @@ namespace VELNENEX.Core.Expression
 		{
 
 			Generator.Emit(OpCodes.Ldstr, code.Value.ToString());
-			ConstructorInfo ci= typeof(VELNENEX.Core.Components.ObjectID).GetConstructor(new Type[] {typeof(string)});
+			ConstructorInfo ci= typeof(VELNENEX.Core.ObjectID).GetConstructor(new Type[] {typeof(string)});
 			Generator.Emit(OpCodes.Newobj, ci);
-			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ObjectID));
+			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.ObjectID));
 			Generator.Emit(OpCodes.Stloc, locRef);
 			GenLoadAnyObjectRef();
 			Generator.Emit(OpCodes.Ldloc, locRef);
-			MethodInfo _GetObject = ((typeof(VELNENEX.Core.Components.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
+			MethodInfo _GetObject = ((typeof(VELNENEX.Core.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
             Generator.EmitCall(OpCodes.Call, _GetObject, null);
 		}
 
@@ -268,7 +268,7 @@ namespace VELNENEX.Core.Expression
 		public void GenField(VELNENEX.Core.Expression.Code.Field code)
 		{
 
-			Type fieldValueType=typeof(VELNENEX.Core.Components.IValueProperty<>).MakeGenericType(new Type[] {code.F._UnderlyingFieldValueType});
+			Type fieldValueType=typeof(VELNENEX.Core.IValueProperty<>).MakeGenericType(new Type[] {code.F._UnderlyingFieldValueType});
 
 			LocalBuilder locObj = Generator.DeclareLocal(code.Scope._UnderlyingType);
 			LocalBuilder locValueProperty = Generator.DeclareLocal(fieldValueType);
@@ -322,13 +322,13 @@ namespace VELNENEX.Core.Expression
 
 
 
-            if (code.F._FieldType._UnderlyingValueType.Equals(typeof(VELNENEX.Core.Components.ObjectID)))
+            if (code.F._FieldType._UnderlyingValueType.Equals(typeof(VELNENEX.Core.ObjectID)))
             {
-                LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ObjectID));
+                LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.ObjectID));
                 Generator.Emit(OpCodes.Stloc, locRef);
                 GenLoadAnyObjectRef();
                 Generator.Emit(OpCodes.Ldloc, locRef);
-                MethodInfo _GetObject = ((typeof(VELNENEX.Core.Components.ComplexValue).GetMethod("_GetObject", new Type[] { typeof(ObjectID) })));
+                MethodInfo _GetObject = ((typeof(VELNENEX.Core.ComplexValue).GetMethod("_GetObject", new Type[] { typeof(ObjectID) })));
                 Generator.EmitCall(OpCodes.Call, _GetObject, null);
 
             }
@@ -349,7 +349,7 @@ namespace VELNENEX.Core.Expression
 
             Generator.Emit(OpCodes.Ldarg_1);
 			Generator.Emit(OpCodes.Ldstr, code.Name);
-			method = typeof(VELNENEX.Core.Components.Object).GetMethod("_GroupMember", new Type[] { typeof(IDependenceTarget), typeof(string) });
+			method = typeof(VELNENEX.Core.Object).GetMethod("_GroupMember", new Type[] { typeof(IDependenceTarget), typeof(string) });
             Generator.EmitCall(OpCodes.Call, method, null);
 		}
 		/// <summary>
@@ -379,11 +379,11 @@ namespace VELNENEX.Core.Expression
 			Generator.MarkLabel(l2);
 			Generator.Emit(OpCodes.Unbox_Any,typeof(ObjectID));
 
-			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ObjectID));
+			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.ObjectID));
 			Generator.Emit(OpCodes.Stloc, locRef);
 			GenLoadAnyObjectRef();
 			Generator.Emit(OpCodes.Ldloc, locRef);
-			MethodInfo _GetObject = ((typeof(VELNENEX.Core.Components.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
+			MethodInfo _GetObject = ((typeof(VELNENEX.Core.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
             Generator.EmitCall(OpCodes.Call, _GetObject, null);
 			Generator.Emit(OpCodes.Isinst, code.ResultType._UnderlyingType);
 			Generator.MarkLabel(l3);
@@ -500,13 +500,13 @@ namespace VELNENEX.Core.Expression
 		public void GenObjectReference(VELNENEX.Core.Expression.Code.ObjectReference code)
 		{
 			Generator.Emit(OpCodes.Ldstr, code.Value.ToString());
-			ConstructorInfo ci= typeof(VELNENEX.Core.Components.ObjectID).GetConstructor(new Type[] {typeof(string)});
+			ConstructorInfo ci= typeof(VELNENEX.Core.ObjectID).GetConstructor(new Type[] {typeof(string)});
 			Generator.Emit(OpCodes.Newobj, ci);
-			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ObjectID));
+			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.ObjectID));
 			Generator.Emit(OpCodes.Stloc, locRef);
 			GenLoadAnyObjectRef();
 			Generator.Emit(OpCodes.Ldloc, locRef);
-			MethodInfo _GetObject = ((typeof(VELNENEX.Core.Components.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
+			MethodInfo _GetObject = ((typeof(VELNENEX.Core.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)})));
             Generator.EmitCall(OpCodes.Call, _GetObject, null);
 		}
 
@@ -529,7 +529,7 @@ namespace VELNENEX.Core.Expression
                 Generator.Emit(OpCodes.Ldsfld, nullRef);
                 Generator.Emit(OpCodes.Br, endNode);
                 Generator.MarkLabel(isObject);
-                MethodInfo objectRef = typeof(VELNENEX.Core.Components.Object).GetMethod("get_ObjectID");
+                MethodInfo objectRef = typeof(VELNENEX.Core.Object).GetMethod("get_ObjectID");
                 Generator.EmitCall(OpCodes.Callvirt, objectRef, null);
                 Generator.MarkLabel(endNode);
             }
@@ -553,7 +553,7 @@ namespace VELNENEX.Core.Expression
                 Generator.Emit(OpCodes.Ldsfld, nullRef);
                 Generator.Emit(OpCodes.Br, endNode);
                 Generator.MarkLabel(isObject);
-                MethodInfo objectRef = typeof(VELNENEX.Core.Components.Object).GetMethod("get_ObjectID");
+                MethodInfo objectRef = typeof(VELNENEX.Core.Object).GetMethod("get_ObjectID");
                 Generator.EmitCall(OpCodes.Callvirt, objectRef, null);
                 Generator.MarkLabel(endNode);
             }
@@ -608,7 +608,7 @@ namespace VELNENEX.Core.Expression
             {
                 m_SelectionScope = new LocalBuilder[depth];
                 for (int i = 0; i < depth; i++)
-                    m_SelectionScope[i] = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ComplexValue));
+                    m_SelectionScope[i] = Generator.DeclareLocal(typeof(VELNENEX.Core.ComplexValue));
             }
 
 
@@ -672,10 +672,10 @@ namespace VELNENEX.Core.Expression
 		{
 			LocalBuilder locClass = Generator.DeclareLocal(code.ResultType._UnderlyingValueType);
 			LocalBuilder locContainer = Generator.DeclareLocal(code.ResultType._UnderlyingValueType);
-			LocalBuilder locPropValue = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.IValueProperty<ObjectID>));
-			LocalBuilder locPropCopy = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.IValueProperty<ObjectID>));
-			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.ObjectID));
-			LocalBuilder locObj = Generator.DeclareLocal(typeof(VELNENEX.Core.Components.Object));
+			LocalBuilder locPropValue = Generator.DeclareLocal(typeof(VELNENEX.Core.IValueProperty<ObjectID>));
+			LocalBuilder locPropCopy = Generator.DeclareLocal(typeof(VELNENEX.Core.IValueProperty<ObjectID>));
+			LocalBuilder locRef = Generator.DeclareLocal(typeof(VELNENEX.Core.ObjectID));
+			LocalBuilder locObj = Generator.DeclareLocal(typeof(VELNENEX.Core.Object));
 			LocalBuilder locType = Generator.DeclareLocal(typeof(VELNENEX.Core.Types.Type));
 
 			LocalBuilder locCount = Generator.DeclareLocal(typeof(int));
@@ -715,18 +715,18 @@ namespace VELNENEX.Core.Expression
 			Generator.Emit(OpCodes.Add_Ovf);
 			Generator.Emit(OpCodes.Stloc, locCount);
 
-			except = (((typeof(VELNENEX.Core.Components.ContainerValue<VELNENEX.Core.Components.IValueProperty<ObjectID>>).GetMethod("get_Item", new Type[] { typeof(int) }))));
+			except = (((typeof(VELNENEX.Core.ContainerValue<VELNENEX.Core.IValueProperty<ObjectID>>).GetMethod("get_Item", new Type[] { typeof(int) }))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 			Generator.Emit(OpCodes.Stloc, locPropValue);
 			Generator.Emit(OpCodes.Ldloc, locPropValue);
 			
-			except = (((typeof(VELNENEX.Core.Components.IValueProperty<VELNENEX.Core.Components.ObjectID>).GetMethod("get_Value"))));
+			except = (((typeof(VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>).GetMethod("get_Value"))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 			Generator.Emit(OpCodes.Stloc, locRef);
 			GenLoadAnyObjectRef();
 			Generator.Emit(OpCodes.Ldloc, locRef);
 
-			except = (((typeof(VELNENEX.Core.Components.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)}))));
+			except = (((typeof(VELNENEX.Core.ComplexValue).GetMethod("_GetObject",new Type[] {typeof(ObjectID)}))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 			Generator.Emit(OpCodes.Stloc, locObj);
 			Generator.Emit(OpCodes.Ldloc, locObj);
@@ -749,7 +749,7 @@ namespace VELNENEX.Core.Expression
 
 			Generator.Emit(OpCodes.Ldloc,locPropValue);
 
-			except = (((typeof(VELNENEX.Core.Components.IPropertyBase).GetMethod("get_PropertyType"))));
+			except = (((typeof(VELNENEX.Core.IPropertyBase).GetMethod("get_PropertyType"))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 			Generator.Emit(OpCodes.Stloc, locType);
 
@@ -773,19 +773,19 @@ namespace VELNENEX.Core.Expression
 			Generator.Emit(OpCodes.Stloc, locCloneCount);
 			Generator.Emit(OpCodes.Box,typeof(int));
 
-			except = (((typeof(VELNENEX.Core.Components.IPropertyFactory).GetMethod("_DelegateCreateProperty",new Type[] {typeof(IDependenceTarget),typeof(VELNENEX.Core.Types.Type),typeof(IPropertyBase),typeof(System.Type),typeof(System.Object)}))));
+			except = (((typeof(VELNENEX.Core.IPropertyFactory).GetMethod("_DelegateCreateProperty",new Type[] {typeof(IDependenceTarget),typeof(VELNENEX.Core.Types.Type),typeof(IPropertyBase),typeof(System.Type),typeof(System.Object)}))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
-			Generator.Emit(OpCodes.Castclass,typeof(VELNENEX.Core.Components.IValueProperty<ObjectID>));
+			Generator.Emit(OpCodes.Castclass,typeof(VELNENEX.Core.IValueProperty<ObjectID>));
 			Generator.Emit(OpCodes.Stloc, locPropCopy);
 			Generator.Emit(OpCodes.Ldloc, locPropCopy);
 			Generator.Emit(OpCodes.Ldloc, locRef);
 
-			except = (((typeof(VELNENEX.Core.Components.IValueProperty<VELNENEX.Core.Components.ObjectID>).GetMethod("set__Value",new Type[] {typeof(ObjectID)}))));
+			except = (((typeof(VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>).GetMethod("set__Value",new Type[] {typeof(ObjectID)}))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 			Generator.Emit(OpCodes.Ldloc, locContainer);
 			Generator.Emit(OpCodes.Ldloc, locPropCopy);
 
-			except = (((typeof(VELNENEX.Core.Components.ContainerValue<VELNENEX.Core.Components.IValueProperty<ObjectID>>).GetMethod("Add",new Type[] {typeof(IValueProperty<ObjectID>)}))));
+			except = (((typeof(VELNENEX.Core.ContainerValue<VELNENEX.Core.IValueProperty<ObjectID>>).GetMethod("Add",new Type[] {typeof(IValueProperty<ObjectID>)}))));
             Generator.EmitCall(OpCodes.Callvirt, except, null);
 
 			except = (((typeof(System.Console).GetMethod("WriteLine", new Type[] { typeof(string), typeof(object) }))));
@@ -796,7 +796,7 @@ namespace VELNENEX.Core.Expression
 			Generator.MarkLabel(lblNextLoop);
 
 			// Loops while index < Count. Count is read again on every pass.
-			except = (((typeof(VELNENEX.Core.Components.ContainerValue<VELNENEX.Core.Components.ObjectID>).GetMethod("get_Count"))));
+			except = (((typeof(VELNENEX.Core.ContainerValue<VELNENEX.Core.ObjectID>).GetMethod("get_Count"))));
             Generator.Emit(OpCodes.Ldloc,locCount);
 			Generator.Emit(OpCodes.Ldloc, locClass);
 			Generator.EmitCall(OpCodes.Callvirt, except, null);

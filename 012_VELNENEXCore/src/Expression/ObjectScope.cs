@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using VELNENEX.Core.Expression.Code;
 using VELNENEX.Core.Types;
+using String = System.String;
 using Tools.General;
 
 namespace VELNENEX.Core.Expression

@@ -7,6 +7,7 @@ using Tools;
 using Tools.General;
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
+using String = System.String;
 using VELNENEX.Core.Storage;
 using VELNENEX.Core.Expression.Code;
 using System.Reflection.Emit;

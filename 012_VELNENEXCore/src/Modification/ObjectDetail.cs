@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using VELNENEX.Core.Types;
+using String = System.String;
 
 namespace VELNENEX.Core.Modification
 {

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using VELNENEX.Core.Attributes;
 using VELNENEX.Core.Types;
+using DateTime = System.DateTime;
 
 namespace VELNENEX.Core.Resource
 {

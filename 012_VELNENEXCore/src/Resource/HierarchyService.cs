@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VELNENEX.Core.Types;
+using Type = System.Type;
 using VELNENEX.Core;
 
 namespace VELNENEX.Core.Resource
@@ -171,7 +172,7 @@ namespace VELNENEX.Core.Resource
         public Enumerator<T> EnumerateResources<T>(Locator locator)
             where T : Object
         {
-            return EnumerateResources(m_EnumerationCache, locator, null);
+            return EnumerateResources<T>(m_EnumerationCache, locator, null);
         }
         #endregion
     }

@@ -3,16 +3,15 @@
 using log4net;
 using VELNENEX.Core.Storage.Message;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 
 namespace VELNENEX.Core.Storage
 {
-	using Options2 = VELNENEX.Core.ConnectionConfiguration.Options;
+	using Options2 = VELNENEX.Core.Options;
 #if MainRepo
-	using OutOfBandActions_FieldType = VELNENEX.Core.Types.ComplexType.Value_FieldType;
 #endif
 
 	/// <summary>

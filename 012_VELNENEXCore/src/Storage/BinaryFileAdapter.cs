@@ -2,7 +2,9 @@ using VELNENEX.Core.Modification;
 using VELNENEX.Core.RuntimeSupport;
 using VELNENEX.Core.Storage.Message;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using String = System.String;
+using DateTime = System.DateTime;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Core.Types.Change;
 using ICSharpCode.SharpZipLib.Zip;
 using log4net;
@@ -151,6 +153,13 @@ namespace VELNENEX.Core.Storage
             }
 
             bool isSet = false;
+            // Folders outside Windows carry no NT access rules; the folder itself grants access.
+            if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
+            {
+                m_ObjectContext._Location = resultPth;
+                m_BlobContext  ._Location = resultPth;
+                return true;
+            }
             try
             {
                 DirectoryInfo info = new DirectoryInfo(location);
@@ -304,7 +313,7 @@ namespace VELNENEX.Core.Storage
         #endregion
 
         #region Data Write Function
-        private HashSet<VELNENEX.Core.Types.Blob.BlobID> m_ModifiedBlobs = new HashSet<VELNENEX.Core.Types.Blob.BlobID>();
+        private HashSet<VELNENEX.Core.BlobID> m_ModifiedBlobs = new HashSet<VELNENEX.Core.BlobID>();
 
         /// <summary>
         /// Returns true if the blob is already archived. Otherwise it queues the blob ID for the

@@ -8,6 +8,7 @@ namespace VELNENEX.Core.Storage
 	using Calendar = System.Globalization.GregorianCalendar;
 	using System.Threading;
 	using Core.Types;
+	using String = System.String;
 
 	using Zip = ICSharpCode.SharpZipLib.Zip;
 	using Core = ICSharpCode.SharpZipLib.Core;

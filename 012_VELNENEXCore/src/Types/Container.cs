@@ -1139,7 +1139,7 @@ namespace VELNENEX.Core.Types
 
                 detailData = new Modification.FieldDetail(ComplexField._fieldID_Name);
                 detailContainer.Link = detailData;
-                context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.String._StringToByteArray(name)));
+                context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.Types.String._StringToByteArray(name)));
 
                 detailData = new Modification.FieldDetail(ComplexField._fieldID_DataType);
                 detailContainer.Link = detailData;
@@ -1149,13 +1149,13 @@ namespace VELNENEX.Core.Types
                 {
                     detailData = new Modification.FieldDetail(ComplexField._fieldID_Expression);
                     detailContainer.Link = detailData;
-                    context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.String._StringToByteArray(expression)));
+                    context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.Types.String._StringToByteArray(expression)));
                 }
                 if (!string.IsNullOrEmpty(init))
                 {
                     detailData = new Modification.FieldDetail(ComplexField._fieldID_Init);
                     detailContainer.Link = detailData;
-                    context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.String._StringToByteArray(init)));
+                    context.Repository.PushModification(new Modification.ValueChanged(detailHead, VELNENEX.Core.Types.String._StringToByteArray(init)));
                 }
             }
             finally

@@ -68,7 +68,7 @@ namespace VELNENEX.Core.Types
 			IValueProperty<System.DateTime>	dtvp = target as IValueProperty<System.DateTime>;
 			if (dtvp != null)
 			{
-				Int64				binval = input.ReadInt64();
+				long				binval = input.ReadInt64();
 				System.DateTime		val = System.DateTime.FromBinary(binval);
 				if (val < System.DateTime.MinValue)
 				{
@@ -133,7 +133,7 @@ namespace VELNENEX.Core.Types
 																Detail detail)
 		{
 			System.DateTime	val = context.Reader.ReadContentAsDateTime();
-			Int64			binval;
+			long			binval;
 			if (val < System.DateTime.MinValue)
 			{
 				binval = System.DateTime.MinValue.ToBinary();

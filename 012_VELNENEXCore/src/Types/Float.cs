@@ -67,7 +67,7 @@ namespace VELNENEX.Core.Types
       }
       catch (Exception x)
       {
-        Log.Error (String.Format ("float value:{0} format:{1} => local format:{2} ==>> {3}", 
+        Log.Error (string.Format ("float value:{0} format:{1} => local format:{2} ==>> {3}", 
           type.Value, format, autoFormat, x.Message)); 
         // A failed format yields this marker string instead of throwing, so one bad value does not
         // abort the whole text output.

@@ -82,7 +82,7 @@ namespace VELNENEX.Core.Types
     /// <summary>
     /// Property representing the field _Expression
     /// </summary>
-    public String Expression
+    public string Expression
     {
       get
       {

@@ -151,7 +151,7 @@ namespace VELNENEX.Core.Types
     /// <summary>
     /// Property representing the field _Name
     /// </summary>
-    public String Name
+    public string Name
     {
       get
       {

@@ -87,7 +87,7 @@ namespace VELNENEX.Core.Types
                 {
                     if (!string.IsNullOrEmpty(this.AssemblyName))
                     {
-                        System.Diagnostics.Debug.WriteLine(String.Format("   Loading Type: {0}  from Assembly: {1} ", this.Name, AssemblyName));
+                        System.Diagnostics.Debug.WriteLine(string.Format("   Loading Type: {0}  from Assembly: {1} ", this.Name, AssemblyName));
                         Assembly asm = null;
                         try
                         {
@@ -95,8 +95,8 @@ namespace VELNENEX.Core.Types
                             // Assemblies are looked up next to the entry executable, not next to
                             // this library, so AssemblyName is a file name relative to that
                             // directory.
-                            String dirPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar.ToString();
-                            String asmFullName = dirPath + AssemblyName;
+                            string dirPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar.ToString();
+                            string asmFullName = dirPath + AssemblyName;
                             try
                             {
                                 asm = System.Reflection.Assembly.LoadFrom(asmFullName);
@@ -334,6 +334,12 @@ namespace VELNENEX.Core.Types
             return output.ToArray();
         }
 
+        /// <summary> bytes of a plain value; types that store values override it </summary>
+        public virtual byte[] _ToByteArray(object value)
+        {
+            return null;
+        }
+
         #endregion
         #region testing ....
         public virtual bool IsEmpty(IPropertyBase prop)
@@ -395,12 +401,12 @@ namespace VELNENEX.Core.Types
             Log.ErrorFormat("*** _DBRead not implemented for {0} field {1}", GetType().Name, mdbfieldname);
             return false;
         }
-        public virtual bool _ImportOA(IPropertyBase target, ImportOAContext context, HashSet<VELNENEX.Core.Types.ImportOAContext.ImportSymbol> followers)
+        public virtual bool _ImportOA(IPropertyBase target, ImportOAContext context, HashSet<VELNENEX.Core.ImportOAContext.ImportSymbol> followers)
         {
             Log.ErrorFormat("*** _Import OA not implemented for {0} field {1} at {2}", GetType().Name, context.CurrentFieldName, context.LineCount);
             return false;
         }
-        public virtual bool _ImportOAextended(IPropertyBase target, ImportOAContext context, object fieldDefinition, HashSet<VELNENEX.Core.Types.ImportOAContext.ImportSymbol> followers)
+        public virtual bool _ImportOAextended(IPropertyBase target, ImportOAContext context, object fieldDefinition, HashSet<VELNENEX.Core.ImportOAContext.ImportSymbol> followers)
         {
             Log.ErrorFormat("*** _Import OA extended  not implemented for {0} field {1} at {2}", GetType().Name, context.CurrentFieldName, context.LineCount);
             return false;
@@ -467,7 +473,7 @@ namespace VELNENEX.Core.Types
             return _Traverse<TReturnType, TContextType, object, object>(context, prop, objectHandler, descendTest, descendFieldTest, handler, null, null);
         }
 
-        public void AddIntrinsic(String name, ObjectID resultType, params object[] parameters)
+        public void AddIntrinsic(string name, ObjectID resultType, params object[] parameters)
         {
             // Clears the name index first, because Extend adds a new function that an already
             // built index would not contain.
@@ -491,7 +497,7 @@ namespace VELNENEX.Core.Types
         #endregion
         #region functions
 
-        public Dictionary<String, List<FunctionBase>> _Functions
+        public Dictionary<string, List<FunctionBase>> _Functions
         {
             get
             {
@@ -536,7 +542,7 @@ namespace VELNENEX.Core.Types
         /// Picks the overload with the fewest count differences; the first one found wins a tie.
         /// Returns int.MaxValue and func null if the name is unknown.
         /// </summary>
-        public int _SearchFunction(String name, List<CodeBase> parameter, out FunctionBase func)
+        public int _SearchFunction(string name, List<CodeBase> parameter, out FunctionBase func)
         {
             func = null;
             int result = int.MaxValue;
@@ -560,11 +566,11 @@ namespace VELNENEX.Core.Types
         #endregion
         #region Subsystem
 
-        public String _CSNamespace()
+        public string _CSNamespace()
         {
             StringBuilder builder = new StringBuilder();
-            String name = PrebuiltType;
-            if (String.IsNullOrEmpty(name))
+            string name = PrebuiltType;
+            if (string.IsNullOrEmpty(name))
                 name = "VELNENEX." + _FullPath('.').Replace(" ", "");
             var splits = name.Split(new char[] { '.' });
             if (splits != null && splits.Length > 0)
@@ -580,22 +586,22 @@ namespace VELNENEX.Core.Types
             }
             return builder.ToString();
         }
-        public String _CSFullName()
+        public string _CSFullName()
         {
-            String name = PrebuiltType;
-            if (String.IsNullOrEmpty(name))
+            string name = PrebuiltType;
+            if (string.IsNullOrEmpty(name))
                 name = "VELNENEX." + _FullPath('.').Replace(" ", "");
             return name;
         }
 
-        public String _CSName()
+        public string _CSName()
         {
-            String name = PrebuiltType;
-            if (String.IsNullOrEmpty(name))
+            string name = PrebuiltType;
+            if (string.IsNullOrEmpty(name))
                 name = "VELNENEX." + _FullPath('.').Replace(" ", "");
             return name;
         }
-        public String _CSName(String actualNamespace)
+        public string _CSName(string actualNamespace)
         {
             string val = _CSFullName();
             // The prefix is removed only when it matches. Substring also skips the dot after it,

@@ -70,7 +70,7 @@ namespace VELNENEX.Core.Types
 
         #region Import ....
 
-        public override bool _ImportOA(IPropertyBase target, ImportOAContext context, HashSet<VELNENEX.Core.Types.ImportOAContext.ImportSymbol> followers)
+        public override bool _ImportOA(IPropertyBase target, ImportOAContext context, HashSet<VELNENEX.Core.ImportOAContext.ImportSymbol> followers)
         {
             IValueProperty<uint> val = target as IValueProperty<uint>;
             int value;

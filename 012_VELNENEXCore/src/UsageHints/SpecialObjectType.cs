@@ -1,6 +1,5 @@
 namespace VELNENEX.Core.UsageHints
 {
-	using Value_FieldType = VELNENEX.Core.Types.ComplexType.Value_FieldType;
 
 	/// <summary>
 	/// Usage hint marking special objects.

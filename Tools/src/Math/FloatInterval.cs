@@ -86,17 +86,6 @@ namespace Tools.Math
             return new FloatInterval(System.Math.Min(bound1, bound2), System.Math.Max(bound1, bound2));
         }
 
-        public bool Contains(float value)
-        {
-            if (IsEmpty)
-                return false;
-            if (IsLeftBounded && value < _leftBound.Value)
-                return false;
-            if (IsRightBounded && value > _rightBound.Value)
-                return false;
-            return true;
-        }
-
         /// <summary>True if every value of <paramref name="other"/> lies in this interval. The empty interval is a subset of every interval.</summary>
         public bool IsSupersetOf(FloatInterval other)
         {

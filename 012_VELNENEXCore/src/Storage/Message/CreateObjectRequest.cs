@@ -1,6 +1,6 @@
 using ObjectAccess = VELNENEX.Core.ObjectAccess;
 using Status=VELNENEX.Core.Status;
-using RepositoryType=VELNENEX.Core.Types.Repository;
+using RepositoryType=VELNENEX.Core.Repository;
 using Types=VELNENEX.Core.Types;
 using Lang = System.Linq;
 using System;
@@ -66,10 +66,10 @@ namespace VELNENEX.Core.Storage.Message
 			{
 				if (NewObjectID.IsValid())
 				{
-					Types.Object obj = repository.tryGet<Types.Object>(NewObjectID);
+					Core.Object obj = repository.tryGet<Core.Object>(NewObjectID);
 					if (obj == null)
 					{
-						obj = destationRepository.create<Types.Object>(this.ID, this.NewObjectID, Frozen);
+						obj = destationRepository.create<Core.Object>(this.ID, this.NewObjectID, Frozen);
 						ApplyDefaultAcl(obj, destationRepository, client);
 						client.Write(new CreateObjectResponse(obj.ObjectID, obj._Repository._RepositoryID, ObjectID.Null).ToArray());
 					}
@@ -78,7 +78,7 @@ namespace VELNENEX.Core.Storage.Message
 				}
 				else
 				{
-					Types.Object obj = destationRepository.create<Types.Object>(this.ID, Frozen);
+					Core.Object obj = destationRepository.create<Core.Object>(this.ID, Frozen);
 					ApplyDefaultAcl(obj, destationRepository, client);
 					client.Write(new CreateObjectResponse(obj.ObjectID, obj._Repository._RepositoryID, ObjectID.Null).ToArray());
 				}
@@ -88,10 +88,10 @@ namespace VELNENEX.Core.Storage.Message
 		}
 
 
-		private void ApplyDefaultAcl(Types.Object newObject, IRepository repository, IServerClient<Connection> client)
+		private void ApplyDefaultAcl(Core.Object newObject, IRepository repository, IServerClient<Connection> client)
 		{
 			ObjectID id = client.Connection.User;
-			Types.User user = ((IObjectAccess)repository).TryGet<Types.User>(id);
+			Core.User user = ((IObjectAccess)repository).TryGet<Core.User>(id);
 			if (user == null)
 			{
 				Log.Error("Cannot apply default ACL: User not found");

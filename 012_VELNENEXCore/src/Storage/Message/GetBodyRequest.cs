@@ -15,7 +15,7 @@ namespace VELNENEX.Core.Storage.Message
 
 		public override void ProcessMessage(IConnectionManager<Connection> transportManager, IRepository repository, IServerClient<Connection> client)
 		{
-			Types.Object targetObject = repository.tryGet<Types.Object>(ID);
+			Core.Object targetObject = repository.tryGet<Core.Object>(ID);
 			if (targetObject != null)
 			{
 				if (targetObject != null)

@@ -9,10 +9,10 @@ namespace VELNENEX.Core.Storage.Message
 	public class GetBodyResponse : Response
 	{
 		public const int Version = 1;
-		private Types.Object m_ObjectValue;
+		private Core.Object m_ObjectValue;
 		private Byte[] m_ObjectData;
 
-		public GetBodyResponse(Types.Object obj, ObjectID repositoryID) : base(26, repositoryID) { this.m_ObjectValue = obj; }
+		public GetBodyResponse(Core.Object obj, ObjectID repositoryID) : base(26, repositoryID) { this.m_ObjectValue = obj; }
 
 		public GetBodyResponse(BinaryReader reader) : base(26, reader)
 		{
@@ -44,7 +44,7 @@ namespace VELNENEX.Core.Storage.Message
 		#region Properties
 
 
-		public Types.Object ObjectValue
+		public Core.Object ObjectValue
 		{
 			get { return m_ObjectValue; }
 			set { m_ObjectValue = value; }

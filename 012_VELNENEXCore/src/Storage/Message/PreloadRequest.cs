@@ -11,7 +11,7 @@ namespace VELNENEX.Core.Storage.Message
 		private bool m_GetGroup;
 
 		public PreloadRequest(ObjectID id, ObjectID clientID, uint sequence)
-			: this(id, VELNENEX.Core.Types.Dictionary._fieldID_Objects, false, true, clientID, sequence) { }
+			: this(id, VELNENEX.Core.Dictionary._fieldID_Objects, false, true, clientID, sequence) { }
 
 		public PreloadRequest(ObjectID id, Guid containerFieldID, bool getGroup, bool headerOnly, ObjectID clientID, uint sequence)
 			: base(Message.msgPreloadRequest, id, ObjectID.Null, clientID, sequence)
@@ -114,7 +114,7 @@ namespace VELNENEX.Core.Storage.Message
 		{
 			IObjectProperty objectProperty = repository.TryGetObject(ID);
 
-			if (objectProperty != null && !(objectProperty._Repository is Storage.StandardRepository))
+			if (objectProperty != null && !(objectProperty._Repository is StandardRepository))
 			{
 				if (objectProperty != null)
 				{
@@ -168,7 +168,7 @@ namespace VELNENEX.Core.Storage.Message
 										obj._Repository._RepositoryID == objectProperty._Repository._RepositoryID // only objects who already reside on the requestor side.
 									   )
 									{
-										bool addAsPlainObject = HeaderOnly && !(obj is VELNENEX.Core.Types.Dictionary) && !(obj is VELNENEX.Core.Types.Type);
+										bool addAsPlainObject = HeaderOnly && !(obj is VELNENEX.Core.Dictionary) && !(obj is VELNENEX.Core.Types.Type);
 
 										if (addAsPlainObject)
 										{

@@ -40,11 +40,6 @@ namespace Tools.General.Geometry
             get { return _points.Count; }
         }
 
-        public PointF this[int index]
-        {
-            get { return _points[index]; }
-        }
-
         /// <summary>True if there are more than two points and the last one repeats the first.</summary>
         public bool Closed
         {

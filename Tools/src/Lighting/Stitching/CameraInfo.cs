@@ -93,12 +93,12 @@ namespace Tools.Lighting.Stitching
         public CameraCoordinate CameraOffset { get; private set; }
 
         /// <summary>Usable horizontal field (radians): the field without the masked strips.</summary>
-        public double UsableMinH
+        internal double UsableMinH
         {
             get { return Start.H + MaskedAreaLeft * System.Math.PI / 180.0; }
         }
 
-        public double UsableMaxH
+        internal double UsableMaxH
         {
             get { return Stop.H - MaskedAreaRight * System.Math.PI / 180.0; }
         }

@@ -21,14 +21,14 @@ namespace Tools.Lighting.Stitching
         public float[,] Data { get; private set; }
 
         /// <summary>Horizontal angle (degrees) of column index i.</summary>
-        public double HDegreeAt(int i)
+        internal double HDegreeAt(int i)
         {
             int n = Data.GetLength(0);
             return n < 2 ? ScanArea.Start.HDegree : ScanArea.Start.HDegree + i * (ScanArea.Stop.HDegree - ScanArea.Start.HDegree) / (n - 1);
         }
 
         /// <summary>Vertical angle (degrees) of row index j.</summary>
-        public double VDegreeAt(int j)
+        internal double VDegreeAt(int j)
         {
             int n = Data.GetLength(1);
             return n < 2 ? ScanArea.Start.VDegree : ScanArea.Start.VDegree + j * (ScanArea.Stop.VDegree - ScanArea.Start.VDegree) / (n - 1);

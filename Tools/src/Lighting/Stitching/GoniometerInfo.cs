@@ -36,7 +36,7 @@ namespace Tools.Lighting.Stitching
         }
 
         /// <summary>True if the position lies in the range (with a tolerance of a millidegree).</summary>
-        public bool Contains(GoniometerPosition position)
+        internal bool Contains(GoniometerPosition position)
         {
             double tolerance = 0.001 * System.Math.PI / 180;
             return position.H >= MinH - tolerance && position.H <= MaxH + tolerance

@@ -8,17 +8,12 @@ namespace Tools.LucidInterop.LID
         private readonly float[,,] _values;
 
         public LidIntensityMatrix(LidSizes sizes)
-            : this(sizes, 1)
-        {
-        }
-
-        public LidIntensityMatrix(LidSizes sizes, int layers)
         {
             if (sizes == null)
                 throw new ArgumentNullException("sizes");
-            if (sizes.USize < 0 || sizes.VSize < 0 || layers < 1)
+            if (sizes.USize < 0 || sizes.VSize < 0)
                 throw new ArgumentOutOfRangeException("sizes");
-            _values = new float[sizes.USize, sizes.VSize, layers];
+            _values = new float[sizes.USize, sizes.VSize, 1];
         }
 
         public float this[int u, int v, int layer]
@@ -27,19 +22,14 @@ namespace Tools.LucidInterop.LID
             set { _values[u, v, layer] = value; }
         }
 
-        public int USize
+        internal int USize
         {
             get { return _values.GetLength(0); }
         }
 
-        public int VSize
+        internal int VSize
         {
             get { return _values.GetLength(1); }
-        }
-
-        public int Layers
-        {
-            get { return _values.GetLength(2); }
         }
     }
 }

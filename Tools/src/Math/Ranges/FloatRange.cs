@@ -71,11 +71,6 @@ namespace Tools.Math.Ranges
             return new FloatRangeEnumerator(this, includeTo, epsilon);
         }
 
-        public FloatRangeEnumerator GetEnumerator()
-        {
-            return GetEnumerator(true);
-        }
-
         public string ToString(string format)
         {
             return From.ToString(format, CultureInfo.InvariantCulture) + " .. " + To.ToString(format, CultureInfo.InvariantCulture)

@@ -1,0 +1,7 @@
+namespace VELNENEX.Core
+{
+    /// <summary> an object of this kind always leads its own group </summary>
+    public interface IForceGroupLeader
+    {
+    }
+}
