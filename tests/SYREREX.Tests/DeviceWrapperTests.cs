@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using Xunit;
 
+using ZALDEDEX.IO.Tests;
+
 namespace SYREREX.Tests
 {
     /// <summary>
