@@ -108,7 +108,7 @@ namespace VELNENEX.Core {
       sb.Append(m_Extension);
       m_FileNameWithExtension = sb.ToString();
       sb.Clear();
-      sb.Append(m_DirectoryName).Append("\\");
+      sb.Append(m_DirectoryName).Append(Path.DirectorySeparatorChar);
       sb.Append(m_FileNameWithExtension);
       m_FilePath = sb.ToString();
 

@@ -10,8 +10,9 @@ using VELNENEX.Core.Types;
 namespace VELNENEX.Core
 {
     /// <summary>
-    /// Reads the XML that ExportContext writes into a repository: a root element
-    /// &lt;VELNENEX Version="1.0" Main="id"&gt; holding &lt;Object ID Class [Name Frozen]&gt;
+    /// Reads the XML that ExportContext and XportContext write into a repository: a root element
+    /// &lt;VELNENEX Version="1.0" Main="id"&gt; holding &lt;Define Name ID&gt; (symbolic names used in
+    /// place of IDs), &lt;Object ID Class [Name Frozen]&gt;
     /// elements whose &lt;Field&gt; children are read by the types of the fields, &lt;File Path
     /// Target&gt; elements naming separately exported files and a &lt;Continue Path&gt; element naming
     /// the next file of the chain. References to objects that are not there yet are bound once
@@ -32,6 +33,7 @@ namespace VELNENEX.Core
         private string m_ReplaceSearch;
         private string m_ReplaceWith;
         private int m_ErrorCount;
+        private readonly Dictionary<string, ObjectID> m_Defines = new Dictionary<string, ObjectID>();
         private readonly Dictionary<Guid, string> m_OldFieldNames = new Dictionary<Guid, string>();
         private readonly Dictionary<Guid, string> m_NewFieldNames = new Dictionary<Guid, string>();
 
@@ -124,7 +126,11 @@ namespace VELNENEX.Core
         public ObjectID GetReference(string text, bool isReference)
         {
             ObjectID id;
-            if (text == null || !ObjectID.TryParse(text.Trim(), out id))
+            if (text != null && m_Defines.TryGetValue(text.Trim(), out id))
+            {
+                // symbolic name declared by a <Define> (XportContext output)
+            }
+            else if (text == null || !ObjectID.TryParse(text.Trim(), out id))
             {
                 if (!isReference)
                     Error("Invalid object ID: \"{0}\"", text);
@@ -358,12 +364,12 @@ namespace VELNENEX.Core
                     return false;
                 }
                 Version = ParseVersion(m_Reader.GetAttribute("Version"));
+                // Main may be a symbolic name defined further down, so it is resolved at the end
                 string main = m_Reader.GetAttribute("Main");
-                if (mainObjects != null && !string.IsNullOrEmpty(main))
-                    mainObjects.Add(GetReference(main, false));
                 if (m_Reader.IsEmptyElement)
-                    return true;
-                m_Reader.Read();
+                    m_Reader.Skip();
+                else
+                    m_Reader.Read();
                 while (!m_Reader.EOF)
                 {
                     if (m_Reader.NodeType == XmlNodeType.Element)
@@ -375,14 +381,30 @@ namespace VELNENEX.Core
                                 break;
                             case "File":
                                 string filePath = m_Reader.GetAttribute("Path");
+                                string fileTarget = m_Reader.GetAttribute("Target");
                                 if (!string.IsNullOrEmpty(filePath))
                                 {
                                     string nested = RelativePath(path, filePath);
                                     if (File.Exists(nested))
-                                        ImportOneFile(nested, null);
+                                    {
+                                        List<ObjectID> nestedMain = new List<ObjectID>();
+                                        ImportOneFile(nested, nestedMain);
+                                        AppendToTarget(GetReference(fileTarget, true), nestedMain);
+                                    }
                                     else
+                                    {
                                         Error("File {0} not found", nested);
+                                    }
                                 }
+                                m_Reader.Skip();
+                                break;
+                            case "Define":
+                                string defineName = m_Reader.GetAttribute("Name");
+                                ObjectID defineID;
+                                if (defineName != null && ObjectID.TryParse(m_Reader.GetAttribute("ID"), out defineID))
+                                    m_Defines[defineName] = defineID;
+                                else
+                                    Error("Invalid <Define> {0}", defineName);
                                 m_Reader.Skip();
                                 break;
                             case "Continue":
@@ -403,6 +425,8 @@ namespace VELNENEX.Core
                         m_Reader.Read();
                     }
                 }
+                if (mainObjects != null && !string.IsNullOrEmpty(main))
+                    mainObjects.Add(GetReference(main, false));
             }
             finally
             {
@@ -420,6 +444,27 @@ namespace VELNENEX.Core
                 Error("Continue file {0} not found", next);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The main objects of a separately exported file belong into the distinguished container
+        /// (e.g. Objects of a dictionary) of the object that names the file.
+        /// </summary>
+        private void AppendToTarget(ObjectID targetID, List<ObjectID> objects)
+        {
+            Object target = m_Repository.tryGet<Object>(targetID);
+            IContainerBase container = target != null ? target._DistinguishedProperty as IContainerBase : null;
+            if (container == null)
+            {
+                if (objects.Count > 0)
+                    Error("IMPORT: no container in {0} for the objects of a separate file", targetID);
+                return;
+            }
+            foreach (ObjectID id in objects)
+            {
+                if (id.IsValid() && !container.ContainsID(id))
+                    container.Append(Standard.ObjectClassID, id);
+            }
         }
 
         /// <summary>

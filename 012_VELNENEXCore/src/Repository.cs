@@ -118,9 +118,19 @@ namespace VELNENEX.Core
             }
         }
 
+        /// <summary> a conglomerate without an adapter of its own uses the adapter of its main repository </summary>
         public virtual IClientAdapter Adapter
         {
-            get { return m_Adapter; }
+            get
+            {
+                if (m_Adapter == null && this is RepositoryConglomerate)
+                {
+                    IRepository main = MainRepository;
+                    if (main != null && main != this)
+                        return main.Adapter;
+                }
+                return m_Adapter;
+            }
             protected set { m_Adapter = value; }
         }
 
@@ -316,12 +326,22 @@ namespace VELNENEX.Core
             return LocalLookup(objectID);
         }
 
-        /// <summary> local store, then the storage adapter, then the rest of the repository tree </summary>
+        /// <summary>
+        /// Own store first, then the top of the repository tree (which knows the objects of all its
+        /// repositories and reads missing ones through their adapters); a repository on its own
+        /// reads through its adapter.
+        /// </summary>
         public virtual IObjectProperty tryGetObject(ObjectID objectID)
         {
             if (!objectID.IsValid())
                 return null;
-            IObjectProperty result = getLocalObject(objectID);
+            IObjectProperty result = LocalLookup(objectID);
+            if (result != null)
+                return result;
+            IRepository baseRepository = BaseRepository;
+            if (baseRepository != this)
+                return baseRepository.tryGetObject(objectID);
+            result = getLocalObject(objectID);
             if (result == null && m_Adapter != null && !(this is RepositoryConglomerate))
             {
                 try
@@ -333,12 +353,6 @@ namespace VELNENEX.Core
                     Log.Error(string.Format("({0}) reading object {1}: {2}", Name, objectID, e.Message));
                     result = null;
                 }
-            }
-            if (result == null)
-            {
-                IRepository baseRepository = BaseRepository;
-                if (baseRepository != this)
-                    result = baseRepository.tryGetObject(objectID);
             }
             return result;
         }
@@ -385,15 +399,15 @@ namespace VELNENEX.Core
         {
             if (!objectID.IsValid())
                 return null;
-            IObjectProperty result = GetLocalHeader(objectID);
+            IObjectProperty result = LocalLookup(objectID);
+            if (result != null)
+                return result;
+            IRepository baseRepository = BaseRepository;
+            if (baseRepository != this)
+                return baseRepository.TryGetHeader(objectID);
+            result = GetLocalHeader(objectID);
             if (result == null && m_Adapter != null && !(this is RepositoryConglomerate))
                 result = m_Adapter.GetHeader(objectID);
-            if (result == null)
-            {
-                IRepository baseRepository = BaseRepository;
-                if (baseRepository != this)
-                    result = baseRepository.TryGetHeader(objectID);
-            }
             return result;
         }
 

@@ -962,6 +962,14 @@ namespace VELNENEX.Core
             AddDictionary(classes_int, VELNENEX.Core.StandaloneApplication._ClassID);
 
             action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
+                VELNENEX.Core.Setup.BatchApplication._ClassID, false);
+            action._UnderlyingType = typeof(VELNENEX.Core.Setup.BatchApplication);
+            action.BaseType = VELNENEX.Core.Application._ClassID;
+            action.Name = "BatchApplication";
+            action.Group = action.ObjectID;
+            AddDictionary(classes_int, VELNENEX.Core.Setup.BatchApplication._ClassID);
+
+            action = repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID,
                            Standard.LinkClassID, false);
             action._UnderlyingType = typeof(VELNENEX.Core.Link);
             action.BaseType = Standard.ObjectClassID;
