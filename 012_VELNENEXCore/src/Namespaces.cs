@@ -29,7 +29,5 @@ namespace VELNENEX.Core.Analysis { }
 namespace Tools.General.Dependency { }
 namespace Tools.General.Parser { }
 namespace Tools.General.Crypto { }
-namespace Tools.General.Log { }
-namespace Tools.General.Type { }
 namespace Tools.General.Utils { }
 namespace Tools.General.Compress { }

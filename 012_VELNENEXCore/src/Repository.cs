@@ -328,8 +328,7 @@ namespace VELNENEX.Core
 
         /// <summary>
         /// Own store first, then the top of the repository tree (which knows the objects of all its
-        /// repositories and reads missing ones through their adapters); a repository on its own
-        /// reads through its adapter.
+        /// repositories), then the storage adapter(s) - also for objects the lax cache has let go.
         /// </summary>
         public virtual IObjectProperty tryGetObject(ObjectID objectID)
         {
@@ -340,21 +339,43 @@ namespace VELNENEX.Core
                 return result;
             IRepository baseRepository = BaseRepository;
             if (baseRepository != this)
-                return baseRepository.tryGetObject(objectID);
-            result = getLocalObject(objectID);
-            if (result == null && m_Adapter != null && !(this is RepositoryConglomerate))
             {
-                try
+                result = baseRepository.tryGetObject(objectID);
+                if (result == null && m_Adapter != null)
+                    result = ReadThroughAdapter(m_Adapter, objectID);
+                return result;
+            }
+            result = getLocalObject(objectID);
+            if (result == null)
+            {
+                if (this is RepositoryConglomerate)
                 {
-                    result = m_Adapter.getObject(objectID);
+                    foreach (IRepository child in m_ChildRepositories.Values.ToList())
+                    {
+                        IClientAdapter adapter = child.Adapter;
+                        if (adapter != null && (result = ReadThroughAdapter(adapter, objectID)) != null)
+                            break;
+                    }
                 }
-                catch (Exception e)
+                else if (m_Adapter != null)
                 {
-                    Log.Error(string.Format("({0}) reading object {1}: {2}", Name, objectID, e.Message));
-                    result = null;
+                    result = ReadThroughAdapter(m_Adapter, objectID);
                 }
             }
             return result;
+        }
+
+        private IObjectProperty ReadThroughAdapter(IClientAdapter adapter, ObjectID objectID)
+        {
+            try
+            {
+                return adapter.getObject(objectID);
+            }
+            catch (Exception e)
+            {
+                Log.Error(string.Format("({0}) reading object {1}: {2}", Name, objectID, e.Message));
+                return null;
+            }
         }
 
         public virtual IObjectProperty getObject(ObjectID objectID)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tools.General.Log;
 using Tools.General.Strings;
 
 namespace VELNENEX.Core

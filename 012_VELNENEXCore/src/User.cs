@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
-using Tools.General.Log;
 using Tools.General.Strings;
-using Tools.General.Type;
 
 namespace VELNENEX.Core
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Security.Principal;
-using Tools.General.Log;
 using Tools.General.Strings;
-using Tools.General.Type;
 
 namespace VELNENEX.Core
 {

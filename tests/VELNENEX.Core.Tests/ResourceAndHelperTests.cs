@@ -28,6 +28,14 @@ namespace VELNENEX.Core.Tests
                 BoolValue found = app.ResourceManager.GetResource<BoolValue>(new[] { "Lab" }, key);
                 Assert.Equal(flag.ObjectID, found?.ObjectID);
                 Assert.Null(app.ResourceManager.GetResource<BoolValue>(new[] { "Lab" }, ObjectID.New()));
+
+                // a descriptor follows the key value to another resource and tells its handler
+                int changes = 0;
+                var descriptor = app.ResourceManager.FindResource<BoolValue>(d => changes++, new[] { "Lab" }, key);
+                BoolValue other = lab._Create<BoolValue>(BoolValue._ClassID, "Other");
+                entry.Value = other.ObjectID;
+                Assert.True(changes > 0);
+                Assert.Equal(other.ObjectID, descriptor.Value?.ObjectID);
             }
         }
 

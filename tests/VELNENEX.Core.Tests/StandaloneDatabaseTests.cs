@@ -41,5 +41,27 @@ namespace VELNENEX.Core.Tests
                 Assert.Empty(Directory.GetDirectories(db.Directory, "Backup_*"));
             }
         }
+
+        [Fact]
+        public void Compaction_separates_unreachable_objects_but_keeps_root_and_them()
+        {
+            using (var db = new TestDatabase())
+            {
+                IRepository repository = db.Open()._Repository.BaseRepository;
+                Dictionary orphan = repository.create<Dictionary>(Standard.DictionaryClassID, false);
+                orphan.Name = "Orphan";
+                Dictionary kept = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "Kept");
+                repository.Save();
+
+                repository.Compact(true);
+                // unreachable objects go into the first archive (without a root), the reachable ones into the second
+                Assert.Equal(2, Directory.GetFiles(db.Directory, "*.VELNENEX").Length);
+
+                IRepository reopened = db.Open()._Repository.BaseRepository;
+                Assert.Equal(repository.Root, reopened.Root);
+                Assert.Equal(kept.ObjectID, reopened._Root._Locate("Kept")?.ObjectID);
+                Assert.Equal("Orphan", reopened.tryGet<Dictionary>(orphan.ObjectID)?.Name);
+            }
+        }
     }
 }
