@@ -11,7 +11,22 @@ namespace TORDAVAN.General
         /// </summary>
         public new enum ResultUnit : byte
         {
-            Unknown = 0, Lux = 1, Candela = 2, MilliWatt = 3, McdProLx = 4, CdProQm = 5, Lumen = 6, None = 7, Seconds = 8, Hertz = 9, MilliSeconds=10, Millicandela = 12
+            Unknown = 0, Lux = 1, Candela = 2, MilliWatt = 3, McdProLx = 4, CdProQm = 5, Lumen = 6, None = 7, Seconds = 8, Hertz = 9, MilliSeconds=10, Millicandela = 12,
+            // Units that only later callers name.
+            Percent = 13, ohm = 14, mm = 15, Relative = 16, Quantity = 17, NoneNormalized = 18, RawValue = 19, Angle = 20,
+            // Other names the callers use for the same units (same value, same meaning).
+            Undefined = Unknown, RU_Unknown = Unknown,
+            lx = Lux, Lx = Lux, LX = Lux, RU_LX = Lux, RU_lx = Lux, Illuminance = Lux,
+            cd = Candela, Cd = Candela, CD = Candela, LuminousIntensity = Candela, EdCD = Candela,
+            MW = MilliWatt,
+            MCD_LX = McdProLx, EdCDKlx = McdProLx,
+            CD_QM = CdProQm, cdm2 = CdProQm, CandelaPerSquareMeter = CdProQm, RU_CD_M2 = CdProQm, Intensity_cdm2 = CdProQm, LUMINANCE = CdProQm, Lum = CdProQm,
+            LM = Lumen,
+            NONE = None, NoValue = None,
+            Time = Seconds, RU_s = Seconds,
+            Frequency = Hertz,
+            MCD = Millicandela,
+            percent = Percent
         }
 
         /// <summary>

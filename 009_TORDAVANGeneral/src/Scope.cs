@@ -58,7 +58,10 @@ namespace TORDAVAN.General
 		public enum GeometryType
 		{
 			Sphere,
-			Screen
+			Screen,
+			// Geometries that later callers name; only Screen changes the conversion.
+			None, Cart, Circle, Classic, Distant, Area, point,
+			Undefined = None, area = Area
 		}
 
 

@@ -8,7 +8,6 @@ using VELNENEX.Core.Expression;
 using VELNENEX.Core.Types;
 using VELNENEX.Reports;
 using VELNENEX.Forms;
-using VELNENEX.Forms.Classes;
 using VELNENEX.Forms.Controls;
 using System.IO;
 using Tools.General.Strings;
@@ -16,6 +15,8 @@ using Tools.General;
 using System.Diagnostics;
 using System.Reflection;
 using Object = VELNENEX.Core.Object;
+using DateTime = System.DateTime;
+using KeyValue = VELNENEX.Core.KeyValue;
 
 namespace TORDAVAN.UserClient
 {
@@ -610,7 +611,7 @@ namespace TORDAVAN.UserClient
 										{
 											// A bulb referenced by a measurement gets its own
 											// copy, with the measurement's ACL.
-											ObjectID standardBulbID = parent.ObjectValue._Repository.Copy(current.ObjectID, parent.ObjectValue.ACL);
+											ObjectID standardBulbID = parent.ObjectValue._Repository.Copy(current.ObjectID, parent.ObjectValue.ACL, false, ObjectID.Null);
 											replaced = _ReplaceObject(@"EtalonBulb", parent.ObjectValue, current.ObjectID, standardBulbID);
 											TORDAVAN.UserClient.Data.Bulb standardBulb = _Repository.TryGet<TORDAVAN.UserClient.Data.Bulb>(standardBulbID);
 											TORDAVAN.UserClient.Data.Bulb etalonBulb = current as TORDAVAN.UserClient.Data.Bulb;
@@ -1467,7 +1468,7 @@ namespace TORDAVAN.UserClient
 							{
 								// The context menu and the elements are copied with the page's
 								// ACL, not the old body's.
-								body2.ContextMenuStrip = page._Repository.Copy(body1.ContextMenuStrip, page.ACL);
+								body2.ContextMenuStrip = page._Repository.Copy(body1.ContextMenuStrip, page.ACL, false, ObjectID.Null);
 							}
 							body2.FrameLineWidth.Expression = body1.FrameLineWidth.Expression;
 							body2.FrameLineColor = body1.FrameLineColor;
@@ -1488,7 +1489,7 @@ namespace TORDAVAN.UserClient
 							// Headers kopieren (ohne Codes und FontHandles)
 							foreach (ObjectID elemID in body1.Elements)
 							{
-								ObjectID newID = page._Repository.Copy(elemID, page.ACL);
+								ObjectID newID = page._Repository.Copy(elemID, page.ACL, false, ObjectID.Null);
 								Object elem = _Repository.TryGet<Object>(newID);
 								if (elem != null)
 								{
@@ -1621,7 +1622,7 @@ namespace TORDAVAN.UserClient
 									// EtalonBulb in Measurement kopieren und ErsatzID verwenden
 									else if (refer.ObjectValue is TORDAVAN.UserClient.Commands.Measurement)
 									{
-										ObjectID standardBulbID = refer.ObjectValue._Repository.Copy(child.ObjectValue.ObjectID, refer.ObjectValue.ACL);
+										ObjectID standardBulbID = refer.ObjectValue._Repository.Copy(child.ObjectValue.ObjectID, refer.ObjectValue.ACL, false, ObjectID.Null);
 										_ReplaceObject(@"EtalonBulb", refer.ObjectValue, child.ObjectValue.ObjectID, standardBulbID);
 									}
 								}
@@ -2373,8 +2374,8 @@ namespace TORDAVAN.UserClient
 								enableDict.ACL = processDict.ACL;
 								processDict.Objects.Append(enableDict);
 								// Enable holds class IDs, not objects.
-								enableDict.Objects.Append(Standard.ObjectClassID, TORDAVAN.UserClient.Commands.Measurement._ClassID);
-								enableDict.Objects.Append(Standard.ObjectClassID, TORDAVAN.UserClient.Commands.CustomMeasurement._ClassID);
+								enableDict.Objects.Append(VELNENEX.Core.Standard.ObjectClassID, TORDAVAN.UserClient.Commands.Measurement._ClassID);
+								enableDict.Objects.Append(VELNENEX.Core.Standard.ObjectClassID, TORDAVAN.UserClient.Commands.CustomMeasurement._ClassID);
 
 								Log.InfoFormat("   processing changed {0}", user.Name);
 							}

@@ -19,10 +19,10 @@ namespace ELVIFEN.GeneralPhotometry
         }
 
         /// <summary>
-        /// count angles from start in steps of step.
+        /// count angles evenly from start to stop, both included (one angle: start).
         /// </summary>
-        public AngleList(double start, double step, int count)
-            : this(Enumerable.Range(0, count).Select(i => start + i * step))
+        public AngleList(double start, double stop, int count)
+            : this(Enumerable.Range(0, count).Select(i => count > 1 ? start + i * (stop - start) / (count - 1) : start))
         {
         }
 

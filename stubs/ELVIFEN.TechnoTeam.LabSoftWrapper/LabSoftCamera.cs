@@ -18,6 +18,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using ELVIFEN.GeneralPhotometry.Spatial;
+using ELVIFEN.GeneralPhotometry.Spatial.Metadata;
 
 namespace ELVIFEN.TechnoTeam.LabSoftWrapper
 {
@@ -78,6 +79,9 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
         /// AutoGetLastLuminanceImage is set.</summary>
         public LuminanceImage LuminanceImage => m_LuminanceImage;
 
+        /// <summary>Camera, lens and (longest) exposure time of the last capture.</summary>
+        public CaptureInfo LastCaptureInfo { get; private set; }
+
         /// <summary>Needs a running LabSoft and the camera folder; reads the field of view.</summary>
         public bool Connect()
         {
@@ -110,7 +114,7 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
                 time = max > 0 ? 0.8 * FullScale / (max * Sensitivity) : MaxIntegrationTime;
                 time = Math.Max(MinIntegrationTime, Math.Min(MaxIntegrationTime, time));
             }
-            return Store(Expose(new[] { time }));
+            return Store(Expose(new[] { time }), time);
         }
 
         public bool CaptureHighDyn(double maxIntegrationTime, double timeRatio, int count)
@@ -122,7 +126,7 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
                 times.Add(t);
             if (times.Count == 0)
                 times.Add(MinIntegrationTime);
-            return Store(Expose(times.ToArray()));
+            return Store(Expose(times.ToArray()), times[0]);
         }
 
         public bool CaptureColorHighDyn(double maxIntegrationTime, double timeRatio, int count)
@@ -256,9 +260,10 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
             return image;
         }
 
-        private bool Store(float[,] image)
+        private bool Store(float[,] image, double integrationTime)
         {
             LastImage = image;
+            LastCaptureInfo = new CaptureInfo { Camera = Path.GetFileName(Path.GetDirectoryName(m_CameraPath)), Lens = Path.GetFileName(m_CameraPath), IntegrationTime = EffectiveTime(integrationTime) };
             if (AutoGetLastLuminanceImage)
                 m_LuminanceImage = ToLuminanceImage(image);
             return true;

@@ -1,6 +1,5 @@
 using VELNENEX.Core;
 using VELNENEX.Core.Actions;
-using VELNENEX.Core.Storages;
 using VELNENEX.Core.Types;
 using VELNENEX.Forms.Actions;
 using VELNENEX.Forms.Controls;
@@ -11,6 +10,7 @@ using System.Linq;
 using TORDAVAN.General;
 using Action = VELNENEX.Core.Actions.Action;
 using Object = VELNENEX.Core.Object;
+using KeyValue = VELNENEX.Core.KeyValue;
 
 namespace TORDAVAN.UserClient.Actions
 {

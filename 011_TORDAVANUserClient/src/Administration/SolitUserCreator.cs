@@ -111,10 +111,10 @@ namespace TORDAVAN.UserClient.Administration
         /// </summary>
         private void AddApplicationToRights()
         {
-            RightsAllowed.Allowed.Append(Standard.IdentifierClassID, ApplicationRoot.ObjectID);
+            RightsAllowed.Allowed.Append(VELNENEX.Core.Standard.IdentifierClassID, ApplicationRoot.ObjectID);
             RightsAllowed.Allowed.Move(RightsAllowed.Allowed.Count - 1, RightsAllowed.Allowed.Count - 3);
 
-            RightsActive.Allowed.Append(Standard.IdentifierClassID, ApplicationRoot.ObjectID);
+            RightsActive.Allowed.Append(VELNENEX.Core.Standard.IdentifierClassID, ApplicationRoot.ObjectID);
             RightsActive.Allowed.Move(RightsActive.Allowed.Count - 1, RightsActive.Allowed.Count - 3);
         }
 
@@ -146,10 +146,10 @@ namespace TORDAVAN.UserClient.Administration
         /// </summary>
         private void AddMainUserToRights()
         {
-            RightsAllowed.Allowed.Append(Standard.IdentifierClassID, MainUser.ObjectID);
+            RightsAllowed.Allowed.Append(VELNENEX.Core.Standard.IdentifierClassID, MainUser.ObjectID);
             RightsAllowed.Allowed.Move(RightsAllowed.Allowed.Count - 1, 1);
 
-            RightsActive.Allowed.Append(Standard.IdentifierClassID, MainUser.ObjectID);
+            RightsActive.Allowed.Append(VELNENEX.Core.Standard.IdentifierClassID, MainUser.ObjectID);
             RightsActive.Allowed.Move(RightsActive.Allowed.Count - 1, 1);
         }
 
@@ -159,9 +159,9 @@ namespace TORDAVAN.UserClient.Administration
         private void CopyMainUserLinkFromTemplate()
         {
             PermissionHelper.VerifyIsReadable(MainUserLink);
-            ObjectID id = NewUser._Repository.Copy(MainUserLink.ObjectID, MainUser._DefaultACLID, false);
+            ObjectID id = NewUser._Repository.Copy(MainUserLink.ObjectID, MainUser._DefaultACLID, false, ObjectID.Null);
 
-            NewUser._Configuration.Objects.Append(Standard.LinkClassID, id);
+            NewUser._Configuration.Objects.Append(VELNENEX.Core.Standard.LinkClassID, id);
         }
 
         /// <summary>
@@ -176,8 +176,8 @@ namespace TORDAVAN.UserClient.Administration
             }
 
             PermissionHelper.VerifyIsReadable(limeTypeStore);
-            ObjectID id = NewUser._Repository.Copy(limeTypeStore.ObjectID, NewUser._DefaultACLID, false);
-            NewUser._Configuration.Objects.Append(Standard.DictionaryClassID, id);
+            ObjectID id = NewUser._Repository.Copy(limeTypeStore.ObjectID, NewUser._DefaultACLID, false, ObjectID.Null);
+            NewUser._Configuration.Objects.Append(VELNENEX.Core.Standard.DictionaryClassID, id);
         }
 
         /// <summary>
@@ -199,8 +199,8 @@ namespace TORDAVAN.UserClient.Administration
             }
 
             PermissionHelper.IsReadable(reportOptions);
-            ObjectID id = NewUser._Repository.Copy(reportOptions.ObjectID, NewUser._DefaultACLID, false);
-            reports.Objects.Append(Standard.DictionaryClassID, id);
+            ObjectID id = NewUser._Repository.Copy(reportOptions.ObjectID, NewUser._DefaultACLID, false, ObjectID.Null);
+            reports.Objects.Append(VELNENEX.Core.Standard.DictionaryClassID, id);
         }
 
 

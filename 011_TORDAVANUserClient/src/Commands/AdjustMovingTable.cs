@@ -6,9 +6,8 @@ using VELNENEX.Core;
 using TORDAVAN.General;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Properties;
 using Tools.Lighting;
-using Tools.General.Parser;
+using Tools.General;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -23,24 +23,21 @@ using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.ImportPrograms;
 using TORDAVAN.UserClient.MeasurementCombination;
-using TORDAVAN.UserClient.Sample;
 using TORDAVAN.UserClient.VirtualGoniometer;
 
 using VELNENEX.Core;
-using VELNENEX.Core.AbstractFactory;
 using VELNENEX.Core.Expression;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Reports;
 
-using Tools.Common.Config;
-using Tools.Common.Localization;
 using Tools.General;
 using Tools.General.ELVIFEN;
 using Tools.General.Mathematics;
 using Tools.Math;
-using Tools.Math.Consts;
 using Tools.Math.Ranges;
+using FloatInterval = Tools.Math.FloatInterval;
+using ImportOAContext = VELNENEX.Core.ImportOAContext;
 
 namespace TORDAVAN.UserClient.Commands
 {
@@ -1958,9 +1955,9 @@ namespace TORDAVAN.UserClient.Commands
                         // A failed interpolation is routed to the catch block so the method
                         // returns false.
                         if (!scanInterpolated) throw new Exception();
-                        ConversionHelper.SetResults(target, suitableArea.maxHPosition, suitableArea.maxVPosition, suitableArea.maxValue, suitableArea.minHPosition, suitableArea.minVPosition, suitableArea.minValue);
+                        ConversionHelper.SetResults(target, suitableArea.maxHPosition, suitableArea.maxVPosition, suitableArea.maxValue, suitableArea.minHPosition, suitableArea.minVPosition, suitableArea.minValue, true);
                     }
-                    else ConversionHelper.SetResults(target, source.maxHPosition, source.maxVPosition, source.maxValue, source.minHPosition, source.minVPosition, source.minValue);
+                    else ConversionHelper.SetResults(target, source.maxHPosition, source.maxVPosition, source.maxValue, source.minHPosition, source.minVPosition, source.minValue, true);
                     convertSuccess = true;
                 }
             }
@@ -1991,7 +1988,7 @@ namespace TORDAVAN.UserClient.Commands
                     if (!target.Passed && target.DoReaim)
                     {
                         TORDAVAN.General.ResultPointReaim point = ReAimer.ReaimPoint(res, target.H, target.V, target.Factor, target.lowerLimit, target.upperLimit,
-                            MeasureIntensityDistribution, MinStepSize, Abort, SetAbort);
+                            MeasureIntensityDistribution, MinStepSize, Abort, SetAbort, 0f, 0f, 0f, false, 0);
                     }
                 }
             }

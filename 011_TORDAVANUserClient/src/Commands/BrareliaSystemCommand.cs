@@ -2,7 +2,6 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Core.Guids;
 using System;
 
 namespace TORDAVAN.UserClient.Commands

@@ -1,29 +1,23 @@
 using System.Diagnostics;
 using System.Linq;
 using System;
-using ELVIFEN.GeneralPhotometry.Colorimetry.Conversions;
-using ELVIFEN.GeneralPhotometry.ProductInformationData;
 using TORDAVAN.UserClient;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.Data.Blocks;
-using TORDAVAN.General.Result;
-using TORDAVAN.UserClient.Doc.Devices;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using VELNENEX.Core;
 using ELVIFEN.GeneralPhotometry;
 using TORDAVAN.UserClient.Data;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using TORDAVAN.General;
 using Tools.Lighting.Stitching;
 using System.Collections.Generic;
 
-using Tools.Common.Serialization;
 using Tools.Lighting.Coordinates;
 using MathNet.Numerics;
-using Tools.Math.Projection2D;
-using sRGB = ELVIFEN.GeneralPhotometry.Colorimetry.sRGB.sRGBColors;
 
 using ELVIFEN.OpenCVSharp;
 

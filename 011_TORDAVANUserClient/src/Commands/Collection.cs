@@ -4,7 +4,6 @@ using VELNENEX.Core;
 using TORDAVAN.UserClient;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using Tools.General.PLC;
 using Tools.General.ELVIFEN;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using Tools.General;

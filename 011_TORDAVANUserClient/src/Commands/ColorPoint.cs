@@ -5,7 +5,6 @@ using VELNENEX.Core;
 using TORDAVAN.UserClient;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using Tools.General.PLC;
 using Tools.General.ELVIFEN;
 using TORDAVAN.General;
 using System.Drawing;
@@ -14,7 +13,7 @@ using Tools.Lighting.Colorimetry.ColorSpaces;
 using System.Drawing.Drawing2D;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using Tools.Math;
-using VELNENEX.Core.DependencyHandler;
+using FloatInterval = Tools.Math.FloatInterval;
 
 namespace TORDAVAN.UserClient.Commands
 {

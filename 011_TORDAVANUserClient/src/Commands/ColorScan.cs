@@ -6,7 +6,6 @@ using VELNENEX.Core;
 using TORDAVAN.UserClient;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using Tools.General.PLC;
 using Tools.General.ELVIFEN;
 using TORDAVAN.UserClient.Data.Blocks;
 using Tools.General;
@@ -14,12 +13,10 @@ using System.Windows.Forms.DataVisualization.Charting;
 using Tools.Lighting.Colorimetry;
 using Tools.Lighting.Colorimetry.ColorSpaces;
 using System.Drawing;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using TORDAVAN.General;
-using VELNENEX.Api.Chart;
 using VELNENEX.Reports;
 using ClosedXML.Excel;
-using TORDAVAN.UserClient.Wrappers;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -112,7 +112,7 @@ namespace TORDAVAN.UserClient.Commands
                 // assigned through the setter replaces the entry, and the lazy creation is skipped
                 // while that value is non-null.
                 if (_m_prop_H == null)
-                    _CreateProperty(_fieldID_H, out _m_prop_H);
+                    _CreateProperty(_fieldID_H, ref _m_prop_H);
 
                 return _m_prop_H;
             }
@@ -137,7 +137,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_V == null)
-                    _CreateProperty(_fieldID_V, out _m_prop_V);
+                    _CreateProperty(_fieldID_V, ref _m_prop_V);
 
                 return _m_prop_V;
             }
@@ -164,7 +164,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_X == null)
-                    _CreateProperty(_fieldID_X, out _m_prop_X);
+                    _CreateProperty(_fieldID_X, ref _m_prop_X);
 
                 return _m_prop_X;
             }
@@ -189,7 +189,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_Y == null)
-                    _CreateProperty(_fieldID_Y, out _m_prop_Y);
+                    _CreateProperty(_fieldID_Y, ref _m_prop_Y);
 
                 return _m_prop_Y;
             }
@@ -214,7 +214,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_Z == null)
-                    _CreateProperty(_fieldID_Z, out _m_prop_Z);
+                    _CreateProperty(_fieldID_Z, ref _m_prop_Z);
 
                 return _m_prop_Z;
             }
@@ -240,7 +240,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_newName == null)
-                    _CreateProperty(_fieldID_newName, out _m_prop_newName);
+                    _CreateProperty(_fieldID_newName, ref _m_prop_newName);
 
                 return _m_prop_newName;
             }
@@ -266,7 +266,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_Destination == null)
-                    _CreateProperty(_fieldID_Destination, out _m_prop_Destination);
+                    _CreateProperty(_fieldID_Destination, ref _m_prop_Destination);
 
                 return _m_prop_Destination;
             }

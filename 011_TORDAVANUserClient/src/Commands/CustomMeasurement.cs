@@ -5,24 +5,14 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.Commands;
 using log4net;
-using Tools.Tool.Data;
-using Tools.Image;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Actions;
 using System.Windows.Forms;
-using TORDAVAN.UserClient.Images;
 using Tools.Math;
 using VELNENEX.Forms.Actions;
-using VELNENEX.Core.Projects.Repositories;
-using Tools.Custom.Processing;
-using Tools.Image.Processing;
-using TORDAVAN.UserClient.Labor;
 using MathNet.Spatial.Euclidean;
-using TORDAVAN.UserClient.Tools;
 using ClosedXML.Excel;
 using System.Diagnostics.CodeAnalysis;
-using TORDAVAN.UserClient.Commands.Helper;
-using VELNENEX.Core.Projects;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -130,7 +130,7 @@ namespace TORDAVAN.UserClient.Commands
                 // The store entry is created lazily on first access, the same as for the other
                 // properties.
                 if (_m_prop_CutoffDisplaytype == null)
-                    _CreateProperty(_fieldID_CutoffDisplaytype, out _m_prop_CutoffDisplaytype);
+                    _CreateProperty(_fieldID_CutoffDisplaytype, ref _m_prop_CutoffDisplaytype);
 
                 return _m_prop_CutoffDisplaytype;
             }
@@ -155,7 +155,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_OffsetXmm == null)
-                    _CreateProperty(_fieldID_OffsetXmm, out _m_prop_OffsetXmm);
+                    _CreateProperty(_fieldID_OffsetXmm, ref _m_prop_OffsetXmm);
 
                 return _m_prop_OffsetXmm;
             }
@@ -180,7 +180,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_OffsetYmm == null)
-                    _CreateProperty(_fieldID_OffsetYmm, out _m_prop_OffsetYmm);
+                    _CreateProperty(_fieldID_OffsetYmm, ref _m_prop_OffsetYmm);
 
                 return _m_prop_OffsetYmm;
             }
@@ -205,7 +205,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_Scale == null)
-                    _CreateProperty(_fieldID_Scale, out _m_prop_Scale);
+                    _CreateProperty(_fieldID_Scale, ref _m_prop_Scale);
 
                 return _m_prop_Scale;
             }

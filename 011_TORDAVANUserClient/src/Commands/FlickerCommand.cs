@@ -7,7 +7,6 @@ using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.InputValidation;
 using VELNENEX.Core;
-using VELNENEX.Core.Utilities;
 using VELNENEX.IO.Classes;
 using System;
 using System.Collections.Generic;
@@ -17,6 +16,7 @@ using Tools.General;
 using Tools.Lighting.Flicker;
 using Tools.Lighting.SignalProcessing;
 using Tools.Math.Ranges;
+using FloatComparer = Tools.Math.FloatComparer;
 
 namespace TORDAVAN.UserClient.Commands
 {
@@ -63,7 +63,7 @@ namespace TORDAVAN.UserClient.Commands
 		public override void _Creating(VELNENEX.Core.ComplexValue._CreateReason reason)
 		{
 			base._Creating(reason);
-			if (reason != VELNENEX.Core.ComplexValue._CreateReason.FromXml)
+			if (reason != VELNENEX.Core.ComplexValue._CreateReason.Import)
 			{
 				FlickerOversampling = _iec63158DefaultOversampling;
 				FlickerRange = TORDAVAN.UserClient.Datatypes.FlickerRange.RangeAuto;
@@ -1129,7 +1129,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_Status == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<int>>(_fieldID_Status, out _m_prop_Status);
+					_CreateProperty<VELNENEX.Core.IValueProperty<int>>(_fieldID_Status, ref _m_prop_Status);
 				return _m_prop_Status;
 			}
 			set
@@ -1155,7 +1155,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_SamplingRate == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_SamplingRate, out _m_prop_SamplingRate);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_SamplingRate, ref _m_prop_SamplingRate);
 				return _m_prop_SamplingRate;
 			}
 			set
@@ -1181,7 +1181,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_DimmingLevel == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<string>>(_fieldID_DimmingLevel, out _m_prop_DimmingLevel);
+					_CreateProperty<VELNENEX.Core.IValueProperty<string>>(_fieldID_DimmingLevel, ref _m_prop_DimmingLevel);
 				return _m_prop_DimmingLevel;
 			}
 			set
@@ -1207,7 +1207,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_DataFormat == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_DataFormat, out _m_prop_DataFormat);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_DataFormat, ref _m_prop_DataFormat);
 				return _m_prop_DataFormat;
 			}
 			set
@@ -1233,7 +1233,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_FlickerOversampling == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerOversampling, out _m_prop_FlickerOversampling);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerOversampling, ref _m_prop_FlickerOversampling);
 				return _m_prop_FlickerOversampling;
 			}
 			set
@@ -1259,7 +1259,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_Comment == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<string>>(_fieldID_Comment, out _m_prop_Comment);
+					_CreateProperty<VELNENEX.Core.IValueProperty<string>>(_fieldID_Comment, ref _m_prop_Comment);
 				return _m_prop_Comment;
 			}
 			set
@@ -1285,7 +1285,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_Regulation == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Regulation, out _m_prop_Regulation);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Regulation, ref _m_prop_Regulation);
 				return _m_prop_Regulation;
 			}
 			set
@@ -1311,7 +1311,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_AutomaticMode == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<bool>>(_fieldID_AutomaticMode, out _m_prop_AutomaticMode);
+					_CreateProperty<VELNENEX.Core.IValueProperty<bool>>(_fieldID_AutomaticMode, ref _m_prop_AutomaticMode);
 				return _m_prop_AutomaticMode;
 			}
 			set
@@ -1337,7 +1337,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_IEC61547Result == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC61547Result, out _m_prop_IEC61547Result);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC61547Result, ref _m_prop_IEC61547Result);
 				return _m_prop_IEC61547Result;
 			}
 			set
@@ -1363,7 +1363,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_EnergyStarResult == null)
-					_CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_EnergyStarResult, out _m_prop_EnergyStarResult);
+					_CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_EnergyStarResult, ref _m_prop_EnergyStarResult);
 				return _m_prop_EnergyStarResult;
 			}
 			set
@@ -1389,7 +1389,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_IEC63158Result == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC63158Result, out _m_prop_IEC63158Result);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC63158Result, ref _m_prop_IEC63158Result);
 				return _m_prop_IEC63158Result;
 			}
 			set
@@ -1415,7 +1415,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_FlickerRange == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerRange, out _m_prop_FlickerRange);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerRange, ref _m_prop_FlickerRange);
 				return _m_prop_FlickerRange;
 			}
 			set
@@ -1438,7 +1438,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_IEC61547Modulations == null)
-					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC61547Modulations, out _m_prop_IEC61547Modulations);
+					_CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_IEC61547Modulations, ref _m_prop_IEC61547Modulations);
 				return _m_prop_IEC61547Modulations;
 			}
 			set
@@ -1458,7 +1458,7 @@ namespace TORDAVAN.UserClient.Commands
 			get
 			{
 				if (_m_prop_FlickerResults == null)
-					_CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerResults, out _m_prop_FlickerResults);
+					_CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_FlickerResults, ref _m_prop_FlickerResults);
 				return _m_prop_FlickerResults;
 			}
 			set

@@ -6,12 +6,9 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.Commands;
 using log4net;
-using Tools.Tool.Data;
-using Tools.Image;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Actions;
 using System.Windows.Forms;
-using TORDAVAN.UserClient.Images;
 using Tools.Math;
 using VELNENEX.Forms.Actions;
 
@@ -61,7 +58,7 @@ namespace TORDAVAN.UserClient.Commands
             base._Creating(reason);
             // Only a fresh creation sets up defaults and child commands; restoring or replicating
             // keeps the values already stored.
-            if (reason != VELNENEX.Core.ComplexValue._CreateReason.Creating)
+            if (reason != VELNENEX.Core.ComplexValue._CreateReason.New)
                 return;
 
             

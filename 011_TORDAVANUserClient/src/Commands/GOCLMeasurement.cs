@@ -7,23 +7,16 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.Commands;
 using log4net;
-using Tools.Tool.Data;
-using Tools.Image;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Actions;
 using System.Windows.Forms;
-using TORDAVAN.UserClient.Images;
 using Tools.Math;
 using System.ComponentModel;
 using VELNENEX.Forms.Actions;
 using MathNet.Spatial.Euclidean;
 using System.IO;
-using TORDAVAN.UserClient.Commands.Helper;
 using System.Drawing.Imaging;
-using TORDAVAN.UserClient.GammaFactor;
-using TORDAVAN.UserClient.AlignmentOptimizer;
-using VELNENEX.Core.Datatypes;
-using VELNENEX.Core.Projects;
+using Point3D = TORDAVAN.UserClient.Data.Point3D;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -1,11 +1,8 @@
 using log4net;
-using TORDAVAN.UserClient.Commands.Helper;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.GOCL;
 using VELNENEX.Core;
-using VELNENEX.Core.Datatypes;
-using VELNENEX.Core.Projects;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 

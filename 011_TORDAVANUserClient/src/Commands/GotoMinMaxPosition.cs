@@ -7,15 +7,11 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.Commands;
 using log4net;
-using Tools.Tool.Data;
-using Tools.Image;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Actions;
 using System.Windows.Forms;
-using TORDAVAN.UserClient.Images;
 using Tools.Math;
 using TORDAVAN.General;
-using TORDAVAN.UserClient.Helper;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -5,7 +5,6 @@ using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Core.Guids;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -126,7 +125,7 @@ namespace TORDAVAN.UserClient.Commands
 
                 // True means the scan runs vertically, and it decides below which cutoff
                 // coordinate is used for the point measurement.
-                bool axis = Direction == Direction.Vertical;
+                bool axis = Direction == Datatypes.Direction.Vertical;
                 // The primary scan runs at At. The optional side scans use the same From, To,
                 // step, axis and speed, and differ only in the At value.
                 ResultData res = goni._MeasureScan(From, To, At, dist, axis, Speed, true) as ResultData;

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using TORDAVAN.UserClient.CommandExecutionInterfaces;
 using log4net;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
 
-using VELNENEX.Presentation;
 using System.Windows.Media.Media3D;
 using MathNet;
 using System.Windows;
@@ -16,7 +14,6 @@ using System.Linq.Expressions;
 using TORDAVAN.UserClient.Datatypes;
 using MathNet.Numerics.Optimization;
 using MathNet.Numerics.Statistics;
-using static TORDAVAN.UserClient.Datatypes.GeneralInterpolationMethod;
 using MathNet.Numerics;
 
 namespace TORDAVAN.UserClient.Commands
@@ -51,7 +48,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<ObjectID> _prop_GradientDirection
 		{
-			get { if (_m_prop_GradientDirection == null) _CreateProperty<IValueProperty<ObjectID>>(_fieldID_GradientDirection, out _m_prop_GradientDirection); return _m_prop_GradientDirection; }
+			get { if (_m_prop_GradientDirection == null) _CreateProperty<IValueProperty<ObjectID>>(_fieldID_GradientDirection, ref _m_prop_GradientDirection); return _m_prop_GradientDirection; }
 			set { _m_prop_GradientDirection = value; }
 		}
 
@@ -82,7 +79,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<ObjectID> _prop_FilterGradientDirection
 		{
-			get { if (_m_prop_FilterGradientDirection == null) _CreateProperty<IValueProperty<ObjectID>>(_fieldID_FilterGradientDirection, out _m_prop_FilterGradientDirection); return _m_prop_FilterGradientDirection; }
+			get { if (_m_prop_FilterGradientDirection == null) _CreateProperty<IValueProperty<ObjectID>>(_fieldID_FilterGradientDirection, ref _m_prop_FilterGradientDirection); return _m_prop_FilterGradientDirection; }
 			set { _m_prop_FilterGradientDirection = value; }
 		}
 
@@ -113,7 +110,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<string> _prop_TableString
 		{
-			get { if (_m_prop_TableString == null) _CreateProperty<IValueProperty<string>>(_fieldID_TableString, out _m_prop_TableString); return _m_prop_TableString; }
+			get { if (_m_prop_TableString == null) _CreateProperty<IValueProperty<string>>(_fieldID_TableString, ref _m_prop_TableString); return _m_prop_TableString; }
 			set { _m_prop_TableString = value; }
 		}
 
@@ -144,7 +141,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<float> _prop_FilterFrom
 		{
-			get { if (_m_prop_FilterFrom == null) _CreateProperty<IValueProperty<float>>(_fieldID_FilterFrom, out _m_prop_FilterFrom); return _m_prop_FilterFrom; }
+			get { if (_m_prop_FilterFrom == null) _CreateProperty<IValueProperty<float>>(_fieldID_FilterFrom, ref _m_prop_FilterFrom); return _m_prop_FilterFrom; }
 			set { _m_prop_FilterFrom = value; }
 		}
 
@@ -175,7 +172,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<float> _prop_FilterTo
 		{
-			get { if (_m_prop_FilterTo == null) _CreateProperty<IValueProperty<float>>(_fieldID_FilterTo, out _m_prop_FilterTo); return _m_prop_FilterTo; }
+			get { if (_m_prop_FilterTo == null) _CreateProperty<IValueProperty<float>>(_fieldID_FilterTo, ref _m_prop_FilterTo); return _m_prop_FilterTo; }
 			set { _m_prop_FilterTo = value; }
 		}
 
@@ -206,7 +203,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<float> _prop_RangeTolerance
 		{
-			get { if (_m_prop_RangeTolerance == null) _CreateProperty<IValueProperty<float>>(_fieldID_RangeTolerance, out _m_prop_RangeTolerance); return _m_prop_RangeTolerance; }
+			get { if (_m_prop_RangeTolerance == null) _CreateProperty<IValueProperty<float>>(_fieldID_RangeTolerance, ref _m_prop_RangeTolerance); return _m_prop_RangeTolerance; }
 			set { _m_prop_RangeTolerance = value; }
 		}
 
@@ -237,7 +234,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// </remarks>
 		public virtual IValueProperty<float> _prop_RangeResult
 		{
-			get { if (_m_prop_RangeResult == null) _CreateProperty<IValueProperty<float>>(_fieldID_RangeResult, out _m_prop_RangeResult); return _m_prop_RangeResult; }
+			get { if (_m_prop_RangeResult == null) _CreateProperty<IValueProperty<float>>(_fieldID_RangeResult, ref _m_prop_RangeResult); return _m_prop_RangeResult; }
 			set { _m_prop_RangeResult = value; }
 		}
 

@@ -4,33 +4,24 @@ using System.Linq;
 using VELNENEX.Core;
 using TORDAVAN.General;
 using TORDAVAN.UserClient;
-using TORDAVAN.UserClient.Camera;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Goniometer;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using TORDAVAN.UserClient.VirtualGoniometer.Exceptions;
 
 using System.Security.Cryptography.X509Certificates;
 
 
-using TORDAVAN.UserClient.Devices.ASG;
 
 using static TORDAVAN.UserClient.VirtualGoniometer.MatchRatings;
 using static TORDAVAN.General.Result;
 
-using VELNENEX.Windows;
-using VELNENEX.Windows.Types;
 
 using ELVIFEN.Camera.Calibration;
 using MathNet.Spatial.Euclidean;
+using FloatInterval = Tools.Math.FloatInterval;
 
-using VELNENEX.General;
-using VELNENEX.Presentation.Events;
-using Tools.ColorDistance;
-using static TORDAVAN.UserClient.Commands.ColorPoint2;
-using static ELVIFEN.Camera.Calibration.CalibrationModel;
 
 
 #pragma warning disable 1591
@@ -405,7 +396,7 @@ namespace TORDAVAN.UserClient.Commands
             get
             {
                 if (_m_prop_Gradient == null)
-                    _CreateProperty(_fieldID_Gradient, out _m_prop_Gradient);
+                    _CreateProperty(_fieldID_Gradient, ref _m_prop_Gradient);
                 return _m_prop_Gradient;
             }
             set { _m_prop_Gradient = value; }

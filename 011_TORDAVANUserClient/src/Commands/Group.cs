@@ -3,7 +3,6 @@ using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
 using VELNENEX.Core.Expression;
-using VELNENEX.Core.Guids;
 using System;
 
 namespace TORDAVAN.UserClient.Commands

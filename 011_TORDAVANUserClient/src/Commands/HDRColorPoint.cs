@@ -5,29 +5,22 @@ using VELNENEX.Core;
 using VELNENEX.IO;
 using TORDAVAN.General;
 using TORDAVAN.UserClient;
-using TORDAVAN.UserClient.Camera;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Goniometer;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using TORDAVAN.UserClient.VirtualGoniometer.Exceptions;
 
 using System.Security.Cryptography.X509Certificates;
 
 
-using TORDAVAN.UserClient.Devices.ASG;
 using Tools.Lighting.Colorimetry.ColorSpaces;
 
 using static TORDAVAN.UserClient.VirtualGoniometer.MatchRatings;
 using static TORDAVAN.General.Result;
 
 using static Tools.Lighting.Colorimetry.Calculations;
-using VELNENEX.Windows;
-using VELNENEX.Windows.Types;
 using MathNet.Spatial.Euclidean;
-using static TORDAVAN.UserClient.Commands.ColorPoint2;
-using static ELVIFEN.Camera.Calibration.CalibrationModel;
 
 #pragma warning disable 1591
 

@@ -6,7 +6,7 @@ using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using Tools.Lighting.Colorimetry;
 using Tools.Lighting.Colorimetry.ColorSpaces;
 
@@ -49,7 +49,7 @@ namespace TORDAVAN.UserClient.Commands
 			}
 			if (StartExecuting(laborGoniometer))
 			{
-				var vertical = Direction == Direction.Vertical;
+				var vertical = Direction == Datatypes.Direction.Vertical;
 
 				List<ColorScanData> measures = new List<ColorScanData>();
 				List<double[][]> scanValues = new List<double[][]>();
@@ -61,7 +61,7 @@ namespace TORDAVAN.UserClient.Commands
 					Log.Debug($"Setting range to {range}");
 					// Each pass runs at one range, starting at the lowest and stepping up by one,
 					// so the first pass is the most sensitive.
-					laborGoniometer._Ranging(Range.getRange(range));
+					laborGoniometer._Ranging(Datatypes.Range.getRange(range));
 
 					ColorScanData colorScanData = null;
 
@@ -149,7 +149,7 @@ namespace TORDAVAN.UserClient.Commands
 				scanValues.Add(jaggedHDRscanvalues);
 
 				// reset to the default range
-				laborGoniometer._Ranging(Range.getRange(defaultRange));
+				laborGoniometer._Ranging(Datatypes.Range.getRange(defaultRange));
 
 				m_ExecuteState = CommandState.csDone;
 			}

@@ -1,5 +1,4 @@
 using VELNENEX.Core;
-using VELNENEX.DataTypes;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 

@@ -10,11 +10,10 @@ namespace TORDAVAN.UserClient.Commands
     using VELNENEX.Reports;
     using TORDAVAN.UserClient.Data;
     using TORDAVAN.UserClient.Devices;
-    using TORDAVAN.UserClient.Exec;
     using TORDAVAN.UserClient.InputValidation;
-    using TORDAVAN.UserClient.Properties;
     using log4net;
     using System.Reflection;
+    using Object = VELNENEX.Core.Object;
     #endregion Using directives
 
     public class ListOfCommands : MeasureCommand, IExcelDataSheet, VELNENEX.Reports.Grid.IGrid

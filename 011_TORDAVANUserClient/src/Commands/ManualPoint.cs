@@ -4,7 +4,6 @@ using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using VELNENEX.Core;
 using System;
-using static TORDAVAN.General.CreationTypes;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -6,7 +6,7 @@ using Tools.General.ELVIFEN;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.VirtualGoniometer;
 
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using TORDAVAN.General;
 
 namespace TORDAVAN.UserClient.Commands

@@ -14,6 +14,7 @@ using VELNENEX.Core.UsageHints;
 using VELNENEX.Reports;
 using Tools.General.ELVIFEN;
 using Location = VELNENEX.IO.Classes.Location;
+using ImportOAContext = VELNENEX.Core.ImportOAContext;
 namespace TORDAVAN.UserClient.Commands
 {
 

@@ -3,7 +3,6 @@ using System;
 using Tools.General.ELVIFEN;
 
 using VELNENEX.Core;
-using VELNENEX.Core.UI.Wpf.BaseControls;
 using VELNENEX.Reports.Grid;
 
 using TORDAVAN.General;
@@ -12,7 +11,6 @@ using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.ImportPrograms;
 using TORDAVAN.UserClient.MeasurementCombination;
-using TORDAVAN.UserClient.UI.Base.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
 
 
@@ -100,7 +98,7 @@ namespace TORDAVAN.UserClient.Commands
         {
             get
             {
-                if (_m_prop_Direction == null) { _CreateProperty(_fieldID_Direction, out _m_prop_Direction); }
+                if (_m_prop_Direction == null) { _CreateProperty(_fieldID_Direction, ref _m_prop_Direction); }
                 return _m_prop_Direction;
             }
             set { _m_prop_Direction = value; }
@@ -115,7 +113,7 @@ namespace TORDAVAN.UserClient.Commands
         {
             get
             {
-                if (_m_prop_Rows == null) { _CreateProperty(_fieldID_Rows, out _m_prop_Rows); }
+                if (_m_prop_Rows == null) { _CreateProperty(_fieldID_Rows, ref _m_prop_Rows); }
                 return _m_prop_Rows;
             }
             set { _m_prop_Rows = value; }

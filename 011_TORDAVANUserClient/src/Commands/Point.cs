@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using log4net;
 
 using VELNENEX.Core;
-using VELNENEX.Core.UI.Wpf.BaseControls;
 using VELNENEX.Forms;
 using VELNENEX.Reports.Grid;
 
@@ -21,10 +20,8 @@ using TORDAVAN.General;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.ExportPrograms;
 using TORDAVAN.UserClient.ImportPrograms;
 using TORDAVAN.UserClient.MeasurementCombination;
-using TORDAVAN.UserClient.UI.Base.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using TORDAVAN.UserClient.VirtualGoniometer.Exceptions;
 
@@ -282,7 +279,7 @@ namespace TORDAVAN.UserClient.Commands
         {
             get
             {
-                if (_m_prop_H == null) { _CreateProperty(_fieldID_H, out _m_prop_H); }
+                if (_m_prop_H == null) { _CreateProperty(_fieldID_H, ref _m_prop_H); }
                 return _m_prop_H;
             }
             set { _m_prop_H = value; }
@@ -297,7 +294,7 @@ namespace TORDAVAN.UserClient.Commands
         {
             get
             {
-                if (_m_prop_V == null) { _CreateProperty(_fieldID_V, out _m_prop_V); }
+                if (_m_prop_V == null) { _CreateProperty(_fieldID_V, ref _m_prop_V); }
                 return _m_prop_V;
             }
             set { _m_prop_V = value; }

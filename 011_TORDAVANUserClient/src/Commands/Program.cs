@@ -7,9 +7,7 @@ using System.Runtime.InteropServices;
 
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Logicals;
-using TORDAVAN.UserClient.Measure;
 using TORDAVAN.UserClient.Data;
-using TORDAVAN.UserClient.Editors;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.ImportPrograms;
 
@@ -326,7 +324,7 @@ namespace TORDAVAN.UserClient.Commands
                 {
                     // With a Measurement parent, headlamps default to 25 and every other light
                     // function defaults to 3.16. Without a parent the default is 25.
-                    if (device.LightFunction.Equals(LightFunction.HeadLamp))
+                    if (device.LightFunction.Equals(Datatypes.LightFunction.HeadLamp))
                     {
                         ResultDistance = 25;
                     }

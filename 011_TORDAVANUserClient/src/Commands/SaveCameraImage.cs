@@ -129,7 +129,7 @@ namespace TORDAVAN.UserClient.Commands
 		public static readonly System.Guid _fieldID_Camera = new System.Guid("5d51ab4c-76cf-4adf-90e0-7e6d5fe0cc51");
 
 		public virtual IValueProperty<ObjectID> _prop_Camera
-		{ get { if(_m_prop_Camera == null) { _CreateProperty<IValueProperty<ObjectID>>(_fieldID_Camera, out _m_prop_Camera); } return _m_prop_Camera; } set { _m_prop_Camera = value; } }
+		{ get { if(_m_prop_Camera == null) { _CreateProperty<IValueProperty<ObjectID>>(_fieldID_Camera, ref _m_prop_Camera); } return _m_prop_Camera; } set { _m_prop_Camera = value; } }
 
 		public ObjectID Camera
 		{ get { return _prop_Camera.Value; } set { _prop_Camera.Value = value; } }
@@ -145,7 +145,7 @@ namespace TORDAVAN.UserClient.Commands
 		public static readonly System.Guid _fieldID_Filename = new System.Guid("c14c0c36-09d2-497f-80ed-ae28814b11e2");
 
 		public virtual IValueProperty<string> _prop_Filename
-		{ get { if(_m_prop_Filename == null) { _CreateProperty<IValueProperty<string>>(_fieldID_Filename, out _m_prop_Filename); } return _m_prop_Filename; } set { _m_prop_Filename = value; } }
+		{ get { if(_m_prop_Filename == null) { _CreateProperty<IValueProperty<string>>(_fieldID_Filename, ref _m_prop_Filename); } return _m_prop_Filename; } set { _m_prop_Filename = value; } }
 
 		public string Filename
 		{ get { return _prop_Filename.Value; } set { _prop_Filename.Value = value; } }

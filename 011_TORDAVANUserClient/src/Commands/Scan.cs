@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.IO;
 using VELNENEX.Reports;
 using TORDAVAN.UserClient.Devices;
@@ -14,7 +14,6 @@ using TORDAVAN.UserClient.Datatypes;
 using Tools.General;
 using TORDAVAN.UserClient.ImportPrograms;
 using Tools.General.ELVIFEN;
-using Tools.Common.Intervals;
 using System.Reflection;
 using TORDAVAN.UserClient.VirtualGoniometer;
 using Tools.Math;
@@ -24,6 +23,12 @@ using Tools.Math.Ranges;
 using ClosedXML.Excel;
 #endif
 using TORDAVAN.UserClient.MeasurementCombination;
+using FloatInterval = Tools.Math.FloatInterval;
+using ImportOAContext = VELNENEX.Core.ImportOAContext;
+using Int32 = System.Int32;
+using Result = TORDAVAN.General.Result;
+using String = System.String;
+using Double = System.Double;
 
 namespace TORDAVAN.UserClient.Commands
 {

@@ -40,7 +40,7 @@ namespace TORDAVAN.UserClient.Commands
         public static readonly System.Guid _fieldID_From = new System.Guid("0f67ccd8-45b9-45bf-bed6-6c543d874d22");
 
 		public virtual VELNENEX.Core.IValueProperty<float> _prop_From
-		{ get { if(_m_prop_From == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_From, out _m_prop_From); } return _m_prop_From; } set { _m_prop_From = value; } }
+		{ get { if(_m_prop_From == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_From, ref _m_prop_From); } return _m_prop_From; } set { _m_prop_From = value; } }
 
 		public float From
 		{ get { return _prop_From.Value; } set { _prop_From.Value = value; } }
@@ -53,7 +53,7 @@ namespace TORDAVAN.UserClient.Commands
         public static readonly System.Guid _fieldID_To = new System.Guid("c4def0dc-8446-416e-9050-3b7a185181e7");
 
 		public virtual VELNENEX.Core.IValueProperty<float> _prop_To
-		{ get { if(_m_prop_To == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_To, out _m_prop_To); } return _m_prop_To; } set { _m_prop_To = value; } }
+		{ get { if(_m_prop_To == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_To, ref _m_prop_To); } return _m_prop_To; } set { _m_prop_To = value; } }
 
 		public float To
 		{ get { return _prop_To.Value; } set { _prop_To.Value = value; } }
@@ -66,7 +66,7 @@ namespace TORDAVAN.UserClient.Commands
         public static readonly System.Guid _fieldID_At = new System.Guid("e0b2bc83-44f4-4ec7-acd7-6e7a88bfe6d7");
 
 		public virtual VELNENEX.Core.IValueProperty<float> _prop_At
-		{ get { if(_m_prop_At == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_At, out _m_prop_At); } return _m_prop_At; } set { _m_prop_At = value; } }
+		{ get { if(_m_prop_At == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_At, ref _m_prop_At); } return _m_prop_At; } set { _m_prop_At = value; } }
 
 		public float At
 		{ get { return _prop_At.Value; } set { _prop_At.Value = value; } }
@@ -79,7 +79,7 @@ namespace TORDAVAN.UserClient.Commands
         public static readonly System.Guid _fieldID_Step = new System.Guid("5f08963a-2820-4c0e-a002-3d04478e4c31");
 
 		public virtual VELNENEX.Core.IValueProperty<float> _prop_Step
-		{ get { if(_m_prop_Step == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_Step, out _m_prop_Step); } return _m_prop_Step; } set { _m_prop_Step = value; } }
+		{ get { if(_m_prop_Step == null) { _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_Step, ref _m_prop_Step); } return _m_prop_Step; } set { _m_prop_Step = value; } }
 
 		public float Step
 		{ get { return _prop_Step.Value; } set { _prop_Step.Value = value; } }
@@ -92,7 +92,7 @@ namespace TORDAVAN.UserClient.Commands
         public static readonly System.Guid _fieldID_Direction = new System.Guid("dcf39014-2291-4e14-85ad-4d252d9d864c");
 
 		public virtual VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID> _prop_Direction
-		{ get { if(_m_prop_Direction == null) { _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Direction, out _m_prop_Direction); } return _m_prop_Direction; } set { _m_prop_Direction = value; } }
+		{ get { if(_m_prop_Direction == null) { _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Direction, ref _m_prop_Direction); } return _m_prop_Direction; } set { _m_prop_Direction = value; } }
 
 		public VELNENEX.Core.ObjectID Direction
 		{ get { return _prop_Direction.Value; } set { _prop_Direction.Value = value; } }
@@ -108,7 +108,7 @@ namespace TORDAVAN.UserClient.Commands
 		/// Created lazily on first access; assigning the setter replaces the backing property.
 		/// </summary>
 		public virtual VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID> _prop_Commands
-		{ get { if(_m_prop_Commands == null) { _CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Commands, out _m_prop_Commands); } return _m_prop_Commands; } set { _m_prop_Commands = value; } }
+		{ get { if(_m_prop_Commands == null) { _CreateProperty<VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Commands, ref _m_prop_Commands); } return _m_prop_Commands; } set { _m_prop_Commands = value; } }
 
 		public VELNENEX.Core.IContainerValueProperty<VELNENEX.Core.ObjectID> Commands
 		{ get { return _prop_Commands; } set { _prop_Commands = value; } }

@@ -26,6 +26,7 @@ using Tools.Lighting.Stitching;
 
 using L2I = ELVIFEN.L2I.L2I;
 using Object = VELNENEX.Core.Object;
+using Stitcher = Tools.Lighting.Stitching.Stitcher;
 
 namespace TORDAVAN.UserClient.Commands
 {
@@ -142,7 +143,7 @@ namespace TORDAVAN.UserClient.Commands
                 double[] positions;
                 ComputeImagePositions(FromH, ToH, StepH, FromV, ToV, StepV, vehicleoffset, H, V, R, TestDistance, out positions);
 
-                int msgcount = Convert.ToInt32(positions.Length);
+                int msgcount = System.Convert.ToInt32(positions.Length);
                 interim = msgcount;
                 labgon._UpdateTime(0, interim + 1); //Initialize progress bar
 
@@ -168,8 +169,8 @@ namespace TORDAVAN.UserClient.Commands
                     calibs[q] = hcr;
                     Rect2f ar = hcr.CropAngleRect;
                     double[] infoarray = new double[]
-                    { Math.Round(ar.Left(), 2), Math.Round(ar.Right(), 2), 0.01,
-                                            Math.Round(ar.Top(), 2), Math.Round(ar.Bottom(), 2), 0.01 };
+                    { Math.Round(RectExtensions.Left(ar), 2), Math.Round(RectExtensions.Right(ar), 2), 0.01,
+                                            Math.Round(RectExtensions.Top(ar), 2), Math.Round(RectExtensions.Bottom(ar), 2), 0.01 };
                     CameraInfo ci = new CameraInfo(infoarray);
                     camerainfos[q] = ci;
                     ScreenGridImageDefinition sgid = new ScreenGridImageDefinition()
@@ -492,8 +493,8 @@ namespace TORDAVAN.UserClient.Commands
 
             Rect2f ar = hcr.CropAngleRect;
             double[] infoarray = new double[]
-                                { Math.Round(ar.Left(), 2), Math.Round(ar.Right(), 2), 0.01,
-                                            Math.Round(ar.Top(), 2), Math.Round(ar.Bottom(), 2), 0.01 };
+                                { Math.Round(RectExtensions.Left(ar), 2), Math.Round(RectExtensions.Right(ar), 2), 0.01,
+                                            Math.Round(RectExtensions.Top(ar), 2), Math.Round(RectExtensions.Bottom(ar), 2), 0.01 };
             double diffH = infoarray[1] - infoarray[0];
             diffH *= (1 - OverlapPercentage);
 
@@ -613,8 +614,8 @@ namespace TORDAVAN.UserClient.Commands
 
                 Rect2f ar1 = results[q].CropAngleRect;
                 double[] infoarray = new double[]
-                                    { Math.Round(ar1.Left(), 2), Math.Round(ar1.Right(), 2), 0.01,
-                                            Math.Round(ar1.Top(), 2), Math.Round(ar1.Bottom(), 2), 0.01 };
+                                    { Math.Round(RectExtensions.Left(ar1), 2), Math.Round(RectExtensions.Right(ar1), 2), 0.01,
+                                            Math.Round(RectExtensions.Top(ar1), 2), Math.Round(RectExtensions.Bottom(ar1), 2), 0.01 };
                 camerainfos[q] = new CameraInfo(infoarray);
                 ScreenGridImageDefinition sgid = new ScreenGridImageDefinition()
                 {

@@ -67,10 +67,10 @@ namespace TORDAVAN.UserClient.Commands
 			{
 				if (CropAngleRect != new Rect2f())
 				{
-					Point2f CropPixelTopLeft = CropAngleRect.TopLeft().PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
-					Point2f CropPixelTopRight = CropAngleRect.TopRight().PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
-					Point2f CropPixelBottomRight = CropAngleRect.BottomRight().PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
-					Point2f CropPixelBottomLeft = CropAngleRect.BottomLeft().PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
+					Point2f CropPixelTopLeft = PointExtensions.TopLeft(CropAngleRect).PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
+					Point2f CropPixelTopRight = PointExtensions.TopRight(CropAngleRect).PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
+					Point2f CropPixelBottomRight = PointExtensions.BottomRight(CropAngleRect).PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
+					Point2f CropPixelBottomLeft = PointExtensions.BottomLeft(CropAngleRect).PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
 					Rect2f PixelTestBorder = CropAngleRect.PerspectiveTransform(HeadlampAnglesToHeadlampPixel);
 					// Inward rounding keeps every pixel of the result inside the transformed angle
 					// area.
@@ -91,10 +91,10 @@ namespace TORDAVAN.UserClient.Commands
 			{
 				if (pixelRect != new Rect2f())
 				{
-					Point2f CropAngleTopLeft = pixelRect.TopLeft().PerspectiveTransform(HeadlampPixelToHeadlampAngle);
-					Point2f CropAngleTopRight = pixelRect.TopRight().PerspectiveTransform(HeadlampPixelToHeadlampAngle);
-					Point2f CropAngleBottomRight = pixelRect.BottomRight().PerspectiveTransform(HeadlampPixelToHeadlampAngle);
-					Point2f CropAngleBottomLeft = pixelRect.BottomLeft().PerspectiveTransform(HeadlampPixelToHeadlampAngle);
+					Point2f CropAngleTopLeft = PointExtensions.TopLeft(pixelRect).PerspectiveTransform(HeadlampPixelToHeadlampAngle);
+					Point2f CropAngleTopRight = PointExtensions.TopRight(pixelRect).PerspectiveTransform(HeadlampPixelToHeadlampAngle);
+					Point2f CropAngleBottomRight = PointExtensions.BottomRight(pixelRect).PerspectiveTransform(HeadlampPixelToHeadlampAngle);
+					Point2f CropAngleBottomLeft = PointExtensions.BottomLeft(pixelRect).PerspectiveTransform(HeadlampPixelToHeadlampAngle);
 					Rect2f angleRect = pixelRect.PerspectiveTransform(HeadlampPixelToHeadlampAngle);
 					return angleRect;
 				}

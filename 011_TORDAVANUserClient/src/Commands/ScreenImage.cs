@@ -238,7 +238,7 @@ namespace TORDAVAN.UserClient.Commands
 				}
 
 				// Each phase call reports progress relative to the Final phase.
-				laborGon._UpdateTime((uint)ScreenImagePhase.Start, (uint)ScreenImagePhase.Final);
+				laborGon._UpdateTime((int)ScreenImagePhase.Start, (int)ScreenImagePhase.Final);
 
 				VELNENEX.Core.ObjectID savedAccessorLDev = VELNENEX.Core.ObjectID.Null;
 				if (laborGon != null)
@@ -282,7 +282,7 @@ namespace TORDAVAN.UserClient.Commands
 				ResultPosition result = (ResultPosition)r;
 				float pVBeginCB = (float)result.X;
 
-				laborGon._UpdateTime((uint)ScreenImagePhase.SetupCamera, (uint)ScreenImagePhase.Final);
+				laborGon._UpdateTime((int)ScreenImagePhase.SetupCamera, (int)ScreenImagePhase.Final);
 
 				if (!CheckCalibrations(_Application, false))
 				{
@@ -376,7 +376,7 @@ namespace TORDAVAN.UserClient.Commands
 					return StopExecuting(labor);
 				}
 
-				laborGon._UpdateTime((uint)ScreenImagePhase.PerformMeasurement, (uint)ScreenImagePhase.Final);
+				laborGon._UpdateTime((int)ScreenImagePhase.PerformMeasurement, (int)ScreenImagePhase.Final);
 
 				if (laborGon._AbortCommand())
 				{
@@ -394,7 +394,7 @@ namespace TORDAVAN.UserClient.Commands
 
 
 
-				laborGon._UpdateTime((uint)ScreenImagePhase.FinishMeasurement, (uint)ScreenImagePhase.Final);
+				laborGon._UpdateTime((int)ScreenImagePhase.FinishMeasurement, (int)ScreenImagePhase.Final);
 
 				if (laborGon._AbortCommand())
 				{
@@ -460,7 +460,7 @@ namespace TORDAVAN.UserClient.Commands
 
 				if (final != null)
 				{
-					laborGon._UpdateTime((uint)ScreenImagePhase.Final, (uint)ScreenImagePhase.Final);
+					laborGon._UpdateTime((int)ScreenImagePhase.Final, (int)ScreenImagePhase.Final);
 
 					if (laborGon._AbortCommand())
 					{

@@ -2,7 +2,6 @@ using log4net;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Reports.Datatypes;
 using System;
 using System.Reflection;
 

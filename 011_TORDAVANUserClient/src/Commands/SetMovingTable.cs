@@ -2,8 +2,6 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Presentation.Tools.Placement;
-using VELNENEX.Reports.Datatypes;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Reports.Datatypes;
 using System;
 
 namespace TORDAVAN.UserClient.Commands

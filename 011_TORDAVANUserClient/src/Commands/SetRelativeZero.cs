@@ -1,20 +1,15 @@
-using TORDAVAN.UserClient.General;
 using System;
 using System.Linq;
 using System.Windows.Controls;
 using VELNENEX.Core;
-using TORDAVAN.UserClient.Logging;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using log4net;
-using TORDAVAN.UserClient.Laborator;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
-using VELNENEX.Reports.Base;
 using VELNENEX.Reports;
-using VELNENEX.Presentation.Validation;
-using VELNENEX.Core.Types.Texts;
 using SetRelativeZero_s = TORDAVAN.UserClient.Datatypes.SetRelativeZero;
+using Position = TORDAVAN.UserClient.Data.Position;
 
 
 namespace TORDAVAN.UserClient.Commands

@@ -1,21 +1,13 @@
-using TORDAVAN.UserClient.General;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using VELNENEX.Core;
-using TORDAVAN.UserClient.Logging;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using log4net;
-using TORDAVAN.UserClient.Laborator;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
-using VELNENEX.Reports.Base;
 using VELNENEX.Reports;
-using VELNENEX.Presentation.Validation;
-using VELNENEX.Core.Types.Texts;
-using static VELNENEX.Core.Variables;
-using VELNENEX.IO.Streaming;
 
 
 namespace TORDAVAN.UserClient.Commands

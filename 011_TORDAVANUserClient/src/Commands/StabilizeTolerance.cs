@@ -1,14 +1,10 @@
-using TORDAVAN.UserClient.General;
 using System;
 using VELNENEX.Core;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using log4net;
-using TORDAVAN.UserClient.Laborator;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.UserClient.VirtualGoniometer;
-using VELNENEX.Reports.Base;
-using VELNENEX.Core.Types.Texts;
 namespace TORDAVAN.UserClient.Commands
 {
   /// <summary>

@@ -5,7 +5,6 @@ using log4net;
 using System.Reflection;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.General;
-using TORDAVAN.UserClient.Helpers;
 using System.Windows.Forms;
 using Tools.General;
 using TORDAVAN.UserClient.Datatypes;
@@ -24,11 +23,11 @@ namespace TORDAVAN.UserClient.Commands
 		public const string _ClassIDString = @"9685a8f7-024e-4b8e-a608-4765066f0a79";
 		public static readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
 		// Aggregated properties
-		public virtual IValueProperty<float> _prop_GeneralMaximum { get { if (_m_prop_GeneralMaximum == null) _CreateProperty<IValueProperty<float>>(_fieldID_GeneralMaximum, out _m_prop_GeneralMaximum); return _m_prop_GeneralMaximum; } set { _m_prop_GeneralMaximum = value; } }
+		public virtual IValueProperty<float> _prop_GeneralMaximum { get { if (_m_prop_GeneralMaximum == null) _CreateProperty<IValueProperty<float>>(_fieldID_GeneralMaximum, ref _m_prop_GeneralMaximum); return _m_prop_GeneralMaximum; } set { _m_prop_GeneralMaximum = value; } }
 		public float GeneralMaximum { get { return _prop_GeneralMaximum.Value; } set { _prop_GeneralMaximum.Value = value; } }
 		public static readonly Guid _fieldID_GeneralMaximum = new Guid(@"bfcc380e-9995-495e-bf5c-9bd2265cff89");
 		private IValueProperty<float> _m_prop_GeneralMaximum;
-		public virtual IValueProperty<float> _prop_HposGeneralMaximum { get { if (_m_prop_HposGeneralMaximum == null) _CreateProperty<IValueProperty<float>>(_fieldID_HposGeneralMaximum, out _m_prop_HposGeneralMaximum); return _m_prop_HposGeneralMaximum; } set { _m_prop_HposGeneralMaximum = value; } }
+		public virtual IValueProperty<float> _prop_HposGeneralMaximum { get { if (_m_prop_HposGeneralMaximum == null) _CreateProperty<IValueProperty<float>>(_fieldID_HposGeneralMaximum, ref _m_prop_HposGeneralMaximum); return _m_prop_HposGeneralMaximum; } set { _m_prop_HposGeneralMaximum = value; } }
 		public float HposGeneralMaximum { get { return _prop_HposGeneralMaximum.Value; } set { _prop_HposGeneralMaximum.Value = value; } }
 		public static readonly Guid _fieldID_HposGeneralMaximum = new Guid(@"a0ff88ab-2563-4ef1-9973-bec0c7e39dbf");
 		private IValueProperty<float> _m_prop_HposGeneralMaximum;

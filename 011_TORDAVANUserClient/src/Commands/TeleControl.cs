@@ -4,7 +4,6 @@ using System.Reflection;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.General;
-using TORDAVAN.UserClient.Helpers;
 using System.Windows.Forms;
 using TORDAVAN.UserClient.Data;
 using Tools.General;

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using TORDAVAN.UserClient.Devices;
 using TORDAVAN.General;
-using TORDAVAN.UserClient.Helpers;
 using Tools.General;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Data;
@@ -11,8 +10,9 @@ using VELNENEX.Core;
 using ClosedXML.Excel;
 using log4net;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Reports;
+using String = System.String;
 
 namespace TORDAVAN.UserClient.Commands
 {
@@ -26,19 +26,19 @@ namespace TORDAVAN.UserClient.Commands
 		public const string _ClassIDString = @"6ddddff5-4759-4685-9470-4afed49145bd";
 		public static readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
 		// Aggregated properties
-		public virtual IValueProperty<float> _prop_Offset { get { if (_m_prop_Offset == null) _CreateProperty<IValueProperty<float>>(_fieldID_Offset, out _m_prop_Offset); return _m_prop_Offset; } set { _m_prop_Offset = value; } }
+		public virtual IValueProperty<float> _prop_Offset { get { if (_m_prop_Offset == null) _CreateProperty<IValueProperty<float>>(_fieldID_Offset, ref _m_prop_Offset); return _m_prop_Offset; } set { _m_prop_Offset = value; } }
 		public float Offset { get { return _prop_Offset.Value; } set { _prop_Offset.Value = value; } }
 		public static readonly Guid _fieldID_Offset = new Guid(@"3670a137-cb22-4cb9-a22a-3b4520bef48f");
 		private IValueProperty<float> _m_prop_Offset;
-		public virtual IValueProperty<float> _prop_Shift { get { if (_m_prop_Shift == null) _CreateProperty<IValueProperty<float>>(_fieldID_Shift, out _m_prop_Shift); return _m_prop_Shift; } set { _m_prop_Shift = value; } }
+		public virtual IValueProperty<float> _prop_Shift { get { if (_m_prop_Shift == null) _CreateProperty<IValueProperty<float>>(_fieldID_Shift, ref _m_prop_Shift); return _m_prop_Shift; } set { _m_prop_Shift = value; } }
 		public float Shift { get { return _prop_Shift.Value; } set { _prop_Shift.Value = value; } }
 		public static readonly Guid _fieldID_Shift = new Guid(@"0a0ce3a9-ccb5-48b8-a0c7-d0a92dbcf654");
 		private IValueProperty<float> _m_prop_Shift;
-		public virtual IValueProperty<bool> _prop_DoShift { get { if (_m_prop_DoShift == null) _CreateProperty<IValueProperty<bool>>(_fieldID_DoShift, out _m_prop_DoShift); return _m_prop_DoShift; } set { _m_prop_DoShift = value; } }
+		public virtual IValueProperty<bool> _prop_DoShift { get { if (_m_prop_DoShift == null) _CreateProperty<IValueProperty<bool>>(_fieldID_DoShift, ref _m_prop_DoShift); return _m_prop_DoShift; } set { _m_prop_DoShift = value; } }
 		public bool DoShift { get { return _prop_DoShift.Value; } set { _prop_DoShift.Value = value; } }
 		public static readonly Guid _fieldID_DoShift = new Guid(@"ad6e9591-1cb6-43eb-9333-78e0dff0f764");
 		private IValueProperty<bool> _m_prop_DoShift;
-		public virtual IValueProperty<bool> _prop_AutosaveOffset { get { if (_m_prop_AutosaveOffset == null) _CreateProperty<IValueProperty<bool>>(_fieldID_AutosaveOffset, out _m_prop_AutosaveOffset); return _m_prop_AutosaveOffset; } set { _m_prop_AutosaveOffset = value; } }
+		public virtual IValueProperty<bool> _prop_AutosaveOffset { get { if (_m_prop_AutosaveOffset == null) _CreateProperty<IValueProperty<bool>>(_fieldID_AutosaveOffset, ref _m_prop_AutosaveOffset); return _m_prop_AutosaveOffset; } set { _m_prop_AutosaveOffset = value; } }
 		public bool AutosaveOffset { get { return _prop_AutosaveOffset.Value; } set { _prop_AutosaveOffset.Value = value; } }
 		public static readonly Guid _fieldID_AutosaveOffset = new Guid(@"e558cc01-e6c1-46c5-b1ec-1f27cf3a7712");
 		private IValueProperty<bool> _m_prop_AutosaveOffset;
@@ -95,7 +95,7 @@ namespace TORDAVAN.UserClient.Commands
 			if (StartExecuting(gonio))
 			{
 				// case distinction: horizontal or vertical scan?
-				bool vertical = (Direction == Direction.Vertical);
+				bool vertical = (Direction == Datatypes.Direction.Vertical);
 
 				// do the scan
 				m_ExecuteState = _SingleScanShift(gonio, From, To, At, Step, vertical, Speed);
@@ -136,7 +136,7 @@ namespace TORDAVAN.UserClient.Commands
 			{
 				return CommandState.csError;
 			}
-			bool vertical = Direction.Equals(Direction.Vertical);
+			bool vertical = Direction.Equals(Datatypes.Direction.Vertical);
 			
 			if (gonio.SaveScanShift(measurement.Channel, Speed, Shift, vertical))
 			{

@@ -8,12 +8,13 @@ using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Helpers;
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
 using VELNENEX.Forms;
 using VELNENEX.Reports;
 using Tools.General;
+using Int32 = System.Int32;
+using String = System.String;
 
 namespace TORDAVAN.UserClient.Commands
 {
@@ -26,15 +27,15 @@ namespace TORDAVAN.UserClient.Commands
 		public const string _ClassIDString = @"eb53072a-6c1f-475d-ad4c-b5a392745127";
 		public static readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
 		// Aggregated properties
-		public virtual IValueProperty<float> _prop_StartTime { get { if (_m_prop_StartTime == null) _CreateProperty<IValueProperty<float>>(_fieldID_StartTime, out _m_prop_StartTime); return _m_prop_StartTime; } set { _m_prop_StartTime = value; } }
+		public virtual IValueProperty<float> _prop_StartTime { get { if (_m_prop_StartTime == null) _CreateProperty<IValueProperty<float>>(_fieldID_StartTime, ref _m_prop_StartTime); return _m_prop_StartTime; } set { _m_prop_StartTime = value; } }
 		public float StartTime { get { return _prop_StartTime.Value; } set { _prop_StartTime.Value = value; } }
 		public static readonly Guid _fieldID_StartTime = new Guid(@"5ee3db6a-e3ea-4cdf-a811-f7763328ab21");
 		private IValueProperty<float> _m_prop_StartTime;
-		public virtual IValueProperty<float> _prop_TimePeriod { get { if (_m_prop_TimePeriod == null) _CreateProperty<IValueProperty<float>>(_fieldID_TimePeriod, out _m_prop_TimePeriod); return _m_prop_TimePeriod; } set { _m_prop_TimePeriod = value; } }
+		public virtual IValueProperty<float> _prop_TimePeriod { get { if (_m_prop_TimePeriod == null) _CreateProperty<IValueProperty<float>>(_fieldID_TimePeriod, ref _m_prop_TimePeriod); return _m_prop_TimePeriod; } set { _m_prop_TimePeriod = value; } }
 		public float TimePeriod { get { return _prop_TimePeriod.Value; } set { _prop_TimePeriod.Value = value; } }
 		public static readonly Guid _fieldID_TimePeriod = new Guid(@"958aca3a-3c4d-4d4a-9ed2-2e1b63098575");
 		private IValueProperty<float> _m_prop_TimePeriod;
-		public virtual IValueProperty<float> _prop_SampleTime { get { if (_m_prop_SampleTime == null) _CreateProperty<IValueProperty<float>>(_fieldID_SampleTime, out _m_prop_SampleTime); return _m_prop_SampleTime; } set { _m_prop_SampleTime = value; } }
+		public virtual IValueProperty<float> _prop_SampleTime { get { if (_m_prop_SampleTime == null) _CreateProperty<IValueProperty<float>>(_fieldID_SampleTime, ref _m_prop_SampleTime); return _m_prop_SampleTime; } set { _m_prop_SampleTime = value; } }
 		public float SampleTime { get { return _prop_SampleTime.Value; } set { _prop_SampleTime.Value = value; } }
 		public static readonly Guid _fieldID_SampleTime = new Guid(@"13f5cbdd-36ed-46f7-b456-533ee432b5e8");
 		private IValueProperty<float> _m_prop_SampleTime;

@@ -3,7 +3,6 @@ using VELNENEX.Core;
 using log4net;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Helpers;
 using Tools.Math;
 using TORDAVAN.UserClient.Data;
 using VELNENEX.Forms;
@@ -22,7 +21,7 @@ namespace TORDAVAN.UserClient.Commands
 	{
 		public static readonly ObjectID _ClassID = new ObjectID(@"dbc0530a-029e-47ce-9392-939705df2d1f");
 		// Aggregated properties
-		public virtual IValueProperty<bool> _prop_PowerOnOff { get { if (_m_prop_PowerOnOff == null) _CreateProperty<IValueProperty<bool>>(_fieldID_PowerOnOff, out _m_prop_PowerOnOff); return _m_prop_PowerOnOff; } set { _m_prop_PowerOnOff = value; } }
+		public virtual IValueProperty<bool> _prop_PowerOnOff { get { if (_m_prop_PowerOnOff == null) _CreateProperty<IValueProperty<bool>>(_fieldID_PowerOnOff, ref _m_prop_PowerOnOff); return _m_prop_PowerOnOff; } set { _m_prop_PowerOnOff = value; } }
 		public bool PowerOnOff { get { return _prop_PowerOnOff.Value; } set { _prop_PowerOnOff.Value = value; } }
 		public static readonly Guid _fieldID_PowerOnOff = new Guid(@"5cbfcfd9-04ef-4c9d-b731-c8ded953d94f");
 		private IValueProperty<bool> _m_prop_PowerOnOff;

@@ -3,7 +3,7 @@ namespace TORDAVAN.UserClient.Commands
     using System;
 
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
 
     using VELNENEX.Reports;
     using ClosedXML.Excel;

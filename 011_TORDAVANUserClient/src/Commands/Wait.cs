@@ -12,6 +12,8 @@ namespace TORDAVAN.UserClient.Commands
     using TORDAVAN.General;
     using TORDAVAN.UserClient.Datatypes;
     using TORDAVAN.UserClient.Devices;
+    using DateTime = System.DateTime;
+    using TimeSpan = System.TimeSpan;
 
     /// <summary>
     /// Sequence step that blocks on the application message loop until the wait time passes, it is

@@ -10,7 +10,6 @@ using VELNENEX.Core;
 
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.Image;
 using TORDAVAN.UserClient.Data.Blocks;
 
 namespace TORDAVAN.UserClient.Commands
@@ -892,7 +891,7 @@ namespace TORDAVAN.UserClient.Commands
             GridData grid = BlockData.TryUnpack(_prop_Data.GetValue(target), Scope) as GridData;
             if (grid == null)
                 return false;
-            if (Direction.Equals(Direction.Vertical))
+            if (Direction.Equals(Datatypes.Direction.Vertical))
             {
                 // Each column is one vertical scan and must pass on its own. The contour is
                 // ignored here and every point counts. The test stops at the first failing scan.

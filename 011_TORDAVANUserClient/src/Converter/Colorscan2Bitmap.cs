@@ -7,8 +7,7 @@ namespace TORDAVAN.UserClient.Converter
     using System.Reflection;
 
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Basic;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
 
     using log4net;
 

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System.Windows.Forms.DataVisualization.Charting;
 using Tools.Lighting.Flicker;
 using System.Globalization;

@@ -2,12 +2,12 @@ using System;
 using System.Drawing;
 using System.IO;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System.Windows.Forms.DataVisualization.Charting;
 using TORDAVAN.UserClient.Data.Blocks;
 using System.Linq;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using System.Globalization;
 
 namespace TORDAVAN.UserClient.Converter

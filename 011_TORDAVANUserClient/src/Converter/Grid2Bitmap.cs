@@ -3,7 +3,7 @@ namespace TORDAVAN.UserClient.Converter
     using log4net;
     using TORDAVAN.UserClient.Data.Blocks;
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
     using System;
     using System.Diagnostics;
     using System.Drawing;
@@ -119,7 +119,7 @@ namespace TORDAVAN.UserClient.Converter
 
                     image = new Bitmap(BMPWidth, BMPHeight);
 
-                    var max = block.MaxValue;
+                    double max = block.MaxValue;
                     if (this.m_UseLogarithm)
                         max = Math.Log(max);
 
@@ -128,7 +128,7 @@ namespace TORDAVAN.UserClient.Converter
                     max *= 1.01;
 
                     var data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadWrite, image.PixelFormat);
-                    int bytesPerPixel = Image.GetPixelFormatSize(image.PixelFormat) / 8;
+                    int bytesPerPixel = System.Drawing.Image.GetPixelFormatSize(image.PixelFormat) / 8;
                     int bitmapStride = data.Stride;
                     int length = bitmapStride * image.Height;
 
@@ -145,7 +145,7 @@ namespace TORDAVAN.UserClient.Converter
                         var x = world.X;
                         for (int ix = 0; ix < BMPWidth; ix++)
                         {
-                            var yPred = block.InterpolatedValueAt(x, y);
+                            double yPred = block.InterpolatedValueAt(x, y);
                             // Zero, negative and NaN samples become black, and so do logarithms
                             // that come out negative.
                             if (0 < yPred)

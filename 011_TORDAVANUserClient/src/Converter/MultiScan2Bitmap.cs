@@ -2,7 +2,7 @@ namespace TORDAVAN.UserClient.Converter
 {
     using TORDAVAN.UserClient.Data.Blocks;
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
     using System;
     using System.Drawing;
     using System.Drawing.Drawing2D;

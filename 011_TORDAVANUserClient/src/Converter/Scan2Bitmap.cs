@@ -3,7 +3,7 @@ namespace TORDAVAN.UserClient.Converter
     using log4net;
     using TORDAVAN.UserClient.Data.Blocks;
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;

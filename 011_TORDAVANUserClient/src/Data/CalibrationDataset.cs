@@ -3,12 +3,10 @@ using ELVIFEN.Camera.Calibration;
 using ELVIFEN.L2I.Calibrations;
 using Microsoft.Win32;
 using TORDAVAN.General;
-using TORDAVAN.General.Config;
 using VELNENEX.Core;
 using VELNENEX.Core.Definitions;
 using VELNENEX.Core.Definitions.Attributes;
-using VELNENEX.Core.Definitions.Properties;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Forms.Actions;
 using System;
 using System.Collections.Generic;
@@ -16,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Object = VELNENEX.Core.Object;
 
 namespace TORDAVAN.UserClient.Data
 {
@@ -942,7 +941,7 @@ namespace TORDAVAN.UserClient.Data
                                 // is set back to 0 so the photometry parser reads the file from
                                 // its first byte.
                                 reader.BaseStream.Position = 0;    // reset stream pointer to 0
-                                calibrationresult = PhotometryCalibrationResult.FromJSONStream(reader.BaseStream);
+                                calibrationresult = PhotometryCalibrationResult.FromJSONStream(reader.BaseStream, null);
                                 if (calibrationresult != null && calibrationresult is PhotometryCalibrationResult)
                                 {
                                     CalibrationData = BlobFromString(jsonString, "JSON");

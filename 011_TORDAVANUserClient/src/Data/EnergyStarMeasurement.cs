@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms.DataVisualization.Charting;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using TORDAVAN.General;
 using TORDAVAN.UserClient.Data.Blocks;
 using Tools.Lighting.Flicker;

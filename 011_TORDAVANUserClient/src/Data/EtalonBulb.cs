@@ -3,6 +3,7 @@ using System.Threading;
 
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
+using TimeSpan = System.TimeSpan;
 
 namespace TORDAVAN.UserClient.Data
 {

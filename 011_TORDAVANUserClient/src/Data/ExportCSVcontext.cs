@@ -80,7 +80,7 @@ namespace TORDAVAN.UserClient.Data
                 Traverse<object, ExportCSVcontext>(objID,
                     (context, current) =>
                     {
-                        Point point = current as Point;
+                        Commands.Point point = current as Commands.Point;
                         if (point != null)
                         {
                             if (!showElement)

@@ -7,14 +7,14 @@ namespace TORDAVAN.UserClient.Data
 
     using VELNENEX.Core;
     using VELNENEX.Core.Types;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
 
     using Tools.Lighting.Flicker;
     using Tools.Lighting.SignalProcessing;
     using Tools.Math.Ranges;
 
     using TORDAVAN.General;
-    using TORDAVAN.General.Result;
+    using static TORDAVAN.General.Result;
     using TORDAVAN.UserClient.Data.Blocks;
 
     public class FlickerResult : VELNENEX.Core.Object

@@ -2,15 +2,7 @@
 using System;
 using log4net;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Prefilled;
-using VELNENEX.Core.Types.Prefilled.Containers;
-using VELNENEX.Core.Types.Prefilled.Geometrics;
-using VELNENEX.Core.Types.Prefilled.Localization;
-using VELNENEX.Core.Types.Prefilled.Physics;
-using VELNENEX.Core.Types.Prefilled.CherryPicking;
-using VELNENEX.Core.Types.Prefilled.Colorimetrics;
-using VELNENEX.Core.Types.Blob;
-using Tools.Common.GUID;
+using static VELNENEX.Core.Types.Blob;
 
 namespace TORDAVAN.UserClient.Data
 {

@@ -4,9 +4,8 @@ using Tools.Lighting;
 using VELNENEX.Core;
 using TORDAVAN.General;
 using VELNENEX.Reports;
-using Tools.Statistics;
 using TORDAVAN.UserClient.Data.Blocks;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using Tools.Lighting.Flicker;
 
 namespace TORDAVAN.UserClient.Data
@@ -44,7 +43,7 @@ namespace TORDAVAN.UserClient.Data
                 // The property object is created lazily on first access and then reused; assigning
                 // through the setter replaces it without creating one.
                 if (null == _m_prop_AC_Voltage)
-                    _CreateProperty(_fieldID_AC_Voltage, out _m_prop_AC_Voltage);
+                    _CreateProperty(_fieldID_AC_Voltage, ref _m_prop_AC_Voltage);
                 return _m_prop_AC_Voltage;
             }
             set
@@ -72,7 +71,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_AC_Frequency)
-                    _CreateProperty(_fieldID_AC_Frequency, out _m_prop_AC_Frequency);
+                    _CreateProperty(_fieldID_AC_Frequency, ref _m_prop_AC_Frequency);
                 return _m_prop_AC_Frequency;
             }
             set
@@ -99,7 +98,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Measurements)
-                    _CreateProperty(_fieldID_Measurements, out _m_prop_Measurements);
+                    _CreateProperty(_fieldID_Measurements, ref _m_prop_Measurements);
                 return _m_prop_Measurements;
             }
             set

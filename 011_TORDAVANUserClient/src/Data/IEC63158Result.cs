@@ -2,7 +2,7 @@ using log4net;
 using TORDAVAN.General;
 using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.Reports;
 using System;
 using Tools.Lighting.Flicker;
@@ -115,7 +115,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_SVM)
-                    _CreateProperty(_fieldID_SVM, out _m_prop_SVM);
+                    _CreateProperty(_fieldID_SVM, ref _m_prop_SVM);
                 return _m_prop_SVM;
             }
             set
@@ -139,7 +139,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Device_Status)
-                    _CreateProperty(_fieldID_Device_Status, out _m_prop_Device_Status);
+                    _CreateProperty(_fieldID_Device_Status, ref _m_prop_Device_Status);
                 return _m_prop_Device_Status;
             }
             set
@@ -163,7 +163,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Device_Range)
-                    _CreateProperty(_fieldID_Device_Range, out _m_prop_Device_Range);
+                    _CreateProperty(_fieldID_Device_Range, ref _m_prop_Device_Range);
                 return _m_prop_Device_Range;
             }
             set
@@ -187,7 +187,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_RawData)
-                    _CreateProperty(_fieldID_RawData, out _m_prop_RawData);
+                    _CreateProperty(_fieldID_RawData, ref _m_prop_RawData);
                 return _m_prop_RawData;
             }
             set
@@ -211,7 +211,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_EffectiveSamplingRate)
-                    _CreateProperty(_fieldID_EffectiveSamplingRate, out _m_prop_EffectiveSamplingRate);
+                    _CreateProperty(_fieldID_EffectiveSamplingRate, ref _m_prop_EffectiveSamplingRate);
                 return _m_prop_EffectiveSamplingRate;
             }
             set
@@ -235,7 +235,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_MeasurementDuration)
-                    _CreateProperty(_fieldID_MeasurementDuration, out _m_prop_MeasurementDuration);
+                    _CreateProperty(_fieldID_MeasurementDuration, ref _m_prop_MeasurementDuration);
                 return _m_prop_MeasurementDuration;
             }
             set
@@ -259,7 +259,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Frequency)
-                    _CreateProperty(_fieldID_Frequency, out _m_prop_Frequency);
+                    _CreateProperty(_fieldID_Frequency, ref _m_prop_Frequency);
                 return _m_prop_Frequency;
             }
             set
@@ -283,7 +283,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Data)
-                    _CreateProperty(_fieldID_Data, out _m_prop_Data);
+                    _CreateProperty(_fieldID_Data, ref _m_prop_Data);
                 return _m_prop_Data;
             }
             set
@@ -310,7 +310,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Device_Oversampling)
-                    _CreateProperty(_fieldID_Device_Oversampling, out _m_prop_Device_Oversampling);
+                    _CreateProperty(_fieldID_Device_Oversampling, ref _m_prop_Device_Oversampling);
                 return _m_prop_Device_Oversampling;
             }
             set

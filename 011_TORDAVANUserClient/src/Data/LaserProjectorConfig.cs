@@ -3,7 +3,7 @@ using System.Text;
 using System.IO;
 using log4net;
 using Newtonsoft.Json;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace TORDAVAN.UserClient.Data
 {

@@ -4,11 +4,10 @@ using System.Windows;
 
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Math;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
-using ELVIFEN.Sensors;
 using ELVIFEN.Tools.Math;
+using Tools.Math;
 
 
 namespace TORDAVAN.UserClient.Data
@@ -27,7 +26,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_TX)
-                    _CreateProperty(_fieldID_TX, out _m_prop_TX);
+                    _CreateProperty(_fieldID_TX, ref _m_prop_TX);
                 return _m_prop_TX;
             }
             set
@@ -49,7 +48,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_TY)
-                    _CreateProperty(_fieldID_TY, out _m_prop_TY);
+                    _CreateProperty(_fieldID_TY, ref _m_prop_TY);
                 return _m_prop_TY;
             }
             set
@@ -71,7 +70,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_TZ)
-                    _CreateProperty(_fieldID_TZ, out _m_prop_TZ);
+                    _CreateProperty(_fieldID_TZ, ref _m_prop_TZ);
                 return _m_prop_TZ;
             }
             set

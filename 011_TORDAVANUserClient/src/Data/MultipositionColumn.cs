@@ -32,7 +32,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_horizontalPosition)
-                    _CreateProperty(_fieldID_horizontalPosition, out _m_prop_horizontalPosition);
+                    _CreateProperty(_fieldID_horizontalPosition, ref _m_prop_horizontalPosition);
                 return _m_prop_horizontalPosition;
             }
             set
@@ -60,7 +60,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_DeviceResult)
-                    _CreateProperty(_fieldID_DeviceResult, out _m_prop_DeviceResult);
+                    _CreateProperty(_fieldID_DeviceResult, ref _m_prop_DeviceResult);
                 return _m_prop_DeviceResult;
             }
             set
@@ -83,7 +83,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_measureResult)
-                    _CreateProperty(_fieldID_measureResult, out _m_prop_measureResult);
+                    _CreateProperty(_fieldID_measureResult, ref _m_prop_measureResult);
                 return _m_prop_measureResult;
             }
             set
@@ -110,7 +110,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_lowerLimit)
-                    _CreateProperty(_fieldID_lowerLimit, out _m_prop_lowerLimit);
+                    _CreateProperty(_fieldID_lowerLimit, ref _m_prop_lowerLimit);
                 return _m_prop_lowerLimit;
             }
             set
@@ -133,7 +133,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_upperLimit)
-                    _CreateProperty(_fieldID_upperLimit, out _m_prop_upperLimit);
+                    _CreateProperty(_fieldID_upperLimit, ref _m_prop_upperLimit);
                 return _m_prop_upperLimit;
             }
             set

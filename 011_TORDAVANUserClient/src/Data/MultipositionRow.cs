@@ -25,7 +25,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_verticalPosition)
-                    _CreateProperty(_fieldID_verticalPosition, out _m_prop_verticalPosition);
+                    _CreateProperty(_fieldID_verticalPosition, ref _m_prop_verticalPosition);
                 return _m_prop_verticalPosition;
             }
             set
@@ -52,7 +52,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Columns)
-                    _CreateProperty(_fieldID_Columns, out _m_prop_Columns);
+                    _CreateProperty(_fieldID_Columns, ref _m_prop_Columns);
                 return _m_prop_Columns;
             }
             set

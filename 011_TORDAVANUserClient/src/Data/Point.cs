@@ -1,7 +1,6 @@
 using System;
 
 using VELNENEX.Core;
-using ELVIFEN.Sensors;
 
 
 namespace TORDAVAN.UserClient.Data
@@ -29,7 +28,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_X)
-                    _CreateProperty(_fieldID_X, out _m_prop_X);
+                    _CreateProperty(_fieldID_X, ref _m_prop_X);
                 return _m_prop_X;
             }
             set
@@ -56,7 +55,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == _m_prop_Y)
-                    _CreateProperty(_fieldID_Y, out _m_prop_Y);
+                    _CreateProperty(_fieldID_Y, ref _m_prop_Y);
                 return _m_prop_Y;
             }
             set

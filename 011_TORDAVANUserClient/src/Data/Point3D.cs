@@ -1,6 +1,5 @@
 using log4net;
 using VELNENEX.Core;
-using VELNENEX.Presentation.Model;
 using System;
 using System.ComponentModel;
 using Tools.Math;

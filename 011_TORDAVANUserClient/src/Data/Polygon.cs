@@ -1,10 +1,8 @@
 using VELNENEX.Core;
-using VELNENEX.Presentation.Model;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Tools.General.Geometry;
-using Tools.Lighting.Data;
 using Tools.Math;
 
 namespace TORDAVAN.UserClient.Data

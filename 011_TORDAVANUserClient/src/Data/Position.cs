@@ -1,5 +1,4 @@
 using VELNENEX.Core;
-using VELNENEX.Presentation.Model;
 using System;
 using Tools.General;
 using Tools.Lighting;

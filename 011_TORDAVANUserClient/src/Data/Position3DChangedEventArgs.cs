@@ -1,5 +1,4 @@
 using System;
-using Tools.Lighting.Data;
 using Tools.Math;
 
 namespace TORDAVAN.UserClient.Data

@@ -98,7 +98,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Speed)
-                    _CreateProperty<IValueProperty<ObjectID>>(_fieldID_Speed, out m_prop_Speed);
+                    _CreateProperty<IValueProperty<ObjectID>>(_fieldID_Speed, ref m_prop_Speed);
                 return m_prop_Speed;
             }
             set
@@ -124,7 +124,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_HorizontalHighRange)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_HorizontalHighRange, out m_prop_HorizontalHighRange);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_HorizontalHighRange, ref m_prop_HorizontalHighRange);
                 return m_prop_HorizontalHighRange;
             }
             set
@@ -155,7 +155,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_HorizontalLowRange)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_HorizontalLowRange, out m_prop_HorizontalLowRange);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_HorizontalLowRange, ref m_prop_HorizontalLowRange);
                 return m_prop_HorizontalLowRange;
             }
             set
@@ -182,7 +182,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_VerticalHighRange)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_VerticalHighRange, out m_prop_VerticalHighRange);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_VerticalHighRange, ref m_prop_VerticalHighRange);
                 return m_prop_VerticalHighRange;
             }
             set
@@ -209,7 +209,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_VerticalLowRange)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_VerticalLowRange, out m_prop_VerticalLowRange);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_VerticalLowRange, ref m_prop_VerticalLowRange);
                 return m_prop_VerticalLowRange;
             }
             set

@@ -29,7 +29,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Grid)
-                    _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Grid, out m_prop_Grid);
+                    _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Grid, ref m_prop_Grid);
                 return m_prop_Grid;
             }
             set
@@ -59,7 +59,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Direction)
-                    _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Direction, out m_prop_Direction);
+                    _CreateProperty<VELNENEX.Core.IValueProperty<VELNENEX.Core.ObjectID>>(_fieldID_Direction, ref m_prop_Direction);
                 return m_prop_Direction;
             }
             set
@@ -88,7 +88,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_At)
-                    _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_At, out m_prop_At);
+                    _CreateProperty<VELNENEX.Core.IValueProperty<float>>(_fieldID_At, ref m_prop_At);
                 return m_prop_At;
             }
             set

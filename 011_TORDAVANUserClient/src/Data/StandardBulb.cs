@@ -1,7 +1,7 @@
 using System;
 using VELNENEX.Core;
 using VELNENEX.Core.UsageHints;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace TORDAVAN.UserClient.Data
 {
@@ -26,7 +26,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Application)
-                    _CreateProperty(_fieldID_Application, out m_prop_Application);
+                    _CreateProperty(_fieldID_Application, ref m_prop_Application);
                 return m_prop_Application;
             }
             set
@@ -52,7 +52,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Ballast)
-                    _CreateProperty(_fieldID_Ballast, out m_prop_Ballast);
+                    _CreateProperty(_fieldID_Ballast, ref m_prop_Ballast);
                 return m_prop_Ballast;
             }
             set
@@ -78,7 +78,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_BulbGroup)
-                    _CreateProperty(_fieldID_BulbGroup, out m_prop_BulbGroup);
+                    _CreateProperty(_fieldID_BulbGroup, ref m_prop_BulbGroup);
                 return m_prop_BulbGroup;
             }
             set
@@ -104,7 +104,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_ColorT)
-                    _CreateProperty(_fieldID_ColorT, out m_prop_ColorT);
+                    _CreateProperty(_fieldID_ColorT, ref m_prop_ColorT);
                 return m_prop_ColorT;
             }
             set
@@ -130,7 +130,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_ColorX)
-                    _CreateProperty(_fieldID_ColorX, out m_prop_ColorX);
+                    _CreateProperty(_fieldID_ColorX, ref m_prop_ColorX);
                 return m_prop_ColorX;
             }
             set
@@ -156,7 +156,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_ColorY)
-                    _CreateProperty(_fieldID_ColorY, out m_prop_ColorY);
+                    _CreateProperty(_fieldID_ColorY, ref m_prop_ColorY);
                 return m_prop_ColorY;
             }
             set
@@ -182,7 +182,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Comment)
-                    _CreateProperty(_fieldID_Comment, out m_prop_Comment);
+                    _CreateProperty(_fieldID_Comment, ref m_prop_Comment);
                 return m_prop_Comment;
             }
             set
@@ -211,7 +211,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_correctFlux)
-                    _CreateProperty(_fieldID_correctFlux, out m_prop_correctFlux);
+                    _CreateProperty(_fieldID_correctFlux, ref m_prop_correctFlux);
                 return m_prop_correctFlux;
             }
             set
@@ -241,7 +241,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_ElectricCharge)
-                    _CreateProperty(_fieldID_ElectricCharge, out m_prop_ElectricCharge);
+                    _CreateProperty(_fieldID_ElectricCharge, ref m_prop_ElectricCharge);
                 return m_prop_ElectricCharge;
             }
             set
@@ -267,7 +267,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Filament)
-                    _CreateProperty(_fieldID_Filament, out m_prop_Filament);
+                    _CreateProperty(_fieldID_Filament, ref m_prop_Filament);
                 return m_prop_Filament;
             }
             set
@@ -297,7 +297,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Image)
-                    _CreateProperty(_fieldID_Image, out m_prop_Image);
+                    _CreateProperty(_fieldID_Image, ref m_prop_Image);
                 return m_prop_Image;
             }
             set
@@ -324,7 +324,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_lastFlux)
-                    _CreateProperty(_fieldID_lastFlux, out m_prop_lastFlux);
+                    _CreateProperty(_fieldID_lastFlux, ref m_prop_lastFlux);
                 return m_prop_lastFlux;
             }
             set
@@ -350,7 +350,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_PowerFactor)
-                    _CreateProperty(_fieldID_PowerFactor, out m_prop_PowerFactor);
+                    _CreateProperty(_fieldID_PowerFactor, ref m_prop_PowerFactor);
                 return m_prop_PowerFactor;
             }
             set
@@ -376,7 +376,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Ra)
-                    _CreateProperty(_fieldID_Ra, out m_prop_Ra);
+                    _CreateProperty(_fieldID_Ra, ref m_prop_Ra);
                 return m_prop_Ra;
             }
             set
@@ -402,7 +402,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Reading)
-                    _CreateProperty(_fieldID_Reading, out m_prop_Reading);
+                    _CreateProperty(_fieldID_Reading, ref m_prop_Reading);
                 return m_prop_Reading;
             }
             set
@@ -428,7 +428,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Socket)
-                    _CreateProperty(_fieldID_Socket, out m_prop_Socket);
+                    _CreateProperty(_fieldID_Socket, ref m_prop_Socket);
                 return m_prop_Socket;
             }
             set
@@ -461,7 +461,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_stabilizationTime)
-                    _CreateProperty(_fieldID_stabilizationTime, out m_prop_stabilizationTime);
+                    _CreateProperty(_fieldID_stabilizationTime, ref m_prop_stabilizationTime);
                 return m_prop_stabilizationTime;
             }
             set
@@ -487,7 +487,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_Temperature)
-                    _CreateProperty(_fieldID_Temperature, out m_prop_Temperature);
+                    _CreateProperty(_fieldID_Temperature, ref m_prop_Temperature);
                 return m_prop_Temperature;
             }
             set
@@ -517,7 +517,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_tolerancePerc)
-                    _CreateProperty(_fieldID_tolerancePerc, out m_prop_tolerancePerc);
+                    _CreateProperty(_fieldID_tolerancePerc, ref m_prop_tolerancePerc);
                 return m_prop_tolerancePerc;
             }
             set
@@ -543,7 +543,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_toleranceTime)
-                    _CreateProperty(_fieldID_toleranceTime, out m_prop_toleranceTime);
+                    _CreateProperty(_fieldID_toleranceTime, ref m_prop_toleranceTime);
                 return m_prop_toleranceTime;
             }
             set
@@ -569,7 +569,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_TotalPower)
-                    _CreateProperty(_fieldID_TotalPower, out m_prop_TotalPower);
+                    _CreateProperty(_fieldID_TotalPower, ref m_prop_TotalPower);
                 return m_prop_TotalPower;
             }
             set

@@ -25,7 +25,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if(null == m_prop_StepSize)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_StepSize, out m_prop_StepSize);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_StepSize, ref m_prop_StepSize);
                 return m_prop_StepSize;
             }
             set
@@ -51,7 +51,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_StepTo)
-                    _CreateProperty<IValueProperty<float>>(_fieldID_StepTo, out m_prop_StepTo);
+                    _CreateProperty<IValueProperty<float>>(_fieldID_StepTo, ref m_prop_StepTo);
                 return m_prop_StepTo;
             }
             set
@@ -94,7 +94,7 @@ namespace TORDAVAN.UserClient.Data
             get
             {
                 if (null == m_prop_ListOfSteps)
-                    _CreateProperty<IContainerValueProperty<Step>>(_fieldID_ListOfSteps, out m_prop_ListOfSteps);
+                    _CreateProperty<IContainerValueProperty<Step>>(_fieldID_ListOfSteps, ref m_prop_ListOfSteps);
                 return m_prop_ListOfSteps;
             }
             set

@@ -4,7 +4,6 @@ using ELVIFEN.Mathnet;
 using TORDAVAN.UserClient;
 using TORDAVAN.UserClient.Data.PolyWorks;
 using VELNENEX.Core;
-using VELNENEX.Core.idl;
 using System;
 using System.ComponentModel;
 using System.Reflection;

@@ -1,6 +1,5 @@
 using System;
 using VELNENEX.Core;
-using Tools.Math.Datatype;
 
 using TORDAVAN.UserClient.Datatypes;
 

@@ -6,7 +6,7 @@ namespace TORDAVAN.UserClient.Datatypes
 	using System.IO;
 	using System.Linq;
     using VELNENEX.Core;
-	using VELNENEX.Core.Types.Blob;
+	using static VELNENEX.Core.Types.Blob;
 
 	public partial class AngleSensorType: VELNENEX.Core.Singleton
 	{

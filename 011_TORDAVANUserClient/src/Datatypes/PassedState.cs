@@ -1,6 +1,5 @@
 using VELNENEX.Core;
 using Tools.General;
-using TORDAVAN.General.DebugModes;
 using Tools.Lighting;
 using Tools.Math;
 using System;

@@ -1,7 +1,6 @@
 using VELNENEX.Core;
 using System;
 using Tools.General;
-using TORDAVAN.General.DebugModes;
 using TORDAVAN.UserClient.MeasurementCombination.Matching;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using System;
 using VELNENEX.Core;
 using Tools.Math;
 using Tools.General;
-using TORDAVAN.General.DebugModes;
 
 namespace TORDAVAN.UserClient.Datatypes
 {

@@ -1,6 +1,5 @@
 using VELNENEX.Core;
 using Tools.General;
-using TORDAVAN.General.DebugModes;
 
 namespace TORDAVAN.UserClient.Datatypes
 {

@@ -1,7 +1,6 @@
 using System;
 using VELNENEX.Core;
 using Tools.General;
-using TORDAVAN.General.DebugModes;
 
 namespace TORDAVAN.UserClient.Datatypes
 {

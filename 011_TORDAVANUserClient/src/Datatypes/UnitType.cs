@@ -3,11 +3,10 @@ using System;
 namespace TORDAVAN.UserClient.Datatypes
 {
     using VELNENEX.Core;
-    using VELNENEX.Core.Types.Basic;
-    using VELNENEX.Core.Types.Blob;
+    using static VELNENEX.Core.Types.Blob;
 
     using TORDAVAN.General;
-    using TORDAVAN.General.Result;
+    using static TORDAVAN.General.Result;
 
     
     /// <summary>

@@ -4,7 +4,7 @@ using ELVIFEN.L2I.Calibrations;
 using TORDAVAN.General;
 using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System;
 
 namespace TORDAVAN.UserClient.Devices

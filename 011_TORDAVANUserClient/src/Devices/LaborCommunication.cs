@@ -3,10 +3,10 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using log4net;
-using VELNENEX.Core.Datatypes;
 using VELNENEX.Forms;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
+using Application = System.Windows.Forms.Application;
 
 namespace TORDAVAN.UserClient.Devices
 {
@@ -136,7 +136,7 @@ namespace TORDAVAN.UserClient.Devices
       }
       else
       {
-        Command = Standard.NullObjectID;
+        Command = VELNENEX.Core.Standard.NullObjectID;
         _SetCompletionState(CompletionState.csIdle);
       }
 
@@ -162,7 +162,7 @@ namespace TORDAVAN.UserClient.Devices
       }
       else
       {
-        Command = Standard.NullObjectID;
+        Command = VELNENEX.Core.Standard.NullObjectID;
         _SetCompletionState(CompletionState.csIdle);
       }
 
@@ -178,9 +178,9 @@ namespace TORDAVAN.UserClient.Devices
     {
       m_DoCheckGoniometer = (CheckGoniometer != null) && (Command.Equals(CheckGoniometer.ObjectID));
       if (!Executing.IsNull())
-        Executing = Standard.NullObjectID;
+        Executing = VELNENEX.Core.Standard.NullObjectID;
       if (!Command.IsNull())
-        Command = Standard.NullObjectID;
+        Command = VELNENEX.Core.Standard.NullObjectID;
       // An abort ends in the completed state with Abort set; a normal reset ends idle.
       if (abort)
       {
@@ -218,12 +218,12 @@ namespace TORDAVAN.UserClient.Devices
     {
       _SetCompletionState(CompletionState.csShutdown);
       if (!Executing.IsNull())
-        Executing = Standard.NullObjectID;
+        Executing = VELNENEX.Core.Standard.NullObjectID;
       // Abort is raised only if a command was still assigned when shutdown began.
       if (!Command.IsNull())
       {
         Abort = true;
-        Command = Standard.NullObjectID;
+        Command = VELNENEX.Core.Standard.NullObjectID;
       }
       Wait = false;
       _Repository._Synchronize();
@@ -242,7 +242,7 @@ namespace TORDAVAN.UserClient.Devices
     /// </summary>
     public void _CommandComplete()
     {
-      Executing = Standard.NullObjectID;
+      Executing = VELNENEX.Core.Standard.NullObjectID;
       _Wartemal(2);
       _SetCompletionState(CompletionState.csCompleted);
       _Wartemal(1);
@@ -253,7 +253,7 @@ namespace TORDAVAN.UserClient.Devices
     /// </summary>
     public void _SubCommandComplete()
     {
-      SubCommand = Standard.NullObjectID;
+      SubCommand = VELNENEX.Core.Standard.NullObjectID;
       Executing = Command;
       _Wartemal(1);
     }

@@ -1,5 +1,5 @@
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Data.Blocks;

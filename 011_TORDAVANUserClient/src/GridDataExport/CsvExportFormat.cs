@@ -2,7 +2,6 @@ using System.IO;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.IO;
-using Tools.General.Common;
 
 namespace TORDAVAN.UserClient.GridDataExport
 {

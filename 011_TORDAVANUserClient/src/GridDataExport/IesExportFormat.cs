@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 using Tools.Lighting.IES;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 using Tools.Lighting.IES;

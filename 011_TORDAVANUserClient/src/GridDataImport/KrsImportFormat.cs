@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 
@@ -34,7 +34,9 @@ namespace TORDAVAN.UserClient.GridDataImport
                     var calib = (float)Math.Round(reader.ReadSingle(), 2);
                     var prodVersion = (float)Math.Round(reader.ReadSingle(), 2);
 
-                    gridData.Initialize(stepXSize, stepYSize, distance, offsetXPos, offsetYPos, calib, false, prodVersion, ResultUnit.EdCDKlx);
+                    // The grid starts at the offsets and has xCount by yCount positions; calib and prodVersion
+                    // are not used by the grid.
+                    gridData.Initialize(offsetXPos, offsetXPos + (xCount - 1) * stepXSize, stepXSize, offsetYPos, offsetYPos + (yCount - 1) * stepYSize, stepYSize, false, distance, ResultUnit.EdCDKlx);
 
                     // Values are stored row by row, with Y outer and X inner.
                     for (int y = 0; y < yCount; y++)

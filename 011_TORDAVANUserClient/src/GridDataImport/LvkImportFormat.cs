@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 using Type = VELNENEX.Core.Types.Type;

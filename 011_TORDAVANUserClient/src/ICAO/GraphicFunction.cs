@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Windows.Controls.Primitives;
-using System.Windows.Media.Media3D;
 
 using log4net;
 

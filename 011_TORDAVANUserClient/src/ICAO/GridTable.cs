@@ -259,7 +259,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_HLower {
             get {
                 if (_m_prop_HLower == null) {
-                    _CreateProperty(_fieldID_HLower, out _m_prop_HLower);
+                    _CreateProperty(_fieldID_HLower, ref _m_prop_HLower);
                 }
                 return _m_prop_HLower;
             }
@@ -294,7 +294,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_HUpper {
             get {
                 if (_m_prop_HUpper == null) {
-                    _CreateProperty(_fieldID_HUpper, out _m_prop_HUpper);
+                    _CreateProperty(_fieldID_HUpper, ref _m_prop_HUpper);
                 }
                 return _m_prop_HUpper;
             }
@@ -329,7 +329,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_HStep {
             get {
                 if (_m_prop_HStep == null) {
-                    _CreateProperty(_fieldID_HStep, out _m_prop_HStep);
+                    _CreateProperty(_fieldID_HStep, ref _m_prop_HStep);
                 }
                 return _m_prop_HStep;
             }
@@ -364,7 +364,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_VLower {
             get {
                 if (_m_prop_VLower == null) {
-                    _CreateProperty(_fieldID_VLower, out _m_prop_VLower);
+                    _CreateProperty(_fieldID_VLower, ref _m_prop_VLower);
                 }
                 return _m_prop_VLower;
             }
@@ -399,7 +399,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_VUpper {
             get {
                 if (_m_prop_VUpper == null) {
-                    _CreateProperty(_fieldID_VUpper, out _m_prop_VUpper);
+                    _CreateProperty(_fieldID_VUpper, ref _m_prop_VUpper);
                 }
                 return _m_prop_VUpper;
             }
@@ -434,7 +434,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_VStep {
             get {
                 if (_m_prop_VStep == null) {
-                    _CreateProperty(_fieldID_VStep, out _m_prop_VStep);
+                    _CreateProperty(_fieldID_VStep, ref _m_prop_VStep);
                 }
                 return _m_prop_VStep;
             }
@@ -469,7 +469,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Direction {
             get {
                 if (_m_prop_Direction == null) {
-                    _CreateProperty(_fieldID_Direction, out _m_prop_Direction);
+                    _CreateProperty(_fieldID_Direction, ref _m_prop_Direction);
                 }
                 return _m_prop_Direction;
             }
@@ -503,7 +503,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Orientation {
             get {
                 if (_m_prop_Orientation == null) {
-                    _CreateProperty(_fieldID_Orientation, out _m_prop_Orientation);
+                    _CreateProperty(_fieldID_Orientation, ref _m_prop_Orientation);
                 }
                 return _m_prop_Orientation;
             }
@@ -537,7 +537,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MedianLimit {
             get {
                 if (_m_prop_MedianLimit == null) {
-                    _CreateProperty(_fieldID_MedianLimit, out _m_prop_MedianLimit);
+                    _CreateProperty(_fieldID_MedianLimit, ref _m_prop_MedianLimit);
                 }
                 return _m_prop_MedianLimit;
             }
@@ -569,7 +569,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MinimumLimit {
             get {
                 if (_m_prop_MinimumLimit == null) {
-                    _CreateProperty(_fieldID_MinimumLimit, out _m_prop_MinimumLimit);
+                    _CreateProperty(_fieldID_MinimumLimit, ref _m_prop_MinimumLimit);
                 }
                 return _m_prop_MinimumLimit;
             }
@@ -601,7 +601,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Unit {
             get {
                 if (_m_prop_Unit == null) {
-                    _CreateProperty(_fieldID_Unit, out _m_prop_Unit);
+                    _CreateProperty(_fieldID_Unit, ref _m_prop_Unit);
                 }
                 return _m_prop_Unit;
             }
@@ -635,7 +635,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IContainerValueProperty<ObjectID> _prop_Functions {
             get {
                 if (_m_prop_Functions == null) {
-                    _CreateProperty(_fieldID_Functions, out _m_prop_Functions);
+                    _CreateProperty(_fieldID_Functions, ref _m_prop_Functions);
                 }
                 return _m_prop_Functions;
             }
@@ -670,7 +670,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<string> _prop_Comment {
             get {
                 if (_m_prop_Comment == null) {
-                    _CreateProperty(_fieldID_Comment, out _m_prop_Comment);
+                    _CreateProperty(_fieldID_Comment, ref _m_prop_Comment);
                 }
                 return _m_prop_Comment;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VELNENEX.Core;
-using VELNENEX.Presentation;
 using System.Drawing;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Data.Blocks;
@@ -11,7 +10,6 @@ using log4net;
 
 using System.Reflection;
 
-using TORDAVAN.UserClient.Data.Workpiece;
 
 
 namespace TORDAVAN.UserClient.ICAO {
@@ -169,7 +167,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Region {
             get {
                 if (_m_prop_Region == null) {
-                    _CreateProperty(_fieldID_Region, out _m_prop_Region);
+                    _CreateProperty(_fieldID_Region, ref _m_prop_Region);
                 }
                 return _m_prop_Region;
             }
@@ -203,7 +201,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Part {
             get {
                 if (_m_prop_Part == null) {
-                    _CreateProperty(_fieldID_Part, out _m_prop_Part);
+                    _CreateProperty(_fieldID_Part, ref _m_prop_Part);
                 }
                 return _m_prop_Part;
             }
@@ -237,7 +235,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<ObjectID> _prop_Color {
             get {
                 if (_m_prop_Color == null) {
-                    _CreateProperty(_fieldID_Color, out _m_prop_Color);
+                    _CreateProperty(_fieldID_Color, ref _m_prop_Color);
                 }
                 return _m_prop_Color;
             }
@@ -271,7 +269,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MinimumValue {
             get {
                 if (_m_prop_MinimumValue == null) {
-                    _CreateProperty(_fieldID_MinimumValue, out _m_prop_MinimumValue);
+                    _CreateProperty(_fieldID_MinimumValue, ref _m_prop_MinimumValue);
                 }
                 return _m_prop_MinimumValue;
             }
@@ -303,7 +301,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MinimumHor {
             get {
                 if (_m_prop_MinimumHor == null) {
-                    _CreateProperty(_fieldID_MinimumHor, out _m_prop_MinimumHor);
+                    _CreateProperty(_fieldID_MinimumHor, ref _m_prop_MinimumHor);
                 }
                 return _m_prop_MinimumHor;
             }
@@ -335,7 +333,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MinimumVer {
             get {
                 if (_m_prop_MinimumVer == null) {
-                    _CreateProperty(_fieldID_MinimumVer, out _m_prop_MinimumVer);
+                    _CreateProperty(_fieldID_MinimumVer, ref _m_prop_MinimumVer);
                 }
                 return _m_prop_MinimumVer;
             }
@@ -367,7 +365,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MaximumValue {
             get {
                 if (_m_prop_MaximumValue == null) {
-                    _CreateProperty(_fieldID_MaximumValue, out _m_prop_MaximumValue);
+                    _CreateProperty(_fieldID_MaximumValue, ref _m_prop_MaximumValue);
                 }
                 return _m_prop_MaximumValue;
             }
@@ -399,7 +397,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MaximumHor {
             get {
                 if (_m_prop_MaximumHor == null) {
-                    _CreateProperty(_fieldID_MaximumHor, out _m_prop_MaximumHor);
+                    _CreateProperty(_fieldID_MaximumHor, ref _m_prop_MaximumHor);
                 }
                 return _m_prop_MaximumHor;
             }
@@ -431,7 +429,7 @@ namespace TORDAVAN.UserClient.ICAO {
         public virtual IValueProperty<float> _prop_MaximumVer {
             get {
                 if (_m_prop_MaximumVer == null) {
-                    _CreateProperty(_fieldID_MaximumVer, out _m_prop_MaximumVer);
+                    _CreateProperty(_fieldID_MaximumVer, ref _m_prop_MaximumVer);
                 }
                 return _m_prop_MaximumVer;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.Core;
-using VELNENEX.Presentation;
 
 namespace TORDAVAN.UserClient.ICAO
 {
@@ -136,7 +135,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Ratio)
-          _CreateProperty(_fieldID_Ratio, out _m_prop_Ratio);
+          _CreateProperty(_fieldID_Ratio, ref _m_prop_Ratio);
 
         return _m_prop_Ratio;
       }
@@ -161,7 +160,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Factor)
-          _CreateProperty(_fieldID_Factor, out _m_prop_Factor);
+          _CreateProperty(_fieldID_Factor, ref _m_prop_Factor);
 
         return _m_prop_Factor;
       }
@@ -186,7 +185,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_SumValue)
-          _CreateProperty(_fieldID_SumValue, out _m_prop_SumValue);
+          _CreateProperty(_fieldID_SumValue, ref _m_prop_SumValue);
 
         return _m_prop_SumValue;
       }
@@ -211,7 +210,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ValueCount)
-          _CreateProperty(_fieldID_ValueCount, out _m_prop_ValueCount);
+          _CreateProperty(_fieldID_ValueCount, ref _m_prop_ValueCount);
 
         return _m_prop_ValueCount;
       }
@@ -236,7 +235,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Median)
-          _CreateProperty(_fieldID_Median, out _m_prop_Median);
+          _CreateProperty(_fieldID_Median, ref _m_prop_Median);
 
         return _m_prop_Median;
       }
@@ -261,7 +260,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ShowUpperLimit)
-          _CreateProperty(_fieldID_ShowUpperLimit, out _m_prop_ShowUpperLimit);
+          _CreateProperty(_fieldID_ShowUpperLimit, ref _m_prop_ShowUpperLimit);
 
         return _m_prop_ShowUpperLimit;
       }
@@ -286,7 +285,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ShowAverage)
-          _CreateProperty(_fieldID_ShowAverage, out _m_prop_ShowAverage);
+          _CreateProperty(_fieldID_ShowAverage, ref _m_prop_ShowAverage);
 
         return _m_prop_ShowAverage;
       }
@@ -311,7 +310,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ShowAverageUpperLimit)
-          _CreateProperty(_fieldID_ShowAverageUpperLimit, out _m_prop_ShowAverageUpperLimit);
+          _CreateProperty(_fieldID_ShowAverageUpperLimit, ref _m_prop_ShowAverageUpperLimit);
 
         return _m_prop_ShowAverageUpperLimit;
       }
@@ -336,7 +335,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_MedianPercent)
-          _CreateProperty(_fieldID_MedianPercent, out _m_prop_MedianPercent);
+          _CreateProperty(_fieldID_MedianPercent, ref _m_prop_MedianPercent);
 
         return _m_prop_MedianPercent;
       }
@@ -361,7 +360,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_MinimumPercent)
-          _CreateProperty(_fieldID_MinimumPercent, out _m_prop_MinimumPercent);
+          _CreateProperty(_fieldID_MinimumPercent, ref _m_prop_MinimumPercent);
 
         return _m_prop_MinimumPercent;
       }

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.Core;
-using VELNENEX.Presentation;
 
 namespace TORDAVAN.UserClient.ICAO
 {
@@ -145,7 +144,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Direction)
-          _CreateProperty(_fieldID_Direction, out _m_prop_Direction);
+          _CreateProperty(_fieldID_Direction, ref _m_prop_Direction);
 
         return _m_prop_Direction;
       }
@@ -171,7 +170,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_PartingLine)
-          _CreateProperty(_fieldID_PartingLine, out _m_prop_PartingLine);
+          _CreateProperty(_fieldID_PartingLine, ref _m_prop_PartingLine);
 
         return _m_prop_PartingLine;
       }
@@ -196,7 +195,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_MinimumRatio)
-          _CreateProperty(_fieldID_MinimumRatio, out _m_prop_MinimumRatio);
+          _CreateProperty(_fieldID_MinimumRatio, ref _m_prop_MinimumRatio);
 
         return _m_prop_MinimumRatio;
       }
@@ -221,7 +220,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_MaximumRatio)
-          _CreateProperty(_fieldID_MaximumRatio, out _m_prop_MaximumRatio);
+          _CreateProperty(_fieldID_MaximumRatio, ref _m_prop_MaximumRatio);
 
         return _m_prop_MaximumRatio;
       }
@@ -246,7 +245,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ValueCount)
-          _CreateProperty(_fieldID_ValueCount, out _m_prop_ValueCount);
+          _CreateProperty(_fieldID_ValueCount, ref _m_prop_ValueCount);
 
         return _m_prop_ValueCount;
       }
@@ -271,7 +270,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_NokCount)
-          _CreateProperty(_fieldID_NokCount, out _m_prop_NokCount);
+          _CreateProperty(_fieldID_NokCount, ref _m_prop_NokCount);
 
         return _m_prop_NokCount;
       }

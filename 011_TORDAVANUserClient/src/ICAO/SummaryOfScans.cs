@@ -46,7 +46,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_StatisticType)
-          _CreateProperty(_fieldID_StatisticType, out _m_prop_StatisticType);
+          _CreateProperty(_fieldID_StatisticType, ref _m_prop_StatisticType);
 
         return _m_prop_StatisticType;
       }
@@ -74,7 +74,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_From)
-          _CreateProperty(_fieldID_From, out _m_prop_From);
+          _CreateProperty(_fieldID_From, ref _m_prop_From);
 
         return _m_prop_From;
       }
@@ -102,7 +102,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_To)
-          _CreateProperty(_fieldID_To, out _m_prop_To);
+          _CreateProperty(_fieldID_To, ref _m_prop_To);
 
         return _m_prop_To;
       }
@@ -127,7 +127,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Step)
-          _CreateProperty(_fieldID_Step, out _m_prop_Step);
+          _CreateProperty(_fieldID_Step, ref _m_prop_Step);
 
         return _m_prop_Step;
       }
@@ -155,7 +155,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Scans)
-          _CreateProperty(_fieldID_Scans, out _m_prop_Scans);
+          _CreateProperty(_fieldID_Scans, ref _m_prop_Scans);
 
         return _m_prop_Scans;
       }

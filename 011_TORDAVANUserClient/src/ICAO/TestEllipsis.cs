@@ -40,7 +40,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ParameterA)
-          _CreateProperty(_fieldID_ParameterA, out _m_prop_ParameterA);
+          _CreateProperty(_fieldID_ParameterA, ref _m_prop_ParameterA);
 
         return _m_prop_ParameterA;
       }
@@ -68,7 +68,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_ParameterB)
-          _CreateProperty(_fieldID_ParameterB, out _m_prop_ParameterB);
+          _CreateProperty(_fieldID_ParameterB, ref _m_prop_ParameterB);
 
         return _m_prop_ParameterB;
       }
@@ -93,7 +93,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_StretchH)
-          _CreateProperty(_fieldID_StretchH, out _m_prop_StretchH);
+          _CreateProperty(_fieldID_StretchH, ref _m_prop_StretchH);
 
         return _m_prop_StretchH;
       }
@@ -121,7 +121,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_StretchV)
-          _CreateProperty(_fieldID_StretchV, out _m_prop_StretchV);
+          _CreateProperty(_fieldID_StretchV, ref _m_prop_StretchV);
 
         return _m_prop_StretchV;
       }

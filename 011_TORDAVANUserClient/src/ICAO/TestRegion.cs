@@ -37,7 +37,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_HorizontalCenter)
-          _CreateProperty(_fieldID_HorizontalCenter, out _m_prop_HorizontalCenter);
+          _CreateProperty(_fieldID_HorizontalCenter, ref _m_prop_HorizontalCenter);
 
         return _m_prop_HorizontalCenter;
       }
@@ -63,7 +63,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_VerticalCenter)
-          _CreateProperty(_fieldID_VerticalCenter, out _m_prop_VerticalCenter);
+          _CreateProperty(_fieldID_VerticalCenter, ref _m_prop_VerticalCenter);
 
         return _m_prop_VerticalCenter;
       }
@@ -88,7 +88,7 @@ namespace TORDAVAN.UserClient.ICAO
       get
       {
         if (null == _m_prop_Polygon)
-          _CreateProperty(_fieldID_Polygon, out _m_prop_Polygon);
+          _CreateProperty(_fieldID_Polygon, ref _m_prop_Polygon);
 
         return _m_prop_Polygon;
       }

@@ -119,7 +119,7 @@ namespace TORDAVAN.UserClient.ImportPrograms
 
             switch (programline.PCode.ToUpper())
             {
-                case "POINT" : return m_Repository.create<Point>(Point._ClassID, false);
+                case "POINT" : return m_Repository.create<Commands.Point>(Commands.Point._ClassID, false);
                 case "COLOR" : return m_Repository.create<ColorPoint>(ColorPoint._ClassID, false);
                 case "MAXIMUM" : return m_Repository.create<Maximum>(Maximum._ClassID, false);
                 case "SCANX": return m_Repository.create<Area>(Area._ClassID, false);

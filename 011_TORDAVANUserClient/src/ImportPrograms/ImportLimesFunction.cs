@@ -17,7 +17,7 @@ namespace TORDAVAN.UserClient.ImportPrograms
             m_Flags = flags;
             System.Console.WriteLine("Function not impelemented : {0}", functionline.Name);
             return new ObjectID[]{
-                Standard.NullObjectID
+                VELNENEX.Core.Standard.NullObjectID
             };
         }
 

@@ -159,9 +159,9 @@ namespace TORDAVAN.UserClient.ImportPrograms
                                 {
                                     // Null IDs from unmatched rows are left out of the program's
                                     // command container.
-                                    if (idList[j] != Standard.NullObjectID)
+                                    if (idList[j] != VELNENEX.Core.Standard.NullObjectID)
                                     {
-                                        (program.Commands as IContainerBase).Append(Standard.ObjectClassID, idList[j]);
+                                        (program.Commands as IContainerBase).Append(VELNENEX.Core.Standard.ObjectClassID, idList[j]);
                                     }
                                 }
                             }

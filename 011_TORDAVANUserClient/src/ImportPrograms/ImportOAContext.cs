@@ -9,7 +9,7 @@ using TORDAVAN.UserClient.GridDataImport;
 
 using VELNENEX.Core;
 using VELNENEX.Core.Types;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 namespace TORDAVAN.UserClient.ImportPrograms
 {

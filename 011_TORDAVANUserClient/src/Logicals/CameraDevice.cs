@@ -5,11 +5,8 @@ namespace TORDAVAN.UserClient.Logicals
 
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.Reports.Interface;
-    using VELNENEX.UI;
 
     using Tools.LucidInterop;
-    using Tools.LucidInterop.ArenaL2I;
 
 
     /// <summary>

@@ -1,14 +1,9 @@
 namespace TORDAVAN.UserClient.Logicals
 {
-    using TORDAVAN.General.Calibrations;
-    using TORDAVAN.General.GeneralPhotometry;
-    using TORDAVAN.General.GeneralPhotometry.Conversions;
     using TORDAVAN.UserClient.Commands;
     using TORDAVAN.UserClient.Data;
-    using TORDAVAN.UserClient.Wpf.Interface;
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
 
     /// <summary>
     /// The class ColormeterDevice is a logical device based on the device class <see cref="LogicalDevice"/>.

@@ -3,7 +3,6 @@ namespace TORDAVAN.UserClient.Logicals
     using System;
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
 
     /// <summary>
     /// The class LogicalPosition is a logical device based on the device class <see cref="LogicalDevice"/>.

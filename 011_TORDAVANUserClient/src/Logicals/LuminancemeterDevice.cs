@@ -1,17 +1,9 @@
 namespace TORDAVAN.UserClient.Logicals
 {
-    using TORDAVAN.General.Calibrations;
-    using TORDAVAN.General.GeneralPhotometry;
-    using TORDAVAN.General.GeneralPhotometry.Conversions;
     using TORDAVAN.UserClient.Commands;
     using TORDAVAN.UserClient.Data;
-    using TORDAVAN.UserClient.Wpf.Interface;
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
-    using Tools.Common.Lighting.XYZ;
-    using Tools.General.Units.LuminousIntensity;
-    using Tools.General.Units.Time;
 
     /// <summary>
     /// The class LuminancemeterDevice is a logical device based on the device class <see cref="LogicalDevice"/>.

@@ -4,8 +4,6 @@ namespace TORDAVAN.UserClient.Logicals
     using InputValidation;
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
-    using PowerSupplies;
 
     /// <summary>
     /// The class MeasureDevice is a logical device based on the device class <see cref="LogicalDevice"/>.

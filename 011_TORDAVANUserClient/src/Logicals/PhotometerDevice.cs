@@ -2,21 +2,11 @@ namespace TORDAVAN.UserClient.Logicals
 {
     using System;
     using MathNet.Numerics.LinearAlgebra.Double;
-    using TORDAVAN.General.Calibrations;
-    using TORDAVAN.General.GeneralPhotometry;
-    using TORDAVAN.General.GeneralPhotometry.Conversions;
     using TORDAVAN.UserClient.Commands;
     using TORDAVAN.UserClient.Data;
-    using TORDAVAN.UserClient.Wpf.Interface;
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
-    using Tools.Common.Lighting.XYZ;
-    using Tools.General.Count;
-    using Tools.General.Units.Angles;
-    using Tools.General.Units.Time;
 
-    using ColorMatchingFunctions = Tools.Common.Lighting.ColorMatchingFunctions;
 
     /// <summary>
     /// The class PhotometerDevice is a logical device based on the device class <see cref="LogicalDevice"/>.

@@ -4,7 +4,6 @@ namespace TORDAVAN.UserClient.Logicals
 
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
 
     using Tools.General.DataStructures;
 

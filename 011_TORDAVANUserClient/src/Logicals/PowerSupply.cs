@@ -6,16 +6,10 @@ namespace TORDAVAN.UserClient.Logicals
     using System.Windows.Controls;
 
     using VELNENEX.Core;
-    using VELNENEX.Core.Interface;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
-    using VELNENEX.Presentation.Interface;
-    using VELNENEX.Reports.Interface;
-    using VELNENEX.UI;
 
     using TORDAVAN.UserClient.Commands;
     using TORDAVAN.UserClient.Management;
-    using Tools.General.Collections.Queues;
 
     /// <summary>
     /// The class PowerSupply is a logical device based on the device class <see cref="LogicalDevice"/>.

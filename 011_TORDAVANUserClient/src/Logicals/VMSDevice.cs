@@ -2,7 +2,6 @@ namespace TORDAVAN.UserClient.Logicals
 {
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
-    using VELNENEX.IO.Interface;
 
     /// <summary>
     /// The class VMSDevice is a logical device based on the device class <see cref="LogicalDevice" />.

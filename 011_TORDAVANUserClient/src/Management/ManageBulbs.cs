@@ -1,22 +1,10 @@
 namespace TORDAVAN.UserClient.Management
 {
     using VELNENEX.Core;
-	using VELNENEX.Core.Commands;
-	using VELNENEX.Core.Object;
-    using VELNENEX.Core.Popup;
     using VELNENEX.Forms;
-	using VELNENEX.Forms.Common;
-    using VELNENEX.Forms.Common.FileBrowser;
-    using VELNENEX.Forms.Controls.Selectionbox;
-	using VELNENEX.Forms.Controls.Text;
-	using VELNENEX.Forms.Modules.Login;
 
-    using Dataobjects;
     using Datatypes;
-    using Environment.Methods;
-    using Exception;
     using VELNENEX.Forms.Controls.Desktop;
-    using Utils;
 
 	/// <summary>
 	/// Management page for bulbs; it adds nothing to DesktopExplorer beyond its class ID.

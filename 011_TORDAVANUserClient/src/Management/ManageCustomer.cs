@@ -3,18 +3,10 @@ namespace TORDAVAN.UserClient.Management
 	using System;
 
     using VELNENEX.Core;
-	using VELNENEX.Core.Commands;
-	using VELNENEX.Core.Object;
-    using VELNENEX.Core.Popup;
     using VELNENEX.Forms;
-	using VELNENEX.Forms.Common;
-    using VELNENEX.Forms.Common.FileBrowser;
-    using VELNENEX.Forms.Controls.Selectionbox;
-	using VELNENEX.Forms.Controls.Text;
-	using VELNENEX.Forms.Modules.Login;
 	using VELNENEX.Forms.Controls.Desktop;
+	using Object = VELNENEX.Core.Object;
 
-    using Environment.Methods;
 
     /// <summary>
     /// Management page for customers. Besides the explorer behaviour it holds a ProjectDict

@@ -1,21 +1,10 @@
 namespace TORDAVAN.UserClient.Management
 {
     using VELNENEX.Core;
-	using VELNENEX.Core.Commands;
-	using VELNENEX.Core.Object;
-    using VELNENEX.Core.Popup;
     using VELNENEX.Forms;
-	using VELNENEX.Forms.Common;
-    using VELNENEX.Forms.Common.FileBrowser;
-    using VELNENEX.Forms.Controls.Selectionbox;
-	using VELNENEX.Forms.Controls.Text;
-	using VELNENEX.Forms.Modules.Login;
 	using VELNENEX.Forms.Controls.Desktop;
 
-    using Dataobjects;
-    using Environment.Methods;
     using VELNENEX;
-    using VELNENEX.Forms.Classes.Object;
 
     /// <summary>
     /// Management page for projects; it adds nothing to DesktopExplorer beyond its class ID.

@@ -6,11 +6,9 @@ namespace TORDAVAN.UserClient.Management
     using VELNENEX.Core.Expression;
     using VELNENEX.IO;
     using VELNENEX.Reports;
-    using VELNENEX.Reports.Interface;
 
     using TORDAVAN.General;
     using System.Windows.Forms;
-    using VELNENEX.IO.Interface;
 
     /// <summary>
     /// Persistent object that holds one root dictionary reference; its class ID must stay fixed

@@ -1,17 +1,14 @@
 using log4net;
 using TORDAVAN.UserClient.Commands;
 using VELNENEX.Core;
-using VELNENEX.Reports.Interface;
-using VELNENEX.IO.Interface;
 using System.Reflection;
 using Tools.General.Strings;
 using System.Collections.Generic;
 using VELNENEX.Core.Expression;
-using VELNENEX.Presentation.Interface.Wpf;
 using System;
 using System.Windows.Forms;
-using VELNENEX.UI;
 using Object = VELNENEX.Core.Object;
+using Application = System.Windows.Forms.Application;
 
 namespace TORDAVAN.UserClient.Management
 {

@@ -1,4 +1,3 @@
-using TORDAVAN.UserClient.Commands.Library;
 
 namespace TORDAVAN.UserClient.MeasurementCombination
 {

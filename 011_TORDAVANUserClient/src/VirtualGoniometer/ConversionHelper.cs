@@ -4,39 +4,29 @@ using System.Linq;
 using VELNENEX.Core;
 using VELNENEX.IO;
 using ELVIFEN.GeneralPhotometry;
-using ELVIFEN.GeneralPhotometry.IO.LDT;
 using System.IO;
-using ELVIFEN.GeneralPhotometry.MathUtils;
-using ELVIFEN.GeneralPhotometry.Uncertainty;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Logicals;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
-using TORDAVAN.UserClient.Errors;
 using Tools.Math.Ranges;
 
 using Tools.Lighting;
 using Tools.Lighting.Coordinates;
 using Tools.Lighting.Quantities;
 
-using ELVIFEN.GeneralPhotometry.IntensityDistributions;
 using ELVIFEN.GeneralPhotometry.IO;
 using ELVIFEN.GeneralPhotometry.IO.IES;
-using Tools.Lighting.Surfaces;
 using System.Globalization;
 using ELVIFEN.GeneralPhotometry.Spatial;
 using ELVIFEN.GeneralPhotometry.Spatial.IO;
 using ELVIFEN.GeneralPhotometry.Spatial.IO.Formats;
 using ELVIFEN.GeneralPhotometry.Spatial.Metadata;
-using ELVIFEN.GeneralPhotometry.Exceptions;
 using TORDAVAN.UserClient.VirtualGoniometer.Exceptions;
-using TORDAVAN.UserClient.Commands.Interfaces;
 using ELVIFEN.Tools.Data;
 using System.Reflection;
-using TORDAVAN.UserClient.VirtualGoniometer.Helpers;
-using TORDAVAN.UserClient.Exceptions;
 
 namespace TORDAVAN.UserClient.VirtualGoniometer
 {

@@ -1,5 +1,5 @@
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 
 using System;
 

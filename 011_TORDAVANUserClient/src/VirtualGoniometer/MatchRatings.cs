@@ -1,4 +1,4 @@
-namespace TORDAVAN.UserClient.VirtualGoniometer
+﻿namespace TORDAVAN.UserClient.VirtualGoniometer
 {
     public enum MatchRatings
     {
@@ -41,6 +41,11 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
         SlightlyHigher = 4,
         [System.ComponentModel.Description("the resolutions are equal and the grids are NOT shifted to one another")]
         Equal = 4,
+        /// <summary>
+        /// The boundary the callers test against: values above it mean the target is coarser than
+        /// the source, so the source has enough resolution.
+        /// </summary>
+        SundsRight = 4,
         /// <summary>
         /// SlightlyLower shares no value but follows Equal, so larger values mean lower target
         /// resolution.

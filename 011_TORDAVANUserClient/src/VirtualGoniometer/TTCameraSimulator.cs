@@ -8,7 +8,7 @@ using ELVIFEN.Tools.Math;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using System;
 using System.IO;
 using Tools.General.IO;
@@ -322,7 +322,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             {
                 // GEEN ECHTE TIJD NEEMP
             }
-            return null;
+            return CurrentLuminanceImage;
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                 return null;
             }
 
-            return null;
+            return CurrentLuminanceImage;
         }
 
         /// <summary>
@@ -359,7 +359,23 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                 return null;
             }
 
-            return null;
+            // The image (bottom line first, as _GetLIDCameraImage gives it) on the angles of
+            // AngularSize: H from [0] in steps of [2], V from [3] in steps of [5].
+            float[,] image = _GetLIDCameraImage(maxintegrationtime, timeRatio, averages);
+            double[] size = AngularSize;
+            int columns = image.GetLength(0), lines = image.GetLength(1);
+            var xPositions = new float[columns];
+            var yPositions = new float[lines];
+            for (int c = 0; c < columns; c++)
+                xPositions[c] = (float)System.Math.Round(size[0] + c * size[2], 6);
+            for (int l = 0; l < lines; l++)
+                yPositions[l] = (float)System.Math.Round(size[3] + l * size[5], 6);
+            var grid = new GridData(xPositions, yPositions, ScreenDistance, TORDAVAN.General.Result.ResultUnit.CdProQm);
+            for (int l = 0; l < lines; l++)
+                for (int c = 0; c < columns; c++)
+                    grid[l, c] = image[c, l];
+            grid.UpdateMinMax();
+            return grid;
         }
 
         /// <summary>
@@ -542,7 +558,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             }
             // Runs only after the extension check, so rejected names never touch the file system.
             // A missing directory throws instead of returning false.
-            PathHelper.CheckDirectoryExists(filename, throwException: true);
+            Tools.General.IO.PathHelper.CheckDirectoryExists(filename, throwException: true);
             bool writeresult = false;
             // The file is created or overwritten before WriteFile runs. Disposing the writer
             // closes the stream that WriteFile received.

@@ -6,9 +6,8 @@ using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using VELNENEX.IO.Classes;
-using VELNENEX.IO.Devices.Camera;
 using System;
 using System.Reflection;
 
@@ -368,6 +367,44 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
 		/// Saving is not supported. This logs a warning and returns false instead of throwing,
 		/// unlike the capture methods.
 		/// </summary>
+		public BlobData _GetImage()
+		{
+			Log.Warn("VirtualCamera does not support camera images");
+			return BlobData.Empty;
+		}
+
+		public bool _SaveLuminance(string filename, float maxintegrationtime = 4, float timeRatio = 3)
+		{
+			Log.Warn("VirtualCamera does not support saving files");
+			return false;
+		}
+
+		public bool _SaveImage(string filename)
+		{
+			Log.Warn("VirtualCamera does not support saving files");
+			return false;
+		}
+
+		/// <summary>
+		/// There is no device to open, so the virtual camera is always connected.
+		/// </summary>
+		public bool CameraConnect()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// The extent of the last grid: H from, to, step, V from, to, step (as TTCameraSimulator);
+		/// null before a grid was taken.
+		/// </summary>
+		public double[] GetAngularSize()
+		{
+			GridData gridData = (lastresult as ResultData)?.Data as GridData;
+			if (gridData == null)
+				return null;
+			return new double[] { gridData.XMin, gridData.XMax, gridData.XStep, gridData.YMin, gridData.YMax, gridData.YStep };
+		}
+
 		public bool SaveCapturedLuminanceOrColorImage(string filename)
 		{
 			bool result = false;

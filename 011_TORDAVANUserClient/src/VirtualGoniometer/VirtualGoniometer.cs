@@ -9,7 +9,7 @@ using log4net;
 
 using VELNENEX.Core;
 using VELNENEX.Core.Status;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 
 using TORDAVAN.General;
 using TORDAVAN.UserClient.Commands;
@@ -20,6 +20,8 @@ using TORDAVAN.UserClient.Datatypes;
 using Tools.Math;
 
 using Result = Tools.General.Result;
+using Exception = System.Exception;
+using FloatInterval = Tools.Math.FloatInterval;
 #endregion
 
 namespace TORDAVAN.UserClient.VirtualGoniometer
@@ -2844,7 +2846,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                 BlobData dataarea = areacommand.Data;
                 // An Area is only copied when the source data is valid; otherwise the target keeps
                 // its data.
-                if (!areacommand.DataIsValid)
+                if (areacommand.Data.Data == null)
                 {
                     Log.Error("source Data not valid");
                     return;
@@ -2874,5 +2876,120 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
 
 
         #endregion // Further ideas / unclear / not possible / dangerous?
+
+        #region Laboratory members without an effect on the virtual device
+
+        /// <summary>
+        /// The virtual device is no rotation or scan goniometer of a known type.
+        /// </summary>
+        public ObjectID GoniometerType => ObjectID.Null;
+
+        /// <summary>
+        /// Stored measurements hold no time scans, so nothing can be re-evaluated.
+        /// </summary>
+        public Result _MeasureTimeScan(float start, float periodTime, float step, int periodCount = 1)
+        {
+            return TORDAVAN.General.Result.Empty;
+        }
+
+        public Result _InitializeMovingTable(float x, bool xfix, float y, bool yfix, float z, bool zfix)
+        {
+            // the table is only recorded, as in _GotoXYZabsPosition
+            CurrentTablePosition = new ResultTable(1, x, y, z, TableInitialized);
+            return CurrentTablePosition;
+        }
+
+        public void _IncreaseStepSize(int direction)
+        {
+            // do nothing in virtual setting
+        }
+
+        public bool _ToggleRelativeHardware(ObjectID relativePosition)
+        {
+            this.relativeHardware = relativePosition;
+            return true;
+        }
+
+        public void _SetBlinkParameter(float periodTime = 0.0f, int periodCount = 0, float sampleTime = 0.0f)
+        {
+            // do nothing in virtual setting
+        }
+
+        public ObjectID _GetLimesMeasureDevice(int headNr, ObjectID deviceUnit)
+        {
+            return this.MeasureDevice;
+        }
+
+        public void _ExecutePrePostFinalProcessing(ObjectID CommandClassID, string processingPhase)
+        {
+            // do nothing in virtual setting
+        }
+
+        public void _Print()
+        {
+            // do nothing in virtual setting
+        }
+
+        public bool _MessageDialog(ObjectID messageID)
+        {
+            // no operator to ask; the message counts as acknowledged
+            return true;
+        }
+
+        public bool _MessageWaitDialog(ObjectID messageID, int totalMsecs, int doneMsecs, string message)
+        {
+            return true;
+        }
+
+        public bool _CheckHardware()
+        {
+            return true;
+        }
+
+        public bool _CheckMovingTable()
+        {
+            return true;
+        }
+
+        public bool _HCGLSystemMessage(string message, bool logAck = false)
+        {
+            Log.Info(message);
+            return true;
+        }
+
+        public void _HCGLCancel()
+        {
+            // do nothing in virtual setting
+        }
+
+        public void _HCGLRemote()
+        {
+            // do nothing in virtual setting
+        }
+
+        public bool _SetDebugMask(int debugMask)
+        {
+            return true;
+        }
+
+        public void _SetRelays(bool[] relays)
+        {
+            // do nothing in virtual setting
+        }
+
+        public void _ToggleRelay(int irelay)
+        {
+            // do nothing in virtual setting
+        }
+
+        /// <summary>
+        /// The virtual device reaches every position and has no power supplies to check.
+        /// </summary>
+        public ILaboratoryValidationContext GetValidationContext(Command command)
+        {
+            return new VirtualValidationContext();
+        }
+
+        #endregion
     }
 }

@@ -12,5 +12,22 @@ namespace ELVIFEN.Tools.Math
         {
             return System.Math.Round(value, digits, System.MidpointRounding.AwayFromZero);
         }
+        /// <summary>
+        /// True if the two values differ by at most tolerance.
+        /// </summary>
+        public static bool IsCloseTo(double value, double other, double tolerance)
+        {
+            return System.Math.Abs(value - other) <= tolerance;
+        }
+
+        /// <summary>
+        /// Decimal places of a value without trailing zeros, e.g. 0.25 gives 2 and 3.0 gives 0.
+        /// </summary>
+        public static int GetNumberOfDecimalPlaces(decimal value)
+        {
+            value = System.Math.Abs(value) / 1.000000000000000000000000000000000m;
+            int places = (System.Decimal.GetBits(value)[3] >> 16) & 0xFF;
+            return places;
+        }
     }
 }

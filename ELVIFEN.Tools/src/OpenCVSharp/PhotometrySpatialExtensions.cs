@@ -48,13 +48,11 @@ namespace ELVIFEN.OpenCVSharp
                 image.ConvertTo(d, MatType.CV_64FC1);
                 d.GetRectangularArray(out values);
             }
-            var intensities = new double[cols, rows];
-            for (int r = 0; r < rows; r++)
-                for (int c = 0; c < cols; c++)
-                    intensities[c, r] = values[r, c];
+            // rows are the azimuth angles, columns the polar angles, as DIntensities
+            var intensities = values;
             return new IntensityDistribution(coordinatesystem,
-                new AngleList(anglerect.Y, azimuthstep, rows),
-                new AngleList(anglerect.X, polarstep, cols),
+                new AngleList(anglerect.Y, anglerect.Y + azimuthstep * (rows - 1), rows),
+                new AngleList(anglerect.X, anglerect.X + polarstep * (cols - 1), cols),
                 intensities);
         }
 

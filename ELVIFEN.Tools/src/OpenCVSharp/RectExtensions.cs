@@ -41,6 +41,52 @@ namespace ELVIFEN.OpenCVSharp
             return new Rect2d(left, top, right - left, bottom - top);
         }
 
+        /// <summary>
+        /// The axis-parallel rectangle inside a quadrilateral given by its four corners (any
+        /// order): the second smallest and second largest x and y of the corners.
+        /// </summary>
+        public static Rect2f FromCornerPoints(Point2f[] corners)
+        {
+            if (corners == null || corners.Length != 4)
+                throw new ArgumentException("four corner points expected", nameof(corners));
+            float[] xs = corners.Select(c => c.X).OrderBy(v => v).ToArray();
+            float[] ys = corners.Select(c => c.Y).OrderBy(v => v).ToArray();
+            return new Rect2f(xs[1], ys[1], xs[2] - xs[1], ys[2] - ys[1]);
+        }
+
+        /// <summary>
+        /// The largest rectangle with edges on the given number of decimal places that lies inside
+        /// the rectangle (left/top rounded up, right/bottom rounded down).
+        /// </summary>
+        public static Rect2f RoundToInner(this Rect2f rect, int decimals)
+        {
+            double factor = System.Math.Pow(10, decimals);
+            // rounding to 6 digits first keeps values like 0.30000001 from losing a whole step
+            double left = System.Math.Ceiling(System.Math.Round(rect.X * factor, 6)) / factor;
+            double top = System.Math.Ceiling(System.Math.Round(rect.Y * factor, 6)) / factor;
+            double right = System.Math.Floor(System.Math.Round((rect.X + rect.Width) * factor, 6)) / factor;
+            double bottom = System.Math.Floor(System.Math.Round((rect.Y + rect.Height) * factor, 6)) / factor;
+            return new Rect2f((float)left, (float)top, (float)(right - left), (float)(bottom - top));
+        }
+
+        /// <summary>
+        /// The largest whole-pixel rectangle inside the rectangle.
+        /// </summary>
+        public static Rect RoundToInner(this Rect2f rect)
+        {
+            Rect2f r = rect.RoundToInner(0);
+            return new Rect((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height);
+        }
+
+        /// <summary>
+        /// The rectangle inside the quadrilateral into which the homography h maps the corners of
+        /// the rectangle.
+        /// </summary>
+        public static Rect2f PerspectiveTransform(this Rect2f rect, double[,] h)
+        {
+            return FromCornerPoints(rect.GetCornerPoints(true).PerspectiveTransform(h));
+        }
+
         public static Rect2d ToRect2d(this Rect2f rect) => new Rect2d(rect.X, rect.Y, rect.Width, rect.Height);
 
         public static Rect2f ToRect2f(this Rect2d rect) => new Rect2f((float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height);

@@ -100,6 +100,24 @@ namespace Tools.Math
             return true;
         }
 
+        /// <summary>True if <paramref name="value"/> lies in the interval (bounds included).</summary>
+        public bool Contains(float value)
+        {
+            if (IsEmpty)
+                return false;
+            if (IsLeftBounded && value < _leftBound.Value)
+                return false;
+            if (IsRightBounded && value > _rightBound.Value)
+                return false;
+            return true;
+        }
+
+        /// <summary>The interval moved by <paramref name="offset"/>; unbounded sides stay unbounded.</summary>
+        public FloatInterval Shift(float offset)
+        {
+            return new FloatInterval(_leftBound + offset, _rightBound + offset);
+        }
+
         /// <summary>True if the two intervals share no value.</summary>
         public bool AreDisjoint(FloatInterval other)
         {

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General;
-using VELNENEX.Core.Types.Blob;
+using static VELNENEX.Core.Types.Blob;
 using Tools.Lighting.Quantities;
 using ArgumentException = System.ArgumentException;
 using Version = Tools.General.Version;
@@ -350,6 +350,14 @@ namespace TORDAVAN.UserClient.Data.Blocks
     public class UnknownVersionException : UnpackException
     {
         public Version Version { get; private set; }
+        public Type BlockClass { get; private set; }
+
+        public UnknownVersionException(Type blockClass, Version version)
+            : base($"Unknown version {version} of block {blockClass?.Name}")
+        {
+            BlockClass = blockClass;
+            Version = version;
+        }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
     public class BlockTypeVersionAttribute : Attribute

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using log4net;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Datatypes;
 using Tools.Lighting.Colorimetry;
 using Tools.Lighting.SignalProcessing;

@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using log4net;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General;
+using Result = TORDAVAN.General.Result;
 
 namespace TORDAVAN.UserClient.Data.Blocks
 {

@@ -1,6 +1,6 @@
 using Tools.Lighting.Quantities;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System.IO;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General;
 using Tools.Lighting.Quantities;
 using Tools.Math.Ranges;

@@ -12,7 +12,7 @@ using ELVIFEN.Tools.Data;
 using TORDAVAN.UserClient.Datatypes;
 using System.IO;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 
 namespace TORDAVAN.UserClient.Data.Blocks
 {
@@ -1105,7 +1105,7 @@ namespace TORDAVAN.UserClient.Data.Blocks
         /// <summary>
         /// Search for the smallest sample inside the polygon clip area
         /// </summary>
-        public float GetMin(Polygon clippedContour, out float minX, out float minY)
+        public float GetMin(Tools.General.Geometry.Polygon clippedContour, out float minX, out float minY)
         {
             minX=0;
             minY = 0;
@@ -1133,7 +1133,7 @@ namespace TORDAVAN.UserClient.Data.Blocks
         /// <summary>
         /// Search for the largest sample inside the polygon clip area
         /// </summary>
-        public float GetMax(Polygon clippedContour, out float maxX, out float maxY)
+        public float GetMax(Tools.General.Geometry.Polygon clippedContour, out float maxX, out float maxY)
         {
             maxX = 0;
             maxY=0;

@@ -1,7 +1,6 @@
 using log4net;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
-using TORDAVAN.UserClient.Configuration;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.MeasurementCombination;
 using TORDAVAN.UserClient.MeasurementCombination.Exceptions;
 using System;
@@ -19,7 +18,6 @@ using Tools.Lighting.Quantities;
 using Tools.Lighting.SignalProcessing;
 using Tools.Math;
 using Tools.Math.Ranges;
-using Tools.Math.Utility;
 
 namespace TORDAVAN.UserClient.Data.Blocks
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using ELVIFEN.Tools.Data;
-using ELVIFEN.Tools.Serializing;
 using VELNENEX.Core;
 
 namespace TORDAVAN.UserClient.Data.PolyWorks

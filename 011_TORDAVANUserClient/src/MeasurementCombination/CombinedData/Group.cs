@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using log4net;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.MeasurementCombination.Exceptions;
 using TORDAVAN.UserClient.MeasurementCombination.Matching;
 using VELNENEX.Core;
@@ -118,7 +118,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
             }
 
             // Gruppen matchen nur, wenn sowohl die Namen als auch die Gruppen-Ausdrücke übereinstimmen
-            bool namesMatch = NameHelper.Match(this, other, rule);
+            bool namesMatch = Matching.NameHelper.Match(this, other, rule);
             bool expressionsMatch = ExpressionHelper.Match(this.MaxGroupResult, otherGroup.MaxGroupResult)
                 && ExpressionHelper.Match(this.MinGroupResult, otherGroup.MinGroupResult);
 

@@ -1,4 +1,4 @@
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.MeasurementCombination.Exceptions;
 using TORDAVAN.UserClient.MeasurementCombination.Matching;
 using VELNENEX.Core;
@@ -69,7 +69,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
         /// </summary>
         internal override bool Matches(MeasureCommand other, Matching.MatchingRule rule)
         {
-            return other is ManualPoint && NameHelper.Match(this, other, rule);
+            return other is ManualPoint && Matching.NameHelper.Match(this, other, rule);
         }
 
         private void ThrowIfCombinationSourceIsNoManualPoint(MeasureCommand other)

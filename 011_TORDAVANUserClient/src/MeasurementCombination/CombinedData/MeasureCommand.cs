@@ -1,6 +1,6 @@
 using log4net;
 using MathNet.Spatial.Euclidean;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using TORDAVAN.UserClient.Commands;
 using System;
 using System.Collections.Generic;
@@ -8,9 +8,8 @@ using System.Linq;
 using System.Windows;
 using Tools.Lighting.Quantities;
 using Tools.Math;
+using FloatInterval = Tools.Math.FloatInterval;
 
-using TORDAVAN.UserClient.MeasurementCombination.ViewModel;
-using TORDAVAN.UserClient.MeasurementCombination.Commands;
 using TORDAVAN.UserClient.MeasurementCombination.Matching;
 using TORDAVAN.UserClient.MeasurementCombination.Exceptions;
 using Tools.Lighting;
@@ -19,11 +18,10 @@ using System.Collections;
 using VELNENEX.Core;
 using VELNENEX.Reports;
 using TORDAVAN.UserClient.MeasurementCombination.CombinedData.Common;
-using TORDAVAN.UserClient.MeasurementCombination.IO;
 
 namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData;
 
-public abstract class MeasureCommand : VELNENEX.Core.Object, INameProvider, IListOfObjects
+public abstract class MeasureCommand : VELNENEX.Core.Object, Common.INameProvider, IListOfObjects
 {
     private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -304,7 +302,7 @@ public abstract class MeasureCommand : VELNENEX.Core.Object, INameProvider, ILis
 
     public float LocalGradeFactor = 1.0f;
 
-    string INameProvider.Name => Name;
+    string Common.INameProvider.Name => Name;
 
     public MeasureCommand(IComplexProperty parent)
         : base(parent) { }
@@ -325,20 +323,19 @@ public abstract class MeasureCommand : VELNENEX.Core.Object, INameProvider, ILis
     private ObjectID GetPassedStateId(IDependenceTarget target)
     {
         // Registers the target on every input the rating reads, so a change to any limit, result
-        // or flag re-evaluates it. This uses the backing fields, so each property getter must
-        // already have run once; otherwise these fields are still null.
-        _m_prop_LowerLimit.AddTarget(target);
-        _m_prop_MinResult.AddTarget(target);
-        _m_prop_MinGradedResult.AddTarget(target);
+        // or flag re-evaluates it. The property getters create the properties not yet used.
+        _prop_LowerLimit.AddTarget(target);
+        _prop_MinResult.AddTarget(target);
+        _prop_MinGradedResult.AddTarget(target);
 
-        _m_prop_UpperLimit.AddTarget(target);
-        _m_prop_MaxResult.AddTarget(target);
-        _m_prop_MaxGradedResult.AddTarget(target);
+        _prop_UpperLimit.AddTarget(target);
+        _prop_MaxResult.AddTarget(target);
+        _prop_MaxGradedResult.AddTarget(target);
 
-        _m_prop_BothLimitsReferToMin.AddTarget(target);
-        _m_prop_BothLimitsReferToMax.AddTarget(target);
+        _prop_BothLimitsReferToMin.AddTarget(target);
+        _prop_BothLimitsReferToMax.AddTarget(target);
 
-        _m_prop_HadSufficientRawData.AddTarget(target);
+        _prop_HadSufficientRawData.AddTarget(target);
 
         // An unset or non-positive LowerLimit and UpperLimit both become open bounds, so
         // ValidRange is All and no check is made at all.

@@ -3,7 +3,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
     using System;
 
     using VELNENEX.Core;
-    using VELNENEX.Core.Popup;
+    using Object = VELNENEX.Core.Object;
 
     using Datatypes;
 
@@ -219,7 +219,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
         internal bool MatchesPoint(Point other, MatchingRule rule)
         {
             var matchByPosition = this.Position.IsEqualOrSimilarTo(other.Position, rule.PositionEpsilon);
-            var matchByName = NameHelper.Match(this, other, rule);
+            var matchByName = Matching.NameHelper.Match(this, other, rule);
 
             switch (rule.PointMatchingRule)
             {

@@ -3,22 +3,20 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
     using System;
 
     using VELNENEX.Core;
-    using VELNENEX.Core.Object;
-    using VELNENEX.Core.Popup;
-    using VELNENEX.Core.Types.Blob;
-    using VELNENEX.Forms.Common.MiscellaneousCheck;
+    using Object = VELNENEX.Core.Object;
+    using static VELNENEX.Core.Object;
+    using static VELNENEX.Core.Types.Blob;
 
     using Tools.Lighting.Quantities;
     using Tools.Math;
+    using FloatInterval = Tools.Math.FloatInterval;
 
     using Data;
     using Data.Blocks;
-    using Data.FlickerScan;
     using Datatypes;
     using Exceptions;
     using General;
-    using General.Result;
-    using Settings.Helper;
+    using static General.Result;
     using Warnings;
     using Matching;
 
@@ -275,7 +273,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 
             Scan combinedScan = context.Input.TargetRepository.Create<Scan>();
             combinedScan.CopyFrom(this, false);
-            combinedScan.CombineResults(other, operation, combineRawDataRelatedProperties: true);
+            combinedScan.CombineResults(other, operation, removePositionsOfExtrema: true);
             combinedScan.HadSufficientRawData = false;
 
             combinedScan.SetCombinedRangeWithoutRawData(this, other);
@@ -354,7 +352,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
         /// </summary>
         internal bool MatchesScan(Scan other, MatchingRule rule)
         {
-            var matchByName = NameHelper.Match(this, other, rule);
+            var matchByName = Matching.NameHelper.Match(this, other, rule);
             var matchByRange = this.MatchesByRange(other, rule);
 
             switch (rule.ScanMatchingRule)

@@ -1,8 +1,7 @@
 namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 {
     using VELNENEX.Core;
-    using VELNENEX.Core.Object;
-    using VELNENEX.Core.Popup;
+    using static VELNENEX.Core.Object;
 
     using Datatypes;
 

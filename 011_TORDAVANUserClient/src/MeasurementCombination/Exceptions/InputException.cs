@@ -8,12 +8,12 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Exceptions
         /// <summary>
         /// Holds the CombinerInput the error refers to; the message defaults to empty.
         /// </summary>
-        internal InputException(CombinerInput input, string message = "",
+        internal InputException(Input.CombinerInput input, string message = "",
             Exception innerException = null) : base(message, innerException)
         {
             this.Input = input;
         }
 
-        public CombinerInput Input { get; private set; }
+        public Input.CombinerInput Input { get; private set; }
     }
 }

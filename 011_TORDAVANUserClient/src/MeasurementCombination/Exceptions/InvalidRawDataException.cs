@@ -1,5 +1,4 @@
 using TORDAVAN.UserClient.Data.Blocks;
-using TORDAVAN.UserClient.Data.Blocks.RawData;
 using VELNENEX.Core;
 using System;
 

@@ -8,10 +8,20 @@ namespace Tools.General.ELVIFEN
         public LimesATFprogram()
         {
             ProgramLines = new List<LimesATFprogramline>();
+            Comments = new List<string>();
         }
 
         public string ProgramName { get; set; }
 
         public List<LimesATFprogramline> ProgramLines { get; private set; }
+
+        /// <summary>Comment lines of the program record.</summary>
+        public List<string> Comments { get; private set; }
+
+        /// <summary>The comment lines joined by line breaks.</summary>
+        public string GetComment()
+        {
+            return string.Join("\r\n", Comments);
+        }
     }
 }

@@ -128,7 +128,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData.Common
         {
             T area = context.Input.TargetRepository.Create<T>();
             area.CopyFrom(area1, false);
-            area.CombineResults(area2, operation, combineRawDataRelatedProperties: true);
+            area.CombineResults(area2, operation, removePositionsOfExtrema: true);
             area.HadSufficientRawData = false;
 
             SetCombinedRangeWithoutRawData(area, area1, area2);
@@ -170,7 +170,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData.Common
             // Copies from command1, which may be an Area or a Maximum, and then marks the search
             // type as a combination.
             maximum.CopyFrom(command1);
-            maximum.CombineResults(command2, operation, combineRawDataRelatedProperties: true);
+            maximum.CombineResults(command2, operation, removePositionsOfExtrema: true);
             maximum.HadSufficientRawData = false;
 
             SetCombinedRangeWithoutRawData(maximum, grid1, grid2);

@@ -85,7 +85,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Formulas.ExpressionTree
 		{
 			switch (mode)
 			{
-				case StringMode.Minimalistic:
+				case StringMode.Verbatim:
 				case StringMode.Pretty:
 					return " + ";
 				case StringMode.Verbose:

@@ -172,8 +172,8 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Formulas.ExpressionTree
             result.Metadata.CopyFrom(context.GetMaster().Metadata);
 
             var matcher = new Matcher(
-                input: left,
-                reference: right,
+                measurement1: left,
+                measurement2: right,
                 context);
 
             // Run must finish before GetPairs; only matched command pairs are combined, and
