@@ -33,8 +33,8 @@ namespace SYREREX
         // Define a logger
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly PipeStream pipeOut;
-        private readonly PipeStream pipeIn;
+        private readonly Stream pipeOut;
+        private readonly Stream pipeIn;
 
         private readonly Process clientProcess;
         private readonly IFormatter Formatter = new BinaryFormatter();
@@ -51,7 +51,10 @@ namespace SYREREX
                 clientProcess.StartInfo.UseShellExecute = false;
                 clientProcess.StartInfo.Arguments = "--in " + ((AnonymousPipeServerStream)pipeOut).GetClientHandleAsString() + " --out " + ((AnonymousPipeServerStream)pipeIn).GetClientHandleAsString() + " " + p2;
 
-                try { clientProcess.Start(); }
+                // Mono closes inherited handles in the child, so there the child gets the two pipes as its stdin (fd 0) and stdout (fd 1).
+                bool mono = Type.GetType("Mono.Runtime") != null;
+                if (mono) { clientProcess.StartInfo.RedirectStandardInput = clientProcess.StartInfo.RedirectStandardOutput = true; clientProcess.StartInfo.Arguments = "--in 0 --out 1 " + p2; }
+                try { clientProcess.Start(); if (mono) { pipeOut.Dispose(); pipeIn.Dispose(); pipeOut = clientProcess.StandardInput.BaseStream; pipeIn = clientProcess.StandardOutput.BaseStream; } }
                 catch (Exception ex)
                 {
                     Log.Error(string.Format("Can't start [{0} {1}]: {2}, {3}", p1, clientProcess.StartInfo.Arguments, ex.GetType(), ex.Message));
@@ -81,6 +84,7 @@ namespace SYREREX
             if (pipeOut != null) try
                 {
                     Formatter.Serialize(pipeOut, obj);
+                    pipeOut.Flush();
                     return true;
                 }
                 catch (Exception ex) { Log.Error(string.Format("Can't write {0} - Exception {1} ({2})", obj, ex.GetType(), ex.Message)); }

@@ -5,11 +5,10 @@ using System.Linq;
 using System.Reflection;
 using ELVIFEN.GeneralPhotometry;
 using ELVIFEN.GeneralPhotometry.Spatial;
-using ELVIFEN.GeneralPhotometry.Spatial.IO.Formats;
 using ELVIFEN.TechnoTeam.LabSoftWrapper;
 using log4net;
-using NDesk.Options;
-using TORDAVAN.General.Result;
+using Mono.Options;
+using static TORDAVAN.General.Result;
 using TORDAVAN.ZensaVik;
 using TORDAVAN.ZensaVik.TechnoTeam;
 using TORDAVAN.UserClient.Data.Blocks;
@@ -57,37 +56,37 @@ namespace SYREREX.DataProcessor
 
 		public TTILMD()
 		{              
-			Loop.CommandDict.Add(Commands.GET_CAL_FOLDER,         () => { Loop.PropGetSet(this, nameof(CalibrationFolder), string.Empty); });
-			Loop.CommandDict.Add(Commands.GET_CAMERA_ID,          () => { Loop.PropGetSet(this, nameof(Id),                string.Empty); });
-			Loop.CommandDict.Add(Commands.GET_STRAY_LIGHT_FACTOR, () => { Loop.PropGetSet(this, nameof(StrayLightFactor),  0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MARGIN_LEFT,        () => { Loop.PropGetSet(this, nameof(MarginLeft),        0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MARGIN_RIGHT,       () => { Loop.PropGetSet(this, nameof(MarginRight),       0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MARGIN_TOP,         () => { Loop.PropGetSet(this, nameof(MarginTop),         0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MARGIN_BOTTOM,      () => { Loop.PropGetSet(this, nameof(MarginBottom),      0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MASKED_AREA_LEFT,   () => { Loop.PropGetSet(this, nameof(MaskedAreaLeft),    0.0f); });
-			Loop.CommandDict.Add(Commands.GET_MASKED_AREA_RIGHT,  () => { Loop.PropGetSet(this, nameof(MaskedAreaRight),   0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_CalibrationFolder,         () => { Loop.PropGetSet(this, nameof(CalibrationFolder), string.Empty); });
+			Loop.CommandDict.Add(Commands.TTILMD_Id,          () => { Loop.PropGetSet(this, nameof(Id),                string.Empty); });
+			Loop.CommandDict.Add(Commands.TTILMD_StrayLightFactor, () => { Loop.PropGetSet(this, nameof(StrayLightFactor),  0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MarginLeft,        () => { Loop.PropGetSet(this, nameof(MarginLeft),        0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MarginRight,       () => { Loop.PropGetSet(this, nameof(MarginRight),       0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MarginTop,         () => { Loop.PropGetSet(this, nameof(MarginTop),         0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MarginBottom,      () => { Loop.PropGetSet(this, nameof(MarginBottom),      0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MaskedAreaLeft,   () => { Loop.PropGetSet(this, nameof(MaskedAreaLeft),    0.0f); });
+			Loop.CommandDict.Add(Commands.TTILMD_MaskedAreaRight,  () => { Loop.PropGetSet(this, nameof(MaskedAreaRight),   0.0f); });
 
 			// The array order is left, top, right, bottom.
-			Loop.CommandDict.Add(Commands.SET_MARGIN,        () => {
+			Loop.CommandDict.Add(Commands.TTILMD_SetMargin,        () => {
 				float[] margins = (float[])Loop.pipe.Read();
 				SetMargin(margins[0], margins[1], margins[2], margins[3]);
 			});
-			Loop.CommandDict.Add(Commands.SET_MASKED_AREA,   () => {
+			Loop.CommandDict.Add(Commands.TTILMD_SetMaskedArea,   () => {
 				float[] maskedArea = (float[])Loop.pipe.Read();
 				SetMaskedArea(maskedArea[0], maskedArea[1]); //< borders
 			});
 			// The array order is minH, maxH, minV, maxV.
-			Loop.CommandDict.Add(Commands.SET_GONIO_RANGE,    () => {
+			Loop.CommandDict.Add(Commands.TTILMD_SetGonioRange,    () => {
 				float[] range = (float[])Loop.pipe.Read();
 				SetGonioRange(range[0], range[1], range[2], range[3]);
 			});
-			Loop.CommandDict.Add(Commands.SET_OFFSETS,        () => {
+			Loop.CommandDict.Add(Commands.TTILMD_SetOffsets,        () => {
 				float[] offsets = (float[])Loop.pipe.Read();
 				SetOffsets(offsets[0], offsets[1], offsets[2], offsets[3]); //< HCam, VCam, HDUT, VDUT
 			});
 			// The reads must match the host's write order: the exposure group, modulation, the H
 			// range, the V range, then horizontalOnly.
-			Loop.CommandDict.Add(Commands.INITIALIZE,           () => {
+			Loop.CommandDict.Add(Commands.TTILMD_Initialize,           () => {
 				Loop.pipe.Read(out int minExposure, out  int maxExposure, out  int averages);
 				Loop.pipe.Read(out  float modulationFrequency, out  bool modulationCorrection);
 				Loop.pipe.Read(out  float hFrom, out  float hTo, out  float hStep);
@@ -104,29 +103,29 @@ namespace SYREREX.DataProcessor
 				Log.Info(str);
 				Loop.pipe.Write(positions);
 			});
-			Loop.CommandDict.Add(Commands.GET_PIC,   () => {
+			Loop.CommandDict.Add(Commands.TTILMD_GetPicture,   () => {
 				GetPicture();
 				Loop.pipe.Write("Done");
 			});
-			Loop.CommandDict.Add(Commands.DO_STITCHING, () => {
+			Loop.CommandDict.Add(Commands.TTILMD_Stitching, () => {
 				Stitching(out float minH, out float minV, out float maxH, out float maxV);
 				Loop.pipe.Write(new float[] { minH, minV, maxH, maxV });
 			});
-			Loop.CommandDict.Add(Commands.CORRECT_PHOTOMETER, () => {
+			Loop.CommandDict.Add(Commands.TTILMD_PhotometerCorrection, () => {
 				float[] photometer = (float[])Loop.pipe.Read();
 				PhotometerCorrection(photometer[0], photometer[1]);
 			});
-			Loop.CommandDict.Add(Commands.GET_LID,          () => {
+			Loop.CommandDict.Add(Commands.TTILMD_GetLID,          () => {
 				GetLID(out float[,] lid);
 				Loop.pipe.Write(lid);
 			});
-			Loop.CommandDict.Add(Commands.IS_CONNECTED,      () => {
+			Loop.CommandDict.Add(Commands.TTILMD_IsConnected,      () => {
 				   Loop.pipe.Write(IsConnected);
 			});
 			// The host receives one int: 0 on success, -1 if the camera cannot be created, -2 on a
 			// failed connect, -3 on a failed capture and -4 on a failed save. This uses a separate
 			// camera object built from the IDs that Id stored.
-			Loop.CommandDict.Add(Commands.PF_IMAGE_CAPTURE, async () => {
+			Loop.CommandDict.Add(Commands.TTILMD_CaptureColorHighDyn, async () => {
 				Loop.pipe.Read(out string savePath, out double integrationTime, out double aperture, out int aspectRatio);
 				ELVIFEN.TechnoTeam.LabSoftWrapper.LabSoftCamera camera;
 				try
@@ -760,8 +759,8 @@ namespace SYREREX.DataProcessor
 				return false;
 			}
 			// The min and max values and their positions are kept for PhotometerCorrection.
-			minValue = downsample.FindMinimum( out minH, out minV);
-			maxValue = downsample.FindMaximum( out maxH, out maxV);
+			minValue = downsample.FindMinimum( ref minH, ref minV);
+			maxValue = downsample.FindMaximum( ref maxH, ref maxV);
 			Log.Info($"minValue={minValue}, maxValue={maxValue}");
 			this.minH = minH;
 			this.maxH = maxH;

@@ -12,7 +12,7 @@ using Tools.General.IOAdapter;
 namespace TORDAVAN.ZensaVik
 {
     /// <summary>control unit</summary>
-    public class ControlUnit : Device
+    public partial class ControlUnit : Device
     {
         /// <summary>photometer unit</summary>
         protected PhotometerUnit m_photometerUnit;
@@ -980,7 +980,7 @@ namespace TORDAVAN.ZensaVik
             {
                 Log.Debug(string.Format("_GetElist Count={0}, Min={1}, Max={2}", Elist.Count, Elist.Min(), Elist.Max()));
             }
-            return new ResultData(m_Status, 0.0f, Result.ResultUnit.cd, Elist);
+            return new ResultData(m_Status, 0.0f, TORDAVAN.General.Result.ResultUnit.cd, Elist);
         }
 
         /// <summary>Stop at next live count</summary>

@@ -11,7 +11,6 @@ using log4net;
 using System.Reflection;
 using System.Windows.Forms.VisualStyles;
 using System.Windows.Forms;
-using Tools.Windows.Util;
 using System.Runtime.ExceptionServices;
 
 namespace TORDAVAN.ZensaVik
@@ -284,7 +283,7 @@ namespace TORDAVAN.ZensaVik
                             if (resultobj is ResultValue)
                             {
                                 ResultValue result = (ResultValue)resultobj;
-                                scandevice._SetScanData(new ResultPoint(result.Status, result.Distance, result.Unit, this.m_X_pos, this.m_Y_pos, result.E, false));
+                                scandevice._SetScanData(new ResultPoint(result.Status, result.Distance, result.Unit, this.m_X_pos, this.m_Y_pos, result.E, false), false);
                             }
                         }
                         // A good reading ends the scan unless it is still running and the scan

@@ -5,10 +5,9 @@ using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General;
 using Tools.General.IOAdapter;
-using Tools.Windows;
 
 namespace TORDAVAN.ZensaVik
 {
@@ -153,9 +152,8 @@ namespace TORDAVAN.ZensaVik
             if (!short.TryParse(settingAsString, out setting))
                 setting = 18;
             
-            // The configured retro1000 address is parsed, but address 18 is used here.
             m_RetrometerUnit = new RetrometerUnit_R1000(
-                new GPIBAdapter(controller, 18, 0, 13, 1));
+                new GPIBAdapter(controller, setting, 0, 13, 1));
              m_RetrometerUnit._Open();
             //---------- Powerunits init
 
@@ -325,7 +323,7 @@ namespace TORDAVAN.ZensaVik
             if (m_PhotometerUnit == null)
                 return;
 
-            m_PhotometerUnit._SetDistance(testdistance, calibrationdistance, screendistance);
+            m_PhotometerUnit._SetDistance(testdistance, calibrationdistance, screendistance, m_PhotometerUnit.CalibrationFactor);
         }
 
         /// <summary>
@@ -350,7 +348,7 @@ namespace TORDAVAN.ZensaVik
             // The pause lets the device take the new setting before the position display is
             // refreshed.
             Thread.Sleep(500);
-            _m_ShowPosition();
+            _m_ShowPosition(null, null);
         }
 
 
@@ -365,7 +363,7 @@ namespace TORDAVAN.ZensaVik
 
             m_PhotometerUnit._SetRange(range);
             Thread.Sleep(500);
-            _m_ShowPosition();
+            _m_ShowPosition(null, null);
         }
 
         /// <summary>

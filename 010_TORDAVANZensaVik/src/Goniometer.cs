@@ -25,7 +25,7 @@ namespace TORDAVAN.ZensaVik
         public delegate void ShowPositionEventHandler(Result result);
         public delegate void ShowMessageEventHandler(int message);
 
-        public new delegate void WriteLogEventLogHandler(Log4Net.LevelHelper.LogLevel level, string message);
+        public new delegate void WriteLogEventLogHandler(Tools.General.Log4Net.LevelHelper.LogLevel level, string message);
         public event PositionChangedEventHandler PositionChanged;
         public event PositionReachedEventHandler PositionReached;
         public event ProcessResultAreaScanEventHandler ProcessResultAreaScan;

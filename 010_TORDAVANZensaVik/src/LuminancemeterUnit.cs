@@ -6,7 +6,7 @@ using Tools.General.IOAdapter;
 using Tools.General;
 
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 
 namespace TORDAVAN.ZensaVik
 {

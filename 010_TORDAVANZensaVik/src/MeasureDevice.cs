@@ -3,7 +3,6 @@ using log4net;
 
 namespace TORDAVAN.ZensaVik
 {
-    public delegate void SetStepExternEventHandler(bool v, int scanstep);
 
     public abstract class MeasureDevice : Device, IMeasureDevice
     {

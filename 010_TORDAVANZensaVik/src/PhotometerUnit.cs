@@ -6,7 +6,7 @@ using log4net;
 using Tools.General;
 using Tools.Windows;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 using Tools.General.IOAdapter;
 
 namespace TORDAVAN.ZensaVik
@@ -16,6 +16,7 @@ namespace TORDAVAN.ZensaVik
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         // constants
+        public const int PhResult_Ok = (int)ProtocolConstants.Status.PHT_MEASUREMENT_OK;
         protected const byte PhotometerUnit_CodeBase = 0;
         protected const byte PhotometerUnit_MB7 = 0;
         protected const byte PhotometerUnit_MB6 = 1;

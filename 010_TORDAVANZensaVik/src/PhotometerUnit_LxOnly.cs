@@ -22,8 +22,8 @@ namespace TORDAVAN.ZensaVik
                                       float waitAfterLowestRangeChange = 0f,
                                       int waitAfterLampONsecs = 0)
         {
-            // The flag is only set here and never cleared; a later call with Lx leaves it on. In
-            // the four-argument G2 _SetCali, head 3 sets this flag again.
+            // The base _SetCali clears the flag; the four-argument override below sets it again
+            // after that, so any unit other than Lx converts.
             if (unit != ResultUnit.RU_LX)
                 _ConvertResultFromLxToCd = true;
 
@@ -33,10 +33,9 @@ namespace TORDAVAN.ZensaVik
 
         public override void _SetCali(int head, ResultUnit unit, int speed, int waitAfterLampONsecs)
         {
+            base._SetCali(head, unit, speed, waitAfterLampONsecs);
             if (unit != ResultUnit.RU_LX)
                 _ConvertResultFromLxToCd = true;
-
-            base._SetCali(head, unit, speed, waitAfterLampONsecs);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace TORDAVAN.ZensaVik
         }
 
 
-        public override void _SetCali(int head, Result.ResultUnit unit, int speed, int waitAfterLampONsecs)
+        public override void _SetCali(int head, TORDAVAN.General.Result.ResultUnit unit, int speed, int waitAfterLampONsecs)
         {
             base._SetCali(head, unit, speed, waitAfterLampONsecs);
 

@@ -127,7 +127,7 @@ namespace TORDAVAN.ZensaVik
                                ResultDistance, m_ResultUnit, 0, 0, m_Eval, false);
         }
 
-        public override void _SetCali(int head, Result.ResultUnit unit, int speed, int waitAfterLampONsecs)
+        public override void _SetCali(int head, TORDAVAN.General.Result.ResultUnit unit, int speed, int waitAfterLampONsecs)
         {
             base._SetCali(head, unit, speed, waitAfterLampONsecs);
 

@@ -70,7 +70,7 @@ namespace TORDAVAN.ZensaVik
             int milli_a = (int)(amps * fIwrite + 0.5);     // [A] -> [mA]  Reduce to 16 bit : [uA] -> [mA]
             SB.Append(milli_a.ToString());
             // Only the command text is logged, before the close sequence is appended.
-            _m_WriteLog(SB.ToString());
+            _m_WriteLog(SB.ToString(), null);
             SB.Append(_commandClose);
             // SB.Length is used as the byte count, which matches because every ASCII character
             // encodes to one byte.
@@ -83,7 +83,7 @@ namespace TORDAVAN.ZensaVik
             SB.Append("ug ");
             int milli_v = (int)(volt * fUwrite + 0.5);     // [V] -> [mV]  Reduce to 16 bit : [uV] -> [mV]
             SB.Append(milli_v.ToString());
-            _m_WriteLog(SB.ToString());
+            _m_WriteLog(SB.ToString(), null);
             SB.Append(_commandClose);
             m_Adapter._Write(Encoding.ASCII.GetBytes(SB.ToString()), 0, SB.Length);
         }

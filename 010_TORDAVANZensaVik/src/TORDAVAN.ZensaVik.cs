@@ -4,14 +4,11 @@ using System.Drawing;
 using System.Linq;
 using Tools.General.IOAdapter;
 using Tools.General.IOController;
-using Tools.WinForms;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
-using TORDAVAN.Output;
+using static TORDAVAN.General.Result;
 using log4net;
 using ELVIFEN.L2I;
 using ELVIFEN.GeneralPhotometry.Spatial;
-using Result = Tools.General.Result;
 
 namespace TORDAVAN.ZensaVik
 {

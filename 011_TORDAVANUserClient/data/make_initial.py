@@ -45,6 +45,7 @@ OBJECT_TYPE = '0ac0ac0a-c0ac-0bec-0003-000000000001'
 COMPLEX_TYPE = '0ac0ac0a-c0ac-0bec-0003-000000000004'
 ARRAY_CLASS = '0ac0ac0a-c0ac-0bec-0003-000000000007'
 CLASSES_DICT = '6f2b1d9e-0c3a-4d51-9a07-1b3c5e7d0102'
+DATATYPES_DICT = '6f2b1d9e-0c3a-4d51-9a07-1b3c5e7d0106'
 NS_ID = uuid.UUID('6f2b1d9e-0c3a-4d51-9a07-1b3c5e7d0000')
 
 CLASS_RE = re.compile(r'\b(?:public|internal)\s+(?:(?:abstract|sealed|partial|static)\s+)*class\s+(\w+)\s*(?:<[^>]*>)?\s*(?::\s*([\w.]+))?')
@@ -52,6 +53,16 @@ NS_RE = re.compile(r'^\s*namespace\s+([\w.]+)', re.M)
 USING_RE = re.compile(r'^\s*using\s+([\w.]+)\s*;', re.M)
 CLASSID_RE = re.compile(r'\b_ClassID(?:String)?\s*=\s*new(?:\s+[\w.]*ObjectID)?\s*\(\s*(?:@?"([0-9a-fA-F-]{36})"|(\w+\.)?_ClassIDString)\s*\)|_ClassIDString\s*=\s*@?"([0-9a-fA-F-]{36})"')
 FIELDID_RE = re.compile(r'_fieldID_(\w+)\s*=\s*new(?:\s+(?:System\.)?Guid)?\s*\(\s*@?"([0-9a-fA-F-]{36})"')
+FIELDID_NUM_RE = re.compile(r'_fieldID_(\w+)\s*=\s*new(?:\s+(?:System\.)?Guid)?\s*\(\s*((?:(?:0x)?[0-9a-fA-F]+\s*,\s*){10}(?:0x)?[0-9a-fA-F]+)\s*\)')
+
+
+def numeric_guid(args):
+    """new Guid(a, b, c, d0..d7) in the numeric form -> the 36-character text form."""
+    v = [int(x, 16) if x.lower().startswith('0x') else int(x) for x in re.split(r'\s*,\s*', args.strip())]
+    return str(uuid.UUID(fields=(v[0], v[1], v[2], v[3], v[4], int.from_bytes(bytes(v[5:11]), 'big'))))
+
+
+STATIC_ID_RE = re.compile(r'(?:static\s+readonly|readonly\s+static)\s+[\w.]*ObjectID\s+(\w+)\s*=\s*new(?:\s+[\w.]*ObjectID)?\s*\(\s*@?"([0-9a-fA-F-]{36})"\s*\)')
 PROP_RE = re.compile(r'\b(IValueProperty|IContainerProperty|IContainerValueProperty)\s*<\s*([\w.]+(?:\s*<\s*[\w.]+\s*>)?)\s*>\s+_prop_(\w+)\b')
 
 
@@ -80,7 +91,8 @@ def parse():
     classes = []
     for folder, assembly in SOURCES:
         root = os.path.join(MAIN, folder)
-        for dirpath, _, files in os.walk(root):
+        for dirpath, dirnames, files in os.walk(root):
+            dirnames.sort()
             for f in sorted(files):
                 if not f.endswith('.cs'):
                     continue
@@ -108,7 +120,9 @@ def parse():
                             break
                     props = {p.group(3): (p.group(1), p.group(2)) for p in PROP_RE.finditer(body)}
                     fields = [(name, guid.lower(), props.get(name)) for name, guid in FIELDID_RE.findall(body)]
-                    classes.append(dict(name=m.group(1), base=m.group(2), ns=namespace, usings=usings,
+                    fields += [(name, numeric_guid(args), props.get(name)) for name, args in FIELDID_NUM_RE.findall(body)]
+                    statics = [(n, g.lower()) for n, g in STATIC_ID_RE.findall(body) if n != '_ClassID']
+                    classes.append(dict(name=m.group(1), base=m.group(2), ns=namespace, usings=usings, statics=statics,
                                         id=cid.lower() if cid else None, fields=fields, assembly=assembly,
                                         file=os.path.relpath(os.path.join(dirpath, f), MAIN)))
     # partial classes: join the pieces
@@ -212,14 +226,33 @@ def main():
             '    <Field Name="Group">%s</Field>' % cid,
             '    <Field Name="ComponentType">%s</Field>' % comp,
             '  </Object>'])))
+    # the instances of singleton classes (e.g. CommandState.csDone) that the code refers to by ID
+    instances = []
+    for c in classes:
+        if not c['assembly'] or not c['statics']:
+            continue
+        a, chain, class_id = c, set(), c['id']
+        while a is not None and a['name'] != 'Singleton' and a['name'] not in chain:
+            chain.add(a['name'])
+            a = resolve(classes, a, a['base'])
+            class_id = class_id or (a['id'] if a is not None else None)
+        if a is None or class_id is None:
+            continue
+        for name, iid in c['statics']:
+            if iid in seen:
+                continue
+            seen.add(iid)
+            instances.append('  <Object ID="%s" Class="%s" Name="%s">\n    <Field Name="Parent">%s</Field>\n  </Object>' % (iid, class_id, name, DATATYPES_DICT))
     base_xml = open(os.path.join(HERE, 'initial_base.xml'), encoding='utf-8').read()
     elements = '\n'.join('        <Element>%s</Element>' % (c['id'] if c else re.search(r'ID="([^"]+)"', x).group(1)) for c, x in out)
     types = '\n'.join(x for _, x in out)
-    xml = base_xml.replace('        <!--CLASSES-->', elements).replace('  <!--TYPES-->', types)
+    inst_elements = '\n'.join('        <Element>%s</Element>' % re.search(r'ID="([^"]+)"', x).group(1) for x in instances)
+    xml = base_xml.replace('        <!--CLASSES-->', elements).replace('        <!--DATATYPES-->', inst_elements)
+    xml = xml.replace('  <!--TYPES-->', types + '\n' + '\n'.join(instances))
     open(os.path.join(HERE, 'initial.xml'), 'w', encoding='utf-8').write(xml)
     for s in skipped:
         print('skipped', s, file=sys.stderr)
-    print('%d types, %d containers' % (len(out) - len(containers), len(containers)), file=sys.stderr)
+    print('%d types, %d containers, %d singleton instances' % (len(out) - len(containers), len(containers), len(instances)), file=sys.stderr)
 
 
 if __name__ == '__main__':

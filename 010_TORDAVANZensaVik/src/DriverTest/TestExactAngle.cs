@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using TORDAVAN.General;
-using TORDAVAN.General.Result;
+using static TORDAVAN.General.Result;
 
 namespace TORDAVAN.ZensaVik.DriverTest
 {

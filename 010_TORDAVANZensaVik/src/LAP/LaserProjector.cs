@@ -116,8 +116,8 @@ namespace TORDAVAN.ZensaVik.LAP
             bool dll_srcfiles_ok = true;
             for (int i = 0; i < FILENAMES.Length; i++)
             {
-                string assemblyfolderpath64 = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x64\");
-                string assemblyfolderpath86 = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x86\");
+                string assemblyfolderpath64 = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x64"));
+                string assemblyfolderpath86 = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x86"));
                 string file64src = System.IO.Path.Combine(assemblyfolderpath64, FILENAMES[i]);
                 string file86src = System.IO.Path.Combine(assemblyfolderpath86, FILENAMES[i]);               
                 dll_srcfiles_ok &= new FileInfo(file64src).Exists;
@@ -130,11 +130,11 @@ namespace TORDAVAN.ZensaVik.LAP
                 string srcfilepath = "";
                 if (Environment.Is64BitProcess)
                 {
-                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x64\");
+                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x64"));
                 }
                 else
                 {
-                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x86\");
+                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x86"));
                 }
                 for (int i = 0; i < FILENAMES.Length; i++)
                 {
@@ -169,8 +169,8 @@ namespace TORDAVAN.ZensaVik.LAP
             bool dll_srcfiles_ok = true;
             for (int i = 0; i < FILENAMES.Length; i++)
             {
-                string assemblyfolderpath64 = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x64\");
-                string assemblyfolderpath86 = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x86\");
+                string assemblyfolderpath64 = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x64"));
+                string assemblyfolderpath86 = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x86"));
                 string file64src = System.IO.Path.Combine(assemblyfolderpath64, FILENAMES[i]);
                 string file86src = System.IO.Path.Combine(assemblyfolderpath86, FILENAMES[i]);
                 dll_srcfiles_ok &= new FileInfo(file64src).Exists;
@@ -183,11 +183,11 @@ namespace TORDAVAN.ZensaVik.LAP
                 string srcfilepath = "";
                 if (Environment.Is64BitProcess)
                 {
-                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x64\");
+                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x64"));
                 }
                 else
                 {
-                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, @"dll\x86\");
+                    srcfilepath = System.IO.Path.Combine(Environment.CurrentDirectory, Path.Combine("dll", "x86"));
                 }
                 //put unmanaged dll folder into paths
                 copy &= SetDllDirectory(srcfilepath);

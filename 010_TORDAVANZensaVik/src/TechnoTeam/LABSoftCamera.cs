@@ -10,17 +10,11 @@ using ELVIFEN.L2I;
 using ELVIFEN.L2I.Calibrations;
 using ELVIFEN.TechnoTeam.LabSoftWrapper;
 using log4net;
-using TORDAVAN.General.MeasureValueData;
-using TORDAVAN.General.Result;
-using TORDAVAN.ZALDEDEX;
+using static TORDAVAN.General.Result;
 using TORDAVAN.ZensaVik;
 using TORDAVAN.UserClient.GOCL;
 using Tools.General;
 using CameraCalibrationResult = ELVIFEN.Camera.Calibration.CameraCalibrationResult;
-using DistortionCalibrationResult = ELVIFEN.Camera.Calibration.DistortionCalibrationResult;
-using LVCalibrationResult = ELVIFEN.Camera.Calibration.LVCalibrationResult;
-using ShiftCalibrationResult = ELVIFEN.Camera.Calibration.ShiftCalibrationResult;
-using WallCalibrationResult = ELVIFEN.Camera.Calibration.WallCalibrationResult;
 
 namespace TORDAVAN.ZensaVik.TechnoTeam
 {

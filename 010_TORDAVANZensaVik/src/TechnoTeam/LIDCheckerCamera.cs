@@ -12,9 +12,6 @@ using log4net;
 using Tools.General;
 using Tools.General.IO;
 using TORDAVAN.General;
-using TORDAVAN.General.Control;
-using TORDAVAN.General.Measurement;
-using Result = Tools.General.Result;
 
 namespace TORDAVAN.ZensaVik.TechnoTeam
 {

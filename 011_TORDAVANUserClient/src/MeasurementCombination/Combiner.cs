@@ -60,6 +60,10 @@ namespace TORDAVAN.UserClient.MeasurementCombination
                 }
             }
 
+            // The commands of the result belong to it (GetMeasurementName finds it as parent).
+            foreach (MeasureCommand command in result.GetCommands(_input.TargetRepository))
+                command.Parent = result.ObjectID;
+
             if (!string.IsNullOrEmpty(_input.Name))
                 result.Name = _input.Name;
             if (_input.Comment != null)
