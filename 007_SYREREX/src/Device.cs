@@ -68,6 +68,17 @@ namespace SYREREX
 
 
         /// <summary>
+        /// Connection state of the wrapped device.
+        /// </summary>
+        public ConnectionState ConnectState => (ConnectionState)ELVIFEN42Device.ConnectionState;
+
+        /// <summary>
+        /// The last reading of the wrapped device.
+        /// </summary>
+        public Reading GetReading() => new Reading(ELVIFEN42Device.LastDataGeneric);
+
+
+        /// <summary>
         /// Generic method to connect the device.
         /// Parsable uriString: [protocol://]address[:port]
         /// Examples for uriString are: 

@@ -87,14 +87,23 @@ def class_span(text, m):
     return m.start(), len(text)
 
 
+def removed(folder):
+    """The files that the folder's project leaves out of its build."""
+    proj = os.path.dirname(os.path.join(MAIN, folder))
+    return {os.path.normpath(os.path.join(proj, r))
+            for f in os.listdir(proj) if f.endswith('.csproj')
+            for r in re.findall(r'<Compile Remove="([^"]+)"', open(os.path.join(proj, f)).read())}
+
+
 def parse():
     classes = []
     for folder, assembly in SOURCES:
         root = os.path.join(MAIN, folder)
+        skip = removed(folder)
         for dirpath, dirnames, files in os.walk(root):
             dirnames.sort()
             for f in sorted(files):
-                if not f.endswith('.cs'):
+                if not f.endswith('.cs') or os.path.join(dirpath, f) in skip:
                     continue
                 text = strip_comments(open(os.path.join(dirpath, f), encoding='utf-8-sig', errors='replace').read())
                 usings = USING_RE.findall(text)

@@ -236,8 +236,6 @@ namespace VELNENEX.Core
             m_FileNameWithExtension = pathBuilder.ToString();
 
             pathBuilder.Clear();
-            // The separator is hard-coded as a backslash, unlike the Path.DirectorySeparatorChar
-            // used for dictionary paths.
             pathBuilder.Append(m_DirectoryName).Append(Path.DirectorySeparatorChar);
             pathBuilder.Append(m_FileNameWithExtension);
             m_FilePath = pathBuilder.ToString();

@@ -40,12 +40,12 @@ namespace SYREREX.Forms
         /// </summary>
         private void DataAvailFromELVIFEN42Device(object sender, EventArgs e)
         {
-            if (DataAvailable != null && (Device != null) && (Device.ELVIFEN42Device.ConnectionState == ZALDEDEX.IO.ConnectionState.Connected))
+            if (DataAvailable != null && (Device != null) && (Device.ConnectState == ConnectionState.Connected))
             {
                 // The reading is taken now, on the raising thread. BeginInvoke then queues the
                 // event onto the control's thread without blocking, which needs a created window
                 // handle.
-                BeginInvoke(new DataAvailableHandler(delegate (Reading x) { DataAvailable( x ); }), new object[] { new Reading(Device.ELVIFEN42Device.LastDataGeneric) });
+                BeginInvoke(new DataAvailableHandler(delegate (Reading x) { DataAvailable( x ); }), new object[] { Device.GetReading() });
             }
         }
         #endregion eventhandling

@@ -1,4 +1,4 @@
-﻿namespace TORDAVAN.UserClient.VirtualGoniometer
+namespace TORDAVAN.UserClient.VirtualGoniometer
 {
     public enum MatchRatings
     {

@@ -363,10 +363,6 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
 		}
 
 
-		/// <summary>
-		/// Saving is not supported. This logs a warning and returns false instead of throwing,
-		/// unlike the capture methods.
-		/// </summary>
 		public BlobData _GetImage()
 		{
 			Log.Warn("VirtualCamera does not support camera images");
@@ -405,6 +401,10 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
 			return new double[] { gridData.XMin, gridData.XMax, gridData.XStep, gridData.YMin, gridData.YMax, gridData.YStep };
 		}
 
+		/// <summary>
+		/// Saving is not supported. This logs a warning and returns false instead of throwing,
+		/// unlike the capture methods.
+		/// </summary>
 		public bool SaveCapturedLuminanceOrColorImage(string filename)
 		{
 			bool result = false;

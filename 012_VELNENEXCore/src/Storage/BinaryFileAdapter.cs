@@ -153,9 +153,13 @@ namespace VELNENEX.Core.Storage
             }
 
             bool isSet = false;
-            // Folders outside Windows carry no NT access rules; the folder itself grants access.
+            // Folders outside Windows carry no NT access rules; write access is granted when the
+            // folder takes a file.
             if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
             {
+                string probe = Path.Combine(resultPth, Path.GetRandomFileName());
+                try { File.WriteAllBytes(probe, new byte[0]); File.Delete(probe); }
+                catch (Exception) { return false; }
                 m_ObjectContext._Location = resultPth;
                 m_BlobContext  ._Location = resultPth;
                 return true;

@@ -1,0 +1,538 @@
+// Stand-in for the laboratory hardware of the ObmeLix client (goniometer with photometer head,
+// power supply with relays and PWM, moving table, external devices). No real laboratory exists
+// here, so this class keeps the laboratory's state (position, relative zero, offsets, scope,
+// measuring device and range, power, relays, PWM, moving table, abort) and computes every reading
+// from a light distribution it is given (a GridData, e.g. read with the project's GridDataImporter):
+// the distribution is interpolated at the goniometer position, scaled by the lamp's operating
+// point and converted by the scope. Scans, areas and time scans are sampled from it.
+namespace Laboratory
+{
+    using System;
+    using System.Collections.Generic;
+
+    using TORDAVAN.General;
+    using TORDAVAN.UserClient.Commands;
+    using TORDAVAN.UserClient.Data;
+    using TORDAVAN.UserClient.Data.Blocks;
+    using TORDAVAN.UserClient.Datatypes;
+    using TORDAVAN.UserClient.Devices;
+    using TORDAVAN.UserClient.InputValidation;
+
+    using VELNENEX.Core;
+    using VELNENEX.IO.Classes;
+
+    using Result = Tools.General.Result;
+    using ResultUnit = TORDAVAN.General.Result.ResultUnit;
+
+    public class SimulatedLaboratory : CompositeDevice, ILaborGoniometer, IMeasureDevice
+    {
+        public new const string _ClassIDString = "9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1e01";
+        public static new readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
+
+        private readonly GridData m_Distribution;
+        private ObjectID m_Communication;
+        private ObjectID m_StartChannel;
+        private ObjectID m_MeasureDevice;
+        private ObjectID m_LogicalDevice;
+        private Scope m_Scope = new Scope();   // no target unit/distance until a program sets one
+
+        /// <summary>
+        /// The laboratory measures the given distribution (absolute goniometer angles H/V in degrees,
+        /// values in the grid's unit at the grid's distance).
+        /// </summary>
+        public SimulatedLaboratory(GridData distribution) : base(null)
+        {
+            m_Distribution = distribution;
+            Relays = new bool[16];
+            AvailableDevices = new HashSet<ObjectID>();
+            Log = new List<string>();
+            MaxH = 180f;
+            MaxV = 90f;
+            MaxCurrent = 10f;
+            MaxVoltage = 60f;
+            NominalCurrent = 0f;
+            ColorX = 0.3333f;
+            ColorY = 0.3333f;
+            relativeZero = ObjectID.Null;
+        }
+
+        #region state
+
+        public GridData Distribution { get { return m_Distribution; } }
+        /// <summary> absolute goniometer position </summary>
+        public float AbsH { get; private set; }
+        public float AbsV { get; private set; }
+        /// <summary> absolute position of the relative zero </summary>
+        public float ZeroH { get; private set; }
+        public float ZeroV { get; private set; }
+        public bool Mirrored { get; private set; }
+        public bool PowerOn { get; set; }
+        public float Current { get; private set; }
+        public float Voltage { get; private set; }
+        /// <summary> current at which the distribution was taken; 0 = readings do not depend on the current </summary>
+        public float NominalCurrent { get; set; }
+        public float MaxCurrent { get; set; }
+        public float MaxVoltage { get; set; }
+        public float MaxH { get; set; }
+        public float MaxV { get; set; }
+        public bool[] Relays { get; private set; }
+        public float PwmFrequency { get; private set; }
+        public float PwmDutyCycle { get; private set; }
+        public float TableX { get; private set; }
+        public float TableY { get; private set; }
+        public float TableZ { get; private set; }
+        public ObjectID MovingTable { get; private set; }
+        public ObjectID Range { get; private set; }
+        public ObjectID CompletionState { get; private set; }
+        public ObjectID CurrentCommand { get; private set; }
+        public bool Aborting { get; set; }
+        public bool Printed { get; private set; }
+        /// <summary> logical devices this laboratory has; empty = every device </summary>
+        public HashSet<ObjectID> AvailableDevices { get; private set; }
+        /// <summary> chromaticity of the lamp for colour readings </summary>
+        public float ColorX { get; set; }
+        public float ColorY { get; set; }
+        /// <summary> messages, dialogs and external-device traffic, in order </summary>
+        public List<string> Log { get; private set; }
+        public float FluxCalibrationFactor { get; private set; } = 1f;
+
+        #endregion
+
+        #region readings
+
+        /// <summary> light output of the lamp relative to the distribution (0 when the power is off) </summary>
+        public float OutputFactor
+        {
+            get
+            {
+                if (!PowerOn) return 0f;
+                if (NominalCurrent <= 0f) return 1f;
+                return Current / NominalCurrent;
+            }
+        }
+
+        private void ToAbsolute(float x, float y, out float h, out float v)
+        {
+            h = ZeroH + (Mirrored ? -x : x) + offsetCH;
+            v = ZeroV + y + offsetGV;
+        }
+
+        /// <summary> raw reading at an absolute position, in the distribution's unit </summary>
+        public float ValueAt(float h, float v)
+        {
+            if (m_Distribution == null) return 0f;
+            return m_Distribution.InterpolatedValueAt(h, v) * OutputFactor;
+        }
+
+        private float Distance { get { return m_Distribution != null ? m_Distribution.Distance : 0f; } }
+        private ResultUnit Unit { get { return m_Distribution != null ? m_Distribution.Unit : ResultUnit.Candela; } }
+
+        /// <summary>
+        /// Luminous flux of the distribution (candela grid integrated over the solid angle,
+        /// V from -90 at the nadir to +90 at the zenith) times the output factor.
+        /// </summary>
+        public float Flux()
+        {
+            if (m_Distribution == null) return 0f;
+            double sum = 0;
+            float dh = m_Distribution.XStep, dv = m_Distribution.YStep;
+            for (int y = 0; y < m_Distribution.YCount; y++)
+            {
+                double vdeg = m_Distribution.YMin + y * dv;
+                for (int x = 0; x < m_Distribution.XCount; x++)
+                    sum += m_Distribution[y, x] * Math.Cos(vdeg * Math.PI / 180) * (dh * Math.PI / 180) * (dv * Math.PI / 180);
+            }
+            return (float)sum * OutputFactor * FluxCalibrationFactor;
+        }
+
+        #endregion
+
+        #region ILaboratory
+
+        public TResult _PhysicalDevice<TResult>(ObjectID logicalDeviceID) where TResult : VELNENEX.Core.Object
+        {
+            // the laboratory itself is its only device
+            return this as TResult;
+        }
+
+        public IValueProperty<ObjectID> _prop_Communication { get; set; }
+        public ObjectID Communication { get { return m_Communication; } set { m_Communication = value; } }
+        ObjectID ILaboratory.Location { get { return ObjectID.Null; } }
+        string ILaboratory.Name { get { return "Simulated laboratory"; } }
+        public string Info { get { return "simulated goniophotometer"; } }
+        public string SerialNumber { get { return "SIM-1"; } }
+
+        public void _UpdateCommand(ObjectID nextCommand) { CurrentCommand = nextCommand; }
+        public ObjectID _SetCompletionState(ObjectID state) { CompletionState = state; return state; }
+        public bool _AbortCommand() { return Aborting; }
+        public void _SetAbort() { Aborting = true; }
+        public void _WaitBeforeCommand() { }
+        public void _ExecutePrePostFinalProcessing(ObjectID CommandClassID, string processingPhase)
+        {
+            Log.Add("Processing " + processingPhase);
+        }
+        public void _Print() { Printed = true; }
+        public bool _MessageDialog(ObjectID messageID) { Log.Add("Dialog " + messageID); return true; }
+        public bool _MessageWaitDialog(ObjectID messageID, int totalMsecs, int doneMsecs, string message) { Log.Add("WaitDialog " + message); return true; }
+        public bool _CheckHardware() { return m_Distribution != null; }
+        public bool _CheckMovingTable() { return MovingTable.IsValid(); }
+        public bool _CheckStatus() { return !Aborting; }
+        public bool _HCGLSystemMessage(string message, bool logAck = false) { Log.Add("HCGL " + message); return true; }
+        public void _HCGLCancel() { Log.Add("HCGL cancel"); }
+        public void _HCGLRemote() { Log.Add("HCGL remote"); }
+        public bool _SetDebugMask(int debugMask) { return true; }
+
+        public Scope Scope { get { return m_Scope; } }
+        public Scope _SetScope(TORDAVAN.General.Result.ResultUnit unit, float distance, Scope.GeometryType geometry = Scope.GeometryType.Cart)
+        {
+            m_Scope = new Scope(unit, distance, geometry);
+            return m_Scope;
+        }
+        public void _ClearScope() { m_Scope = new Scope(); }
+
+        public void _ResetMeasureDevice() { Range = TORDAVAN.UserClient.Datatypes.Range.rangeAuto; }
+        public bool _SetMeasureDevice(ObjectID measuredeviceID, ObjectID rangeID)
+        {
+            if (measuredeviceID.IsNull() || (AvailableDevices.Count > 0 && !AvailableDevices.Contains(measuredeviceID)))
+                return false;
+            m_LogicalDevice = measuredeviceID;
+            m_MeasureDevice = measuredeviceID;
+            Range = rangeID;
+            return true;
+        }
+
+        public Result _Measure(bool waitmeasuredelay, bool allowblinking = true, MeasureParameter measureParameter = null)
+        {
+            float x, y;
+            FromAbsolute(out x, out y);
+            float e = ValueAt(AbsH, AbsV);
+            // colour reading: tristimulus values of the given chromaticity with Y = the reading
+            float xc = ColorX / ColorY * e;
+            float zc = (1f - ColorX - ColorY) / ColorY * e;
+            float tc = (float)Tools.Lighting.Colorimetry.Calculations.GetCCT(ColorX, ColorY);
+            return new ResultColor(1, Distance, Unit, x, y, xc, e, zc, tc);
+        }
+
+        public ObjectID LogicalDeviceID { get { return m_LogicalDevice; } }
+
+        public ResultPoint TranslateIntoScope(ResultPoint input)
+        {
+            if (input == null || !Scope.ValidScope(m_Scope)) return input;
+            return m_Scope.Translate(input);
+        }
+        public ResultPointReaim TranslateIntoScope(ResultPointReaim input)
+        {
+            if (input == null || !Scope.ValidScope(m_Scope)) return input;
+            return m_Scope.Translate(input);
+        }
+
+        /// <summary> repository in which the laboratory looks up the objects commands name by ID </summary>
+        public IRepository Repository { get; set; }
+
+        /// <summary> applies the operating point of a stored SetPower command </summary>
+        public bool _SetPower(ObjectID setPowerCommand)
+        {
+            SetPower command = Repository?.TryGet<SetPower>(setPowerCommand);
+            if (command == null) return false;
+            return _SetPower(command.Bulb, command.WorkingPoint, command.Connector, command.PowerMuxBits, command.Ramping, command.Control,
+                command.Current, command.Voltage, command.SupplyMode, command.Frequency, command.DutyCycle);
+        }
+        public bool _SetPower(ObjectID bulbID, ObjectID workingpointID, ObjectID connectorID, int MuxBits, ObjectID rampingID, ObjectID controlID, float current, float voltage, ObjectID supplymodeID, float frequency = 0, float dutycycle = 0)
+        {
+            if (current > MaxCurrent || voltage > MaxVoltage) return false;
+            Current = current;
+            Voltage = voltage;
+            return true;
+        }
+        public bool _SetPowerON() { PowerOn = true; return true; }
+        public bool _SetPowerOFF(ObjectID connectorID) { PowerOn = false; return true; }
+        public bool _SetVoltagePulse(float voltage, float pulsVoltage, float periodSeconds, float dutyCyclePercent, int count, out float measuredVoltage, out float measuredPulseVoltage)
+        {
+            measuredVoltage = voltage;
+            measuredPulseVoltage = pulsVoltage;
+            return voltage <= MaxVoltage && pulsVoltage <= MaxVoltage;
+        }
+        public bool _TogglePower() { PowerOn = !PowerOn; return true; }
+        public bool _StartBlinker(int msecsOFF, int msecsON) { return true; }
+        public bool _StopBlinker() { return true; }
+        public void _UpdateBulbLastValues() { }
+        public float _GetPowerAccuracy(bool controlVoltage) { return controlVoltage ? 0.01f : 0.001f; }
+        public bool _GetActualPower(out float current, out float voltage, out float power)
+        {
+            current = PowerOn ? Current : 0f;
+            voltage = PowerOn ? Voltage : 0f;
+            power = current * voltage;
+            return true;
+        }
+        public void _SetRelays(bool[] relays) { Array.Copy(relays, Relays, Math.Min(relays.Length, Relays.Length)); }
+        public void _SetRelay(int irelay, bool relayvalue) { Relays[irelay] = relayvalue; }
+        public void _ToggleRelay(int irelay) { Relays[irelay] = !Relays[irelay]; }
+        public void _SetPWM(bool[] switches, float frequeny, float dutycycle, bool groundswitch)
+        {
+            PwmFrequency = frequeny;
+            PwmDutyCycle = dutycycle;
+            _SetRelays(switches);
+        }
+        public void _SetPWM(int iswitch, float frequeny, float dutycycle, bool groundswitch)
+        {
+            PwmFrequency = frequeny;
+            PwmDutyCycle = dutycycle;
+            Relays[iswitch] = true;
+        }
+
+        private int m_NextExternal = 1;
+        public int _OpenExternalDevice(ObjectID logicalDeviceID) { Log.Add("Open " + logicalDeviceID); return m_NextExternal++; }
+        public int _SendExternalDevice(int externalID, byte[] buffer, int length)
+        {
+            Log.Add("Send " + externalID + " " + BitConverter.ToString(buffer, 0, length));
+            return length;
+        }
+        public int _ReadExternelDevice(int externalID, out byte[] buffer, int timeout_msecs)
+        {
+            buffer = new byte[0];
+            return 0;
+        }
+        public void _CloseExternalDevice(int externalID) { Log.Add("Close " + externalID); }
+
+        public ILaboratoryValidationContext GetValidationContext(Command command)
+        {
+            return new SimulatedValidationContext(this, command);
+        }
+
+        public override bool IsOpen() { return m_Distribution != null; }
+
+        #endregion
+
+        #region ILaborMeasurement
+
+        public float ColorUncertainty { get { return 0.002f; } }
+        public ObjectID LastRangeID { get { return Range; } }
+        public IValueProperty<ObjectID> _prop_StartChannel { get; set; }
+        public ObjectID StartChannel { get { return m_StartChannel; } set { m_StartChannel = value; } }
+        public IValueProperty<ObjectID> _prop_MeasureDevice { get; set; }
+        public ObjectID MeasureDevice { get { return m_MeasureDevice; } set { m_MeasureDevice = value; } }
+        public IValueProperty<ObjectID> _prop_LogicalDevice { get; set; }
+        public ObjectID LogicalDevice { get { return m_LogicalDevice; } set { m_LogicalDevice = value; } }
+        public IMeasureDevice ActiveMeasureDevice { get { return m_MeasureDevice.IsValid() ? this : null; } }
+        public float BlinkPeriod { get; private set; }
+        public void _SetBlinkParameter(float periodTime = 0.0f, int periodCount = 0, float sampleTime = 0.0f) { BlinkPeriod = periodTime; }
+        public ObjectID _GetLimesMeasureDevice(int headNr, ObjectID deviceUnit) { return m_LogicalDevice; }
+        public ObjectID _SetMeasureDeviceParameter(ObjectID deviceSettings) { return VELNENEX.Core.Status.ID.Success; }
+        public ObjectID _Ranging(ObjectID rangeID) { Range = rangeID; return VELNENEX.Core.Status.ID.Success; }
+        public bool GetMeasureDeviceRanges(out int currentrange, out int minrange, out int maxrange)
+        {
+            currentrange = TORDAVAN.UserClient.Datatypes.Range.getRange(Range);
+            minrange = 0;
+            maxrange = 3;
+            return true;
+        }
+        public double GetMeasureDeviceMaxValue() { return GetMeasureDeviceMaxValue(TORDAVAN.UserClient.Datatypes.Range.getRange(Range)); }
+        /// <summary> each range reaches ten times further than the one below it (range 0: 10 units) </summary>
+        public double GetMeasureDeviceMaxValue(int range) { return range < 0 ? double.MaxValue : 10 * Math.Pow(10, range); }
+        public int Done { get; private set; }
+        public int Total { get; private set; }
+        public void _UpdateTime(int done, int total) { Done = done; Total = total; }
+        public bool _SwitchTestController(string commandname = null) { return false; }
+
+        #endregion
+
+        #region ILaborGoniometer
+
+        public event EventHandler<Tuple<ScanData, GridData>> OnNewAreaScan;
+        public float ReaimRadius { get; set; }
+        public float ReaimStart { get; set; }
+        public float ReaimStep { get; set; }
+        public bool ReaimRotation { get; set; }
+        public int ReaimCount { get; set; }
+        public bool ReaimTakeFirst { get; set; }
+        public bool IsLaboratoryType(string labType) { return labType == DefaultLaboratoryType; }
+        public string DefaultLaboratoryType { get { return "Goniometer"; } }
+        public ObjectID relativePosition { get; set; }
+        public ObjectID relativeZero { get; set; }
+        public ObjectID relativeHardware { get; set; }
+        public float offsetCH { get; set; }
+        public float offsetGV { get; set; }
+        public ObjectID absolutePosition { get; set; }
+        public ObjectID StartTable { get; set; }
+        public ObjectID ActualTable { get; set; }
+        public ObjectID SpeedMap { get; set; }
+        public ObjectID GoniometerType { get { return ObjectID.Null; } }
+        public float MinStepSize() { return 0.01f; }
+        public float MinStepSize(bool vertical) { return 0.01f; }
+
+        public void _Reset()
+        {
+            AbsH = 0f; AbsV = 0f;
+            ZeroH = 0f; ZeroV = 0f;
+            Mirrored = false;
+            Aborting = false;
+        }
+
+        public ScanShiftParameter LastScanShiftParameter { get; private set; }
+        public float ScanShiftHigh { get; private set; }
+        public void _SetScanLRShift(float xshiftHighRange, float yshiftHighRange, float xshiftLowRange, float yshiftLowRange) { ScanShiftHigh = xshiftHighRange; }
+        public void _ResetScanLRShift() { ScanShiftHigh = 0f; }
+        public bool SaveScanShift(ObjectID logicalDeviceID, ObjectID speedID, float shift, bool vertical)
+        {
+            LastScanShiftParameter = new ScanShiftParameter(shift, vertical, false, 0);
+            return true;
+        }
+        public ObjectID _GetCorrespondingVerticalSpeed(ObjectID horSpeedID) { return horSpeedID; }
+        public bool _ToggleRelativeCoordsMirrored() { Mirrored = !Mirrored; return true; }
+
+        private void FromAbsolute(out float x, out float y)
+        {
+            x = AbsH - ZeroH - offsetCH;
+            if (Mirrored) x = -x;
+            y = AbsV - ZeroV - offsetGV;
+        }
+
+        public Result _GetActualPosition()
+        {
+            float x, y;
+            FromAbsolute(out x, out y);
+            return new ResultPosition(1, x, y);
+        }
+        public Result _GetOffset() { return new ResultPosition(1, offsetCH, offsetGV); }
+
+        public Result _GotoPosition(float x, float y)
+        {
+            float h, v;
+            ToAbsolute(x, y, out h, out v);
+            if (Math.Abs(h) > MaxH || Math.Abs(v) > MaxV)
+                return TORDAVAN.General.Result.Empty;
+            AbsH = h;
+            AbsV = v;
+            return new ResultPosition(1, x, y);
+        }
+
+        public Result _MeasurePoint(float x, float y)
+        {
+            if (!(_GotoPosition(x, y) is ResultPosition)) return TORDAVAN.General.Result.Empty;
+            return _Measure(false);
+        }
+
+        public Result _MeasurePointReaim(float x, float y, float factor, float interimfactor, float gradefactor, float lowerlimit, float upperlimit)
+        {
+            Result point = _MeasurePoint(x, y);
+            if (!(point is ResultPoint)) return point;
+            return TORDAVAN.UserClient.Commands.ReAimer.ReaimPoint(point as TORDAVAN.General.Result, x, y, factor * interimfactor, lowerlimit, upperlimit,
+                _MeasurePoint, MinStepSize, _AbortCommand, _SetAbort, ReaimRadius, ReaimStart, ReaimStep, ReaimRotation, ReaimCount);
+        }
+
+        public Result _MeasureScan(float from, float to, float at, float step, bool vertical, ObjectID speedID, bool firstScan)
+        {
+            ScanData scan = new ScanData(from, to, at, step, vertical, Distance, Unit);
+            int n = scan.Length;
+            float[] values = new float[n];
+            // values in travel order (from -> to); ScanData turns a backward scan around itself
+            float direction = to < from ? -1f : 1f;
+            for (int i = 0; i < n; i++)
+            {
+                float pos = from + direction * i * scan.Step;
+                float h, v;
+                if (vertical) ToAbsolute(at, pos, out h, out v); else ToAbsolute(pos, at, out h, out v);
+                values[i] = ValueAt(h, v);
+            }
+            scan.Set(values);
+            if (vertical) _GotoPosition(at, to); else _GotoPosition(to, at);
+            return new ResultData(1, Distance, Unit, scan);
+        }
+
+        public Result _MeasureArea(float xa, float ya, float xe, float ye, float xs, float ys, ObjectID speedID)
+        {
+            GridData grid = new GridData(Math.Min(xa, xe), Math.Max(xa, xe), Math.Abs(xs), Math.Min(ya, ye), Math.Max(ya, ye), Math.Abs(ys), false, Distance, Unit);
+            for (int y = 0; y < grid.YCount; y++)
+            {
+                float vpos = grid.YMin + y * grid.YStep;
+                for (int x = 0; x < grid.XCount; x++)
+                {
+                    float h, v;
+                    ToAbsolute(grid.XMin + x * grid.XStep, vpos, out h, out v);
+                    grid[y, x] = ValueAt(h, v);
+                }
+                if (OnNewAreaScan != null)
+                    OnNewAreaScan(this, new Tuple<ScanData, GridData>(null, grid));
+                if (_AbortCommand())
+                    return TORDAVAN.General.Result.Empty;
+            }
+            grid.UpdateMinMax();
+            return new ResultData(1, Distance, Unit, grid);
+        }
+
+        /// <summary> intensity over time at the current position (the simulated lamp is steady) </summary>
+        public Result _MeasureTimeScan(float start, float periodTime, float step, int periodCount = 1)
+        {
+            float end = start + periodTime * periodCount;
+            ScanData scan = new ScanData(start, end, AbsH, step, false, Distance, Unit);
+            float[] values = new float[scan.Length];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = ValueAt(AbsH, AbsV);
+            scan.Set(values);
+            return new ResultData(1, Distance, Unit, scan);
+        }
+
+        public bool _GetAbsoluteMinPosition(out float x, out float y) { x = -MaxH; y = -MaxV; return true; }
+        public bool _GetAbsoluteMaxPosition(out float x, out float y) { x = MaxH; y = MaxV; return true; }
+        public bool _SetMovingTable(ObjectID movingTable) { MovingTable = movingTable; return true; }
+        public Result _ReadTablePosition() { return new ResultTable(1, TableX, TableY, TableZ, TableInitialized); }
+        public bool TableInitialized { get; private set; }
+        public Result _InitializeMovingTable(float x, bool xfix, float y, bool yfix, float z, bool zfix)
+        {
+            // an axis whose flag is set is initialized to the given value
+            if (xfix) TableX = x;
+            if (yfix) TableY = y;
+            if (zfix) TableZ = z;
+            TableInitialized = true;
+            return new ResultTable(1, TableX, TableY, TableZ, true);
+        }
+        public bool _GotoXYZabsPosition(float x, float y, float z) { TableX = x; TableY = y; TableZ = z; return true; }
+        public bool _GotoXYZrelPosition(float x, float y, float z) { TableX += x; TableY += y; TableZ += z; return true; }
+        public void _SetHVoffset(float h, float v, bool moveOrChange) { offsetCH = h; offsetGV = v; }
+        public void _SetXYZoffset(float x, float y, float z) { TableX += x; TableY += y; TableZ += z; }
+        public bool TeleControlActive { get; private set; }
+        public bool _StartStopTeleControlAdjustMovingTable(bool startstop) { TeleControlActive = startstop; return true; }
+        public float TableStep { get; private set; } = 1f;
+        public void _MoveXYZstep(char axis, int direction)
+        {
+            switch (char.ToUpper(axis))
+            {
+                case 'X': TableX += direction * TableStep; break;
+                case 'Y': TableY += direction * TableStep; break;
+                case 'Z': TableZ += direction * TableStep; break;
+            }
+        }
+        public void _CCTincreaseSpeed(char axis, int direction) { _IncreaseStepSize(direction); }
+        public void _IncreaseStepSize(int direction) { TableStep = direction > 0 ? TableStep * 10f : Math.Max(0.01f, TableStep / 10f); }
+        public void _ReadMovingTableOffset() { }
+        public bool _ToggleRelativeHardware(ObjectID relativePosition)
+        {
+            relativeHardware = relativeHardware == relativePosition ? ObjectID.Null : relativePosition;
+            return true;
+        }
+        public bool _GetAbsPositionOfRelzero(out float x, out float y) { x = ZeroH; y = ZeroV; return true; }
+        public bool _SetActualPosAsRelativeZero() { ZeroH = AbsH; ZeroV = AbsV; return true; }
+        public bool _SetAsRelativeZero(float x, float y) { ZeroH = x; ZeroV = y; return true; }
+        public bool _AddToRelativeZero(float x, float y) { ZeroH += x; ZeroV += y; return true; }
+        public void _GotoLastRelativePosition() { }
+
+        #endregion
+
+        #region IMeasureDevice
+
+        public bool IsReflexDevice() { return false; }
+        public bool _SaveFluxCalibrationFactor(float factor) { FluxCalibrationFactor = factor; return true; }
+        public int MsecsToWaitBeforeMeasurement(out int totalMsecs, out string message) { totalMsecs = 0; message = ""; return 0; }
+        public void ResetWaitBeforeMeasurement() { }
+        public Result _MeasureLux(ILaboratory labor) { return _Measure(false); }
+        public Result _MeasureLumen(ILaboratory labor) { return new ResultValueLumen(Flux()); }
+
+        #endregion
+
+        /// <summary> a lumen reading </summary>
+        private class ResultValueLumen : ResultValue
+        {
+            public ResultValueLumen(float flux) : base(1, 0f, ResultUnit.Lumen, flux) { }
+        }
+    }
+}

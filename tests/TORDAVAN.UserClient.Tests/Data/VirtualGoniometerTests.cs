@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TORDAVAN.UserClient.Data.Blocks;
+using TORDAVAN.UserClient.Datatypes;
+using TORDAVAN.UserClient.Tests.Combination;
+using TORDAVAN.UserClient.VirtualGoniometer;
+using VELNENEX.Core;
+using Xunit;
+using Cmd = TORDAVAN.UserClient.Commands;
+using VirtualMeasurement = TORDAVAN.UserClient.Commands.VirtualMeasurement;
+using static TORDAVAN.General.Result;
+
+namespace TORDAVAN.UserClient.Tests.DataLayer
+{
+    /// <summary>
+    /// Job 14: a stored Area measurement re-evaluated for another program by the VirtualGoniometer.
+    /// </summary>
+    public class VirtualGoniometerTests : IDisposable
+    {
+        private readonly CombinationDatabase _db = new CombinationDatabase();
+        private IRepository Repository => _db.Repository;
+
+        public void Dispose() => _db.Dispose();
+
+        private Cmd.Area CreateArea()
+        {
+            var grid = new GridData(-2, 2, 1, -1, 1, 1, false, 25, ResultUnit.Candela);
+            for (int y = 0; y < grid.YCount; y++)
+                for (int x = 0; x < grid.XCount; x++)
+                    grid[y, x] = 10 * y + x + 1;
+            grid.UpdateMinMax();
+            var area = Repository.create<Cmd.Area>(Cmd.Area._ClassID, false);
+            area.Name = "A1";
+            area.FromH = -2; area.ToH = 2; area.StepH = 1;
+            area.FromV = -1; area.ToV = 1; area.StepV = 1;
+            area.ResultUnit = UnitType.Cd;
+            area.DeviceUnit = UnitType.Cd;
+            area.Distance = 25;
+            area.DeviceDistance = 25;
+            area.Data = grid.Pack();
+            area.State = CommandState.csDone;
+            return area;
+        }
+
+        private Cmd.Point CreatePoint(string name, float h, float v)
+        {
+            var point = Repository.create<Cmd.Point>(Cmd.Point._ClassID, false);
+            point.Name = name;
+            point.H = h;
+            point.V = v;
+            point.ResultUnit = UnitType.Cd;
+            point.DeviceUnit = UnitType.Cd;
+            point.Distance = 25;
+            point.DeviceDistance = 25;
+            return point;
+        }
+
+        private Cmd.Program CreateProgram(params Cmd.Command[] commands)
+        {
+            var program = Repository.create<Cmd.Program>(Cmd.Program._ClassID, false);
+            program.ResultUnit = UnitType.Cd;
+            program.Distance = 25;
+            foreach (var command in commands)
+                program.Commands.Append(command);
+            return program;
+        }
+
+        [Fact]
+        public void Area_measurement_is_converted_to_a_program_of_points()
+        {
+            var source = Repository.create<Cmd.Measurement>(Cmd.Measurement._ClassID, false);
+            source.Name = "source";
+            source.Program = CreateProgram(CreateArea()).ObjectID;
+
+            var target = CreateProgram(CreatePoint("on node", 1, 0), CreatePoint("between nodes", 0.5f, 0.5f), CreatePoint("outside", 5, 0));
+            var vg = new VirtualGoniometer.VirtualGoniometer(source, target);
+
+            var matches = new List<CommandMatchResult>();
+            foreach (Cmd.Command point in VirtualGoniometer.VirtualGoniometer.GetMeasuredCommands(target))
+                matches.Add(CommandMatchResult.MatchCommand(point, vg.MeasuredCommands, new float[] { 0, 0 }));
+            Assert.Equal(MatchRatings.Exact, matches[0].MatchRating);
+            Assert.Equal("A1", matches[0].BestSourceCommandCandidate.Name);
+            Assert.Equal(MatchRatings.InsufficientResolution, matches[1].MatchRating);
+            Assert.Equal(MatchRatings.NotInRange, matches[2].MatchRating);
+
+            Assert.True(vg.Convert());
+            Assert.Equal(2f / 3f, vg.CanConvertPercentage, 4);
+            VirtualMeasurement result = vg.VirtualMeasurement;
+            var points = VirtualGoniometer.VirtualGoniometer.GetMeasuredCommands(Repository.TryGet<Cmd.Program>(result.Program)).Cast<Cmd.Point>().ToList();
+            Assert.Equal(3, points.Count);
+            // source grid at H = 1, V = 0: 10 * 1 + 3 + 1 = 14 cd
+            Assert.Equal(14f, points[0].maxValue, 3);
+            Assert.Equal(14f, points[0].maxDeviceValue, 3);
+            Assert.Equal(CommandState.csDone, points[0].State);
+        }
+    }
+}
