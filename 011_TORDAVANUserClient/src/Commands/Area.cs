@@ -100,6 +100,11 @@ namespace TORDAVAN.UserClient.Commands
         }
         #endregion
 
+        /// <summary>
+        /// True if the stored data is present and unpacks as a grid.
+        /// </summary>
+        public bool DataIsValid => Data.Data != null && BlockData.TryUnpack(Data, null) is GridData;
+
         #region IntensityDistribution Property
 
         /// <summary>

@@ -2846,7 +2846,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                 BlobData dataarea = areacommand.Data;
                 // An Area is only copied when the source data is valid; otherwise the target keeps
                 // its data.
-                if (areacommand.Data.Data == null)
+                if (!areacommand.DataIsValid)
                 {
                     Log.Error("source Data not valid");
                     return;

@@ -87,5 +87,18 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(ResultUnit.Percent, ratio.Unit);
             Assert.Equal(2f, ratio.GetInterpolatedValueAt(0f), 4);
         }
+        [Fact]
+        public void Colour_scan_sample_gives_position_tristimulus_and_colour_temperature()
+        {
+            var scan = new ColorScanData(-1, 1, 2, 1, true, 25, ResultUnit.Candela);
+            scan[0, 1] = 95.05f;   // D65 white: X, Y, Z
+            scan[1, 1] = 100f;
+            scan[2, 1] = 108.9f;
+            var color = scan.GetColor(1);
+            Assert.Equal(2f, color.X);                      // a vertical scan keeps H = At
+            Assert.Equal(0f, color.Y);
+            Assert.Equal(100f, color.E);
+            Assert.InRange(color.TC, 6454f, 6554f);         // D65 is about 6504 K
+        }
     }
 }
