@@ -110,7 +110,7 @@ namespace TORDAVAN.ZensaVik
         while (!done)
           {
           done = true;
-          if (ReadPosition() == 0)
+          if (ReadPosition() == IOAdapter.Status.Ok)
             {
             if (Running)
               {
@@ -153,7 +153,7 @@ namespace TORDAVAN.ZensaVik
         while (!done)
           {
           done = true;
-          if (ReadPosition() == 0)
+          if (ReadPosition() == IOAdapter.Status.Ok)
             {
             if (Running)
               {
@@ -201,7 +201,7 @@ namespace TORDAVAN.ZensaVik
             while (!done)
               {
               done = true;
-              if (ReadPosition() == 0)
+              if (ReadPosition() == IOAdapter.Status.Ok)
                 {
                 if (Running)
                   {
@@ -227,7 +227,7 @@ namespace TORDAVAN.ZensaVik
             while (!done)
               {
               done = true;
-              if (ReadPosition() == 0)
+              if (ReadPosition() == IOAdapter.Status.Ok)
                 {
                 if (Running)
                   {

@@ -136,11 +136,8 @@ namespace TORDAVAN.ZensaVik {
 
 
         protected void DelayReadAfterWrite() {
-            // TimeSpan.Milliseconds is only the millisecond part (0..999), not the total, so a gap
-            // of 1.010 s reads as 10 ms and can cause a needless pause of up to
-            // _minDelayAfterWrite.
             TimeSpan elapsed = new TimeSpan(DateTime.Now.Ticks - this._timeStampWrite.Ticks);
-            int mSecsElapsed = elapsed.Milliseconds;
+            int mSecsElapsed = (int)Math.Min(int.MaxValue, elapsed.TotalMilliseconds);
             // The lower bound skips the pause if the clock went backwards; with
             // _minDelayAfterWrite at 0, as set in the base constructor, this never sleeps.
             if ((0 <= mSecsElapsed) && (mSecsElapsed < this._minDelayAfterWrite)) {

@@ -198,8 +198,8 @@ namespace TORDAVAN.ZensaVik
             m_Thread = new System.Threading.Thread(_m_GonioThread) {Name = "Goniometer", Priority = ThreadPriority.Normal};
             m_Thread.Start();
             // A Pulse is not remembered, so a command sent before the worker reaches Monitor.Wait
-            // is lost. This pause gives the new thread time to get there.
-            System.Threading.Thread.Sleep(100);
+            // is lost. The worker sets m_Done once it is there.
+            m_Done.WaitOne(5000);
             return true;
         }
 
@@ -651,8 +651,8 @@ namespace TORDAVAN.ZensaVik
 				_showPositionTimer = null;
 			}
 			m_DeviceOK = true;
-			DoneSet("Start Goniometer Thread");
             Log.Info("Goniometer Thread running ...");
+            bool commandDone = true;    // the start is reported like a finished command
             while (true)
 			{
                 try
@@ -665,6 +665,9 @@ namespace TORDAVAN.ZensaVik
 
 	                lock (m_GonioData)
 	                {
+		                // A finished command is reported only here, under the lock right before the
+		                // wait, so a caller's next Pulse cannot come before the worker waits for it.
+		                if (commandDone) { commandDone = false; DoneSet("Gonio Thread Command done"); }
 		                // Defaulting the command before each wait means the previous command is
 		                // never replayed.
 		                m_GonioData.Command = GonioData.GOHcommandType.GetActualPosition;
@@ -834,7 +837,7 @@ namespace TORDAVAN.ZensaVik
 					// caller is released.
 					_m_ShowPosition(null, null);
 					PositionReached?.Invoke();
-					DoneSet("Gonio Thread Command done");
+					commandDone = true;
                 }
                 catch (Exception e)
                 {

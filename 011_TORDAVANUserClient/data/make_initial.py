@@ -20,6 +20,7 @@ SOURCES = [('011_TORDAVANUserClient/src', 'TORDAVAN.UserClient.dll'),
            ('VELNENEX.IO/src', 'VELNENEX.IO.dll'),
            ('VELNENEX.Reports/src', 'VELNENEX.Reports.dll'),
            ('VELNENEX.Forms/src', 'VELNENEX.Forms.dll'),
+           ('stubs/Laboratory', 'Laboratory.dll'),
            ('012_VELNENEXCore/src', None)]          # 012: only looked up as base classes
 
 T = {'float': '0ac0ac0a-c0ac-0bec-0003-000000000028', 'single': '0ac0ac0a-c0ac-0bec-0003-000000000028',
@@ -73,6 +74,9 @@ def strip_comments(text):
 
 def class_span(text, m):
     """from the class declaration to the brace that closes its body"""
+    # braces inside string and char literals (e.g. a Regex @"\{([^\}]+)\}") do not count
+    text = re.sub(r'@"(?:[^"]|"")*"|"(?:\\.|[^"\\\n])*"|\'(?:\\.|[^\'\\\n])\'',
+                  lambda s: ' ' * len(s.group(0)), text)
     i = text.find('{', m.end())
     if i < 0:
         return m.start(), len(text)
@@ -236,6 +240,9 @@ def main():
             '    <Field Name="ComponentType">%s</Field>' % comp,
             '  </Object>'])))
     # the instances of singleton classes (e.g. CommandState.csDone) that the code refers to by ID
+    # (those that initial_base.xml writes itself, with their values, are left to it)
+    base_xml = open(os.path.join(HERE, 'initial_base.xml'), encoding='utf-8').read()
+    seen |= set(re.findall(r'<Object ID="([0-9a-f-]{36})"', base_xml))
     instances = []
     for c in classes:
         if not c['assembly'] or not c['statics']:
@@ -252,7 +259,6 @@ def main():
                 continue
             seen.add(iid)
             instances.append('  <Object ID="%s" Class="%s" Name="%s">\n    <Field Name="Parent">%s</Field>\n  </Object>' % (iid, class_id, name, DATATYPES_DICT))
-    base_xml = open(os.path.join(HERE, 'initial_base.xml'), encoding='utf-8').read()
     elements = '\n'.join('        <Element>%s</Element>' % (c['id'] if c else re.search(r'ID="([^"]+)"', x).group(1)) for c, x in out)
     types = '\n'.join(x for _, x in out)
     inst_elements = '\n'.join('        <Element>%s</Element>' % re.search(r'ID="([^"]+)"', x).group(1) for x in instances)

@@ -19,10 +19,11 @@ namespace ELVIFEN.GeneralPhotometry
         }
 
         /// <summary>
-        /// count angles evenly from start to stop, both included (one angle: start).
+        /// count angles evenly from start to stop, both included (one angle: start), to 10 decimals
+        /// (so that an angle meant to be 0 is 0 and not a rounding rest like 1E-17).
         /// </summary>
         public AngleList(double start, double stop, int count)
-            : this(Enumerable.Range(0, count).Select(i => count > 1 ? start + i * (stop - start) / (count - 1) : start))
+            : this(Enumerable.Range(0, count).Select(i => Math.Round(count > 1 ? start + i * (stop - start) / (count - 1) : start, 10)))
         {
         }
 

@@ -5,6 +5,11 @@
 // from a light distribution it is given (a GridData, e.g. read with the project's GridDataImporter):
 // the distribution is interpolated at the goniometer position, scaled by the lamp's operating
 // point and converted by the scope. Scans, areas and time scans are sampled from it.
+// Flicker readings (when the active measuring device is the one the flicker settings were sent
+// to) sample a given light waveform (one or more periods, repeated) at the device's sampling rate.
+// It is a stored class too: created by the repository it keeps its communication object, the
+// path of its distribution file (read with GridDataImporter), its waveform and the outcome of the
+// last hardware check in stored fields.
 namespace Laboratory
 {
     using System;
@@ -16,10 +21,13 @@ namespace Laboratory
     using TORDAVAN.UserClient.Data.Blocks;
     using TORDAVAN.UserClient.Datatypes;
     using TORDAVAN.UserClient.Devices;
+    using TORDAVAN.UserClient.GridDataImport;
     using TORDAVAN.UserClient.InputValidation;
 
     using VELNENEX.Core;
     using VELNENEX.IO.Classes;
+
+    using static VELNENEX.Core.Types.Blob;
 
     using Result = Tools.General.Result;
     using ResultUnit = TORDAVAN.General.Result.ResultUnit;
@@ -29,7 +37,18 @@ namespace Laboratory
         public new const string _ClassIDString = "9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1e01";
         public static new readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
 
-        private readonly GridData m_Distribution;
+        public static readonly Guid _fieldID_Communication = new Guid("9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1f01");
+        public static readonly Guid _fieldID_DistributionFile = new Guid("9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1f02");
+        public static readonly Guid _fieldID_FlickerWaveform = new Guid("9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1f03");
+        public static readonly Guid _fieldID_HardwareOK = new Guid("9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1f04");
+
+        private IValueProperty<ObjectID> _m_prop_Communication;
+        private IValueProperty<string> _m_prop_DistributionFile;
+        private IValueProperty<BlobData> _m_prop_FlickerWaveform;
+        private IValueProperty<bool> _m_prop_HardwareOK;
+
+        private GridData m_Distribution;
+        private Function1D m_Waveform;
         private ObjectID m_Communication;
         private ObjectID m_StartChannel;
         private ObjectID m_MeasureDevice;
@@ -43,6 +62,17 @@ namespace Laboratory
         public SimulatedLaboratory(GridData distribution) : base(null)
         {
             m_Distribution = distribution;
+            _Defaults();
+        }
+
+        /// <summary> a stored laboratory; it reads its distribution from DistributionFile </summary>
+        public SimulatedLaboratory(IComplexProperty parent) : base(parent)
+        {
+            _Defaults();
+        }
+
+        private void _Defaults()
+        {
             Relays = new bool[16];
             AvailableDevices = new HashSet<ObjectID>();
             Log = new List<string>();
@@ -58,7 +88,90 @@ namespace Laboratory
 
         #region state
 
-        public GridData Distribution { get { return m_Distribution; } }
+        /// <summary> the distribution given, else the one read from DistributionFile (null if it cannot be read) </summary>
+        public GridData Distribution
+        {
+            get
+            {
+                if (m_Distribution == null && IsStored && !string.IsNullOrEmpty(DistributionFile))
+                {
+                    try
+                    {
+                        m_Distribution = new GridDataImporter().ImportGridData(DistributionFile);
+                    }
+                    catch (GridDataImportException e)
+                    {
+                        Log.Add("Distribution " + DistributionFile + ": " + e.Message);
+                    }
+                }
+                return m_Distribution;
+            }
+        }
+
+        /// <summary> stored in the repository (else an object in memory only) </summary>
+        private bool IsStored { get { return _Property != null; } }
+
+        public virtual IValueProperty<string> _prop_DistributionFile
+        {
+            get
+            {
+                if (_m_prop_DistributionFile == null && IsStored)
+                    _CreateProperty(_fieldID_DistributionFile, ref _m_prop_DistributionFile);
+                return _m_prop_DistributionFile;
+            }
+            set { _m_prop_DistributionFile = value; }
+        }
+        /// <summary> light distribution file (IES, EULUMDAT, LVK, KRS) of a stored laboratory </summary>
+        public string DistributionFile
+        {
+            get { return IsStored ? _prop_DistributionFile.Value : null; }
+            set { _prop_DistributionFile.Value = value; m_Distribution = null; }
+        }
+
+        public virtual IValueProperty<BlobData> _prop_FlickerWaveform
+        {
+            get
+            {
+                if (_m_prop_FlickerWaveform == null && IsStored)
+                    _CreateProperty(_fieldID_FlickerWaveform, ref _m_prop_FlickerWaveform);
+                return _m_prop_FlickerWaveform;
+            }
+            set { _m_prop_FlickerWaveform = value; }
+        }
+        /// <summary>
+        /// Light output over time (X: time in seconds, Y: relative output), repeated; null = a steady lamp.
+        /// A stored laboratory keeps it packed in FlickerWaveform.
+        /// </summary>
+        public Function1D Waveform
+        {
+            get
+            {
+                if (!IsStored) return m_Waveform;
+                return BlockData.TryUnpack(_prop_FlickerWaveform.Value) as Function1D;
+            }
+            set
+            {
+                if (IsStored) _prop_FlickerWaveform.Value = value == null ? BlobData.Empty : value.Pack();
+                else m_Waveform = value;
+            }
+        }
+
+        public virtual IValueProperty<bool> _prop_HardwareOK
+        {
+            get
+            {
+                if (_m_prop_HardwareOK == null && IsStored)
+                    _CreateProperty(_fieldID_HardwareOK, ref _m_prop_HardwareOK);
+                return _m_prop_HardwareOK;
+            }
+            set { _m_prop_HardwareOK = value; }
+        }
+        /// <summary> outcome of the last hardware check of a stored laboratory </summary>
+        public bool HardwareOK
+        {
+            get { return _prop_HardwareOK.Value; }
+            set { _prop_HardwareOK.Value = value; }
+        }
         /// <summary> absolute goniometer position </summary>
         public float AbsH { get; private set; }
         public float AbsV { get; private set; }
@@ -120,12 +233,12 @@ namespace Laboratory
         /// <summary> raw reading at an absolute position, in the distribution's unit </summary>
         public float ValueAt(float h, float v)
         {
-            if (m_Distribution == null) return 0f;
-            return m_Distribution.InterpolatedValueAt(h, v) * OutputFactor;
+            if (Distribution == null) return 0f;
+            return Distribution.InterpolatedValueAt(h, v) * OutputFactor;
         }
 
-        private float Distance { get { return m_Distribution != null ? m_Distribution.Distance : 0f; } }
-        private ResultUnit Unit { get { return m_Distribution != null ? m_Distribution.Unit : ResultUnit.Candela; } }
+        private float Distance { get { return Distribution != null ? Distribution.Distance : 0f; } }
+        private ResultUnit Unit { get { return Distribution != null ? Distribution.Unit : ResultUnit.Candela; } }
 
         /// <summary>
         /// Luminous flux of the distribution (candela grid integrated over the solid angle,
@@ -133,14 +246,15 @@ namespace Laboratory
         /// </summary>
         public float Flux()
         {
-            if (m_Distribution == null) return 0f;
+            GridData grid = Distribution;
+            if (grid == null) return 0f;
             double sum = 0;
-            float dh = m_Distribution.XStep, dv = m_Distribution.YStep;
-            for (int y = 0; y < m_Distribution.YCount; y++)
+            float dh = grid.XStep, dv = grid.YStep;
+            for (int y = 0; y < grid.YCount; y++)
             {
-                double vdeg = m_Distribution.YMin + y * dv;
-                for (int x = 0; x < m_Distribution.XCount; x++)
-                    sum += m_Distribution[y, x] * Math.Cos(vdeg * Math.PI / 180) * (dh * Math.PI / 180) * (dv * Math.PI / 180);
+                double vdeg = grid.YMin + y * dv;
+                for (int x = 0; x < grid.XCount; x++)
+                    sum += grid[y, x] * Math.Cos(vdeg * Math.PI / 180) * (dh * Math.PI / 180) * (dv * Math.PI / 180);
             }
             return (float)sum * OutputFactor * FluxCalibrationFactor;
         }
@@ -151,12 +265,30 @@ namespace Laboratory
 
         public TResult _PhysicalDevice<TResult>(ObjectID logicalDeviceID) where TResult : VELNENEX.Core.Object
         {
-            // the laboratory itself is its only device
+            // the camera answers to its own logical device; otherwise the laboratory itself is the device
+            if (Camera != null && Camera.LogicalDevice.Equals(logicalDeviceID))
+                return Camera as TResult;
             return this as TResult;
         }
 
-        public IValueProperty<ObjectID> _prop_Communication { get; set; }
-        public ObjectID Communication { get { return m_Communication; } set { m_Communication = value; } }
+        /// <summary> the camera mounted in the laboratory (null = none) </summary>
+        public SimulatedCamera Camera { get; set; }
+
+        public virtual IValueProperty<ObjectID> _prop_Communication
+        {
+            get
+            {
+                if (_m_prop_Communication == null && IsStored)
+                    _CreateProperty(_fieldID_Communication, ref _m_prop_Communication);
+                return _m_prop_Communication;
+            }
+            set { _m_prop_Communication = value; }
+        }
+        public ObjectID Communication
+        {
+            get { return IsStored ? _prop_Communication.Value : m_Communication; }
+            set { if (IsStored) _prop_Communication.Value = value; else m_Communication = value; }
+        }
         ObjectID ILaboratory.Location { get { return ObjectID.Null; } }
         string ILaboratory.Name { get { return "Simulated laboratory"; } }
         public string Info { get { return "simulated goniophotometer"; } }
@@ -174,7 +306,14 @@ namespace Laboratory
         public void _Print() { Printed = true; }
         public bool _MessageDialog(ObjectID messageID) { Log.Add("Dialog " + messageID); return true; }
         public bool _MessageWaitDialog(ObjectID messageID, int totalMsecs, int doneMsecs, string message) { Log.Add("WaitDialog " + message); return true; }
-        public bool _CheckHardware() { return m_Distribution != null; }
+        /// <summary> the laboratory works when it has a distribution to measure (a stored one reads its file again) </summary>
+        public bool _CheckHardware()
+        {
+            if (!IsStored) return m_Distribution != null;
+            m_Distribution = null;
+            HardwareOK = Distribution != null;
+            return HardwareOK;
+        }
         public bool _CheckMovingTable() { return MovingTable.IsValid(); }
         public bool _CheckStatus() { return !Aborting; }
         public bool _HCGLSystemMessage(string message, bool logAck = false) { Log.Add("HCGL " + message); return true; }
@@ -203,6 +342,8 @@ namespace Laboratory
 
         public Result _Measure(bool waitmeasuredelay, bool allowblinking = true, MeasureParameter measureParameter = null)
         {
+            if (m_FlickerDevice.IsValid() && m_FlickerDevice == m_MeasureDevice)
+                return MeasureFlicker(measureParameter);
             float x, y;
             FromAbsolute(out x, out y);
             float e = ValueAt(AbsH, AbsV);
@@ -227,7 +368,12 @@ namespace Laboratory
         }
 
         /// <summary> repository in which the laboratory looks up the objects commands name by ID </summary>
-        public IRepository Repository { get; set; }
+        public IRepository Repository
+        {
+            get { return m_Repository ?? (IsStored ? _Repository : null); }
+            set { m_Repository = value; }
+        }
+        private IRepository m_Repository;
 
         /// <summary> applies the operating point of a stored SetPower command </summary>
         public bool _SetPower(ObjectID setPowerCommand)
@@ -299,7 +445,7 @@ namespace Laboratory
             return new SimulatedValidationContext(this, command);
         }
 
-        public override bool IsOpen() { return m_Distribution != null; }
+        public override bool IsOpen() { return Distribution != null; }
 
         #endregion
 
@@ -317,7 +463,64 @@ namespace Laboratory
         public float BlinkPeriod { get; private set; }
         public void _SetBlinkParameter(float periodTime = 0.0f, int periodCount = 0, float sampleTime = 0.0f) { BlinkPeriod = periodTime; }
         public ObjectID _GetLimesMeasureDevice(int headNr, ObjectID deviceUnit) { return m_LogicalDevice; }
-        public ObjectID _SetMeasureDeviceParameter(ObjectID deviceSettings) { return VELNENEX.Core.Status.ID.Success; }
+        /// <summary>
+        /// Settings of a flicker command go to the active measuring device, which then samples at
+        /// master clock / divider of the sampling rate / 2^oversampling setting.
+        /// </summary>
+        public ObjectID _SetMeasureDeviceParameter(ObjectID deviceSettings)
+        {
+            FlickerCommand flicker = Repository?.TryGet<FlickerCommand>(deviceSettings);
+            if (flicker == null) return VELNENEX.Core.Status.ID.Success;
+            FlickerSamplingRates rate = Repository.TryGet<FlickerSamplingRates>(flicker.SamplingRate);
+            FlickerOversampling oversampling = Repository.TryGet<FlickerOversampling>(flicker.FlickerOversampling);
+            if (rate == null || oversampling == null || rate.FrequencyDivider <= 0)
+                return VELNENEX.Core.Status.ID.ObjectNotFound;
+            FlickerSamplingRateHz = FlickerMasterClock / rate.FrequencyDivider / Math.Pow(2, oversampling.DeviceSetting);
+            m_FlickerDevice = m_MeasureDevice;
+            return VELNENEX.Core.Status.ID.Success;
+        }
+
+        private const double FlickerMasterClock = 60000000.0;
+        private ObjectID m_FlickerDevice;
+        /// <summary> effective sampling rate of the flicker device </summary>
+        public double FlickerSamplingRateHz { get; private set; }
+        /// <summary> samples of a flicker reading without a given length: one second </summary>
+        public double FlickerDefaultSeconds { get; set; } = 1.0;
+
+        /// <summary>
+        /// One flicker reading: the waveform sampled at the device's rate (counts = reading at the
+        /// position times the relative output), with the device's percent flicker and flicker index.
+        /// </summary>
+        private Result MeasureFlicker(MeasureParameter measureParameter)
+        {
+            int count = measureParameter?.ParameterA is int ? (int)measureParameter.ParameterA : 0;
+            if (count <= 0) count = (int)Math.Round(FlickerSamplingRateHz * FlickerDefaultSeconds);
+            float level = ValueAt(AbsH, AbsV);
+            Function1D waveform = Waveform;
+            int[] data = new int[count];
+            float[] values = new float[count];
+            for (int i = 0; i < count; i++)
+            {
+                data[i] = (int)Math.Round(level * WaveformAt(waveform, i / FlickerSamplingRateHz));
+                values[i] = data[i];
+            }
+            FlickerRange range = Repository?.TryGet<FlickerRange>(Range);
+            string name = Repository?.TryGet<VELNENEX.Core.Object>(m_MeasureDevice)?.Name ?? "Flicker unit";
+            var result = new ResultFlicker(name, 0, Tools.Lighting.Flicker.FlickerCalculations.PercentFlicker(values),
+                Tools.Lighting.Flicker.FlickerCalculations.FlickerIndex(values), range != null ? range.Index : 0, data);
+            return new ResultMultiFlicker(0, new[] { result });
+        }
+
+        /// <summary> relative output at time t (s): the waveform repeated, linear between its samples </summary>
+        private static float WaveformAt(Function1D waveform, double t)
+        {
+            if (waveform?.Y == null || waveform.Y.Length == 0 || waveform.X.Step <= 0) return 1f;
+            int n = waveform.Y.Length;
+            double p = t / waveform.X.Step % n;
+            int i = (int)Math.Floor(p);
+            double f = p - i;
+            return (float)(waveform.Y[i % n] * (1 - f) + waveform.Y[(i + 1) % n] * f);
+        }
         public ObjectID _Ranging(ObjectID rangeID) { Range = rangeID; return VELNENEX.Core.Status.ID.Success; }
         public bool GetMeasureDeviceRanges(out int currentrange, out int minrange, out int maxrange)
         {

@@ -14,6 +14,12 @@ namespace TORDAVAN.Start.Tests
     public class BatchCommandTests
     {
         const string LaborCommunication = "13c55a7c-4fe7-409a-a20c-d89f2017ff04";
+        const string CommCommand = "b5f4c724-db97-4c6e-b3ed-1589e8e1cad7";
+        const string CommMessage = "e03fe718-db6c-40f4-8c15-f2cc30f41606";
+        const string CommProcessID = "131172a3-f3aa-4597-abfb-de69da85ddcc";
+        const string CommActiveConnection = "827145c8-fbb6-4240-aa0e-a0b0d0e6dc55";
+        const string SimulatedLaboratory = "9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1e01";
+        const string HardwareOK = "9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1f04";
         const string SubCommand = "4010a762-aaa4-4193-bf57-7c66375eee70";
         const string AngleSensorType = "d3ae69cd-2c29-4f98-860f-18cc71665a18";
         const string LookupTablePositive = "00ad9a0c-3be8-4426-a97d-4fb53c54c6f1";
@@ -432,12 +438,39 @@ namespace TORDAVAN.Start.Tests
         }
 
         [Fact]
-        public void Hardwarecheck_walks_the_hardware_dictionaries_and_needs_exactly_one_path()
+        public void Clearcommunication_empties_the_communication_of_each_stored_laboratory()
         {
             using (var db = new BatchDatabase(AddTo(JordanData, DictionaryClass, Id(1)),
-                Dict(Id(1), "Hardware", JordanData, Id(2)), Dict(Id(2), "Lab 1", Id(1))))
+                Dict(Id(1), "Hardware", JordanData, Id(2), Id(3)),
+                Obj(Id(2), SimulatedLaboratory, "Gonio", Id(1), Field("Communication", Id(3))),
+                Obj(Id(3), LaborCommunication, "Comm", Id(1), Field("Command", Id(2)), Field("SubCommand", Id(2)),
+                    Field("Message", "busy"), Field("ProcessID", "42"), Field("ActiveConnection", "lab-pc"))))
             {
+                Assert.Equal(0, db.Run(@"clearcommunication -root=User\JORDAN"));
+                Object comm = db.Open().TryGet<Object>(new ObjectID(Id(3)));
+                Assert.True(Value<ObjectID>(comm, CommCommand).IsNull());
+                Assert.True(Value<ObjectID>(comm, SubCommand).IsNull());
+                Assert.Equal("", Value<string>(comm, CommMessage));
+                Assert.Equal(0, Value<int>(comm, CommProcessID));
+                Assert.Equal("", Value<string>(comm, CommActiveConnection));
+            }
+        }
+
+        [Fact]
+        public void Hardwarecheck_checks_the_laboratories_in_nested_hardware_dictionaries_and_needs_exactly_one_path()
+        {
+            // distribution files are named relative to the program's working folder (the database folder)
+            using (var db = new BatchDatabase(AddTo(JordanData, DictionaryClass, Id(1)),
+                Dict(Id(1), "Hardware", JordanData, Id(2), Id(3)), Dict(Id(2), "Lab 1", Id(1), Id(4)),
+                Obj(Id(3), SimulatedLaboratory, "Gonio", Id(1), Field("DistributionFile", "lamp.ies")),
+                Obj(Id(4), SimulatedLaboratory, "Gonio 2", Id(2), Field("DistributionFile", "missing.ies"), Field("HardwareOK", "True"))))
+            {
+                File.WriteAllLines(Path.Combine(db.Directory, "lamp.ies"), new[] { "IESNA:LM-63-2002", "TILT=NONE",
+                    "1 -1 1 3 2 3 2 0 0 0", "1 1 10", "-10 0 10", "-10 10", "100 110 120", "130 140 150" });
                 Assert.Equal(0, db.Run(@"hardwarecheck User\JORDAN\Data\Hardware"));
+                IRepository repository = db.Open();
+                Assert.True(Value<bool>(repository.TryGet<Object>(new ObjectID(Id(3))), HardwareOK));
+                Assert.False(Value<bool>(repository.TryGet<Object>(new ObjectID(Id(4))), HardwareOK));
                 Assert.Equal(1, db.Run("hardwarecheck"));
             }
         }

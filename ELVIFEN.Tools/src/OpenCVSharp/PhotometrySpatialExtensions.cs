@@ -35,13 +35,15 @@ namespace ELVIFEN.OpenCVSharp
         /// <summary>
         /// An angle image as intensity distribution: column c has the polar angle
         /// anglerect.X + c * anglerect.Width / (columns - 1), row r the azimuth angle
-        /// anglerect.Y + r * anglerect.Height / (rows - 1).
+        /// anglerect.Y + r * anglerect.Height / (rows - 1). The rect's values are taken at float
+        /// precision (-1.14f is -1.14, not -1.1399999857), so that the angles keep their decimals.
         /// </summary>
         public static IntensityDistribution Mat2Distribution(this Mat image, Rect2f anglerect, ISystemOfPlanes coordinatesystem)
         {
             int rows = image.Rows, cols = image.Cols;
-            double polarstep = cols > 1 ? anglerect.Width / (double)(cols - 1) : 0;
-            double azimuthstep = rows > 1 ? anglerect.Height / (double)(rows - 1) : 0;
+            double x = (double)(decimal)anglerect.X, y = (double)(decimal)anglerect.Y;
+            double polarstep = cols > 1 ? (double)(decimal)anglerect.Width / (cols - 1) : 0;
+            double azimuthstep = rows > 1 ? (double)(decimal)anglerect.Height / (rows - 1) : 0;
             double[,] values;
             using (var d = new Mat())
             {
@@ -51,8 +53,8 @@ namespace ELVIFEN.OpenCVSharp
             // rows are the azimuth angles, columns the polar angles, as DIntensities
             var intensities = values;
             return new IntensityDistribution(coordinatesystem,
-                new AngleList(anglerect.Y, anglerect.Y + azimuthstep * (rows - 1), rows),
-                new AngleList(anglerect.X, anglerect.X + polarstep * (cols - 1), cols),
+                new AngleList(y, y + azimuthstep * (rows - 1), rows),
+                new AngleList(x, x + polarstep * (cols - 1), cols),
                 intensities);
         }
 

@@ -21,6 +21,8 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         {
             Directory.CreateDirectory(_directory);
             var options = new Options(new[] { "-s", "-basedir=" + _directory, "-initialize=" + InitialXml, "-u=Admin", "-a=StandaloneApplication" });
+            // the database is made, saved and opened again, so its objects are read after Bind (below) with the compiled classes
+            Application._Load(options)._Repository.MainRepository.Save();
             Repository = Application._Load(options)._Repository.BaseRepository;
             Bind(typeof(UserClient.Commands.Point).Assembly, typeof(VELNENEX.Reports.IListOfObjects).Assembly,
                  typeof(VELNENEX.Forms.Actions.DialogAction).Assembly, typeof(VELNENEX.IO.Classes.LogicalDevice).Assembly);

@@ -96,9 +96,11 @@ namespace Tools.General.IOAdapter
         }
 
         /// <summary>
-        /// Reads count bytes (0: one reply of any length) until term (0: none) or timeout.
-        /// When bytes were read, buffer is replaced by an array of exactly those bytes; when
-        /// nothing was read it is left as it was. Returns the number of bytes read.
+        /// Reads count bytes (0: one reply of any length) until term (0: none) or timeout; the
+        /// term byte that ends a reply is not part of it (Digilum decodes its CR-terminated
+        /// reply up to the last field). When bytes were read, buffer is replaced by an array of
+        /// exactly those bytes; when nothing was read it is left as it was. Returns the number of
+        /// bytes read.
         /// </summary>
         public int _Read(ref byte[] buffer, int timeout, int count, byte term)
         {
@@ -106,6 +108,8 @@ namespace Tools.General.IOAdapter
                 return 0;
             byte[] data = new byte[count > 0 ? count : MaxMessageLength];
             int read = ReadCore(data, 0, data.Length, timeout, term, count > 0);
+            if (term != 0 && read > 0 && data[read - 1] == term)
+                read--;
             if (read <= 0)
                 return 0;
             if (read != data.Length)
