@@ -64,5 +64,32 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(1, rotated.Y, 6);
             Assert.Equal(3, rotated.Z, 6);
         }
+
+        [Fact]
+        public void Vehicle_takes_its_angle_and_shift_from_the_report()
+        {
+            var vehicle = Repository.create<Vehicle>(Vehicle._ClassID, false);
+            vehicle.InitSinglePosition(0, 0, 0);
+            string file = Path.Combine(Path.GetTempPath(), "pw_" + Guid.NewGuid().ToString("N") + ".csv");
+            // wheels in mm: front axle centre (2, 0.3) m, rear axle centre (0, 0.1) m
+            string wheels = "";
+            foreach (var w in new[] { ("Front Left", 2000, 1100), ("Front Right", 2000, -500), ("Rear Left", 0, 900), ("Rear Right", 0, -700) })
+                wheels += $"Wheel {w.Item1},X,{w.Item2}\r\nWheel {w.Item1},Y,{w.Item3}\r\nWheel {w.Item1},Z,0\r\n";
+            File.WriteAllText(file, "Object,Control,Measured\r\nPiece Name,Golf VIII,0\r\n" + wheels);
+            try
+            {
+                Assert.Same(vehicle, Vehicle.VehicleFromPolyWorksCSV(file, vehicle));
+                double angle = Math.Atan(0.1);
+                Assert.Equal(angle * 180 / Math.PI, vehicle.CarAngularOffset, 6);
+                // both axle centres turned back onto the x axis lie 0.1 m * cos(angle) to the side
+                Assert.Equal(0.1 * Math.Cos(angle), vehicle.CarDisplacement, 6);
+                Assert.Equal("Golf VIII", vehicle.Name);
+                Assert.Null(Vehicle.VehicleFromPolyWorksCSV(file, null));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
