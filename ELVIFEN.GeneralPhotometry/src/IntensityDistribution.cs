@@ -221,7 +221,8 @@ namespace ELVIFEN.GeneralPhotometry
         }
 
         /// <summary>
-        /// The intensities as a double image: one row per azimuth angle, one column per polar angle.
+        /// The intensities as a double image: one row per azimuth angle, the largest at the top
+        /// (row 0, as in the angle images of Mat2Distribution), one column per polar angle.
         /// </summary>
         public Mat GetMat()
         {
@@ -229,7 +230,7 @@ namespace ELVIFEN.GeneralPhotometry
             var indexer = new Mat<double>(mat).GetIndexer();
             for (int p = 0; p < PolarAngles.Count; p++)
                 for (int a = 0; a < AzimuthAngles.Count; a++)
-                    indexer[a, p] = DIntensities[a, p];
+                    indexer[AzimuthAngles.Count - 1 - a, p] = DIntensities[a, p];
             return mat;
         }
     }

@@ -34,8 +34,9 @@ namespace ELVIFEN.OpenCVSharp
 
         /// <summary>
         /// An angle image as intensity distribution: column c has the polar angle
-        /// anglerect.X + c * anglerect.Width / (columns - 1), row r the azimuth angle
-        /// anglerect.Y + r * anglerect.Height / (rows - 1). The rect's values are taken at float
+        /// anglerect.X + c * anglerect.Width / (columns - 1); rows run top-down like the wall
+        /// image, row 0 has the largest azimuth angle anglerect.Y + anglerect.Height and row r
+        /// anglerect.Y + (rows - 1 - r) * anglerect.Height / (rows - 1). The rect's values are taken at float
         /// precision (-1.14f is -1.14, not -1.1399999857), so that the angles keep their decimals.
         /// </summary>
         public static IntensityDistribution Mat2Distribution(this Mat image, Rect2f anglerect, ISystemOfPlanes coordinatesystem)
@@ -50,8 +51,11 @@ namespace ELVIFEN.OpenCVSharp
                 image.ConvertTo(d, MatType.CV_64FC1);
                 d.GetRectangularArray(out values);
             }
-            // rows are the azimuth angles, columns the polar angles, as DIntensities
-            var intensities = values;
+            // DIntensities: rows are the azimuth angles from the smallest, columns the polar angles
+            var intensities = new double[rows, cols];
+            for (int r = 0; r < rows; r++)
+                for (int c = 0; c < cols; c++)
+                    intensities[r, c] = values[rows - 1 - r, c];
             return new IntensityDistribution(coordinatesystem,
                 new AngleList(y, y + azimuthstep * (rows - 1), rows),
                 new AngleList(x, x + polarstep * (cols - 1), cols),

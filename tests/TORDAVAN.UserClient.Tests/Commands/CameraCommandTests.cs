@@ -220,7 +220,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             AssertDistribution(grid, -2f, 0f, -1f, 0f, 0f, 0f, 0.75f, 0f, 2f, 0f);
         }
 
-        [Fact(Skip = "ScreenGrid's measurement path gives the distribution mirrored in V (I(h, -v)); see notes/011-commands.md, Camera stand-in")]
+        [Fact]
         public void ScreenGrid_keeps_the_vertical_orientation()
         {
             _camera.TestDistance = 25f;
