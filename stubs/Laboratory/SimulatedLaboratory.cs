@@ -351,7 +351,14 @@ namespace Laboratory
             float xc = ColorX / ColorY * e;
             float zc = (1f - ColorX - ColorY) / ColorY * e;
             float tc = (float)Tools.Lighting.Colorimetry.Calculations.GetCCT(ColorX, ColorY);
-            return new ResultColor(1, Distance, Unit, x, y, xc, e, zc, tc);
+            return new ResultColor(1, Distance, Unit, x, y, Saturate(xc), Saturate(e), Saturate(zc), tc);
+        }
+
+        /// <summary> a fixed range (not auto) overdrives: a channel reads at most the range's maximum </summary>
+        private float Saturate(float value)
+        {
+            int range = TORDAVAN.UserClient.Datatypes.Range.getRange(Range);
+            return range < 0 ? value : (float)Math.Min(value, GetMeasureDeviceMaxValue(range));
         }
 
         public ObjectID LogicalDeviceID { get { return m_LogicalDevice; } }
@@ -623,8 +630,13 @@ namespace Laboratory
                 _MeasurePoint, MinStepSize, _AbortCommand, _SetAbort, ReaimRadius, ReaimStart, ReaimStep, ReaimRotation, ReaimCount);
         }
 
+        /// <summary> scans are taken with a colour head: X, Y, Z of the given chromaticity (Y = the reading), as a ColorScanData </summary>
+        public bool ColorHead { get; set; }
+
         public Result _MeasureScan(float from, float to, float at, float step, bool vertical, ObjectID speedID, bool firstScan)
         {
+            if (ColorHead)
+                return MeasureColorScan(from, to, at, step, vertical);
             ScanData scan = new ScanData(from, to, at, step, vertical, Distance, Unit);
             int n = scan.Length;
             float[] values = new float[n];
@@ -638,6 +650,25 @@ namespace Laboratory
                 values[i] = ValueAt(h, v);
             }
             scan.Set(values);
+            if (vertical) _GotoPosition(at, to); else _GotoPosition(to, at);
+            return new ResultData(1, Distance, Unit, scan);
+        }
+
+        private Result MeasureColorScan(float from, float to, float at, float step, bool vertical)
+        {
+            ColorScanData scan = new ColorScanData(from, to, at, step, vertical, Distance, Unit);
+            // index i lies at From + i * Step of the scan
+            for (int i = 0; i < scan.Length; i++)
+            {
+                float pos = scan.From + i * scan.Step;
+                float h, v;
+                if (vertical) ToAbsolute(at, pos, out h, out v); else ToAbsolute(pos, at, out h, out v);
+                float e = ValueAt(h, v);
+                scan[0, i] = Saturate(ColorX / ColorY * e);
+                scan[1, i] = Saturate(e);
+                scan[2, i] = Saturate((1f - ColorX - ColorY) / ColorY * e);
+            }
+            scan.UpdateMinMax();
             if (vertical) _GotoPosition(at, to); else _GotoPosition(to, at);
             return new ResultData(1, Distance, Unit, scan);
         }

@@ -190,6 +190,7 @@ namespace TORDAVAN.UserClient.Commands
                 }
                 else
                     Log.Warn(string.Format("no action planed for position of type {0}", pos.GetType()));
+                m_ExecuteState = CommandState.csDone;
             }
                 return StopExecuting(labor);
             }

@@ -123,10 +123,17 @@ namespace TORDAVAN.UserClient.Datatypes
         }
         /// <summary>
         /// IsNull defaults to false, so setting coordinates marks the position as valid unless
-        /// stated otherwise.
+        /// stated otherwise. With raiseEvent false the values are stored without ValueChanged notifications.
         /// </summary>
-        public void Set(float newH, float newV, bool isNull = false)
+        public void Set(float newH, float newV, bool isNull = false, bool raiseEvent = true)
         {
+            if (!raiseEvent)
+            {
+                _prop_H.SetValue(newH, false, true);
+                _prop_V.SetValue(newV, false, true);
+                _prop_IsNull.SetValue(isNull, false, true);
+                return;
+            }
             H = newH;
             V = newV;
             IsNull = isNull;

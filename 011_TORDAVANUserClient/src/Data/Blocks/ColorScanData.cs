@@ -46,7 +46,10 @@ namespace TORDAVAN.UserClient.Data.Blocks
       }
       FloatArray vals = new FloatArray(cm);
 
-      Scan = new ScanLine(at, l, vals, 1f);
+      // copied into a line with the main channel (Y) of a colour scan; a plain copy would make X the main channel
+      Scan = new ScanLine(at, l, m_ChannelCount, m_MainChannel);
+      for (int i = 0; i < l && i < vals.ElementCount; i++) for (int c = 0; c < m_ChannelCount; c++) Scan[c, i] = vals[c, i];
+      Scan.UpdateMinMax();
     }
 
 

@@ -22,8 +22,8 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 		{
 			base.CopyFrom(source);
 			
-			From.Set(source.FromH, source.FromV, isNull: false);
-			To.Set(source.ToH, source.ToV, isNull: false);
+			From.Set(source.FromH, source.FromV, raiseEvent: false);
+			To.Set(source.ToH, source.ToV, raiseEvent: false);
 			StepH = source.StepH;
 			StepV = source.StepV;
 
@@ -252,11 +252,12 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 			gridData.UpdateMinMax();
 
 			MinResult = gridData.GetMin(out var minXIndex, out var minYIndex);
-			// Positions found in the raw data are valid, so they are set as not null.
-			PositionOfMinResult.Set(minXIndex, minYIndex, isNull: false);
+			// Positions are set without raising events, so no change notifications fire part way
+			// through the update.
+			PositionOfMinResult.Set(minXIndex, minYIndex, raiseEvent: false);
 
 			MaxResult = gridData.GetMax(out var maxXIndex, out var maxYIndex);
-			PositionOfMaxResult.Set(maxXIndex, maxYIndex, isNull: false);
+			PositionOfMaxResult.Set(maxXIndex, maxYIndex, raiseEvent: false);
 		}
 
 		private void CopyGradedResultsFromRawData(Data.Blocks.GridData gridData)
@@ -264,10 +265,10 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 			gridData.UpdateMinMax();
 				
 			MinGradedResult = gridData.GetMin(out var gradedMinXIndex, out var gradedMinYIndex);
-			PositionOfMinGradedResult.Set(gradedMinXIndex, gradedMinYIndex, isNull: false);
+			PositionOfMinGradedResult.Set(gradedMinXIndex, gradedMinYIndex, raiseEvent: false);
 
 			MaxGradedResult = gridData.GetMax(out var gradedMaxXIndex, out var gradedMaxYIndex);
-			PositionOfMaxGradedResult.Set(gradedMaxXIndex, gradedMaxYIndex, isNull: false);
+			PositionOfMaxGradedResult.Set(gradedMaxXIndex, gradedMaxYIndex, raiseEvent: false);
 		}
 
 		private void ThrowIfCombinationSourceIsNoGrid(MeasureCommand other)

@@ -24,8 +24,8 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 		{
 			base.CopyFrom(source);
 			
-			From.Set(source.FromH, source.FromV, isNull: false);
-			To.Set(source.ToH, source.ToV, isNull: false);
+			From.Set(source.FromH, source.FromV, raiseEvent: false);
+			To.Set(source.ToH, source.ToV, raiseEvent: false);
 			SearchType = source.SearchType;
 			// A maximum search gives no minimum, so the minimum results and their positions are
 			// reset to zero or cleared.
