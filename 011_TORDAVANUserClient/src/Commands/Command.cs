@@ -372,10 +372,14 @@ namespace TORDAVAN.UserClient.Commands
         /// <summary>
         /// CommandState of the last execution.
         /// </summary>
+        /// <summary>
+        /// A command that reports its state itself sets the running state with it, so that
+        /// StopExecuting keeps it.
+        /// </summary>
         public ObjectID State
         {
             get { return _prop_State.Value; }
-            set { _prop_State.Value = value; }
+            set { _prop_State.Value = value; m_ExecuteState = value; }
         }
 
         public virtual IValueProperty<System.DateTime> _prop_DateTime

@@ -78,8 +78,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             evaluation.RangeTolerance = 1.5f;
             foreach (var gradient in GradientEvaluation.GetGradients(program))
                 Assert.Equal(CommandState.csDone, gradient.Execute(lab));
-            // its state is not checked: it sets State itself and never starts, so the base StopExecuting gives csNotDone
-            evaluation.Execute(lab);
+            Assert.Equal(CommandState.csDone, evaluation.Execute(lab));
 
             // edges at V = -1, 0, 1 for H = -10, 0, 10
             Assert.Equal(2f, evaluation.RangeResult, 1);
