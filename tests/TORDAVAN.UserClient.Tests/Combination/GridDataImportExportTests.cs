@@ -5,6 +5,7 @@ using System.Text;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.GridDataExport;
 using TORDAVAN.UserClient.GridDataImport;
+using Tools.LucidInterop.LID;
 using Xunit;
 using static TORDAVAN.General.Result;
 using ExportFormats = TORDAVAN.UserClient.GridDataExport.Formats;
@@ -101,7 +102,23 @@ namespace TORDAVAN.UserClient.Tests.Combination
         }
 
         [Fact]
-        public void Eulumdat_and_lid_are_not_supported()
+        public void Lid_document_holds_the_grid_by_column_and_row_and_its_file_is_refused()
+        {
+            GridData grid = CandelaGrid();
+            grid[1, 2] = float.NaN;
+
+            LidDocument document = LidExportFormat.ToLidDocument(grid);
+
+            Assert.Equal((3, 4), (document.Sizes.USize, document.Sizes.VSize));
+            Assert.Equal((-10f, 10f, -5f, 10f), (document.ParameterRange.UMin, document.ParameterRange.UMax, document.ParameterRange.VMin, document.ParameterRange.VMax));
+            Assert.Equal(301.5f, document.IntensityMatrix[1, 3, 0]);
+            Assert.Equal(0f, document.IntensityMatrix[2, 1, 0]);
+            // the LID file layout is not in the code: the writer refuses with an I/O error
+            Assert.Throws<GridDataExportIoException>(() => new GridDataExporter(ExportFormats.LID).Export(CandelaGrid(), null, new MemoryStream()));
+        }
+
+        [Fact]
+        public void Eulumdat_is_not_supported()
         {
             Assert.Throws<GridDataImportFormatException>(() =>
                 new GridDataImporter().ImportGridData(new MemoryStream(new byte[10]), "lamp.ldt"));

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Laboratory;
 using TORDAVAN.UserClient.Commands;
@@ -136,15 +137,37 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         }
 
         [Fact]
-        public void Set_pwm_without_a_channel_object_leaves_the_pwm_alone()
+        public void Set_pwm_switches_the_listed_channels_of_a_user_defined_channel_object()
         {
-            // no stored type carries the channel-list field SetPWM reads (ce6ad058-...), so only its refusal runs
             var pwm = _f.Create<SetPWM>(SetPWM._ClassID);
-            pwm.Frequency = 200f; pwm.DutyCycle = 50f;
-            Assert.Equal(CommandState.csError, pwm.Execute(_f.Lab));
+            pwm.Frequency = 20000f; pwm.DutyCycle = 150f;
+            Assert.Equal(CommandState.csError, pwm.Execute(_f.Lab));       // no Position
             pwm.Position = _f.Create<Dictionary>(Dictionary._ClassID).ObjectID;
-            Assert.Equal(CommandState.csError, pwm.Execute(_f.Lab));
-            Assert.Equal(0f, _f.Lab.PwmFrequency);
+            Assert.Equal(CommandState.csError, pwm.Execute(_f.Lab));       // Position without the channel field
+
+            // no class carries the channel-list field: a user defines a stored type with it (compiled by 012)
+            var type = _f.Repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID, ObjectID.New(), false);
+            type.Name = "PwmChannels";
+            type.Group = type.ObjectID;
+            type.BaseType = Standard.ObjectClassID;
+            var channelsID = new Guid("ce6ad058-4653-4381-80aa-7a1c9d707f82");
+            type.AddField("Channels", Standard.StringTypeID, channelsID, null, null);
+            var channels = _f.Create<VELNENEX.Core.Object>(type.ObjectID);
+            channels._Property.Field<string>(channelsID).Value = "2,x,,5,9";
+            pwm.Position = channels.ObjectID;
+
+            // channels 2 and 5; "x", the empty entry and 9 (> 6 switches) ignored; limits clamped
+            Assert.Equal(CommandState.csDone, pwm.Execute(_f.Lab));
+            Assert.Equal(new[] { false, true, false, false, true, false, false }, _f.Lab.Relays.Take(7));
+            Assert.Equal(9999.9f, _f.Lab.PwmFrequency);
+            Assert.Equal(100f, _f.Lab.PwmDutyCycle);
+
+            channels._Property.Field<string>(channelsID).Value = "All";
+            pwm.Frequency = 200f; pwm.DutyCycle = 40f;
+            Assert.Equal(CommandState.csDone, pwm.Execute(_f.Lab));
+            Assert.Equal(new[] { true, true, true, true, true, true, false }, _f.Lab.Relays.Take(7));
+            Assert.Equal(200f, _f.Lab.PwmFrequency);
+            Assert.Equal(40f, _f.Lab.PwmDutyCycle);
         }
 
         [Fact]
