@@ -298,6 +298,36 @@ namespace TORDAVAN.UserClient.Tests.Combination
             Assert.Empty(combiner.Warnings);
         }
     
+        private Cmd.Maximum CreateMaximum(float value)
+        {
+            var maximum = Repository.create<Cmd.Maximum>(Cmd.Maximum._ClassID, false);
+            maximum.Name = "Max";
+            maximum.FromH = -10; maximum.ToH = 10; maximum.FromV = -5; maximum.ToV = 5;
+            maximum.minResult = maximum.maxResult = value;
+            maximum.minGradedResult = maximum.maxGradedResult = value;
+            maximum.maxHPosition = 2; maximum.maxVPosition = 1;
+            maximum.ResultUnit = UnitType.Cd;
+            maximum.PositionUnit = UnitDegPerc.unitDeg;
+            maximum.Distance = 25;
+            maximum.State = CommandState.csDone;
+            return maximum;
+        }
+
+        [Fact]
+        public void Maxima_are_combined_from_their_results_and_keep_their_search_range()
+        {
+            var a = CreateMeasurement("A", CreateMaximum(10));
+            var b = CreateMeasurement("B", CreateMaximum(4));
+
+            Combiner combiner = Run("A+B", a, b);
+
+            var maximum = combiner.Result.GetCommands(Repository).OfType<Combined.Maximum>().Single();
+            Assert.Equal(14f, maximum.MaxResult, 4);
+            Assert.Equal(0f, maximum.MinResult);           // a maximum search gives no minimum
+            Assert.Equal((-10f, -5f, 10f, 5f), (maximum.From.H, maximum.From.V, maximum.To.H, maximum.To.V));
+            Assert.Contains(combiner.Warnings, w => w is MaximumCommandWarning);
+        }
+
         private Cmd.Scan CreateScan(string name, float from, float[] values)
         {
             float to = from + 5 * (values.Length - 1);
