@@ -110,13 +110,17 @@ namespace TORDAVAN.UserClient.Tests.Combination
         }
     
         [Fact]
-        public void Krs_file_named_in_an_oa_file_is_loaded_as_grid_blob()
+        public void Krs_and_sfn_files_named_in_an_oa_file_are_loaded_as_grid_and_scan_blobs()
         {
             IRepository repository = _db.Repository;
             var translations = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "OA");
             var ini = translations._Create<TextFile>(TextFile._ClassID, "area.ini");
             string text = "[COMPLEX]\r\nAREA=" + Cmd.Area._ClassID + "\r\n[FIELDS]\r\nDATA=" + Cmd.Area._fieldID_Data + "\r\n";
             ini.Data = new VELNENEX.Core.Types.Blob.BlobData("text/plain", Encoding.ASCII.GetBytes(text));
+            text = "[COMPLEX]\r\nSCAN=" + Cmd.Scan._ClassID + "\r\n[FIELDS]\r\nDATA=" + Cmd.Scan._fieldID_Data + "\r\n";
+            translations._Create<TextFile>(TextFile._ClassID, "scan.ini").Data = new VELNENEX.Core.Types.Blob.BlobData("text/plain", Encoding.ASCII.GetBytes(text));
+            string sfn = Path.Combine(_dir, "line.sfn");
+            File.WriteAllText(sfn, ",;\r\nVER.START;-2\r\nVER.STOP;2\r\nVER.STEP;2\r\nHOR.POS;1,5\r\nDIST;25\r\nUNIT;cd\r\nH;V;RESULT\r\n1,5;-2;10\r\n1,5;0;20,5\r\n1,5;2;30\r\n");
 
             string krs = Path.Combine(_dir, "lamp.krs");
             using (var writer = new BinaryWriter(File.Create(krs)))
@@ -128,7 +132,8 @@ namespace TORDAVAN.UserClient.Tests.Combination
             string file = Path.Combine(_dir, "program.oa");
             File.WriteAllText(file,
                 "EXPORTED OBJECT A1 ('AREA') {\r\n  OBJECT_NAME : 'Area 1'\r\n  DATA : '" + krs + "'\r\n}\r\n" +
-                "EXPORTED OBJECT A2 ('AREA') {\r\n  OBJECT_NAME : 'Area 2'\r\n  DATA : '" + Path.Combine(_dir, "none.krs") + "'\r\n}\r\n");
+                "EXPORTED OBJECT A2 ('AREA') {\r\n  OBJECT_NAME : 'Area 2'\r\n  DATA : '" + Path.Combine(_dir, "none.krs") + "'\r\n}\r\n" +
+                "EXPORTED OBJECT S1 ('SCAN') {\r\n  OBJECT_NAME : 'Scan 1'\r\n  DATA : '" + sfn + "'\r\n}\r\n");
             var target = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "Imported");
 
             var context = new TORDAVAN.UserClient.ImportPrograms.ImportOAContext(repository, "OA", file);
@@ -140,6 +145,9 @@ namespace TORDAVAN.UserClient.Tests.Combination
             Assert.Equal(new[] { 7f, 8f, 9f, 10f }, grid.GetAllValues().ToArray());
             Assert.Equal(new[] { 0f, 5f }, grid.XPositions.ToArray());
             Assert.True(((Cmd.Area)target._Locate("Area 2")).Data.IsEmpty);
+            var scan = (Data.Blocks.ScanData)Data.Blocks.BlockData.Unpack(((Cmd.Scan)target._Locate("Scan 1")).Data);
+            Assert.Equal(new[] { 10f, 20.5f, 30f }, Enumerable.Range(0, 3).Select(i => scan[i]).ToArray());
+            Assert.Equal(TORDAVAN.General.Result.ResultUnit.cd, scan.Unit);
         }
     }
 }
