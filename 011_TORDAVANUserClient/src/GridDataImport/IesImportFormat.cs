@@ -58,6 +58,7 @@ namespace TORDAVAN.UserClient.GridDataImport
             var gridData = new GridData(document.HorizontalAngles, document.VerticalAngles, 0, ResultUnit.cd);
 
             SetValues(gridData, document);
+            gridData.UpdateMinMax();
             SetDate(gridData, document);
 
             return gridData;

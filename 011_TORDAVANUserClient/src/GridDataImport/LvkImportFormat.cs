@@ -147,6 +147,8 @@ namespace TORDAVAN.UserClient.GridDataImport
                             gridData[y, x] = fl;
                         }
                     }
+
+                    gridData.UpdateMinMax();
                 }
                 catch (EndOfStreamException ex)
                 {

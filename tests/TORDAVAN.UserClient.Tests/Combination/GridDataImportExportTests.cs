@@ -64,6 +64,7 @@ namespace TORDAVAN.UserClient.Tests.Combination
             Assert.Equal(new[] { 0f, 1f, 2f }, grid.YPositions.ToArray());
             Assert.Equal(new[] { 1.5f, 2.5f, 3.5f, 4.5f, 0f, 6.5f }, grid.GetAllValues().ToArray());
             Assert.Equal(ResultUnit.Candela, grid.Unit);
+            Assert.Equal((6.5f, 0f), (grid.MaxValue, grid.MinValue));
 
             string uneven = "1\n3\n0\n0\n1\n3\n1\n1\n1\n";
             Assert.Throws<GridDataImportFormatException>(() =>
@@ -86,6 +87,24 @@ namespace TORDAVAN.UserClient.Tests.Combination
             Assert.Equal(original.GetAllValues().ToArray(), imported.GetAllValues().ToArray());
             Assert.Equal(ResultUnit.Candela, imported.Unit);
             Assert.Equal(new DateTime(2024, 5, 17), imported.DateTime);
+        }
+
+        [Fact]
+        public void Imported_measurement_holds_the_grid_as_its_area_program()
+        {
+            string file = Path.Combine(_dir, "lamp.ies");
+            new GridDataExporter(ExportFormats.IES).Export(CandelaGrid(), null, file);
+
+            using (var db = new CombinationDatabase())
+            {
+                var measurement = new GridDataImporter().ImportMeasurement(file, db.Repository);
+
+                var area = db.Repository.TryGet<Commands.Area>(measurement.Program);
+                Assert.Equal(measurement.ObjectID, area.Parent);
+                Assert.Equal((-10f, 10f, 10f, -5f, 10f, 5f), (area.FromH, area.ToH, area.StepH, area.FromV, area.ToV, area.StepV));
+                Assert.Equal((302.5f, 10f, 10f), (area.maxValue, area.maxHPosition, area.maxVPosition));
+                Assert.Equal(CandelaGrid().GetAllValues().ToArray(), ((GridData)BlockData.Unpack(area.Data)).GetAllValues().ToArray());
+            }
         }
 
         [Fact]

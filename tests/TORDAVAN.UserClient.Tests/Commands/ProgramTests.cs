@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 2, 4, 6, 8: a stored program of point, scan and area run on the laboratory </summary>
+    /// <summary> issue 9 jobs 2, 4, 6, 8: a stored program of point, scan, area and group run on the laboratory </summary>
     public class ProgramTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();
@@ -36,13 +36,15 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             program.Commands.Append(point);
             program.Commands.Append(scan);
             program.Commands.Append(area);
+            var group = _f.Create<Group>(Group._ClassID);
+            program.Commands.Append(group);
             _f.Lab.PowerOn = true;
 
             ObjectID state = program.Execute(_f.Lab);
 
             Assert.Equal(CommandState.csDone, state);
             Assert.Equal(CommandState.csDone, program.State);
-            Assert.True(point._IsDone && scan._IsDone && area._IsDone);
+            Assert.True(point._IsDone && scan._IsDone && area._IsDone && group._IsDone);
             Assert.Equal(LabFixture.Intensity(2f, -3f), point.maxValue, 2);
             // scan along H at V = 1: maximum at the right end
             Assert.Equal(LabFixture.Intensity(5f, 1f), scan.maxValue, 2);
