@@ -12,6 +12,7 @@ namespace TORDAVAN.UserClient.Data
     public class MultipositionColumn : ComplexValue
     {
         public MultipositionColumn(VELNENEX.Core.IComplexProperty parent) : base(parent) { }
+        public static readonly VELNENEX.Core.ObjectID _ClassID = new VELNENEX.Core.ObjectID("7e4117e5-4711-c1a5-0202-000000000001");
 
         /// <summary>
         /// Adds nothing to the base initialization; it remains as an override point.

@@ -11,6 +11,7 @@ namespace TORDAVAN.UserClient.Data
     public class Point : VELNENEX.Core.ComplexValue
     {
         public Point(VELNENEX.Core.IComplexProperty parent) : base(parent) { }
+        public static readonly VELNENEX.Core.ObjectID _ClassID = new VELNENEX.Core.ObjectID("7e4117e5-4711-c1a5-0203-000000000001");
 
         public override void _Initialize()
         {
