@@ -53,8 +53,14 @@ namespace VELNENEX.Core
             _MessageLoopRun();
         }
 
+        /// <summary>
+        /// Runs posted calls until _MessageLoopStop. A command that waits in its own loop (Wait,
+        /// Stabilize, AdjustMovingTable) calls this from inside a posted call; its stop ends only
+        /// that inner loop, and the service loop around it goes on.
+        /// </summary>
         public override void _MessageLoopRun()
         {
+            int outerLoopThreadID = m_LoopThreadID;
             m_LoopThreadID = Thread.CurrentThread.ManagedThreadId;
             m_Running = true;
             while (m_Running)
@@ -72,7 +78,8 @@ namespace VELNENEX.Core
                     }
                 }
             }
-            m_LoopThreadID = -1;
+            m_LoopThreadID = outerLoopThreadID;
+            m_Running = outerLoopThreadID != -1;
         }
 
         public override void _MessageLoopStop()
