@@ -343,8 +343,8 @@ namespace TORDAVAN.ZensaVik
                     }
 
                     // Stall check: less than 0.01 movement since the last recorded position.
-                    // m_MaxLastPosCounter is only filled by GonioAxisG2 and is indexed by speed -
-                    // 1, so speed must stay within its 7 entries.
+                    // m_MaxLastPosCounter is filled by the subclasses and is indexed by speed - 1
+                    // (GonioAxisG2: 7 entries, GonioAxisG1: one per speed level).
                     if (posDiff < 0.01f)
                     {
                         long milliTimeDiff = m_Stopwatch.ElapsedMilliseconds - m_LastPosTime;

@@ -25,6 +25,7 @@ namespace TORDAVAN.ZensaVik
         {
             m_ActiveStepSize = 0;
             m_Lowest = 0.05f;// minimale Winkelschrittweite
+            m_MaxLastPosCounter = new int[GD.Diff.Length]; // no count limit: the stall check uses the time only
         }
 
         public override Orientation SetActive()
