@@ -296,6 +296,14 @@ namespace TORDAVAN.UserClient.Commands
         }
 
         /// <summary>
+        /// The evaluation holds no luminance of its own, so it offers no source for a point.
+        /// </summary>
+        public List<MatchMessage> CanConvert(GradientOnLicensePlate source, PointOnLicensePlate target, float[] relativezero)
+        {
+            return new List<MatchMessage>();
+        }
+
+        /// <summary>
         /// Only GradientOnLicensePlate as source is handled; any other pair yields an empty message
         /// list instead of an error.
         /// </summary>
@@ -318,6 +326,12 @@ namespace TORDAVAN.UserClient.Commands
         {
             bool hasConvergenceOn = false;
             return hasConvergenceOn;
+        }
+
+        public bool Convert(GradientOnLicensePlate source, PointOnLicensePlate target, float[] relativezero,
+            Scope sourceScope, Scope targetScope)
+        {
+            return false;
         }
 
         /// <summary>

@@ -94,5 +94,23 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(14f, points[0].maxDeviceValue, 3);
             Assert.Equal(CommandState.csDone, points[0].State);
         }
+
+        [Fact]
+        public void Licence_plate_point_takes_the_measured_point_and_not_the_gradient_evaluation_beside_it()
+        {
+            var measured = Repository.create<Cmd.PointOnLicensePlate>(Cmd.PointOnLicensePlate._ClassID, false);
+            measured.H = 1; measured.V = 0; measured.Name = "P";
+            measured.ResultUnit = UnitType.Cd; measured.DeviceUnit = UnitType.Cd;
+            measured.Distance = 25; measured.DeviceDistance = 25;
+            measured.State = CommandState.csDone;
+            var gradient = Repository.create<Cmd.GradientOnLicensePlate>(Cmd.GradientOnLicensePlate._ClassID, false);
+            var target = Repository.create<Cmd.PointOnLicensePlate>(Cmd.PointOnLicensePlate._ClassID, false);
+            target.H = 1; target.V = 0; target.Name = "P";
+
+            var match = CommandMatchResult.MatchCommand(target, new List<Cmd.Command> { gradient, measured }, new float[] { 0, 0 });
+
+            Assert.Same(measured, match.BestSourceCommandCandidate);
+            Assert.Empty(gradient.CanConvert((Cmd.Command)gradient, target, new float[] { 0, 0 }));
+        }
     }
 }
