@@ -15,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Threading.Tasks;
 using ELVIFEN.GeneralPhotometry.Spatial;
 using ELVIFEN.GeneralPhotometry.Spatial.Metadata;
@@ -186,8 +185,7 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
         {
             if (LastImage == null)
                 return false;
-            WritePF(filename, LastImage);
-            return true;
+            return WritePF(filename, LastImage);
         }
 
         public static List<CameraFolder> GetAvailableCameras(string folder, bool withLenses)
@@ -208,17 +206,9 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
             return cameras;
         }
 
-        internal static void WritePF(string filename, float[,] data)
+        internal static bool WritePF(string filename, float[,] data)
         {
-            int columns = data.GetLength(0), lines = data.GetLength(1);
-            using (BinaryWriter writer = new BinaryWriter(File.Create(filename)))
-            {
-                string header = "PF\r\nTyp=Pic98::TPlane<float>\r\nLines=" + lines + "\r\nColumns=" + columns + "\r\n\r\n";
-                writer.Write(Encoding.ASCII.GetBytes(header));
-                for (int l = 0; l < lines; l++)
-                    for (int c = 0; c < columns; c++)
-                        writer.Write(data[c, l]);
-            }
+            return ToLuminanceImage(data).SaveAsPF(null, filename);
         }
 
         private double H(int column) => LID_XFrom + column * (LID_XTo - LID_XFrom) / (m_Columns - 1.0);

@@ -2,7 +2,6 @@
 // type that the last capture left in LabSoft.
 using System;
 using System.IO;
-using System.Text;
 
 namespace ELVIFEN.TechnoTeam.LabSoftWrapper
 {
@@ -18,14 +17,14 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
         }
 
         /// <summary>
-        /// Writes the image as a PF file: a text header (ended by an empty line) with the
-        /// type and size, then the pixels line by line as little-endian float32.
+        /// Writes the image as a PF file (see LuminanceImage.SaveAsPF).
         /// </summary>
         public void Save(string filename)
         {
             if (m_Data == null)
                 throw new InvalidOperationException("No image captured.");
-            LabSoftCamera.WritePF(filename, m_Data);
+            if (!LabSoftCamera.WritePF(filename, m_Data))
+                throw new IOException("Can't write " + filename);
         }
     }
 }

@@ -14,12 +14,6 @@ namespace GPIBBus
                 m_Devices[pad] = device;
         }
 
-        public void Detach(int pad)
-        {
-            lock (m_Devices)
-                m_Devices.Remove(pad);
-        }
-
         /// <summary>The device listening at the primary address, or null.</summary>
         public IGPIBDevice this[int pad]
         {

@@ -14,6 +14,7 @@ namespace Laboratory
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     using TORDAVAN.General;
     using TORDAVAN.UserClient.Commands;
@@ -241,22 +242,20 @@ namespace Laboratory
         private ResultUnit Unit { get { return Distribution != null ? Distribution.Unit : ResultUnit.Candela; } }
 
         /// <summary>
-        /// Luminous flux of the distribution (candela grid integrated over the solid angle,
-        /// V from -90 at the nadir to +90 at the zenith) times the output factor.
+        /// Luminous flux of the distribution (candela grid on H-V angles, see
+        /// IntensityDistribution.TotalFlux) times the output factor.
         /// </summary>
         public float Flux()
         {
             GridData grid = Distribution;
             if (grid == null) return 0f;
-            double sum = 0;
-            float dh = grid.XStep, dv = grid.YStep;
+            var intensities = new double[grid.XCount, grid.YCount];
             for (int y = 0; y < grid.YCount; y++)
-            {
-                double vdeg = grid.YMin + y * dv;
                 for (int x = 0; x < grid.XCount; x++)
-                    sum += grid[y, x] * Math.Cos(vdeg * Math.PI / 180) * (dh * Math.PI / 180) * (dv * Math.PI / 180);
-            }
-            return (float)sum * OutputFactor * FluxCalibrationFactor;
+                    intensities[x, y] = grid[y, x];
+            var distribution = new ELVIFEN.GeneralPhotometry.IntensityDistribution(new ELVIFEN.GeneralPhotometry.VHSystem(),
+                new ELVIFEN.GeneralPhotometry.AngleList(grid.XPositions.Select(p => (double)p)), new ELVIFEN.GeneralPhotometry.AngleList(grid.YPositions.Select(p => (double)p)), intensities);
+            return (float)distribution.TotalFlux * OutputFactor * FluxCalibrationFactor;
         }
 
         #endregion
@@ -467,8 +466,7 @@ namespace Laboratory
         public IValueProperty<ObjectID> _prop_LogicalDevice { get; set; }
         public ObjectID LogicalDevice { get { return m_LogicalDevice; } set { m_LogicalDevice = value; } }
         public IMeasureDevice ActiveMeasureDevice { get { return m_MeasureDevice.IsValid() ? this : null; } }
-        public float BlinkPeriod { get; private set; }
-        public void _SetBlinkParameter(float periodTime = 0.0f, int periodCount = 0, float sampleTime = 0.0f) { BlinkPeriod = periodTime; }
+        public void _SetBlinkParameter(float periodTime = 0.0f, int periodCount = 0, float sampleTime = 0.0f) { }
         public ObjectID _GetLimesMeasureDevice(int headNr, ObjectID deviceUnit) { return m_LogicalDevice; }
         /// <summary>
         /// Settings of a flicker command go to the active measuring device, which then samples at
@@ -539,9 +537,7 @@ namespace Laboratory
         public double GetMeasureDeviceMaxValue() { return GetMeasureDeviceMaxValue(TORDAVAN.UserClient.Datatypes.Range.getRange(Range)); }
         /// <summary> each range reaches ten times further than the one below it (range 0: 10 units) </summary>
         public double GetMeasureDeviceMaxValue(int range) { return range < 0 ? double.MaxValue : 10 * Math.Pow(10, range); }
-        public int Done { get; private set; }
-        public int Total { get; private set; }
-        public void _UpdateTime(int done, int total) { Done = done; Total = total; }
+        public void _UpdateTime(int done, int total) { }
         public bool _SwitchTestController(string commandname = null) { return false; }
 
         #endregion
@@ -759,14 +755,8 @@ namespace Laboratory
         public int MsecsToWaitBeforeMeasurement(out int totalMsecs, out string message) { totalMsecs = 0; message = ""; return 0; }
         public void ResetWaitBeforeMeasurement() { }
         public Result _MeasureLux(ILaboratory labor) { return _Measure(false); }
-        public Result _MeasureLumen(ILaboratory labor) { return new ResultValueLumen(Flux()); }
+        public Result _MeasureLumen(ILaboratory labor) { return new ResultValue(1, 0f, ResultUnit.Lumen, Flux()); }
 
         #endregion
-
-        /// <summary> a lumen reading </summary>
-        private class ResultValueLumen : ResultValue
-        {
-            public ResultValueLumen(float flux) : base(1, 0f, ResultUnit.Lumen, flux) { }
-        }
     }
 }

@@ -19,7 +19,6 @@ namespace NI4882
         public const int EDVR = 0, ENOL = 2, EARG = 4, EABO = 6;
         /// <summary>Timeout codes TNONE..T1000s and their length in ms.</summary>
         public static readonly int[] TimeoutMs = { 0, 1, 1, 1, 1, 1, 3, 10, 30, 100, 300, 1000, 3000, 10000, 30000, 100000, 300000, 1000000 };
-        public const int T3s = 12;
 
         [ThreadStatic] static int ibsta, iberr, ibcnt;
         public static int ThreadIbsta() => ibsta;

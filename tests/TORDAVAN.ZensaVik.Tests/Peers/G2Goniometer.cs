@@ -55,11 +55,6 @@ namespace TORDAVAN.ZensaVik.Tests.Peers
         public double V { get { lock (m_Lock) { Update(); return m_Axes[1].Position; } } }
         public bool Moving { get { lock (m_Lock) { return (m_Axes[0].Running && m_Axes[0].Speed > 0) || (m_Axes[1].Running && m_Axes[1].Speed > 0); } } }
 
-        public void Place(double h, double v)
-        {
-            lock (m_Lock) { Update(); m_Axes[0].Position = h; m_Axes[1].Position = v; }
-        }
-
         private void Update()
         {
             double now = m_Clock.Elapsed.TotalSeconds, dt = now - m_Last;
