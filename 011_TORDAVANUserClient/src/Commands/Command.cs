@@ -370,10 +370,7 @@ namespace TORDAVAN.UserClient.Commands
         }
 
         /// <summary>
-        /// CommandState of the last execution.
-        /// </summary>
-        /// <summary>
-        /// A command that reports its state itself sets the running state with it, so that
+        /// CommandState of the last execution. A command that reports its state itself sets the running state with it, so that
         /// StopExecuting keeps it.
         /// </summary>
         public ObjectID State

@@ -21,8 +21,6 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
         public Command TargetCommand { get; private set; }
         public Command BestSourceCommandCandidate { get; private set; }
         public MatchRatings MatchRating { get; private set; }
-        /// <summary>The messages CanConvert gave for the best source candidate.</summary>
-        public List<MatchMessage> MatchMessages { get; private set; } = new List<MatchMessage>();
 
         public CommandMatchResult(Command target, List<Command> sources, float[] relativeZero)
         {
@@ -63,7 +61,6 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                 {
                     MatchRating = rating;
                     BestSourceCommandCandidate = source;
-                    MatchMessages = messages;
                 }
             }
         }

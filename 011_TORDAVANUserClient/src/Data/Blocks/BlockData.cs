@@ -350,12 +350,9 @@ namespace TORDAVAN.UserClient.Data.Blocks
     public class UnknownVersionException : UnpackException
     {
         public Version Version { get; private set; }
-        public Type BlockClass { get; private set; }
-
         public UnknownVersionException(Type blockClass, Version version)
             : base($"Unknown version {version} of block {blockClass?.Name}")
         {
-            BlockClass = blockClass;
             Version = version;
         }
     }

@@ -13,12 +13,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
     {
         public static BlobData Multiply(BlobData blob, float factor)
         {
-            if (blob.IsEmpty)
-                return blob;
-
-            var blockData = BlockData.Unpack(blob);
-            blockData.Multiply(factor);
-            return blockData.Pack();
+            return Multiply(blob, factor, blockData => { });
         }
 
         /// <summary>
@@ -26,13 +21,7 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
         /// </summary>
         public static BlobData Multiply(BlobData blob, float factor, ResultUnit newUnit)
         {
-            if (blob.IsEmpty)
-                return blob;
-
-            var blockData = BlockData.Unpack(blob);
-            blockData.Multiply(factor);
-            blockData.SetUnit(newUnit);
-            return blockData.Pack();
+            return Multiply(blob, factor, blockData => blockData.SetUnit(newUnit));
         }
 
         /// <summary>
@@ -40,12 +29,17 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
         /// </summary>
         public static BlobData Multiply(BlobData blob, float factor, Length newDistance)
         {
+            return Multiply(blob, factor, blockData => blockData.SetDistance(newDistance));
+        }
+
+        private static BlobData Multiply(BlobData blob, float factor, System.Action<BlockData> update)
+        {
             if (blob.IsEmpty)
                 return blob;
 
             var blockData = BlockData.Unpack(blob);
             blockData.Multiply(factor);
-            blockData.SetDistance(newDistance);
+            update(blockData);
             return blockData.Pack();
         }
     }

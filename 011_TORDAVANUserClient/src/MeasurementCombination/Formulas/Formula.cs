@@ -7,9 +7,8 @@ using TORDAVAN.UserClient.MeasurementCombination.Formulas.Parsing;
 namespace TORDAVAN.UserClient.MeasurementCombination.Formulas
 {
     /// <summary>
-    /// A checked formula for a given number of measurements: the text, its expression tree and
-    /// the number of measurements it is evaluated with. The variables A, B, ... stand for the
-    /// measurements in their order.
+    /// A checked formula for a given number of measurements: the text and its expression tree.
+    /// The variables A, B, ... stand for the measurements in their order.
     /// </summary>
     public class Formula
     {
@@ -20,7 +19,6 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Formulas
         public Formula(string text, int numberOfMeasurements)
         {
             Text = text;
-            NumberOfMeasurements = numberOfMeasurements;
             ExpressionTree = Parser.Parse(text);
 
             int required = ExpressionTree.FindRequiredNumberOfMeasurements();
@@ -39,14 +37,9 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Formulas
         public Formula(PrebuiltFormula prebuiltFormula, int numberOfMeasurements)
             : this(CreateText(prebuiltFormula, numberOfMeasurements), numberOfMeasurements)
         {
-            Prebuilt = prebuiltFormula;
         }
 
         public string Text { get; private set; }
-
-        public int NumberOfMeasurements { get; private set; }
-
-        public PrebuiltFormula Prebuilt { get; private set; } = PrebuiltFormula.None;
 
         public Node ExpressionTree { get; private set; }
 

@@ -8,13 +8,8 @@ namespace TORDAVAN.UserClient.VirtualGoniometer.Exceptions
     /// </summary>
     public class ConversionNotSupportedException : Exception
     {
-        public Command Source { get; }
-        public Command Target { get; }
-
         public ConversionNotSupportedException(string message, Command source, Command target) : base(message)
         {
-            Source = source;
-            Target = target;
         }
     }
 }
