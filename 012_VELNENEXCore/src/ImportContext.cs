@@ -93,11 +93,6 @@ namespace VELNENEX.Core
 
         public List<ObjectID> ImportedObjects { get; private set; }
 
-        public int ErrorCount
-        {
-            get { return m_ErrorCount; }
-        }
-
         /// <summary> "old=new": every imported text has old replaced by new </summary>
         public void SetReplaceTextOption(string replaceText)
         {

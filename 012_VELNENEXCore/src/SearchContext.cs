@@ -23,11 +23,6 @@ namespace VELNENEX.Core
             m_MaxCount = maxCount;
         }
 
-        public IRepository Repository
-        {
-            get { return m_Repository; }
-        }
-
         /// <summary> next accepted object, ObjectID.Null when the search is exhausted </summary>
         protected ObjectID getNext()
         {

@@ -17,15 +17,12 @@ namespace VELNENEX.Core
         {
         }
 
-        public ConnectionManager _ConnectionManager { get; private set; }
-
         public override void _Start(Options options, Application parentApplication)
         {
             IRepository repository = _Repository.BaseRepository;
             ConnectionManager manager = repository.LocalTempRepository.create<ConnectionManager>(ConnectionManager._ClassID, false);
             manager.ACL = repository.tryGet<User>(repository.Root)._ACL_RW_World_R;
             manager.RequestPresent += sender => BeginInvoke(new Action(manager.ProcessRequests));
-            _ConnectionManager = manager;
             manager.Start(options);
             Log.InfoFormat("ServerApplication: listening on {0}:{1}", options.Host, options.Port);
             base._Start(options, parentApplication);

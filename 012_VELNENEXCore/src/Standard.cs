@@ -152,15 +152,15 @@ namespace VELNENEX.Core
         public static readonly ObjectID TypesDictionaryID = new ObjectID(TypesDictionaryIDString);
         public const string DictionaryClassIDString = "0AC0AC0A-C0AC-0BEC-0002-000000000115";
         public static readonly ObjectID DictionaryClassID = new ObjectID(DictionaryClassIDString);
-        public const string IdentifierClassIDString = "0AC0AC0A-C0AC-0BEC-0002-000000000118";
+        public const string IdentifierClassIDString = Identifier._ClassIDString;
         public static readonly ObjectID IdentifierClassID = new ObjectID(IdentifierClassIDString);
-        public const string LinkClassIDString = "0AC0AC0A-C0AC-0BEC-0002-000000000119";
+        public const string LinkClassIDString = Link._ClassIDString;
         public static readonly ObjectID LinkClassID = new ObjectID(LinkClassIDString);
-        public const string ACLClassIDString = "0AC0AC0A-C0AC-0BEC-0002-000000000250";
+        public const string ACLClassIDString = ACL._ClassIDString;
         public static readonly ObjectID ACLClassID = new ObjectID(ACLClassIDString);
         public const string IconTypeIDString = "0ac0ac0a-c0ac-c1a5-1c00-000000000136";
         public static readonly ObjectID IconTypeID = new ObjectID(IconTypeIDString);
-        public const string IntrinsicTypeIDString = "0ac0ac0a-c0ac-0bec-0001-000000000146";
+        public const string IntrinsicTypeIDString = Types.Intrinsic._ClassIDString;
         public static readonly ObjectID IntrinsicTypeID = new ObjectID(IntrinsicTypeIDString);
 
         /// <summary> field of Object that ComplexType leaves out of generated sources </summary>

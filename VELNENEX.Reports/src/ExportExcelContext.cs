@@ -20,11 +20,6 @@ namespace VELNENEX.Reports
 
         public string FileName { get; }
 
-        public XLWorkbook Workbook
-        {
-            get { return m_Workbook; }
-        }
-
         /// <summary>
         /// Opens a worksheet for name (cut to Excel's 31 characters, characters Excel does not allow
         /// replaced). With overwrite a sheet of that name is replaced; otherwise the new sheet gets a

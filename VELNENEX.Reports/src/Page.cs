@@ -4,7 +4,7 @@ using VELNENEX.Core;
 namespace VELNENEX.Reports
 {
     /// <summary>
-    /// Report page with a header, a body and a footer group.
+    /// Report page with a body and a footer group.
     /// </summary>
     public class Page : VELNENEX.Core.Object
     {
@@ -13,24 +13,6 @@ namespace VELNENEX.Reports
 
         public Page(IComplexProperty parent) : base(parent)
         {
-        }
-
-        public static readonly Guid _fieldID_Header = new Guid("70452deb-b7cb-4d03-a269-196e7b10b938");
-        private IValueProperty<ObjectID> _m_prop_Header;
-        public virtual IValueProperty<ObjectID> _prop_Header
-        {
-            get
-            {
-                if (_m_prop_Header == null)
-                    _CreateProperty(_fieldID_Header, ref _m_prop_Header);
-                return _m_prop_Header;
-            }
-            set { _m_prop_Header = value; }
-        }
-        public ObjectID Header
-        {
-            get { return _prop_Header.Value; }
-            set { _prop_Header.Value = value; }
         }
 
         public static readonly Guid _fieldID_Body = new Guid("5b340ce0-e72b-4b38-8255-9753c7e8c0f3");

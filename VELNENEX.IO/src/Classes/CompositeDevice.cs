@@ -18,11 +18,6 @@ namespace VELNENEX.IO.Classes
 
         public CompositeDevice(IComplexProperty parent) : base(parent) { }
 
-        public override void _Initialize()
-        {
-            base._Initialize();
-        }
-
         /// <summary>
         /// The composite is open when every contained physical device is open.
         /// </summary>

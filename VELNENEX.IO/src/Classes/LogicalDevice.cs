@@ -13,10 +13,5 @@ namespace VELNENEX.IO.Classes
         public static readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
 
         public LogicalDevice(IComplexProperty parent) : base(parent) { }
-
-        public override void _Initialize()
-        {
-            base._Initialize();
-        }
     }
 }

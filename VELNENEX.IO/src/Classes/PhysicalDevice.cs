@@ -13,11 +13,6 @@ namespace VELNENEX.IO.Classes
 
         public PhysicalDevice(IComplexProperty parent) : base(parent) { }
 
-        public override void _Initialize()
-        {
-            base._Initialize();
-        }
-
         /// <summary>
         /// A device without a connection of its own has nothing to open, so it counts as open.
         /// </summary>
