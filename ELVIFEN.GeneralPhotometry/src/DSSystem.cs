@@ -20,11 +20,7 @@ namespace ELVIFEN.GeneralPhotometry
         public static void ComputeWallOffsetDistance(double D, double carOffsetD, double a, double b, double c, double screendistanceToOrigin,
             out double screendistanceToHeadlamp, out double offsetx, out double offsety)
         {
-            double angle = (D + carOffsetD) * System.Math.PI / 180.0;
-            double cos = System.Math.Cos(angle);
-            double sin = System.Math.Sin(angle);
-            double turnedA = a * cos - b * sin;
-            double turnedB = a * sin + b * cos;
+            global::Tools.Math.Geometrie.TurnVector(a, b, D + carOffsetD, out double turnedA, out double turnedB, false);
             screendistanceToHeadlamp = screendistanceToOrigin - turnedA;
             offsetx = turnedB;
             offsety = c;

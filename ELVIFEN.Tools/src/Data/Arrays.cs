@@ -31,30 +31,6 @@ namespace ELVIFEN.Tools.Data
         }
 
         /// <summary>
-        /// Transposed copy of a matrix.
-        /// </summary>
-        public static double[,] Transpose(this double[,] array)
-        {
-            var result = new double[array.GetLength(1), array.GetLength(0)];
-            for (int i = 0; i < array.GetLength(0); i++)
-                for (int j = 0; j < array.GetLength(1); j++)
-                    result[j, i] = array[i, j];
-            return result;
-        }
-
-        /// <summary>
-        /// Transposed copy of a matrix.
-        /// </summary>
-        public static float[,] Transpose(this float[,] array)
-        {
-            var result = new float[array.GetLength(1), array.GetLength(0)];
-            for (int i = 0; i < array.GetLength(0); i++)
-                for (int j = 0; j < array.GetLength(1); j++)
-                    result[j, i] = array[i, j];
-            return result;
-        }
-
-        /// <summary>
         /// Concatenates the rows of a jagged array; with rowsfirst the rows are taken in order,
         /// otherwise element i of every row comes before element i + 1 (rows may differ in length).
         /// </summary>

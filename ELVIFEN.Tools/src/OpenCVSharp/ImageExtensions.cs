@@ -115,12 +115,7 @@ namespace ELVIFEN.OpenCVSharp
             {
                 image.ConvertTo(result, MatType.CV_64FC1);
             }
-            using (var inf = new Mat())
-            {
-                Cv2.InRange(result, double.MinValue, double.MaxValue, inf);
-                Cv2.BitwiseNot(inf, inf);
-                result.SetTo(0, inf);
-            }
+            MatExtensions.FilterNaNInf(ref result);
             return result;
         }
     }

@@ -357,7 +357,7 @@ namespace ELVIFEN.OpenCVSharp
                 for (int iteration = 0; iteration < 40 && hi - lo > 1e-9 * System.Math.Max(1, System.Math.Abs(max)); iteration++)
                 {
                     double threshold = (lo + hi) / 2;
-                    int spots = CountSpots(values, threshold);
+                    int spots = Spots(values, threshold).Count;
                     if (bestcount < 0 || System.Math.Abs(spots - count) < System.Math.Abs(bestcount - count))
                     {
                         bestcount = spots;
@@ -384,24 +384,6 @@ namespace ELVIFEN.OpenCVSharp
                     }
                 }
                 return result;
-            }
-        }
-
-        private static int CountSpots(Mat values, double threshold)
-        {
-            using (var mask = new Mat())
-            using (var labels = new Mat())
-            using (var stats = new Mat())
-            using (var centroids = new Mat())
-            {
-                Cv2.Threshold(values, mask, threshold, 255, ThresholdTypes.Binary);
-                mask.ConvertTo(mask, MatType.CV_8UC1);
-                int n = Cv2.ConnectedComponentsWithStats(mask, labels, stats, centroids, PixelConnectivity.Connectivity8, MatType.CV_32S);
-                int spots = 0;
-                for (int l = 1; l < n; l++)
-                    if (stats.At<int>(l, (int)ConnectedComponentsTypes.Area) >= 2)
-                        spots++;
-                return spots;
             }
         }
 

@@ -5,13 +5,12 @@ namespace Tools.General.FastDBF
     /// </summary>
     public class DbfColumn
     {
-        internal DbfColumn(string name, DbfColumnType columnType, int offset, int length, int decimalCount)
+        internal DbfColumn(string name, DbfColumnType columnType, int offset, int length)
         {
             Name = name;
             ColumnType = columnType;
             Offset = offset;
             Length = length;
-            DecimalCount = decimalCount;
         }
 
         public string Name { get; }
@@ -22,7 +21,5 @@ namespace Tools.General.FastDBF
         internal int Offset { get; }
 
         public int Length { get; }
-
-        public int DecimalCount { get; }
     }
 }

@@ -57,14 +57,12 @@ namespace Tools.General.FastDBF
                 if (nameLength < 0) nameLength = 11;
                 string name = Encoding.ASCII.GetString(descriptor, 0, nameLength).Trim();
                 int length = descriptor[16];
-                int decimals = descriptor[17];
                 if ((char)descriptor[11] == 'C')
                 {
                     // Clipper and FoxPro keep character fields longer than 255 in both bytes.
                     length = descriptor[16] | (descriptor[17] << 8);
-                    decimals = 0;
                 }
-                header.m_Columns.Add(new DbfColumn(name, (DbfColumnType)descriptor[11], offset, length, decimals));
+                header.m_Columns.Add(new DbfColumn(name, (DbfColumnType)descriptor[11], offset, length));
                 offset += length;
             }
 

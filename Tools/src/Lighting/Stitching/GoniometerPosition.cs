@@ -1,28 +1,14 @@
 using System.Globalization;
+using Tools.Lighting.Coordinates;
 
 namespace Tools.Lighting.Stitching
 {
     /// <summary>A goniometer position, horizontal and vertical angle in radians.</summary>
-    public class GoniometerPosition
+    public class GoniometerPosition : AAlphaCoordinate
     {
         public GoniometerPosition(double h, double v)
+            : base(h, v)
         {
-            H = h;
-            V = v;
-        }
-
-        public double H { get; private set; }
-
-        public double V { get; private set; }
-
-        public double HDegree
-        {
-            get { return H * 180.0 / System.Math.PI; }
-        }
-
-        public double VDegree
-        {
-            get { return V * 180.0 / System.Math.PI; }
         }
 
         /// <summary>Horizontal angle rounded to whole millidegrees.</summary>
