@@ -49,7 +49,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
 
             Assert.Equal(CommandState.csDone, gradient.Execute(lab));
 
-            Assert.Equal(800f, gradient.Sharpness, 1);
+            Assert.Equal((float)Math.Log10(5), gradient.Sharpness, 3);      // ECE/FMVSS: log10(1000 / 200)
             Assert.Equal(0f, gradient.CutoffHposition, 2);
             Assert.Equal(0f, gradient.CutoffVposition, 1);
             Assert.Equal(-1f, gradient.DiffToCutoffVposLeft, 1);
@@ -58,6 +58,26 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             Assert.Equal(-0.5f, gradient.maxVPosition, 1);
             Assert.Equal(150f, gradient.maxValue, 0);
             Assert.IsType<ScanData>(BlockData.TryUnpack(gradient.Data));
+
+            // each shipped cut-off criterion by the rule of its standard, over 0.5 degrees from V 0 (200 cd) to 0.5 (600 cd)
+            gradient.AddTestLeftRightDeg = 0f;
+            gradient.TestWidth = 0.5f;
+            var rules = new (ObjectID Standard, float Sharpness, float V)[]
+            {
+                (CutoffType.ECE_FMVSS, 0.477f, 0f),         // log10(600 / 200)
+                (CutoffType.FormerECE, 0.954f, 0f),         // the same per degree
+                (CutoffType.SchmidtClausen, 0.869f, 0f),    // log10(e) / 0.5 * 400 / 400
+                (CutoffType.Pollack, 11.46f, 0f),           // 4.91 * 400 / (2.54 * 800^0.63)
+                (CutoffType.ISO4182, 1f, 0.401f),           // 200 + 800 v - 0.15 (100 + 100 v) crosses 500 at v = 315 / 785
+                (CutoffType.FrenchFormula, 400f, 0f),       // 600 - 200, the base rule
+            };
+            foreach (var rule in rules)
+            {
+                gradient.CutoffType = rule.Standard;
+                Assert.Equal(CommandState.csDone, gradient.Execute(lab));
+                Assert.Equal(rule.Sharpness, gradient.Sharpness, 2);
+                Assert.Equal(rule.V, gradient.CutoffVposition, 2);
+            }
         }
 
         [Fact]
