@@ -137,7 +137,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         }
 
         [Fact]
-        public void Set_pwm_switches_the_listed_channels_of_a_user_defined_channel_object()
+        public void Set_pwm_switches_the_listed_channels_of_a_pwm_position()
         {
             var pwm = _f.Create<SetPWM>(SetPWM._ClassID);
             pwm.Frequency = 20000f; pwm.DutyCycle = 150f;
@@ -145,13 +145,9 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             pwm.Position = _f.Create<Dictionary>(Dictionary._ClassID).ObjectID;
             Assert.Equal(CommandState.csError, pwm.Execute(_f.Lab));       // Position without the channel field
 
-            // no class carries the channel-list field: a user defines a stored type with it (compiled by 012)
-            var type = _f.Repository.create<VELNENEX.Core.Types.ObjectType>(Standard.ObjectTypeID, ObjectID.New(), false);
-            type.Name = "PwmChannels";
-            type.Group = type.ObjectID;
-            type.BaseType = Standard.ObjectClassID;
+            // no class carries the channel-list field: the shipped stored type does (compiled by 012)
+            var type = _f.Repository._Root._Find(@"ObmeLix\System\Classes\PWMPosition", '\\');
             var channelsID = new Guid("ce6ad058-4653-4381-80aa-7a1c9d707f82");
-            type.AddField("Channels", Standard.StringTypeID, channelsID, null, null);
             var channels = _f.Create<VELNENEX.Core.Object>(type.ObjectID);
             channels._Property.Field<string>(channelsID).Value = "2,x,,5,9";
             pwm.Position = channels.ObjectID;
