@@ -33,6 +33,8 @@ namespace TORDAVAN.Start.Tests
         const string BrareliaText = "896f6352-19cd-47ed-82ec-424ee68a2cfb";
         const string ToggleRelativeHardware = "03512114-7a3c-419f-9865-717638a61180";
         const string ToggleBrarelia = "f688a5c6-2874-40d0-bf85-e94c658cdaaf";
+        const string ToggleRelativePosition = "1d928b62-3233-4bcf-bfbb-1c641aec5879";
+        const string MirrorPosition = "1d373e53-31c8-4ee7-9e84-24550228bdc1";
         const string CheckBox = "6b1d4f82-3e5a-4c9f-8b72-1d8e2f3a4c06";
         const string CheckBoxEnabled = "6b1d4f82-3e5a-4c9f-8b72-1d8e2f3a4d07";
         const string EvaluationPassed = "7e4117e5-4711-f1ed-0102-000000000001";
@@ -252,6 +254,7 @@ namespace TORDAVAN.Start.Tests
                 Object command = Find(db.Open(), @"User\Operator\Configuration\Programs\Mirror on");
                 Assert.Equal(ToggleRelativeHardware, command.Class.ToString());
                 Assert.Equal("MIRROR", Value<string>(command, ToggleBrarelia));
+                Assert.Equal(MirrorPosition, Value<ObjectID>(command, ToggleRelativePosition).ToString());   // the shipped ObmeLix\System\Hardware\Mirror
             }
         }
 

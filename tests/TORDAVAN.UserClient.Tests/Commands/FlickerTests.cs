@@ -5,7 +5,6 @@ using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Datatypes;
 using Tools.Math.Ranges;
 using VELNENEX.Core;
-using VELNENEX.IO.Classes;
 using Xunit;
 using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
@@ -18,14 +17,9 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
 
         public void Dispose() => _f.Dispose();
 
-        /// <summary> the lab's flicker unit (ObmeLix\System\Hardware\Flicker-Unit) and a lamp of output 1 + depth·sin(2π·frequency·t) </summary>
+        /// <summary> the shipped flicker unit (ObmeLix\System\Hardware\Flicker-Unit) and a lamp of output 1 + depth·sin(2π·frequency·t) </summary>
         private FlickerCommand Flicker(ObjectID regulation, Laboratory.SimulatedLaboratory lab, double frequency, double depth)
         {
-            var hardware = (Dictionary)_f.Repository._Root._Find(@"ObmeLix\System\Hardware", '\\');
-            var unit = _f.Create<LogicalDevice>(LogicalDevice._ClassID);
-            unit.Name = "Flicker-Unit";
-            hardware.Objects.Append(unit);
-
             var period = new float[200];                // one period, 200 samples
             for (int i = 0; i < period.Length; i++)
                 period[i] = 1f + (float)(depth * Math.Sin(2 * Math.PI * i / period.Length));

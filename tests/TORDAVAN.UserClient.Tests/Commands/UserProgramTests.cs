@@ -18,7 +18,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             var user = users._Locate("Admin") as User;
             var main = users._Locate("JORDAN") as User;
             var shared = main.CreateAt<Dictionary>(ProgramPaths.MainUserProgramsPath, '\\');
-            var factory = _f.Repository._Root.CreateAt<Dictionary>(ProgramPaths.ElvifenProgramsPath, '\\');
+            var factory = _f.Repository._Root._Find(ProgramPaths.ElvifenProgramsPath, '\\');      // shipped
 
             ProgramPaths.AddMissingPathsForUser(user, main);
             ProgramPaths.AddMissingPathsForUser(user, main);
