@@ -1891,7 +1891,7 @@ namespace TORDAVAN.UserClient
 				if (!string.IsNullOrEmpty(options.Target))
 				{
 					// Target names the entry to move in front of. If no entry has that name, index
-					// ends at the count of entries.
+					// ends at the count of entries and the entry goes to the end.
 					index = 0;
 					foreach (ObjectID item in batchDict.Objects)
 					{
@@ -1915,7 +1915,9 @@ namespace TORDAVAN.UserClient
 					{
 						if (moveObj.ObjectID.Equals(item))
 						{
-							// Only the first entry holding the object is moved.
+							// Only the first entry holding the object is moved. The target's index was
+							// taken with the entry still in the list, so one less when it lies behind.
+							if (!string.IsNullOrEmpty(options.Target) && idx < index) index--;
 							batchDict.Objects.Move(idx, index);
 							Log.InfoFormat("Object {0} moved to position {1} in dict {2}", moveObj.Name, index, batchDict.FullPath());
 							return true;

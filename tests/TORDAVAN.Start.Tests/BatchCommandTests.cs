@@ -186,15 +186,15 @@ namespace TORDAVAN.Start.Tests
         }
 
         [Fact]
-        public void Move_an_object_inside_its_dictionary()
+        public void Move_an_object_inside_its_dictionary_in_front_of_a_target()
         {
             using (var db = new BatchDatabase(AddTo(JordanData, DictionaryClass, Id(1)),
                 Dict(Id(1), "A", JordanData, Id(3), Id(4), Id(5)),
                 Dict(Id(3), "First", Id(1)), Dict(Id(4), "Second", Id(1)), Dict(Id(5), "Third", Id(1))))
             {
-                Assert.Equal(0, db.Run(@"move -dict=User\JORDAN\Data\A -o=Third -index=0"));
+                Assert.Equal(0, db.Run(@"move -dict=User\JORDAN\Data\A -o=First -index=0 -target=Third"));
                 IRepository repository = db.Open();
-                Assert.Equal(new[] { "Third", "First", "Second" }, Names(repository, (Dictionary)Find(repository, @"User\JORDAN\Data\A")));
+                Assert.Equal(new[] { "Second", "First", "Third" }, Names(repository, (Dictionary)Find(repository, @"User\JORDAN\Data\A")));
             }
         }
 
