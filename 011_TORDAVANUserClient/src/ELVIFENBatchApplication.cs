@@ -1916,7 +1916,7 @@ namespace TORDAVAN.UserClient
 						if (moveObj.ObjectID.Equals(item))
 						{
 							// Only the first entry holding the object is moved. The target's index was
-							// taken with the entry still in the list, so one less when it lies behind.
+							// taken with the entry still in the list, so one less when the entry lies in front of it.
 							if (!string.IsNullOrEmpty(options.Target) && idx < index) index--;
 							batchDict.Objects.Move(idx, index);
 							Log.InfoFormat("Object {0} moved to position {1} in dict {2}", moveObj.Name, index, batchDict.FullPath());
