@@ -9,7 +9,8 @@
 // to) sample a given light waveform (one or more periods, repeated) at the device's sampling rate.
 // It is a stored class too: created by the repository it keeps its communication object, the
 // path of its distribution file (read with GridDataImporter), its waveform and the outcome of the
-// last hardware check in stored fields.
+// last hardware check in stored fields. As a goniometer laboratory it hands out its goniometer
+// (SimulatedGoniometer).
 namespace Laboratory
 {
     using System;
@@ -33,7 +34,7 @@ namespace Laboratory
     using Result = Tools.General.Result;
     using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
-    public class SimulatedLaboratory : CompositeDevice, ILaborGoniometer, IMeasureDevice
+    public class SimulatedLaboratory : CompositeDevice, ILaborGoniometer, IMeasureDevice, IGoniometerLab
     {
         public new const string _ClassIDString = "9b4d2e61-7a3c-4f08-b5e1-3c6d8a2f1e01";
         public static new readonly ObjectID _ClassID = new ObjectID(_ClassIDString);
@@ -745,6 +746,14 @@ namespace Laboratory
         public bool _SetAsRelativeZero(float x, float y) { ZeroH = x; ZeroV = y; return true; }
         public bool _AddToRelativeZero(float x, float y) { ZeroH += x; ZeroV += y; return true; }
         public void _GotoLastRelativePosition() { }
+
+        #endregion
+
+        #region IGoniometerLab
+
+        private SimulatedGoniometer m_Goniometer;
+        public Type GetGoniometerType() { return typeof(SimulatedGoniometer); }
+        public IGoniometer GetGoniometer() { return m_Goniometer ?? (m_Goniometer = new SimulatedGoniometer(this)); }
 
         #endregion
 

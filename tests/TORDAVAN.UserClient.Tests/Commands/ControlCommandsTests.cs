@@ -8,7 +8,6 @@ using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Datatypes;
 using TORDAVAN.UserClient.Devices;
-using TORDAVAN.UserClient.GOCL;
 using TORDAVAN.UserClient.GridDataExport;
 using TORDAVAN.UserClient.Management;
 using VELNENEX.Core;
@@ -41,9 +40,6 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         private SimulatedLaboratory StoredLab()
         {
             new GridDataExporter(new IesExportFormat()).Export(LabFixture.NewLab(LabFixture.Intensity).Distribution, null, _file + ".ies");
-            // the fixture binds the stored types of 011 and VELNENEX only; the stored laboratory's type is bound here
-            var stored = (VELNENEX.Core.Types.Type)_f.Repository.TryGetObject(SimulatedLaboratory._ClassID).ObjectValue;
-            stored._UnderlyingType = typeof(SimulatedLaboratory);
             var lab = _f.Create<SimulatedLaboratory>(SimulatedLaboratory._ClassID);
             lab.DistributionFile = _file + ".ies";
             lab.MeasureDevice = lab.ObjectID;
@@ -212,48 +208,14 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             Assert.Equal(hcgl.ObjectID, _f.Lab.CurrentCommand);
         }
 
-        /// <summary> a goniometer lab whose goniometer holds GOCL parameters </summary>
-        private sealed class GoclLab : SimulatedLaboratory, IGoniometerLab
-        {
-            public readonly GoclGonio Gonio = new GoclGonio();
-            public GoclLab(TORDAVAN.UserClient.Data.Blocks.GridData distribution) : base(distribution) { }
-            public Type GetGoniometerType() => typeof(GoclGonio);
-            public IGoniometer GetGoniometer() => Gonio;
-        }
-
-        private sealed class GoclGonio : IGoniometer, IHaveGOCLParameter
-        {
-            public float a { get; set; } = 1f;
-            public float b { get; set; } = 2f;
-            public float c { get; set; } = 3f;
-            public float d => 4f;
-            public float u => 5f;
-            public float r { get; set; } = 6f;
-            public void ResetGOCLParameters() { a = 0f; b = 0f; c = 0f; r = 0f; }
-            public float[] GetCurrentAngularPosition() => new float[2];
-        }
-
         [Fact]
-        public void Gocl_zero_headlamp_position_resets_the_goniometer_parameters_and_cut_off_needs_a_projector()
+        public void Gocl_zero_headlamp_position_resets_the_goniometer_parameters()
         {
+            var gonio = (SimulatedGoniometer)_f.Lab.GetGoniometer();
+            gonio.a = 1f; gonio.b = 2f; gonio.c = 3f; gonio.r = 6f;
             var zero = _f.Create<GOCLSetZeroHeadlampPosition>(GOCLSetZeroHeadlampPosition._ClassID);
-            Assert.Equal(CommandState.csNotDone, zero.Execute(_f.Lab));     // no GOCL goniometer
-            var lab = new GoclLab(LabFixture.NewLab(LabFixture.Intensity).Distribution);
-            Assert.Equal(CommandState.csDone, zero.Execute(lab));
-            Assert.Equal(0f, lab.Gonio.a);
-            Assert.Equal(0f, lab.Gonio.r);
-
-        }
-
-        /// <summary> a cut-off line projector among the laboratory's devices </summary>
-        public sealed class Projector : VELNENEX.IO.Classes.PhysicalDevice, IProjectCutOffLines
-        {
-            public Projector(IComplexProperty parent) : base(parent) { }
-            public ObjectID DisplayingObject { get; private set; }
-            public float OffsetX, OffsetY, Scale;
-            public void DisplayCutOffLine(ObjectID cutoffDisplaytype) { DisplayingObject = cutoffDisplaytype; }
-            public void SetOffsetAndScale(float offsetx, float offsety, float scale) { OffsetX = offsetx; OffsetY = offsety; Scale = scale; }
-            public void ClearDisplay() { DisplayingObject = ObjectID.Null; }
+            Assert.Equal(CommandState.csDone, zero.Execute(_f.Lab));
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f }, new[] { gonio.a, gonio.b, gonio.c, gonio.r });
         }
 
         [Fact]
@@ -264,10 +226,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             Assert.Equal(CommandState.csNotDone, cutOff.Execute(lab));     // no projector
             Assert.Null(cutOff.Unit);
 
-            // a stored device whose class is the projector (the physical-device type bound to it for this test)
-            var type = (VELNENEX.Core.Types.Type)_f.Repository.TryGetObject(VELNENEX.IO.Classes.PhysicalDevice._ClassID).ObjectValue;
-            type._UnderlyingType = typeof(Projector);
-            var projector = _f.Create<Projector>(VELNENEX.IO.Classes.PhysicalDevice._ClassID);
+            var projector = _f.Create<SimulatedProjector>(SimulatedProjector._ClassID);
             lab.Devices.Append(projector);
 
             var pattern = ObjectID.New();

@@ -25,7 +25,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             Application._Load(options)._Repository.MainRepository.Save();
             Repository = Application._Load(options)._Repository.BaseRepository;
             Bind(typeof(UserClient.Commands.Point).Assembly, typeof(VELNENEX.Reports.IListOfObjects).Assembly,
-                 typeof(VELNENEX.Forms.Actions.DialogAction).Assembly, typeof(VELNENEX.IO.Classes.LogicalDevice).Assembly);
+                 typeof(VELNENEX.Forms.Actions.DialogAction).Assembly, typeof(VELNENEX.IO.Classes.LogicalDevice).Assembly, typeof(SimulatedLaboratory).Assembly);
             Lab = new SimulatedLaboratory(Distribution(Intensity)) { Repository = Repository };
         }
 
