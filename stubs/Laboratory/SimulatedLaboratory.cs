@@ -239,8 +239,8 @@ namespace Laboratory
             return Distribution.InterpolatedValueAt(h, v) * OutputFactor;
         }
 
-        private float Distance { get { return Distribution != null ? Distribution.Distance : 0f; } }
-        private ResultUnit Unit { get { return Distribution != null ? Distribution.Unit : ResultUnit.Candela; } }
+        internal float Distance { get { return Distribution != null ? Distribution.Distance : 0f; } }
+        internal ResultUnit Unit { get { return Distribution != null ? Distribution.Unit : ResultUnit.Candela; } }
 
         /// <summary>
         /// Luminous flux of the distribution (candela grid on H-V angles, see

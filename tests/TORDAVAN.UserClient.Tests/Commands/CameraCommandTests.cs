@@ -207,10 +207,13 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         }
 
         [Fact]
-        public void ScreenGrid_turns_the_goniometer_and_stitches_the_wall_images()
+        public void ScreenGrid_turns_the_goniometer_stitches_the_wall_images_and_corrects_them_by_the_photometer()
         {
             _camera.TestDistance = 25f;
             var grid = NewScreenGrid();
+            // a wall coefficient 4 % too high makes the camera read 4 % low; the photometer's reading at the maximum corrects it
+            grid.PhotometryCalibration.LuminanceCoefficient = new Mat<float>(new Size(100, 60), new Scalar(1.04 / Math.PI));
+            grid.PhotometerCorrection = true;
 
             ObjectID state = grid.Execute(_f.Lab);
 
