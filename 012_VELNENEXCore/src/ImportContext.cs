@@ -15,8 +15,9 @@ namespace VELNENEX.Core
     /// place of IDs), &lt;Object ID Class [Name Frozen]&gt;
     /// elements whose &lt;Field&gt; children are read by the types of the fields, &lt;File Path
     /// Target&gt; elements naming separately exported files and a &lt;Continue Path&gt; element naming
-    /// the next file of the chain. References to objects that are not there yet are bound once
-    /// the whole import has been read.
+    /// the next file of the chain. References to objects that are not there yet are bound as soon
+    /// as the object is read (so a type's field type may follow the type), the rest once the whole
+    /// import has been read.
     /// </summary>
     public class ImportContext
     {
@@ -509,6 +510,9 @@ namespace VELNENEX.Core
                                 o.Name = n;
                             if (m_DefaultACLID.IsValid())
                                 o.ACL = m_DefaultACLID;
+                            List<UndefinedRefInfo> waiting;
+                            if (UndefinedRefs.TryGetValue(newObjectID, out waiting) && UndefinedRefs.Remove(newObjectID))
+                                waiting.ForEach(info => info.Bind(m_Repository, newObjectID));
                         }
                     }
                     else

@@ -84,14 +84,38 @@ namespace TORDAVAN.Start.Tests
                 + Dict(Id(903), "Data", Id(900));
         }
 
-        [Fact]
-        public void Analyze_clears_the_sub_command_of_a_labor_communication()
+        const string Corners = "c0a7e2d1-5b3f-4e6a-9d84-2f1c3b5a7f01";
+
+        /// <summary> Data\Database\ColorAreas\Red (three corners) and a program "Lamp" whose colour area it is </summary>
+        static string[] RedColorArea()
         {
-            using (var db = new BatchDatabase(AddTo(JordanData, DictionaryClass, Id(1)),
-                Obj(Id(1), LaborCommunication, "Comm", JordanData, Field("SubCommand", JordanData))))
+            string corners = string.Concat(new[] { "0.6", "0.7", "0.65" }.Select(x => "<Element>" + Field("X", x) + Field("Y", "0.3") + "</Element>"));
+            return new[] { AddTo(JordanData, DictionaryClass, Id(10), Id(13)),
+                Dict(Id(10), "Database", JordanData, Id(11)), Dict(Id(11), "ColorAreas", Id(10), Id(12)),
+                Obj(Id(12), ColorArea, "Red", Id(11), "<Field Name=\"Corners\"><Container>" + corners + "</Container></Field>"),
+                Obj(Id(13), Program, "Lamp", JordanData, Field("ColorArea", Id(12))) };
+        }
+
+        /// <summary> runs the command, then again in a second run on the database the first one saved </summary>
+        static IRepository RunTwice(BatchDatabase db, string command)
+        {
+            Assert.Equal(0, db.Run(command));
+            File.Delete(db.InitFile);
+            Assert.Equal(0, db.Run(command));
+            IRepository repository = db.Open();
+            Object red = Find(repository, @"User\JORDAN\Data\Database\ColorAreas\Red");
+            Assert.Equal(3, ((IContainerBase)red._Property[new System.Guid(Corners)]).Count);
+            Assert.Equal(red.ObjectID, Value<ObjectID>(Find(repository, @"User\JORDAN\Data\Lamp"), ProgramColorArea));
+            return repository;
+        }
+
+        [Fact]
+        public void Analyze_clears_the_sub_command_of_a_labor_communication_and_keeps_the_colour_areas()
+        {
+            using (var db = new BatchDatabase(RedColorArea().Concat(new[] { AddTo(JordanData, DictionaryClass, Id(1)),
+                Obj(Id(1), LaborCommunication, "Comm", JordanData, Field("SubCommand", JordanData)) }).ToArray()))
             {
-                Assert.Equal(0, db.Run(@"analyze -main=User\JORDAN"));
-                Object comm = Find(db.Open(), @"User\JORDAN\Data\Comm");
+                Object comm = Find(RunTwice(db, @"analyze -main=User\JORDAN"), @"User\JORDAN\Data\Comm");
                 Assert.True(Value<ObjectID>(comm, SubCommand).IsNull());
             }
         }
@@ -317,12 +341,11 @@ namespace TORDAVAN.Start.Tests
         [Fact]
         public void Missing_clears_a_reference_to_an_orphaned_none_color_area()
         {
-            using (var db = new BatchDatabase(AddTo(JordanData, DictionaryClass, Id(1)),
+            using (var db = new BatchDatabase(RedColorArea().Concat(new[] { AddTo(JordanData, DictionaryClass, Id(1)),
                 Obj(Id(1), Program, "Program", JordanData, Field("ColorArea", Id(2))),
-                Obj(Id(2), ColorArea, "&lt;none&gt;", "00000000-0000-0000-0000-000000000000")))
+                Obj(Id(2), ColorArea, "&lt;none&gt;", "00000000-0000-0000-0000-000000000000") }).ToArray()))
             {
-                Assert.Equal(0, db.Run(@"missing -target=User\JORDAN"));
-                Object program = Find(db.Open(), @"User\JORDAN\Data\Program");
+                Object program = Find(RunTwice(db, @"missing -target=User\JORDAN"), @"User\JORDAN\Data\Program");
                 Assert.True(Value<ObjectID>(program, ProgramColorArea).IsNull());
             }
         }
