@@ -12,7 +12,7 @@ namespace VELNENEX.Core
     /// <summary>
     /// Reads the XML that ExportContext and XportContext write into a repository: a root element
     /// &lt;VELNENEX Version="1.0" Main="id"&gt; holding &lt;Define Name ID&gt; (symbolic names used in
-    /// place of IDs), &lt;Object ID Class [Name Frozen]&gt;
+    /// place of IDs, each file its own), &lt;Object ID Class [Name Frozen]&gt;
     /// elements whose &lt;Field&gt; children are read by the types of the fields, &lt;File Path
     /// Target&gt; elements naming separately exported files and a &lt;Continue Path&gt; element naming
     /// the next file of the chain. References to objects that are not there yet are bound as soon
@@ -34,7 +34,7 @@ namespace VELNENEX.Core
         private string m_ReplaceSearch;
         private string m_ReplaceWith;
         private int m_ErrorCount;
-        private readonly Dictionary<string, ObjectID> m_Defines = new Dictionary<string, ObjectID>();
+        private Dictionary<string, ObjectID> m_Defines = new Dictionary<string, ObjectID>();
         private readonly Dictionary<Guid, string> m_OldFieldNames = new Dictionary<Guid, string>();
         private readonly Dictionary<Guid, string> m_NewFieldNames = new Dictionary<Guid, string>();
 
@@ -116,8 +116,10 @@ namespace VELNENEX.Core
 
         /// <summary>
         /// ObjectID written in the XML; the root alias stands for the root of the repository.
-        /// Text that is no ID gives ObjectID.Null, reported as an error unless it is a reference
-        /// value (which may be empty).
+        /// A symbolic name that no &lt;Define&gt; declares ($class, @object, ~dictionary of the view
+        /// format of ExportViewContext) names an object of the file: it gets a new ID.
+        /// Other text that is no ID gives ObjectID.Null, reported as an error unless it is a
+        /// reference value (which may be empty).
         /// </summary>
         public ObjectID GetReference(string text, bool isReference)
         {
@@ -125,6 +127,10 @@ namespace VELNENEX.Core
             if (text != null && m_Defines.TryGetValue(text.Trim(), out id))
             {
                 // symbolic name declared by a <Define> (XportContext output)
+            }
+            else if (text != null && text.Trim().Length > 1 && "$@~#".IndexOf(text.Trim()[0]) >= 0)
+            {
+                id = m_Defines[text.Trim()] = ObjectID.New();
             }
             else if (text == null || !ObjectID.TryParse(text.Trim(), out id))
             {
@@ -384,7 +390,10 @@ namespace VELNENEX.Core
                                     if (File.Exists(nested))
                                     {
                                         List<ObjectID> nestedMain = new List<ObjectID>();
+                                        Dictionary<string, ObjectID> defines = m_Defines;
+                                        m_Defines = new Dictionary<string, ObjectID>();
                                         ImportOneFile(nested, nestedMain);
+                                        m_Defines = defines;
                                         AppendToTarget(GetReference(fileTarget, true), nestedMain);
                                     }
                                     else
