@@ -83,9 +83,9 @@ namespace SYREREX.DataProcessor.Tests
 
             string pf = Path.Combine(m_Root, "capture.pf");
             Assert.Equal(0, cam.CaptureColorHighDyn(pf, 0.1, 3, 1));
-            byte[] head = new byte[2];
-            using (FileStream s = File.OpenRead(pf)) s.Read(head, 0, 2);
-            Assert.Equal("PF", Encoding.ASCII.GetString(head));
+            byte[] head = new byte[4];
+            using (FileStream s = File.OpenRead(pf)) s.Read(head, 0, 4);
+            Assert.Equal("Typ=", Encoding.ASCII.GetString(head));
         }
         [Fact]
         public void FailingCommandEndsTheHelper()

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using ELVIFEN.GeneralPhotometry;
 using OpenCvSharp;
 
@@ -63,9 +61,10 @@ namespace ELVIFEN.OpenCVSharp
         }
 
         /// <summary>
-        /// Writes the first channel as pixel file: an ASCII header of "key=value" lines (format,
-        /// size, quantity, unit, length unit, axis names, geometry x;y;width;height) ended by an
-        /// empty line, then width * height little-endian float32 values row by row. Returns false
+        /// Writes the first channel as PF file (see
+        /// <see cref="ELVIFEN.GeneralPhotometry.Spatial.IO.Formats.PF.WriteFile"/>); a geometry
+        /// gives the world coordinates of the first and last column (Left, Right) and line (Top,
+        /// Bottom). Quantity, unit and axis names have no place in the PF header. Returns false
         /// when the file cannot be written.
         /// </summary>
         public static bool SaveAsPF(this Mat image, string path, string quantity = "", string unit = "", string lengthunit = "", string xname = "", string yname = "", Rect2f geometry = default)
@@ -74,24 +73,21 @@ namespace ELVIFEN.OpenCVSharp
             {
                 using (var f = new Mat())
                 {
-                    image.ConvertTo(f, MatType.CV_32FC(image.Channels()));
+                    image.ConvertTo(f, MatType.CV_64FC(image.Channels()));
                     using (var first = image.Channels() > 1 ? f.ExtractChannel(0) : f.Clone())
                     using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write))
-                    using (var writer = new BinaryWriter(stream))
                     {
-                        var header = new StringBuilder();
-                        header.Append("PF\n");
-                        header.Append(string.Format(CultureInfo.InvariantCulture, "Width={0}\nHeight={1}\n", first.Width, first.Height));
-                        header.Append("Quantity=" + quantity + "\nUnit=" + unit + "\nLengthUnit=" + lengthunit + "\nXName=" + xname + "\nYName=" + yname + "\n");
-                        header.Append(string.Format(CultureInfo.InvariantCulture, "Geometry={0};{1};{2};{3}\n", geometry.X, geometry.Y, geometry.Width, geometry.Height));
-                        header.Append("Format=float32\n\n");
-                        writer.Write(Encoding.ASCII.GetBytes(header.ToString()));
-                        first.GetRectangularArray(out float[,] data);
-                        foreach (var v in data)
-                            writer.Write(v);
+                        first.GetRectangularArray(out double[,] data);
+                        var values = new double[first.Width, first.Height, 1];
+                        for (int r = 0; r < first.Height; r++)
+                            for (int c = 0; c < first.Width; c++)
+                                values[c, r, 0] = data[r, c];
+                        var pf = new ELVIFEN.GeneralPhotometry.Spatial.IO.Formats.PF(new ELVIFEN.GeneralPhotometry.Spatial.LuminanceImage { Values = values }, null, false);
+                        if (geometry != default(Rect2f))
+                            pf.SetCoordinates(geometry.Left, geometry.Right, geometry.Top, geometry.Bottom);
+                        return pf.WriteFile(path, stream);
                     }
                 }
-                return true;
             }
             catch (Exception ex)
             {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Text;
+using ELVIFEN.GeneralPhotometry.Spatial.IO;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.Data.Blocks;
 using TORDAVAN.UserClient.Datatypes;
@@ -88,14 +88,11 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Measurement(out Cmd.Area area);
             string pf = Path.Combine(_dir, "a.pf");
             Assert.True(new ExportPFcontext(Repository, pf).Output(area.ObjectID));
-            byte[] bytes = File.ReadAllBytes(pf);
-            int zero = Array.IndexOf(bytes, (byte)0);
-            string header = Encoding.ASCII.GetString(bytes, 0, zero);
-            Assert.Contains("Lines=2", header);
-            Assert.Contains("Columns=3", header);
-            Assert.Equal(6 * 4, bytes.Length - zero - 1);
-            // bottom-up: the first row written is the top grid row V = 1
-            Assert.Equal(10f, BitConverter.ToSingle(bytes, zero + 1));
+            double[,,] values = ILuminanceImageFileHelper.FromFile(pf).LuminanceImage.Values;
+            Assert.Equal(new[] { 3, 2 }, new[] { values.GetLength(0), values.GetLength(1) });
+            // bottom-up: the first line written is the top grid row V = 1
+            Assert.Equal(new double[] { 10, 11, 12, 0, 1, 2 },
+                new[] { values[0, 0, 0], values[1, 0, 0], values[2, 0, 0], values[0, 1, 0], values[1, 1, 0], values[2, 1, 0] });
             Assert.False(new ExportPFcontext(Repository, pf).Output(ObjectID.Null));
         }
     }

@@ -8,9 +8,10 @@ using ELVIFEN.GeneralPhotometry.Spatial.Metadata;
 namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
 {
     /// <summary>
-    /// TechnoTeam PF image ("Pic98::TPlane&lt;float&gt;"): an ASCII header of key=value lines
-    /// ended by an empty line, then little-endian float32 values line by line (three per pixel
-    /// for a colour image). Besides Lines and Columns the header carries the world coordinates of
+    /// TechnoTeam PF image ("Pic98::TPlane&lt;float&gt;", as Data/ExportPFcontext writes it): an
+    /// ASCII header of key=value lines (Typ, Lines, Columns, FirstLine, FirstColumn, ...) ended by
+    /// a zero byte, then little-endian float32 values line by line (three per pixel for a colour
+    /// image). Besides Lines and Columns the header carries the world coordinates of
     /// three reference pixels: column 0 has dX0, column iX1 has dX1; line 0 has dY0, line iY2 has
     /// dY2. Without them the coordinates are the pixel indices.
     /// </summary>
@@ -56,9 +57,8 @@ namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
             if (LuminanceImage?.Values == null || stream == null)
                 return false;
             var inv = CultureInfo.InvariantCulture;
-            var header = new StringBuilder("PF\r\n");
-            header.Append("Typ=").Append(IsColor ? "Pic98::TPlane<Rgb<float>>" : "Pic98::TPlane<float>").Append("\r\n");
-            header.Append("Lines=").Append(Lines).Append("\r\nColumns=").Append(Columns).Append("\r\n");
+            var header = new StringBuilder("Typ=").Append(IsColor ? "Pic98::TPlane<Rgb<float>>" : "Pic98::TPlane<float>").Append("\r\n");
+            header.Append("Lines=").Append(Lines).Append("\r\nColumns=").Append(Columns).Append("\r\nFirstLine=0\r\nFirstColumn=0\r\n");
             header.AppendFormat(inv, "iX1={0}\r\niY2={1}\r\ndX0={2:R}\r\ndX1={3:R}\r\ndY0={4:R}\r\ndY2={5:R}\r\n", iX1, iY2, dX0, dX1, dY0, dY2);
             if (CaptureInfo != null)
             {
@@ -66,7 +66,7 @@ namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
                 if (!string.IsNullOrEmpty(CaptureInfo.Lens)) header.Append("Lens=").Append(CaptureInfo.Lens).Append("\r\n");
                 header.Append("IntegrationTime=").Append(CaptureInfo.IntegrationTime.ToString("R", inv)).Append("\r\n");
             }
-            header.Append("\r\n");
+            header.Append('\0');
             try
             {
                 var writer = new BinaryWriter(stream);
@@ -87,7 +87,7 @@ namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
         }
 
         /// <summary>
-        /// Reads a PF file written by WriteFile or LuminanceImage.SaveAsPF; throws
+        /// Reads a PF file written by WriteFile or Data/ExportPFcontext; throws
         /// InvalidDataException for another format.
         /// </summary>
         public static PF FromFile(string filename)
@@ -95,18 +95,20 @@ namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
             using (var reader = new BinaryReader(File.OpenRead(filename)))
             {
                 var header = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                string first = ReadLine(reader);
-                if (first != "PF")
-                    throw new InvalidDataException($"{filename} is no PF file");
-                for (string line = ReadLine(reader); !string.IsNullOrEmpty(line); line = ReadLine(reader))
+                var text = new StringBuilder();
+                for (byte b = reader.ReadByte(); b != 0; b = reader.ReadByte())
+                    text.Append((char)b);
+                foreach (string line in text.ToString().Split('\r', '\n'))
                 {
                     int eq = line.IndexOf('=');
                     if (eq > 0)
                         header[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
                 }
+                if (!header.TryGetValue("Typ", out string typ) || !typ.StartsWith("Pic98::TPlane"))
+                    throw new InvalidDataException($"{filename} is no PF file");
                 var inv = CultureInfo.InvariantCulture;
                 int lines = int.Parse(header["Lines"], inv), columns = int.Parse(header["Columns"], inv);
-                bool color = header.TryGetValue("Typ", out string typ) && typ.Contains("Rgb");
+                bool color = typ.Contains("Rgb");
                 int channels = color ? 3 : 1;
                 var values = new double[columns, lines, channels];
                 for (int l = 0; l < lines; l++)
@@ -131,20 +133,6 @@ namespace ELVIFEN.GeneralPhotometry.Spatial.IO.Formats
                 }
                 return pf;
             }
-        }
-
-        private static string ReadLine(BinaryReader reader)
-        {
-            var sb = new StringBuilder();
-            while (true)
-            {
-                char ch = (char)reader.ReadByte();
-                if (ch == '\n')
-                    break;
-                if (ch != '\r')
-                    sb.Append(ch);
-            }
-            return sb.ToString();
         }
     }
 }
