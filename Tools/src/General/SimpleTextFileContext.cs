@@ -48,18 +48,19 @@ namespace Tools.General
         }
 
         /// <summary>
-        /// Moves the position behind the next occurrence of <paramref name="marker"/>, after first
-        /// skipping <paramref name="skipCount"/> occurrences. Returns false and closes the file if
-        /// there are not enough occurrences left.
+        /// Moves the position behind occurrence number <paramref name="occurrence"/> (0 the first)
+        /// of <paramref name="marker"/> counted from the start of the text, or behind the next
+        /// occurrence when the position is already past that one. Returns false and closes the
+        /// file if there is no such occurrence.
         /// </summary>
-        public bool SkipUntil(string marker, int skipCount, bool ignoreCase)
+        public bool SkipUntil(string marker, int occurrence, bool ignoreCase)
         {
             if (!FileOpen || string.IsNullOrEmpty(marker))
                 return false;
-            int position = _position;
-            for (int i = 0; i <= System.Math.Max(skipCount, 0); i++)
+            int position = 0;
+            for (int i = 0; i <= System.Math.Max(occurrence, 0); i++)
             {
-                int found = _text.IndexOf(marker, position, Comparison(ignoreCase));
+                int found = _text.IndexOf(marker, i < occurrence ? position : System.Math.Max(position, _position), Comparison(ignoreCase));
                 if (found < 0)
                 {
                     Close();

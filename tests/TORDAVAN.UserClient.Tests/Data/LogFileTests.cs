@@ -29,7 +29,10 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             // 3, 4, 5; the skipped step is interpolated between 10 and 20.
             string text = "12:00:00 - scan 0/5 > 1 >> hor4R\n"
                           + Reading(1, -2, 5) + Reading(7, -1, 5) + Reading(10, 0, 5) + Reading(20, 2, 5)
-                          + Reading(25, 3, 5) + Reading(40, 4, 5) + Reading(3, 5, 5);
+                          + Reading(25, 3, 5) + Reading(40, 4, 5) + Reading(3, 5, 5)
+                          + "12:01:00 - scan 0/6 > 1 >> hor4R\n"
+                          + Reading(30, -1, 6) + Reading(31, 0, 6) + Reading(32, 1, 6) + Reading(33, 2, 6)
+                          + Reading(34, 3, 6) + Reading(35, 4, 6) + Reading(3, 5, 6);
             File.WriteAllText(_file, text);
 
             ScanData scan = ScanData.ReadFromLogFile(_file, 0);
@@ -41,8 +44,11 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(new[] { 10f, 15f, 20f, 25f, 40f }, new[] { scan[0], scan[1], scan[2], scan[3], scan[4] });
             Assert.Equal(40f, scan.MaxValue);
 
-            // only one scan in the file, and no file at all
-            Assert.Null(ScanData.ReadFromLogFile(_file, 1));
+            // the second scan, no third one in the file, and no file at all
+            scan = ScanData.ReadFromLogFile(_file, 1);
+            Assert.Equal(6f, scan.At);
+            Assert.Equal(new[] { 31f, 32f, 33f, 34f, 35f }, new[] { scan[0], scan[1], scan[2], scan[3], scan[4] });
+            Assert.Null(ScanData.ReadFromLogFile(_file, 2));
             Assert.Null(ScanData.ReadFromLogFile(_file + ".missing", 0));
         }
 
