@@ -67,13 +67,16 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
-        public void Area_measurement_is_converted_to_a_program_of_points()
+        public void Area_measurement_is_converted_to_a_program_of_points_and_a_camera_grid()
         {
             var source = Repository.create<Cmd.Measurement>(Cmd.Measurement._ClassID, false);
             source.Name = "source";
             source.Program = CreateProgram(CreateArea()).ObjectID;
 
-            var target = CreateProgram(CreatePoint("on node", 1, 0), CreatePoint("between nodes", 0.5f, 0.5f), CreatePoint("outside", 5, 0));
+            var camera = Repository.create<Cmd.CameraGrid>(Cmd.CameraGrid._ClassID, false);
+            camera.FromH = -1; camera.ToH = 1; camera.StepH = 1;
+            camera.FromV = -1; camera.ToV = 0; camera.StepV = 1;
+            var target = CreateProgram(CreatePoint("on node", 1, 0), CreatePoint("between nodes", 0.5f, 0.5f), CreatePoint("outside", 5, 0), camera);
             var vg = new VirtualGoniometer.VirtualGoniometer(source, target);
 
             var matches = new List<CommandMatchResult>();
@@ -85,14 +88,22 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(MatchRatings.NotInRange, matches[2].MatchRating);
 
             Assert.True(vg.Convert());
-            Assert.Equal(2f / 3f, vg.CanConvertPercentage, 4);
+            Assert.Equal(3f / 4f, vg.CanConvertPercentage, 4);
             VirtualMeasurement result = vg.VirtualMeasurement;
-            var points = VirtualGoniometer.VirtualGoniometer.GetMeasuredCommands(Repository.TryGet<Cmd.Program>(result.Program)).Cast<Cmd.Point>().ToList();
+            var commands = VirtualGoniometer.VirtualGoniometer.GetMeasuredCommands(Repository.TryGet<Cmd.Program>(result.Program));
+            var points = commands.OfType<Cmd.Point>().ToList();
             Assert.Equal(3, points.Count);
             // source grid at H = 1, V = 0: 10 * 1 + 3 + 1 = 14 cd
             Assert.Equal(14f, points[0].maxValue, 3);
             Assert.Equal(14f, points[0].maxDeviceValue, 3);
             Assert.Equal(CommandState.csDone, points[0].State);
+
+            // the virtual camera sees the whole grid from one goniometer position (0, 0)
+            var grid = (Cmd.CameraGrid)commands[3];
+            Assert.Equal(CommandState.csDone, grid.State);
+            var data = (GridData)BlockData.TryUnpack(grid.Data, grid.Scope);
+            Assert.Equal(14f, data.InterpolatedValueAt(1, 0), 3);
+            Assert.Equal(2f, data.InterpolatedValueAt(-1, -1), 3);
         }
 
         [Fact]

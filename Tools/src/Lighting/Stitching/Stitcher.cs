@@ -62,7 +62,9 @@ namespace Tools.Lighting.Stitching
             if (width <= 0)
                 return null;
             double range = rangeMax - rangeMin;
-            int count = range <= width ? 1 : (int)System.Math.Ceiling((range - width) / (width * (1 - Overlap))) + 1;
+            // A field that covers the range (within the 1e-9 that CameraMeasurement.TryGetValue
+            // allows) takes one centred position: the margins cancel in it.
+            int count = range <= width + 2 * EdgeMargin + 1e-9 ? 1 : (int)System.Math.Ceiling((range - width) / (width * (1 - Overlap))) + 1;
             var positions = new double[count];
             for (int i = 0; i < count; i++)
             {
