@@ -206,12 +206,14 @@ def main():
         fields = list(c['fields'])
         base = resolve(classes, c, c['base'])
         chain = set()
-        while base is not None and base['id'] is None and base['name'] not in chain:
+        # 012's Object is the stored base type itself: its fields are not folded in
+        while base is not None and base['id'] is None and base['name'] not in chain \
+                and not (base['assembly'] is None and base['name'] == 'Object'):
             chain.add(base['name'])
             fields = list(base['fields']) + fields
             base = resolve(classes, base, base['base'])
         is_value = base is not None and base['name'] == 'ComplexValue' or (c['base'] or '').endswith('ComplexValue')
-        base_id = None if is_value else (base['id'] if base is not None else '0ac0ac0a-c0ac-0bec-0003-000000000002')
+        base_id = None if is_value else ((base['id'] if base is not None else None) or '0ac0ac0a-c0ac-0bec-0003-000000000002')
         lines = ['  <Object ID="%s" Class="%s" Name="%s">' % (c['id'], COMPLEX_TYPE if is_value else OBJECT_TYPE, c['name']),
                  '    <Field Name="Parent">%s</Field>' % CLASSES_DICT,
                  '    <Field Name="Group">%s</Field>' % c['id'],
