@@ -90,7 +90,8 @@ namespace ELVIFEN.Camera
             grabbing = true;
             if (Capture.Grab())
             {
-                Mat frame = Capture.RetrieveMat();
+                Mat frame = new Mat();
+                Capture.Retrieve(frame);
                 CurrentFrame = frame;
             }
 

@@ -16,8 +16,8 @@ namespace ELVIFEN.Camera.Tests
             using (var writer = new VideoWriter(file, FourCC.MJPG, 25, new Size(64, 48)))
             {
                 Assert.True(writer.IsOpened());
-                for (int i = 0; i < 20; i++)
-                    using (var frame = new Mat(48, 64, MatType.CV_8UC3, new Scalar(10 * i, 100, 200)))
+                for (int i = 0; i < 7; i++)
+                    using (var frame = new Mat(48, 64, MatType.CV_8UC3, new Scalar(30 * i, 100, 200)))
                         writer.Write(frame);
             }
             try
@@ -26,16 +26,20 @@ namespace ELVIFEN.Camera.Tests
                 Assert.True(controller.Initialized);
                 var frames = new List<Mat>();
                 var done = new ManualResetEventSlim();
-                controller.OnNewFrame += (s, m) => { lock (frames) { frames.Add(m); if (frames.Count == 5) done.Set(); } };
+                controller.OnNewFrame += (s, m) => { lock (frames) { frames.Add(m); if (frames.Count == 7) done.Set(); } };
                 controller.Capture = new VideoCapture(file);
                 controller.Start();
                 Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                Thread.Sleep(100);
                 controller.Stop();
                 lock (frames)
                 {
+                    // every frame of the file arrives, in order
+                    Assert.Equal(7, frames.Count);
                     Assert.Equal(new Size(64, 48), frames[0].Size());
                     Assert.Same(frames[frames.Count - 1], controller.CurrentFrame);
-                    Assert.InRange(frames[0].Get<Vec3b>(10, 10).Item1, 95, 105);
+                    for (int i = 0; i < 7; i++)
+                        Assert.InRange(frames[i].Get<Vec3b>(10, 10).Item0, 30 * i - 5, 30 * i + 5);
                 }
             }
             finally { File.Delete(file); }
