@@ -429,7 +429,9 @@ namespace TORDAVAN.ZensaVik
             float.TryParse(vals[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var maxmv);
             int.TryParse(vals[3].Substring(0, 1), out var oversampling);
             int.TryParse(vals[3].Last().ToString(), out var range);
-            var result = new ResultFlicker(_unitName, range, maxmv, minmv, oversampling, data);
+            var samples = data?.Select(v => (float)v).ToArray();
+            var result = new ResultFlicker(_unitName, 0, Tools.Lighting.Flicker.FlickerCalculations.PercentFlicker(samples),
+                Tools.Lighting.Flicker.FlickerCalculations.FlickerIndex(samples), Range, data);
             Log.InfoFormat(string.Format("Flicker unit >{0}< stop measure: {1}. Received {2} values ({3} bytes). Min/Max {4}/{5}.",
                     result.DeviceName, measurement, result.Data?.Length ?? 0, _dataBuffer?.Length ?? 0, result.Minimum, result.Maximum));
 

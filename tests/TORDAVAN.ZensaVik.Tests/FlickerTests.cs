@@ -1,6 +1,5 @@
 using System.Linq;
 using Tools.General.IOAdapter;
-using Tools.Lighting.Flicker;
 using TORDAVAN.General;
 using TORDAVAN.ZensaVik.Tests.Peers;
 using Xunit;
@@ -9,14 +8,12 @@ namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
     /// Job 5: flicker units on serial peers that send sample blocks of a known waveform; percent
-    /// flicker and flicker index of the received samples.
+    /// flicker and flicker index of the received samples in the unit's results.
     /// </summary>
     public class FlickerTests
     {
-        /// <summary>Square wave 200 / 1000 with 25 % duty cycle and a period of 128 samples.</summary>
-        private static ushort Square(int i) => (ushort)(i % 128 < 32 ? 1000 : 200);
-
-        private static float[] Samples(ResultFlicker result) => result.Data.Select(v => (float)v).ToArray();
+        /// <summary>Square wave 300 / 900 with 25 % duty cycle and a period of 128 samples.</summary>
+        private static ushort Square(int i) => (ushort)(i % 128 < 32 ? 900 : 300);
 
         [Fact]
         public void FlickerUnitMeasuresTheWaveform()
@@ -33,10 +30,11 @@ namespace TORDAVAN.ZensaVik.Tests
                 ResultFlicker result = multi.Results.Single();
                 Assert.Equal("F1", result.DeviceName);
                 Assert.Equal(32768, result.Data.Length);
-                Assert.Equal(200, result.Minimum);
-                Assert.Equal(1000, result.Maximum);
-                Assert.Equal(66.667f, FlickerCalculations.PercentFlicker(Samples(result)), 2);
-                Assert.Equal(0.375f, FlickerCalculations.FlickerIndex(Samples(result)), 3);
+                Assert.Equal(300, result.Minimum);
+                Assert.Equal(900, result.Maximum);
+                Assert.Equal(50f, result.PercentFlicker, 2);
+                Assert.Equal(0.25f, result.FlickerIndex, 3);
+                Assert.Equal(103, result.DeviceRange);  // auto range, at range 3
                 lock (peer.Commands)
                     Assert.Contains("FLI:GET", peer.Commands);
                 unit._Close();
@@ -54,9 +52,9 @@ namespace TORDAVAN.ZensaVik.Tests
                 Assert.True(unit._Initialize());
                 ResultMultiFlicker multi = (ResultMultiFlicker)unit._GetResult();
                 Assert.Equal(new[] { "A", "B" }, multi.Results.Select(r => r.DeviceName));
-                Assert.Equal(66.667f, FlickerCalculations.PercentFlicker(Samples(multi.Results[0])), 2);
-                Assert.Equal(20f, FlickerCalculations.PercentFlicker(Samples(multi.Results[1])), 2);
-                Assert.Equal(0.1f, FlickerCalculations.FlickerIndex(Samples(multi.Results[1])), 3);
+                Assert.Equal(50f, multi.Results[0].PercentFlicker, 2);
+                Assert.Equal(20f, multi.Results[1].PercentFlicker, 2);
+                Assert.Equal(0.1f, multi.Results[1].FlickerIndex, 3);
                 unit._Close();
             }
         }
