@@ -202,7 +202,7 @@ namespace SYREREX
             {
                 if (Pipe.Write(SYREREX.DataProcessor.Commands.TTILMD_GetLID))
                 {
-                    Pipe.Read(out lid);
+                    return Pipe.Read(out lid);
                 }
             }
             catch (Exception ex) { Logger.Log.Error($"GridStitching {ex.Message}, "); }

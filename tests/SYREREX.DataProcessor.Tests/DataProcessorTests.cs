@@ -75,7 +75,7 @@ namespace SYREREX.DataProcessor.Tests
 
             Assert.True(cam.PhotometerCorrection(0f, 2000f));
             float[,] lid = null;
-            cam.GetLID(ref lid);
+            Assert.True(cam.GetLID(ref lid));
             Assert.Equal(25 * 13, lid.Length); // (6 - -6) / 0.5 + 1 by (3 - -3) / 0.5 + 1 points
             float max = 0;
             foreach (float value in lid) max = Math.Max(max, value);
