@@ -361,7 +361,7 @@ namespace TORDAVAN.ZensaVik
         ret = _CheckCtrlUnit();
         if (ret == 1)
           {
-          _m_PrepareScanData(h, v, to, step, vertical, speed, measuredevice);
+          Elist = _m_PrepareScanData(h, v, to, step, vertical, speed, measuredevice);
           ScanDataOK = true;
           }
         Running = false;

@@ -1,7 +1,8 @@
 // Test peers standing in for the G1 goniometer control unit and the robot goniometer.
-// G1: one axis active at a time (0x25 selects X, 0x21 Y); every read answers the active axis as
-// status, comma and angle 0..360 ("1,350.000"); speed bytes 0x30 (fast), 0x38 (normal), 0x3C
-// (slow), +2 positive, +1 Y; 0x02/0x03 start the motor, 0x00 stops it.
+// G1: one axis active at a time (0x24..0x26 select X, 0x20..0x22 Y, static or with a scan step);
+// every read answers the active axis as status, comma and angle 0..360 ("1,350.000"); speed bytes
+// 0x30 (fast), 0x38 (normal), 0x3C (slow), +2 positive, +1 Y; 0x02/0x03 start the motor, 0x00
+// stops it.
 // Robot: "moveCGamma c g speed acceleration" on its command line; its position line is
 // "c,g,0xSSSS,0xTTTTTTTT" (status and time stamp in hex); it drives straight to the target.
 using System;
@@ -44,7 +45,7 @@ namespace TORDAVAN.ZensaVik.Tests.Peers
                 Update();
                 foreach (byte b in message)
                 {
-                    if (b == 0x25 || b == 0x21) m_Active = b == 0x25 ? 0 : 1;
+                    if (b >= 0x20 && b <= 0x26) m_Active = (b & 0x04) != 0 ? 0 : 1;
                     else if (b >= 0x30 && b <= 0x3F)
                     {
                         m_Axis = b & 1;
