@@ -49,8 +49,7 @@ namespace TORDAVAN.ZensaVik
                 // Returns the number of bytes received; raw is null when nothing could be read,
                 // which ends the method at once instead of retrying.
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                // Returns the stored current here, not the stored voltage, power or frequency, in
-                // every read method of this class.
+                // A null reply returns the stored current.
                 if (raw == null) return m_LastCurrent;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 // Trailing bytes that are not digits (line ends, units) are stripped first; a
@@ -78,7 +77,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastVoltage;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -101,7 +100,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastPower;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -127,7 +126,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastPowerFactor;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -152,7 +151,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastFrequency;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {

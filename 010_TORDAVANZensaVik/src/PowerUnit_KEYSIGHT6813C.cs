@@ -38,8 +38,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                // A null reply ends the read and returns the stored current, whichever quantity
-                // was asked for.
+                // A null reply ends the read and returns the stored current.
                 if (raw == null) return m_LastCurrent;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 // Only bytes up to the last digit are parsed; a reply without digits is retried up
@@ -67,7 +66,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastVoltage;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -90,7 +89,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastPower;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -117,7 +116,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastPowerFactor;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {
@@ -142,7 +141,7 @@ namespace TORDAVAN.ZensaVik
                 var query = System.Text.Encoding.ASCII.GetBytes(SB.ToString());
                 byte[] raw;
                 int count2 = m_Adapter._PromptRead(query, out raw, 2000);
-                if (raw == null) return m_LastCurrent;
+                if (raw == null) return m_LastFrequency;
                 while ((0 < count2) && ((raw[count2 - 1] < (byte)'0') || (((byte)'9') < raw[count2 - 1]))) count2--;
                 if (0 < count2)
                 {

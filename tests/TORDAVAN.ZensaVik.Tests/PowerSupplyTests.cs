@@ -58,6 +58,7 @@ namespace TORDAVAN.ZensaVik.Tests
                     case ">M1?": return "M1:" + Number(out_u / 10);
                     case "MEAS:POW:AC?": return Number(out_u * out_u / 10);
                     case "MEAS:FREQ?": return Number(50);
+                    case "MEAS:POW:AC:PFAC?": return Number(1);
                 }
                 return null;
             }
@@ -145,6 +146,24 @@ namespace TORDAVAN.ZensaVik.Tests
             Assert.InRange(relay.Count, 5, 14);
             for (int i = 0; i < relay.Count; i++)
                 Assert.Equal(i % 2 == 0 ? "R1" : "R0", relay[i]);   // R1 of the switch, then off/on
+        }
+        /// <summary>When the AC supply stops answering, each read gives its own last value.</summary>
+        [Theory]
+        [InlineData(typeof(PowerUnit_HP6812B))]
+        [InlineData(typeof(PowerUnit_KEYSIGHT6813C))]
+        public void MissedReadGivesItsOwnLastValue(Type type)
+        {
+            Supply supply = new Supply();
+            m_Bus.Attach(5, new TextDevice(supply.Answer));
+            PowerUnit unit = (PowerUnit)Activator.CreateInstance(type, new GPIBAdapter(new QIOController(m_In, m_Out), 5, 0, 13, 1));
+            Assert.True(unit._Open());
+            unit._WriteU(12);
+            unit._WriteI(2);
+            unit._SwitchON(true);
+            float[] read() => new[] { unit._ReadU(), unit._ReadP(0), unit._ReadPF(0), ((IACPowerUnit)unit)._ReadFreq(), unit._ReadI() };
+            Assert.Equal(new[] { 12f, 14.4f, 1f, 50f, 1.2f }, read());
+            m_Bus.Attach(5, null);                        // the supply no longer answers
+            Assert.Equal(new[] { 12f, 14.4f, 1f, 50f, 1.2f }, read());
         }
         [Theory]
         [InlineData(typeof(PowerUnit_HP6812B))]
