@@ -27,6 +27,8 @@ namespace TORDAVAN.ZensaVik
         public override bool _Open()
         {
             IsInitialized = false;
+            if (!base._Open())
+                return false;
             m_string = m_Adapter._PromptReadASCII("*IDN?", 2000, 0x00);
             if (string.IsNullOrWhiteSpace(m_string))
             {

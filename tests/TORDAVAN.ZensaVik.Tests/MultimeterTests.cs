@@ -60,7 +60,9 @@ namespace TORDAVAN.ZensaVik.Tests
                 }
                 return null;
             });
-            Multimeter_YokogawaWT3000 meter = new Multimeter_YokogawaWT3000(Adapter(12, wt), 0, 2, 2);
+            m_Bus.Attach(12, wt);
+            // an adapter nobody opened yet: _Open opens it, as for every multimeter
+            Multimeter_YokogawaWT3000 meter = new Multimeter_YokogawaWT3000(new GPIBAdapter(new QIOController(m_In, m_Out), 12, 0, 13, 1), 0, 2, 2);
             Assert.True(meter._Open());
             Assert.True(meter._Initialize());
             Assert.Contains(":NUMERIC:NORMAL:ITEM1 U,1; ITEM2 I,1; ITEM3 P,1; ITEM4 LAMBDA,1; ITEM5 U,2; ITEM6 I,2; ITEM7 P,2; ITEM8 LAMBDA,2", wt.Received);
