@@ -361,7 +361,7 @@ namespace TORDAVAN.ZensaVik
         ret = _CheckCtrlUnit();
         if (ret == 1)
           {
-          Elist = _m_PrepareScanData(h, v, to, step, vertical, speed, measuredevice);
+          Elist = _m_PrepareScanData(h, v, to, step, vertical, speed, measuredevice ?? m_photometerUnit);
           ScanDataOK = true;
           }
         Running = false;

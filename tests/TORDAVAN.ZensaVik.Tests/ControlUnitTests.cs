@@ -63,8 +63,8 @@ namespace TORDAVAN.ZensaVik.Tests
                 ResultPoint p = (ResultPoint)gonio._ReadXYM();
                 Assert.Equal(125f, p.E, 1);
                 Assert.InRange(p.Y, -4.2f, -3.8f);
-                // line scan H 0 .. 3 at V 0 in steps of 1: one value per point
-                Assert.Equal(1, gonio._Scan(0f, 0f, 3f, 1f, false, 2, head));
+                // line scan H 0 .. 3 at V 0 in steps of 1 with no scan device (the unit's photometer): one value per point
+                Assert.Equal(1, gonio._Scan(0f, 0f, 3f, 1f, false, 2, null));
                 Assert.Equal(new[] { 125f, 125f, 125f, 125f }, (List<float>)((ResultData)gonio._GetElist()).Data);
             }
             finally
