@@ -78,13 +78,19 @@ namespace TORDAVAN.ZensaVik.Tests
             yield return new object[] { typeof(PowerUnit_TDK_Lambda), true };
         }
 
+        /// <summary>A supply peer at GPIB address 5 and a unit of the given type on it.</summary>
+        private PowerUnit Attach(Type type, Supply supply)
+        {
+            m_Bus.Attach(5, new TextDevice(supply.Answer));
+            return (PowerUnit)Activator.CreateInstance(type, new GPIBAdapter(new QIOController(m_In, m_Out), 5, 0, 13, 1));
+        }
+
         [Theory]
         [MemberData(nameof(Supplies))]
         public void SupplySetsSwitchesAndReads(Type type, bool switchable)
         {
             Supply supply = new Supply { On = switchable ? 0 : 1 };
-            m_Bus.Attach(5, new TextDevice(supply.Answer));
-            PowerUnit unit = (PowerUnit)Activator.CreateInstance(type, new GPIBAdapter(new QIOController(m_In, m_Out), 5, 0, 13, 1));
+            PowerUnit unit = Attach(type, supply);
             Assert.True(unit._Open());
             unit._WriteU(12);
             unit._WriteI(2);
@@ -154,8 +160,7 @@ namespace TORDAVAN.ZensaVik.Tests
         public void MissedReadGivesItsOwnLastValue(Type type)
         {
             Supply supply = new Supply();
-            m_Bus.Attach(5, new TextDevice(supply.Answer));
-            PowerUnit unit = (PowerUnit)Activator.CreateInstance(type, new GPIBAdapter(new QIOController(m_In, m_Out), 5, 0, 13, 1));
+            PowerUnit unit = Attach(type, supply);
             Assert.True(unit._Open());
             unit._WriteU(12);
             unit._WriteI(2);
@@ -171,8 +176,7 @@ namespace TORDAVAN.ZensaVik.Tests
         public void VoltagePulseTrainIsSetUp(Type type)
         {
             Supply supply = new Supply();
-            m_Bus.Attach(5, new TextDevice(supply.Answer));
-            PowerUnit unit = (PowerUnit)Activator.CreateInstance(type, new GPIBAdapter(new QIOController(m_In, m_Out), 5, 0, 13, 1));
+            PowerUnit unit = Attach(type, supply);
             IVoltagePulse pulses = (IVoltagePulse)unit;
             Assert.True(unit._Open());
             Assert.True(pulses._SetVoltagePulse(12f, 14f, 0.5f, 20f, 0));
