@@ -86,6 +86,7 @@ namespace Laboratory
             ColorX = 0.3333f;
             ColorY = 0.3333f;
             relativeZero = ObjectID.Null;
+            Camera = new SimulatedCamera(this);
         }
 
         #region state
@@ -271,7 +272,7 @@ namespace Laboratory
             return this as TResult;
         }
 
-        /// <summary> the camera mounted in the laboratory (null = none) </summary>
+        /// <summary> the camera mounted in the laboratory, answering to SimulatedCamera.ScreenCameraID (null = none) </summary>
         public SimulatedCamera Camera { get; set; }
 
         public virtual IValueProperty<ObjectID> _prop_Communication

@@ -26,8 +26,7 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
 
         public CameraCommandTests()
         {
-            _camera = new SimulatedCamera(_f.Lab);
-            _f.Lab.Camera = _camera;
+            _camera = _f.Lab.Camera;
             _f.Lab.PowerOn = true;
             Directory.CreateDirectory(_dir);
         }

@@ -27,8 +27,8 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
 
         public GoclCalibrationTests()
         {
-            _camera = new SimulatedCamera(_f.Lab) { TestDistance = 25f };
-            _f.Lab.Camera = _camera;
+            _camera = _f.Lab.Camera;
+            _camera.TestDistance = 25f;
             _f.Lab.PowerOn = true;
         }
 
