@@ -267,13 +267,13 @@ namespace Laboratory
         public TResult _PhysicalDevice<TResult>(ObjectID logicalDeviceID) where TResult : VELNENEX.Core.Object
         {
             // the camera answers to its own logical device; otherwise the laboratory itself is the device
-            if (Camera != null && Camera.LogicalDevice.Equals(logicalDeviceID))
+            if (Camera.LogicalDevice.Equals(logicalDeviceID))
                 return Camera as TResult;
             return this as TResult;
         }
 
-        /// <summary> the camera mounted in the laboratory, answering to SimulatedCamera.ScreenCameraID (null = none) </summary>
-        public SimulatedCamera Camera { get; set; }
+        /// <summary> the camera mounted in the laboratory, answering to SimulatedCamera.ScreenCameraID </summary>
+        public SimulatedCamera Camera { get; private set; }
 
         public virtual IValueProperty<ObjectID> _prop_Communication
         {
