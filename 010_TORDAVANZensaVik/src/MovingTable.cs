@@ -136,6 +136,8 @@ namespace TORDAVAN.ZensaVik
         private void m_Axis_CommandDone(string axid)
         {
             bool IsEveryDone = true;
+            // the commands go out to all axes under this lock, so an axis done early cannot end the wait
+            lock (m_Axis)
             foreach (KeyValuePair<string, MotionControl> Entry in m_Axis)
             {
                 if (!Entry.Value.CommandDone) IsEveryDone = false;
@@ -168,6 +170,7 @@ namespace TORDAVAN.ZensaVik
                               bool acceptz)
         {
             m_AllDone.Reset();
+            lock (m_Axis)
             foreach (KeyValuePair<string, MotionControl> Entry in m_Axis)
             {
                 if (!float.IsNaN(x) && Entry.Key.Contains("X"))
@@ -244,6 +247,7 @@ namespace TORDAVAN.ZensaVik
             if (isNotIn)
                 return new ResultTable(95, x, y, z, isInitialized);
             m_AllDone.Reset();
+            lock (m_Axis)
             foreach (KeyValuePair<string, MotionControl> Entry in m_Axis)
             {
                 if (!float.IsNaN(x) && Entry.Key.Contains("X"))
@@ -268,6 +272,7 @@ namespace TORDAVAN.ZensaVik
             ResultTable r = new ResultTable(0, 0.0f, 0.0f, 0.0f, true);
             m_AllDone.Reset();
             r.InitDone = true;
+            lock (m_Axis)
             foreach (KeyValuePair<string, MotionControl> Entry in m_Axis)
             {
                 if (Entry.Key.Contains("X"))
