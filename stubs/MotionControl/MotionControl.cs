@@ -26,7 +26,7 @@ namespace Tools.General
         private float m_InitPosition;
         private bool m_InitDone;
         private volatile bool m_Abort;
-        private volatile bool m_CommandDone = true;
+        private int m_Pending;
         private Thread m_Worker;
 
         /// <param name="axId">Axis name, e.g. "X".</param>
@@ -44,7 +44,8 @@ namespace Tools.General
 
         public string AxID { get; }
 
-        public bool CommandDone => m_CommandDone;
+        /// <summary>True when every command given has ended.</summary>
+        public bool CommandDone => Volatile.Read(ref m_Pending) == 0;
 
         public float CurrentPosition
         {
@@ -135,12 +136,12 @@ namespace Tools.General
         private void Run(Action command)
         {
             Thread previous = m_Worker;
-            m_CommandDone = false;
+            Interlocked.Increment(ref m_Pending);
             m_Worker = new Thread(() =>
             {
                 previous?.Join();
                 command();
-                m_CommandDone = true;
+                Interlocked.Decrement(ref m_Pending);
                 CommandDoneEvent?.Invoke(AxID);
             }) { IsBackground = true };
             m_Worker.Start();
