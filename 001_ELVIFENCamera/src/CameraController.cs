@@ -81,13 +81,17 @@ namespace ELVIFEN.Camera
 
         Timer frametimer;
         volatile bool grabbing = false;
+        private readonly object grabLock = new object();
 
         private void Frametimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Timer callbacks run on thread-pool threads and can overlap when a grab takes longer
             // than 10 ms; a tick that finds a grab in progress is dropped instead of queued.
-            if (grabbing) { return; }
-            grabbing = true;
+            lock (grabLock)
+            {
+                if (grabbing) { return; }
+                grabbing = true;
+            }
             if (Capture.Grab())
             {
                 Mat frame = new Mat();
