@@ -38,7 +38,8 @@ namespace ELVIFEN.Camera
             var list = new List<Mat>();
             list.Add(image);
             // Breaks into an attached debugger on every call.
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
 
             return list;
         }
