@@ -534,7 +534,11 @@ namespace ELVIFEN.Camera.Calibration
 
                     //backup target
                     if (addifsuccess)
+                    {
+                        if (DetectedTargets.Count == 0)
+                            ImageSize = image.Size();
                         DetectedTargets.Add(result);
+                    }
                 }
                 else
                 {
@@ -683,11 +687,13 @@ namespace ELVIFEN.Camera.Calibration
                 for (int i = 0; i < DetectedTargets.Count; i++)
                 {
                     // Views whose pattern height differs from the current target (for example
-                    // rotated views) are not flattened, leaving null entries in both arrays.
+                    // rotated views) are flattened from their own target grid.
                     if (DetectedTargets[i].CalibrationTarget.PatternHeight != targetplanar.PatternHeight)
                     {
                         var physicalpointsgrid = DetectedTargets[i].CalibrationTarget.PhysicalPointsGrid;
                         var positionsgrid = DetectedTargets[i].PositionsGrid;
+                        physicalpoints[i] = physicalpointsgrid.Flatten2D<Point3f>(true);
+                        positions[i] = positionsgrid.Flatten2D<Point2f>(true);
                     }
                     else
                     {
@@ -703,7 +709,7 @@ namespace ELVIFEN.Camera.Calibration
                 focal[1, 1] = focallength;
 
                 // Default principal point is the image centre, e.g. 1280x1024 gives (640, 512);
-                // ImageSize comes from the first TryAdd, so it is zero if that was never called.
+                // ImageSize comes from the first added view, so it is zero if none was added.
                 double cx = (double)ImageSize.Width / 2.0;
                 double cy = (double)ImageSize.Height / 2.0;
                 // Only the first two elements are read, so the array must hold at least two

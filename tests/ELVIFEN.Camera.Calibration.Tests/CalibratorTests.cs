@@ -55,6 +55,19 @@ namespace ELVIFEN.Camera.Calibration.Tests
         }
 
         [Fact]
+        public void CalibratesViewsAddedByTryDetect()
+        {
+            var calibrator = new Calibrator { Target = new Chessboard(9, 6, 25) };
+            using (var texture = Drawing.Chessboard(9, 6, 40, 40, new Size(480, 360)))
+                foreach (var t in Tilts)
+                    using (var view = Drawing.View(texture, 1.6, t[0], t[1], 600, 600, new Size(640, 480)))
+                        Assert.True(calibrator.TryDetect(view, null, true));
+            Assert.True(calibrator.Calibrate().Result);
+            Assert.Equal(new Size(640, 480), calibrator.ImageSize);
+            Assert.InRange(calibrator.CameraCalibrationResult.cx, 315, 325);
+        }
+
+        [Fact]
         public void FixFlagsHoldPrincipalPointAndAspectRatio()
         {
             var calibrator = Feed(new Calibrator { FixPrincipalPoint = true, FixAspectRatio = true });
