@@ -173,21 +173,20 @@ namespace ELVIFEN.Camera.Calibration
         {
             get
             {
-                // The length is one of the OpenCV distortion vector sizes 5, 8, 12 or 14. The
-                // checks run in order, so the last match wins. When k4 + k5 + k6 sums to zero the
-                // result has 5 entries even if s or tau terms are non-zero. Terms that cancel,
-                // such as k4 = 1 and k5 = -1, count as zero.
+                // The length is one of the OpenCV distortion vector sizes 5, 8, 12 or 14. A
+                // shorter size is chosen only when all higher terms also sum to zero. Terms that
+                // cancel, such as k4 = 1 and k5 = -1, count as zero.
                 double[] distortionLut = new double[14];
 
                 if (this.taux + this.tauy == 0)
                 {
                     distortionLut = new double[12];
                 }
-                if (this.s1 + this.s2 + this.s3 + this.s4 == 0)
+                if (distortionLut.Length == 12 && this.s1 + this.s2 + this.s3 + this.s4 == 0)
                 {
                     distortionLut = new double[8];
                 }
-                if (this.k4 + this.k5 + this.k6 == 0)
+                if (distortionLut.Length == 8 && this.k4 + this.k5 + this.k6 == 0)
                 {
                     distortionLut = new double[5];
                 }
@@ -378,7 +377,11 @@ namespace ELVIFEN.Camera.Calibration
             {
                 OpenCvSharp.Rect r;
                 OpenCvSharp.Mat cameraMatrix = OpenCvSharp.Cv2.GetOptimalNewCameraMatrix(this.CameraMatrixArray, this.DistortionatrixArray, this.ImageSize, 1.0, newimagesize, out r);
-                OpenCvSharp.Cv2.InitUndistortRectifyMap(this.CameraMatrixArray, this.DistortionatrixArray, new Mat(), cameraMatrix, newimagesize, map1.Type(), map1, map2);
+                Mat floatMap1 = new Mat();
+                Mat floatMap2 = new Mat();
+                OpenCvSharp.Cv2.InitUndistortRectifyMap(this.CameraMatrixArray, this.DistortionatrixArray, new Mat(), cameraMatrix, newimagesize, MatType.CV_32FC1, floatMap1, floatMap2);
+                floatMap1.ConvertTo(map1, MatType.CV_64FC1);
+                floatMap2.ConvertTo(map2, MatType.CV_64FC1);
             }
             catch (Exception ex)
             {
@@ -763,9 +766,9 @@ namespace ELVIFEN.Camera.Calibration
             this.FoVy = fovy;
             this.FocalLength = focallength;
             this.AspectRatio = aspectratio;
-            // Overwrites cx and cy that the CameraMatrix setter copied, using the principal point
-            // returned by OpenCV.
-            this.PrincipalPoint = new Point2d(principalPoint.X, principalPoint.Y);
+            // Sets cx and cy from the camera matrix, because the principal point returned by
+            // OpenCV is scaled by the aspect ratio when no aperture size is given.
+            this.PrincipalPoint = new Point2d(this.CameraMatrix[0, 2], this.CameraMatrix[1, 2]);
         }
 
         private static readonly ILog Log =

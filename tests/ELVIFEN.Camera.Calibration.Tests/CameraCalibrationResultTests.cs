@@ -50,6 +50,16 @@ namespace ELVIFEN.Camera.Calibration.Tests
         }
 
         [Fact]
+        public void KeepsThePrincipalPointWhenFocalLengthsDiffer()
+        {
+            var k = new double[,] { { 100, 0, 80 }, { 0, 110, 60 }, { 0, 0, 1 } };
+            var result = new CameraCalibrationResult(k, new double[5], new Size(160, 120), 8, 0.25);
+            Assert.Equal(80, result.cx, 9);
+            Assert.Equal(60, result.cy, 9);
+            Assert.Equal(60, CameraCalibrationResult.FromJSON(result.ToJSON()).cy, 9);
+        }
+
+        [Fact]
         public void UndistortsPointsAndImages()
         {
             var result = Make();
@@ -82,6 +92,7 @@ namespace ELVIFEN.Camera.Calibration.Tests
             Assert.Equal(new Size(160, 120), maps[0].Size());
             Assert.Equal(MatType.CV_32FC1, result.GetUndistortMap(new Size(160, 120))[1].Type());
             Assert.Equal(MatType.CV_64FC1, result.GetUndistortMapDouble(new Size(160, 120))[0].Type());
+            Assert.Equal(maps[0].At<float>(60, 80), result.GetUndistortMapDouble(new Size(160, 120))[0].At<double>(60, 80), 3);
         }
 
         [Fact]
