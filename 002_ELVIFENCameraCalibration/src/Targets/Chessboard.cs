@@ -224,7 +224,8 @@ namespace ELVIFEN.Camera.Calibration.Targets
                     {
                         Point start = new Point(blocksize.Width * w, blocksize.Height * h);
 
-                        System.Diagnostics.Debugger.Break();
+                        if (System.Diagnostics.Debugger.IsAttached && num == 0)
+                            System.Diagnostics.Debugger.Break();
 
                         num++;
 
