@@ -115,20 +115,34 @@ namespace ELVIFEN.Camera.Calibration.Tests
         }
 
         [Fact]
-        public void CircleGridPrintImageHasStaggeredRows()
+        public void CircleGridPrintImageMatchesThePattern()
         {
-            var target = new CircleGrid { PatternWidth = 4, PatternHeight = 3 };
+            var target = new CircleGrid { PatternWidth = 7, PatternHeight = 5 };
             using (var print = target.GeneratePrintImage(400, 300))
             using (var inverted = new Mat())
             using (var labels = new Mat())
             {
                 Cv2.BitwiseNot(print, inverted);
-                // rows 0 and 2 hold 4 circles, row 1 holds 3; plus the background label
-                Assert.Equal(4 + 3 + 4 + 1, Cv2.ConnectedComponents(inverted, labels));
-                // cells are 100 x 100, circles of radius 25 at (50, 50) and, in row 1, at (100, 150)
-                Assert.Equal(0, print.At<byte>(50, 50));
-                Assert.Equal(0, print.At<byte>(150, 100));
-                Assert.Equal(255, print.At<byte>(150, 50));
+                // a symmetric grid prints 7 circles in every row; plus the background label
+                Assert.Equal(7 * 5 + 1, Cv2.ConnectedComponents(inverted, labels));
+                // cells are 57 x 60, circles of radius 14.25 at (28.5, 30), in row 1 at (28.5, 90)
+                Assert.Equal(0, print.At<byte>(30, 28));
+                Assert.Equal(0, print.At<byte>(90, 28));
+                using (var framed = print.CopyMakeBorder(50, 50, 50, 50, BorderTypes.Constant, Scalar.All(255)))
+                    Assert.IsType<DetectedCalibrationTarget>(target.DetectTarget(framed));
+            }
+            target = new CircleGrid(Symmetry.AsymmetricGrid) { PatternWidth = 4, PatternHeight = 7 };
+            using (var print = target.GeneratePrintImage(400, 300))
+            using (var inverted = new Mat())
+            using (var labels = new Mat())
+            {
+                Cv2.BitwiseNot(print, inverted);
+                Assert.Equal(4 * 7 + 1, Cv2.ConnectedComponents(inverted, labels));
+                // cells are 100 x 42; row 1 is shifted by half a cell to (100, 63)
+                Assert.Equal(0, print.At<byte>(63, 100));
+                Assert.Equal(255, print.At<byte>(63, 50));
+                using (var framed = print.CopyMakeBorder(50, 50, 50, 50, BorderTypes.Constant, Scalar.All(255)))
+                    Assert.IsType<DetectedCalibrationTarget>(target.DetectTarget(framed));
             }
         }
     }

@@ -437,15 +437,12 @@ namespace ELVIFEN.Camera.Calibration.Targets
                 for (int rowdex = 0; rowdex < PatternSize.Height; rowdex++)
                 {
                     bool oddrow = false;
-                    if (rowdex % 2 != 0)
+                    if (rowdex % 2 != 0 && this.Symmetry == Symmetry.AsymmetricGrid)
                         oddrow = true;
 
-                    // Odd rows hold one circle fewer and are shifted by half a cell, which
-                    // staggers them like an asymmetric grid. This layout is drawn whatever
-                    // Symmetry is set to.
+                    // Every row holds PatternSize.Width circles. For an asymmetric grid the odd
+                    // rows are shifted by half a cell, which staggers them.
                     var oddmaxwidth = PatternSize.Width;
-                    if (oddrow)
-                        oddmaxwidth--;
 
 
                     for (int coldex = 0; coldex < oddmaxwidth; coldex++)
