@@ -57,6 +57,11 @@ namespace ELVIFEN.L2I.Tests
             Assert.Equal(new Size(100, 60), back.WallImageSize);
             Assert.Equal((float)(1 / Math.PI), back.LuminanceCoefficient.At<float>(59, 99), 6);
             Assert.Same(headlamp.MapX, back.MapX);
+            // the bytes end with the JSON text, and a new coefficient is saved, not the bytes of the first save
+            Assert.Equal((byte)'}', bytes[bytes.Length - 1]);
+            photometry.LuminanceCoefficient = new Mat<float>(new Size(100, 60), new Scalar(0.5));
+            back = PhotometryCalibrationResult.FromJsonByteArray(photometry.GetJsonByteArray(), headlamp);
+            Assert.Equal(0.5f, back.LuminanceCoefficient.At<float>(59, 99), 6);
             // without the coefficient the JSON is rejected
             Assert.Null(PhotometryCalibrationResult.FromJsonByteArray(System.Text.Encoding.UTF8.GetBytes("{}"), headlamp));
         }

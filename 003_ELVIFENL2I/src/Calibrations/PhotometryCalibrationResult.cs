@@ -336,7 +336,11 @@ namespace ELVIFEN.L2I.Calibrations
         public Mat<float> LuminanceCoefficient
         {
             get { return _luminanceCoefficient; }
-            set { _luminanceCoefficient = value; }
+            set
+            {
+                _luminanceCoefficient = value;
+                _luminanceCoefficientBytes = null;
+            }
         }
 
         [JsonProperty(Order = 2)]
@@ -443,9 +447,9 @@ namespace ELVIFEN.L2I.Calibrations
                         ser.Serialize(jsonWriter, this);
                     }
 
-                    // GetBuffer returns the stream's whole internal buffer, which can be longer
-                    // than the JSON written. Callers may see trailing zero bytes after the text.
-                    jsonBytes = ms.GetBuffer();
+                    // ToArray returns only the bytes written, without the unused part of the
+                    // stream's internal buffer.
+                    jsonBytes = ms.ToArray();
                 }
             }
             catch (Exception ex)
