@@ -320,6 +320,8 @@ namespace ELVIFEN.L2I.Calibrations.WallCalibrationPatterns
                             if (idx >= 0)
                             {
                                 var data = HangleVangleDistance.ElementAt(idx);
+                                if (data == null)
+                                    continue;
                                 var physical_vector = coordinateSys.GetVector(data.Item1, data.Item2, data.Item3, 1) + origion;
                                 // Angles are recomputed from the shifted vector, so they differ
                                 // from the input angles whenever theo_height is nonzero.
