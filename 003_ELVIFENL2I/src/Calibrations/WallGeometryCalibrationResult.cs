@@ -450,8 +450,8 @@ namespace ELVIFEN.L2I.Calibrations
                         var dm = (double[])null;
                         Cv2.SolvePnP(wallpoints, imagepoints, cm, dm, ref rvec, ref tvec, false, solvepnpflags);
                         var recresdegtmp = rvec.Select(r => r * (180d / Math.PI)).ToArray();
-                        rvecs.Add(tvec);
-                        tvecs.Add(recresdegtmp);
+                        rvecs.Add(recresdegtmp);
+                        tvecs.Add(tvec);
                     }
                 }
                 catch (Exception ex)
