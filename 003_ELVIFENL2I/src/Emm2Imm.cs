@@ -109,6 +109,7 @@ namespace ELVIFEN.L2I
                 }
 
                 lastsurface = wall_in_m;
+                lastdistance = double.NaN;
                 lastscheinwerferposition = scheinwerferposition;
                 lastscheinwerferorientierung = scheinwerferorientierung;
                 lastresolution = wallresolution_in_px;
