@@ -98,7 +98,7 @@ namespace ELVIFEN.L2I
 			// d = 0.01, so pixelsteps is one percent of the pixels. For example, 250000 pixels
 			// give a notification every 2500 pixels.
 			var d = 1 / Math.Pow(10, percentageprecision);
-			int pixelsteps = (int)(d * totalpixels);
+			int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 			int nextnotificationstep = pixelsteps;
 
 			Mat map_x = null;
@@ -576,7 +576,7 @@ namespace ELVIFEN.L2I
 			double percentage = 0;
 			int percentageprecision = 2;
 			var d = 1 / Math.Pow(10, percentageprecision);
-			int pixelsteps = (int)(d * totalpixels);
+			int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 			int nextnotificationstep = pixelsteps;
 
 			try
@@ -740,7 +740,7 @@ namespace ELVIFEN.L2I
 			double percentage = 0;
 			int percentageprecision = 2;
 			var d = 1 / Math.Pow(10, percentageprecision);
-			int pixelsteps = (int)(d * totalpixels);
+			int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 			int nextnotificationstep = pixelsteps;
 
 			try
@@ -937,7 +937,7 @@ namespace ELVIFEN.L2I
 				double percentage = 0;
 				int percentageprecision = 2;
 				var d = 1 / Math.Pow(10, percentageprecision);
-				int pixelsteps = (int)(d * totalpixels);
+				int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 				int nextnotificationstep = pixelsteps;
 
 				for (int i = 0; i < widthpixelcount; i++)
@@ -954,7 +954,7 @@ namespace ELVIFEN.L2I
 
 						var anglepoint = new Point2f(anglePointX, anglePointY);
 
-						var position_wall_in_mm = AnglesToWallPosition(CoordinateSystem, anglepoint, distance);
+						var position_wall_in_mm = AnglesToWallPosition(coordinateSystem, anglepoint, distance);
 
 						var map_x_value = (float)MapRectOnPixelX(wallrect, position_wall_in_mm.X, sourceresolution.Width);
 						var map_y_value = (float)MapRectOnPixelY(wallrect, -position_wall_in_mm.Y, sourceresolution.Height);
@@ -1010,7 +1010,7 @@ namespace ELVIFEN.L2I
 				double percentage = 0;
 				int percentageprecision = 2;
 				var d = 1 / Math.Pow(10, percentageprecision);
-				int pixelsteps = (int)(d * totalpixels);
+				int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 				int nextnotificationstep = pixelsteps;
 
 				if (L2I.Multithreading)
@@ -1167,7 +1167,7 @@ namespace ELVIFEN.L2I
 				double percentage = 0;
 				int percentageprecision = 2;
 				var d = 1 / Math.Pow(10, percentageprecision);
-				int pixelsteps = (int)(d * totalpixels);
+				int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 				int nextnotificationstep = pixelsteps;
 
 				var bbeta = new BBetaSystem();
@@ -1389,7 +1389,10 @@ namespace ELVIFEN.L2I
 		/// </summary>
 		public static double[,] WallPositionToAnglesHomography(ISystemOfPlanes coordinatesystem, ELVIFEN.GeneralPhotometry.Raytracing.Surface wall_in_m, ELVIFEN.GeneralPhotometry.Raytracing.Vector scheinwerferposition_in_m, ELVIFEN.GeneralPhotometry.Raytracing.Vector scheinwerferorientierung_in_m)
 		{
-			Debugger.Break();
+			if (Debugger.IsAttached)
+			{
+				Debugger.Break();
+			}
 			var topleft = CoordinateTransformation.Transform(wall_in_m.TopLeft(), Luminaire.WorldToLuminaireCoordinateSystem).DenseVector;
 			var topright = CoordinateTransformation.Transform(wall_in_m.TopRight(), Luminaire.WorldToLuminaireCoordinateSystem).DenseVector;
 			var bottomleft = CoordinateTransformation.Transform(wall_in_m.BottomLeft(), Luminaire.WorldToLuminaireCoordinateSystem).DenseVector;
@@ -1619,7 +1622,7 @@ namespace ELVIFEN.L2I
 				double percentage = 0;
 				int percentageprecision = 2;
 				var d = 1 / Math.Pow(10, percentageprecision);
-				int pixelsteps = (int)(d * totalpixels);
+				int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 				int nextnotificationstep = pixelsteps;
 				for (int ix = 0; ix < resolution.Width; ix++)
 				{
@@ -1723,7 +1726,7 @@ namespace ELVIFEN.L2I
 				double percentage = 0;
 				int percentageprecision = 2;
 				var d = 1 / Math.Pow(10, percentageprecision);
-				int pixelsteps = (int)(d * totalpixels);
+				int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 				int nextnotificationstep = pixelsteps;
 				if (L2I.Multithreading)
 				{
@@ -1934,7 +1937,7 @@ namespace ELVIFEN.L2I
 			double percentage = 0;
 			int percentageprecision = 2;
 			var d = 1.0 / Math.Pow(10, percentageprecision);
-			int pixelsteps = (int)(d * totalpixels);
+			int pixelsteps = Math.Max(1, (int)(d * totalpixels));
 			int nextnotificationstep = pixelsteps;
 			Mat mapping = null;
 			try

@@ -111,6 +111,16 @@ namespace ELVIFEN.L2I.Tests
         }
 
         [Fact]
+        public void CoarseHeadlampCalibrationWithFewAnglePixelsIsComputed()
+        {
+            // 5 degrees give an angle grid of fewer than 100 pixels
+            var headlamp = HeadlampCalibrationResult.GenerateHeadlampCalibrationFromParameters(Setup.Wall(), 2f, 5f, 0f, 0f, false, false);
+            Assert.True(System.Threading.Tasks.Task.Run(headlamp.PerformComputations).Wait(TimeSpan.FromSeconds(60)));
+            Assert.True(headlamp.TargetSize.Width * headlamp.TargetSize.Height < 100);
+            Assert.True(headlamp.CompletelyCalculated);
+        }
+
+        [Fact]
         public void WallPositionsAndAngles()
         {
             var aalpha = new AAlphaSystem();
