@@ -298,7 +298,7 @@ int stepcount = 5)
                         if (!images[5].SaveAsPF(Tools.IO.PathHelper.AppendToFilenameBeforeExtension(filename, ".luminaireimage")
                         , @"I", @"cd", @"°", @"H", @"V", headlampCalibration.CropAngleRect))
                         {
-                            Debugger.Break();
+                            Log.Error(@"Saving distribution failed");
                         }
                     }
                     else
@@ -306,7 +306,7 @@ int stepcount = 5)
                         if (!images[5].SaveAsPF(Tools.IO.PathHelper.AppendToFilenameBeforeExtension(filename, ".luminaireimage")
 , @"I", @"cd", @"°", @"H", @"V", headlampCalibration.AnglesRectRounded))
                         {
-                            Debugger.Break();
+                            Log.Error(@"Saving distribution failed");
                         }
                     }
                 }
