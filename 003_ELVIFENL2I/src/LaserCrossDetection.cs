@@ -92,6 +92,8 @@ namespace ELVIFEN.L2I
                     }
 
                 }
+                if (nonullcounter == 0)
+                    throw new InvalidOperationException("No intersection of laser lines found.");
                 result = new Point2f(sumprecision / nonullcounter, sumrecall / nonullcounter);
 
                 int lineThickness = 3; // Stärke der Linien
@@ -109,6 +111,7 @@ namespace ELVIFEN.L2I
             catch (Exception e)
             {
                 Log.Error(e.Message, e);
+                throw;
             }
             return result;
         }
@@ -117,23 +120,24 @@ namespace ELVIFEN.L2I
         {
 
 
-            // Calculate the slope of the lines
-            double m1 = (line1.P1.Y - line1.P2.Y) / (double)(line1.P1.X - line1.P2.X);
-            double m2 = (line2.P1.Y - line2.P2.Y) / (double)(line2.P1.X - line2.P2.X);
-
-            // Calculate the y-intercepts of the lines
-            double b1 = line1.P1.Y - m1 * line1.P1.X;
-            double b2 = line2.P1.Y - m2 * line2.P1.X;
+            // Calculate the coefficients of the lines in the form a*x + b*y = c
+            double a1 = line1.P2.Y - line1.P1.Y;
+            double a2 = line2.P2.Y - line2.P1.Y;
+            double b1 = line1.P1.X - line1.P2.X;
+            double b2 = line2.P1.X - line2.P2.X;
+            double c1 = a1 * line1.P1.X + b1 * line1.P1.Y;
+            double c2 = a2 * line2.P1.X + b2 * line2.P1.Y;
+            double det = a1 * b2 - a2 * b1;
 
             // Check if lines are parallel
-            if (Math.Abs(m1 - m2) < double.Epsilon)
+            if (Math.Abs(det) < double.Epsilon)
             {
                 return null;
             }
 
             // Calculate intersection point
-            double x = (b2 - b1) / (m1 - m2);
-            double y = m1 * x + b1;
+            double x = (b2 * c1 - b1 * c2) / det;
+            double y = (a1 * c2 - a2 * c1) / det;
 
             return new Point2f((float)x, (float)y);
         }

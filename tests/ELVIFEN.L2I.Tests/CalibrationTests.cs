@@ -154,14 +154,16 @@ namespace ELVIFEN.L2I.Tests
             Assert.Equal(42, SerialQueue.Instance.Enqueue(() => 42).Result);
         }
 
-        [Fact]
-        public void DetectsLaserCross()
+        [Theory]
+        [InlineData(30.0, 120.0)]
+        [InlineData(0.0, 90.0)]
+        public void DetectsLaserCross(double first, double second)
         {
             System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "VeLAS");
             using (var img = new Mat(900, 900, MatType.CV_64FC1, Scalar.All(0)))
             {
-                // two lines through (450, 450) at 30 and 120 degrees
-                foreach (var deg in new[] { 30.0, 120.0 })
+                // two lines through (450, 450), e.g. at 30 and 120 degrees; at 90 one is vertical
+                foreach (var deg in new[] { first, second })
                 {
                     double r = deg * Math.PI / 180;
                     var d = new Point2d(Math.Cos(r) * 420, Math.Sin(r) * 420);
