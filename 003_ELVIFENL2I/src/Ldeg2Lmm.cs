@@ -471,8 +471,9 @@ namespace ELVIFEN.L2I
             IEnumerable<Point2f> warpedquad = null;
             double mintolerance = 0.95;
             double maxtolerance = 1.1;
+            var triedthresholds = new HashSet<int>();
             // The Canny threshold moves by 10 until the unique point count lies within 95% to 110%
-            // of PatternCount or the threshold drops below 20.
+            // of PatternCount, the threshold drops below 20 or a threshold would be tried again.
             do
             {
                 if (uniquepoints != null)
@@ -482,6 +483,9 @@ namespace ELVIFEN.L2I
                     else if (uniquepoints.Count() > numberofincidences * maxtolerance)
                         cannythreshold += 10;
                 }
+                if (!triedthresholds.Add(cannythreshold))
+                    break;
+                cannyimage?.Release();
                 cannyimage = cp.Canny(cannythreshold, 0, 3, false);
                 if (L2I.SaveImages)
                     cannyimage.SaveImage(System.IO.Path.Combine(System.IO.Path.GetTempPath() + "VeLAS", "Ldeg2Lmm.Calibrate.1.Canny.PointDetection.Subcanny.png"));
