@@ -112,15 +112,15 @@ namespace ELVIFEN.L2I
 
         public static Mat Calibrate(Mat luminanceimage, Mat illuminanceimage)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
             Mat ret = new Mat(luminanceimage.Size(), MatType.CV_64FC1);
             try
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 // The coefficient is the per-pixel quotient of luminance and illuminance, which is
                 // the q that Convert divides by.
                 ret = luminanceimage / illuminanceimage;
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
 
 
             }
