@@ -95,15 +95,19 @@ namespace ELVIFEN.Mathnet.Tests
         }
 
         [Fact]
-        public void CoordinateSystemMovesVectorsLikePoints()
+        public void CoordinateSystemMovesVectorsWithoutTheOrigin()
         {
             var cs = new CoordinateSystem(new Point3D(1, 2, 3), UnitVector3D.XAxis, UnitVector3D.YAxis, UnitVector3D.ZAxis);
             Vector3D to = cs.TransformToCoordSys(new Vector3D(1, 1, 1));
             Vector3D from = cs.TransformFromCoordSys(new Vector3D(1, 1, 1));
-            // The vector is handled as a point, so the origin offset applies.
-            Assert.Equal(cs.TransformToCoordSys(new Point3D(1, 1, 1)).ToVector3D(), to);
-            Assert.Equal(cs.TransformFromCoordSys(new Point3D(1, 1, 1)).ToVector3D(), from);
-            Assert.NotEqual(new Vector3D(1, 1, 1), to);
+            // A vector has no position, so the origin offset does not apply.
+            Assert.Equal(new Vector3D(1, 1, 1), to);
+            Assert.Equal(new Vector3D(1, 1, 1), from);
+            // the rotation still applies
+            var turned = new CoordinateSystem(new Point3D(1, 2, 3), UnitVector3D.YAxis, UnitVector3D.XAxis.Negate(), UnitVector3D.ZAxis);
+            var turnedatzero = new CoordinateSystem(new Point3D(0, 0, 0), UnitVector3D.YAxis, UnitVector3D.XAxis.Negate(), UnitVector3D.ZAxis);
+            Assert.Equal(turnedatzero.TransformToCoordSys(new Point3D(1, 2, 0)).ToVector3D(), turned.TransformToCoordSys(new Vector3D(1, 2, 0)));
+            Assert.NotEqual(new Vector3D(1, 2, 0), turned.TransformToCoordSys(new Vector3D(1, 2, 0)));
             Near(0, CoordinateSystemExtensions.ZeroPoint.Z);
         }
 

@@ -26,9 +26,9 @@ namespace ELVIFEN.Mathnet.Spatial
         /// <returns></returns>
         public static Vector3D TransformToCoordSys(this CoordinateSystem cs, Vector3D source)
         {
-            // The vector is passed through as a point, so the coordinate system's origin offset is
-            // applied as well as its rotation.
-            return cs.TransformToCoordSys(new Point3D(source.X, source.Y, source.Z)).ToVector3D();
+            // The vector is passed through as a point and the transformed origin is subtracted, so only
+            // the coordinate system's rotation is applied.
+            return cs.TransformToCoordSys(new Point3D(source.X, source.Y, source.Z)) - cs.TransformToCoordSys(ZeroPoint);
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace ELVIFEN.Mathnet.Spatial
         /// <returns></returns>
         public static Vector3D TransformFromCoordSys(this CoordinateSystem cs, Vector3D source)
         {
-            // As in TransformToCoordSys, the vector is handled as a point, so the translation is
-            // included.
-            return cs.TransformFromCoordSys(new Point3D(source.X, source.Y, source.Z)).ToVector3D();
+            // As in TransformToCoordSys, the vector is handled as a point and the transformed origin is
+            // subtracted, so the translation is excluded.
+            return cs.TransformFromCoordSys(new Point3D(source.X, source.Y, source.Z)) - cs.TransformFromCoordSys(ZeroPoint);
         }
     }
 }
