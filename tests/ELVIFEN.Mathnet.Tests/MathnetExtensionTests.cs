@@ -67,9 +67,8 @@ namespace ELVIFEN.Mathnet.Tests
             Near(90, new Vector2D(0, 2).GetAngle());
             var rotated = new Vector2D(1, 0).Rotate(90);
             Near(0, rotated.X); Near(1, rotated.Y);
-            // The angle between the vectors is reported as its supplement.
             Near(90, SpaVec.GetAngleBetweenVectors(new Vector3D(1, 0, 0), new Vector3D(0, 1, 0)));
-            Near(180, SpaVec.GetAngleBetweenVectors(new Vector3D(1, 0, 0), new Vector3D(2, 0, 0)));
+            Near(0, SpaVec.GetAngleBetweenVectors(new Vector3D(1, 0, 0), new Vector3D(2, 0, 0)));
             Near(0, SpaVec.GetAngleBetweenVectors(new Vector3D(1, 0, 0), new Vector3D(0, 0, 0)));
             Near(3, SpaVec.From3DDoubleArray(new double[] { 1, 2, 3 }).Z);
             Near(2, SpaVec.From2DDoubleArray(new double[] { 1, 2 }).ToArray()[1]);

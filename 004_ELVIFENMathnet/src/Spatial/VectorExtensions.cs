@@ -59,7 +59,7 @@ namespace ELVIFEN.Mathnet.Spatial
             if (double.IsNaN(angle))
                 return 0;
             else
-                return 180 - (180 / Math.PI) * angle;
+                return (180 / Math.PI) * angle;
         }
 
 
