@@ -316,9 +316,10 @@ namespace ZALDEDEX.IO {
 			var bb = new Byte[2] { (Byte)0, (Byte)0 };
 
 			try {
-				// A read that returns -1 is cast to 255 in an unchecked context rather than
-				// throwing.
-				b[0] = (byte)readByte();
+				// A read that returns -1 means no data and is reported as an IOException.
+				int r = readByte();
+				if (r < 0) throw new IOException("No data.");
+				b[0] = (byte)r;
 			} catch (InvalidCastException) {
 				throw new IOException("No data.");
 			}
@@ -326,7 +327,9 @@ namespace ZALDEDEX.IO {
 				tbuff = encoding.GetChars(b);
 			} catch (ArgumentException) {
 				try {
-					bb[1] = (byte)readByte();
+					int r2 = readByte();
+					if (r2 < 0) throw new IOException("No data.");
+					bb[1] = (byte)r2;
 				} catch (InvalidCastException) {
 					throw new IOException("No data.");
 				}
@@ -349,8 +352,8 @@ namespace ZALDEDEX.IO {
 			while (true) {
 				char c = readChar();
 				txt.Append(c);
-				// On a mismatch the counter goes back to 0 without re-checking the current char
-				// against EOD[0]. A text that repeats the first EOD char just before EOD, such as
+				// On a mismatch the counter restarts, counting the current char if it equals
+				// EOD[0]. A text that repeats the first EOD char just before EOD, such as
 				// EOD "\r\n" after "\r\r\n", ends correctly; EODs with internal repeats can be
 				// missed.
 				if (c == EOD[EODzaehler]) {
@@ -359,7 +362,7 @@ namespace ZALDEDEX.IO {
 					// Removes exactly the EOD chars from the end, leaving the payload.
 					return txt.Remove(txt.Length - EODzaehler, EODzaehler).ToString();
 				} else {
-					EODzaehler = 0;
+					EODzaehler = (c == EOD[0]) ? 1 : 0;
 				}
 			}
 		}

@@ -56,6 +56,13 @@ namespace ZALDEDEX.IO.Tests
         }
 
         [Fact]
+        public void ReadToEndsAtTheTerminatorAfterARepeatedFirstChar()
+        {
+            var text = "abc\r\r\nnext".GetEnumerator();
+            Assert.Equal("abc\r", Adapter.ReadTo("\r\n", () => { text.MoveNext(); return text.Current; }));
+        }
+
+        [Fact]
         public void GetValidReadingRetriesOnTimeout()
         {
             using (var peer = Peer.Lines("\n", l => { Thread.Sleep(900); return "late\n"; }))
