@@ -145,6 +145,22 @@ namespace ZALDEDEX.IO.Tests
         }
 
         [Fact]
+        public void GoniometerWithA0To360EncoderMovesOnFrom190To250()
+        {
+            var sim = new GonioSim();
+            using (new GpibSim(new Dictionary<int, SimGpibDevice> { { 4, sim.Unit }, { 5, sim.Control } }))
+            {
+                var gonio = new Goniometer(Goniometer.GoniType.GOFI2000);
+                gonio.Connect("GPIB0:///4", "GPIB0:///5");
+                var move = System.Threading.Tasks.Task.Run(() => gonio.MoveTo(190f, 0f) && gonio.MoveTo(250f, 0f));
+                Assert.True(move.Wait(20000));
+                Assert.True(move.Result);
+                Assert.Equal(250.0, sim.Pos[0], 2);
+                gonio.Disconnect();
+            }
+        }
+
+        [Fact]
         public void MeasuringUnitsParseTheirReadings()
         {
             var i1000 = new SimGpibDevice();

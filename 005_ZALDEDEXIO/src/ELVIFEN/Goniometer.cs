@@ -85,6 +85,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 
         private Goniometer.GoniType mType;
 		private float[][] m_EndSwitch;
+		private MoveData[] m_LastMove;
 		/// <summary>
 		/// The outer length is always 2, one table per plane. Type and SpeedAngleDiff replace only
 		/// the inner arrays.
@@ -421,8 +422,8 @@ namespace ZALDEDEX.IO.ELVIFEN
 				this.mType = value;
 				this.AngularEncoder = GoniDefs[value].AngularEncoder;
 				ATDecimalPlaces = GoniDefs[value].AngularEncoderDecimalPlaces;
-				this.m_SpeedAngleDiff[0] = GoniDefs[value].DefaultAngleDiffs[0];
-				this.m_SpeedAngleDiff[1] = GoniDefs[value].DefaultAngleDiffs[1];
+				this.m_SpeedAngleDiff[0] = (float[])GoniDefs[value].DefaultAngleDiffs[0].Clone();
+				this.m_SpeedAngleDiff[1] = (float[])GoniDefs[value].DefaultAngleDiffs[1].Clone();
 				this.EndSwitch = GoniDefs[value].DefaultEndSwitches;
 			}
 		}
@@ -477,7 +478,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 			DateTime start = DateTime.Now; // Duration of movement
 
 			MoveData[] curr = null; // Structure with all information about plane movement, used for calculations (current)
-			MoveData[] last = null; // same - src from last movement (requires for positions 180°/-180°)
+			MoveData[] last = m_LastMove; // same - src from last movement (requires for positions 180°/-180°)
 
 			// ----- closure to to internal calculations -----------------------
 			void DoSetSpeed(int axis)
@@ -530,6 +531,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 					{
 						Log.Debug(string.Format("Stop Motor plane {0}", axis));
 						CUnit.Write(StopMotorByte[axis]);
+						curr[axis].Direction = 0;
 					}
 					curr[axis].Speed = curr[axis].Direction * speed;
 				}
@@ -539,9 +541,9 @@ namespace ZALDEDEX.IO.ELVIFEN
 			// ----- closure to correct measured angle -------------------------
 			float CorrectAngle(int plane, float angle)
 			{
-				// Only this encoder reports 0..360. Readings of 200 and above always become
-				// negative. Readings between 180 and 200 are ambiguous, and the first reading of
-				// each movement decides them.
+				// Only this encoder reports 0..360. Readings of 200 and above become negative
+				// unless that falls below the lower end switch. Readings between 180 and 200 are
+				// ambiguous, and the first reading of each movement decides them.
 				if (AngularEncoder == AngularEncoder.A17p360m0)
 				{
 					// determine once in each gonio movement
@@ -572,7 +574,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 						}
 					}
 					// correct all readings dependent on direction
-					if (angle >= 200 || (angle > 180 && curr[plane].AngleCorrection == 1))
+					if ((angle >= 200 && angle - 360 >= EndSwitch[plane][0]) || (angle > 180 && curr[plane].AngleCorrection == 1))
 					{
 						angle = (float)Math.Round(angle - 360, ATDecimalPlaces);
 					}
@@ -666,6 +668,7 @@ namespace ZALDEDEX.IO.ELVIFEN
 						break;
 					//... will escape if target positions reached or all retries were spent.
 				} while (!hitPosition && (curr[0].Attempt < attemptsA1 || curr[1].Attempt < attemptsA2));
+				m_LastMove = curr;
 				//--- Final current angles achieved ---
 				string duration = (DateTime.Now - start).ToString(@"hh':'mm':'ss'.'fff");
 				Log.Debug("MoveTo(" + A1 + "," + A2 + "," + attemptsA1 + "," + attemptsA2 + "," + maxSpeed1 + "," + maxSpeed2 + ") " +
