@@ -162,7 +162,7 @@ namespace ZALDEDEX.IO.Tests
                 Assert.Equal(1.23456789f, mm._MeasureU());
                 Assert.Equal(-2.5e-3f, mm._MeasureI());
                 mm.ShuntResistance = 10;
-                Assert.Equal(12.3456789f, mm._MeasureI(), 4);            // voltage over the shunt
+                Assert.Equal(0.123456789f, mm._MeasureI(), 4);           // voltage over the shunt divided by it
                 Assert.Equal("1.234568", dmm.GetData().Data);
 
                 Assert.Equal(DmmFunctionEnum.DmmFunctionDCVolts, dmm.Function);

@@ -736,15 +736,16 @@ namespace ZALDEDEX.IO.Keithley
                 // are not seen until _function is reset.
                 if (_function.HasValue)
                     return _function.Value;
-                // GetDmmFunction returns null for an unknown reply, so .Value throws
-                // InvalidOperationException here.
+                // GetDmmFunction returns null for an unknown reply; DC volts is then reported and
+                // nothing is cached.
                 _function = GetDmmFunction();
-                return _function.Value;
+                return _function ?? DmmFunctionEnum.DmmFunctionDCVolts;
             }
             set
             {
-                // Reading Function here can send a query first when nothing is cached yet.
-                if (Function != value)
+                // Compares with the cached function only, so an uncached or unknown function is
+                // always written.
+                if (_function != value)
                 {
                     SetDmmFunction(value);
                     _function = GetDmmFunction();
@@ -942,13 +943,13 @@ namespace ZALDEDEX.IO.Keithley
         {
             this.Function = Function;
             this.Range = Range;
-            // Any real range (including 0 for auto) is above -1 and enables auto range, overriding
-            // the range just written; only range-less functions reach the branch that turns it
-            // off, and SetAutoRange ignores those.
+            // Any real range (including 0 for auto) is above -1; auto range is enabled only when
+            // auto was requested, so a fixed range just written is kept. Only range-less
+            // functions reach the branch that turns it off, and SetAutoRange ignores those.
             if (this.Range > -1d)
             {
                 this.Resolution = Resolution;
-                AutoRange = true;
+                AutoRange = Range <= 0d;
                 return;
             }
             AutoRange = false;
@@ -985,10 +986,10 @@ namespace ZALDEDEX.IO.Keithley
 
         public float _MeasureI()
         {
-            // Current is derived from the measured voltage times ShuntResistance, for example 0.5
-            // V with a 10 ohm shunt gives 5.
+            // Current is derived from the measured voltage divided by ShuntResistance, for example
+            // 0.5 V with a 10 ohm shunt gives 0.05.
             if (ShuntResistance > 1d)
-                return (float)(((KeithleyMeasurement)Measurement).MeasureVoltage() * ShuntResistance);
+                return (float)(((KeithleyMeasurement)Measurement).MeasureVoltage() / ShuntResistance);
             return (float)((KeithleyMeasurement)Measurement).MeasureCurrent();
         }
 
