@@ -35,7 +35,7 @@ namespace ZALDEDEX.IO {
         }
         public virtual Boolean IsValid { get; internal set; } = true;
         public override string ToString() {
-            return this.DataObj.ToString();
+            return this.DataObj?.ToString() ?? string.Empty;
         }
     }
     public class Reading<T> : Reading {
