@@ -8,7 +8,8 @@ namespace ZALDEDEX.IO
 
     /// <summary>
     /// Either connects out (Listen is 0) or binds, listens with a backlog of Listen and accepts one
-    /// peer on first Receive. One adapter holds at most one connected socket and one listener.
+    /// peer on first Receive or Send. One adapter holds at most one connected socket and one
+    /// listener.
     /// </summary>
     public abstract class SocketAdapter<ADAPTERTYPE> : AdapterDirect<ADAPTERTYPE>, ISocketAdapter where ADAPTERTYPE : IAdapterDirect<ADAPTERTYPE>
     {
@@ -85,14 +86,15 @@ namespace ZALDEDEX.IO
                             Log.Debug("Create new Listener");
                             newSocket.Bind(new IPEndPoint(hostAddress, Uri.Port));
                             newSocket.Listen(Listen);
-                            // The accept starts at once, and Receive waits for it, bounded by
-                            // ReadTimeout.
+                            // The accept starts at once, and Receive or Send waits for it,
+                            // bounded by ReadTimeout.
                             ListenerAcceptTask = newSocket.AcceptAsync(Socket);
                             Listener = newSocket;
                             break;
                         }
                         else
                         {
+                            ListenerAcceptTask = Listener.AcceptAsync();
                             break;
                         }
                     }
@@ -163,6 +165,7 @@ namespace ZALDEDEX.IO
             {
                 try
                 {
+                    AwaitAccept();
                     Socket.Send(buffer, 0, buffer.Length, SocketFlags.None, out var socketError);
                     if (socketError == SocketError.Success) break;
                     Console.WriteLine($">>>SocketError {socketError}");
@@ -180,17 +183,22 @@ namespace ZALDEDEX.IO
 
         }
 
-        public override int Receive(byte[] buffer, int size)
+        void AwaitAccept()
         {
             if (ListenerAcceptTask != null)
             {
-                // On the first Receive in listen mode this waits for the peer; a timeout leaves
-                // the accept pending for the next call.
+                // In listen mode this waits for the peer; a timeout leaves the accept pending for
+                // the next call.
                 if (!ListenerAcceptTask.IsCompleted && !ListenerAcceptTask.Wait(ReadTimeout))
                     throw new TimeoutException("hübscher Text ..,");
                 Socket = ListenerAcceptTask.Result;
                 ListenerAcceptTask = null;
             }
+        }
+
+        public override int Receive(byte[] buffer, int size)
+        {
+            AwaitAccept();
             try
             {
                 var l = Socket.Receive(buffer, 0, size, SocketFlags.None, out var socketError);
