@@ -201,14 +201,14 @@ namespace ZALDEDEX {
 			SCPI.Log.Debug("SCPI Adapter type = " + this.Adapter.GetType().Name);
 			switch(this.Adapter) {
 				case ISocketAdapter itsSocket:
-					// Binds every resolved address of the socket's family, so a DNS name may bind
-					// more than once.
+					// Binds the first resolved address of the socket's family.
 					foreach(IPAddress ipAddress in itsSocket.Uri.HostNameType == UriHostNameType.Dns
 							? Dns.GetHostAddresses(itsSocket.Uri.Host)
 							: new IPAddress[] { IPAddress.Parse(itsSocket.Uri.Host) }) {
 						if(ipAddress.AddressFamily == itsSocket.Socket.AddressFamily) {
 							itsSocket.Socket.Bind(new IPEndPoint(ipAddress, itsSocket.Uri.Port));
 							Log.Debug(string.Format("Bind({0})", ipAddress));
+							break;
 						}
 					}
 					// Backlog of one; only one client at a time is served through handler.
@@ -234,6 +234,11 @@ namespace ZALDEDEX {
 							}
 							try {
 								int bytesRe = this.handler.Receive(this.receiveBuffer);
+								if(bytesRe == 0) {
+									this.handler.Close();
+									this.handler = null!;
+									continue;
+								}
 								// Returns one raw chunk of up to 1024 bytes. A command split
 								// across chunks is parsed as separate inputs.
 								return Encoding.ASCII.GetString(this.receiveBuffer, 0, bytesRe);
