@@ -20,7 +20,7 @@ namespace ZALDEDEX {
 				XmlDocs.Add(type.Assembly.Location, xmlDoc);
 			}
 			foreach (XmlNode node in XmlDocs[type.Assembly.Location].SelectNodes("/doc/members/member")) {
-				if("T:" + type.FullName == node.Attributes["name"].Value) {
+				if("T:" + type.FullName.Replace('+', '.') == node.Attributes["name"].Value) {
                     return node;
                 }
             }
