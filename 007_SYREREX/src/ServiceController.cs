@@ -79,9 +79,16 @@ namespace SYREREX
                     // quotes is kept, so "C:\a b\s.exe" -k becomes C:\a b\s.exe.
                     registryData = Regex.Match(registryData, "\"([^\"]+)\"").Groups[1].Value;
                 }
+                else
+                {
+                    // For an unquoted path with arguments, only the text up to the first ".exe"
+                    // followed by whitespace or the end is kept.
+                    var exeMatch = Regex.Match(registryData, @"^(.+?\.exe)(\s|$)", RegexOptions.IgnoreCase);
+                    if (exeMatch.Success)
+                        registryData = exeMatch.Groups[1].Value;
+                }
 
-                // Expands variables such as %SystemRoot%; an unquoted path with arguments is
-                // returned with the arguments still attached.
+                // Expands variables such as %SystemRoot%.
                 return Environment.ExpandEnvironmentVariables(registryData);
             }
         }
