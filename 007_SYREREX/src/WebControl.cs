@@ -67,6 +67,7 @@ namespace SYREREX
         public WebControl() : base()
         {
             WebServer.AXTestResponse += AXTestResponse;
+            WebServer.Connect += WebServer_Connect;
         }
         #endregion
 

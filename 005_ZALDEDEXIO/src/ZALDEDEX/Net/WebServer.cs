@@ -80,6 +80,7 @@ namespace ZALDEDEX.Net {
 
         public delegate void AXTestResponseHandler(HttpListenerContext ctx, WebServer Server);
         public event AXTestResponseHandler AXTestResponse;
+        public event EventHandler Connect;
         /// <summary>
         /// Responder for /AXTest/…: a subscriber to AXTestResponse handles the request, otherwise a
         /// fixed text is sent.
@@ -170,8 +171,8 @@ namespace ZALDEDEX.Net {
 		}
 
 		/// <summary>
-		/// Per-request worker: logs the identity, dispatches /name/... to a registered responder or
-		/// serves a file, and always closes the output stream.
+		/// Per-request worker: logs the identity, raises Connect, dispatches /name/... to a registered
+		/// responder or serves a file, and always closes the output stream.
 		/// </summary>
 		protected void aggaTest(Object c) {
 			HttpListenerContext ctx = c as HttpListenerContext;
@@ -197,6 +198,7 @@ namespace ZALDEDEX.Net {
 				}
 			}
 			try {
+                Connect?.Invoke(this, EventArgs.Empty);
                 GroupCollection gc = SelectorRegex.Match(ctx.Request.RawUrl).Groups;
                 WebServer.Log.Debug("*RawUrl* " + ctx.Request.RawUrl);
 
