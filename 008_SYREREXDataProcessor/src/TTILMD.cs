@@ -92,7 +92,10 @@ namespace SYREREX.DataProcessor
 				Loop.pipe.Read(out  float hFrom, out  float hTo, out  float hStep);
 				Loop.pipe.Read(out  float vFrom, out  float vTo, out  float vStep);
 				Loop.pipe.Read(out  bool horizontalOnly);
-				Initialize(minExposure, maxExposure, averages, modulationFrequency, modulationCorrection, hFrom, hTo, hStep, vFrom, vTo, vStep, horizontalOnly, out float[,] positions);
+				if (!Initialize(minExposure, maxExposure, averages, modulationFrequency, modulationCorrection, hFrom, hTo, hStep, vFrom, vTo, vStep, horizontalOnly, out float[,] positions))
+				{
+					positions = new float[0, 3];
+				}
 				Log.Info($"GridInitialize({minExposure}, {maxExposure}, {averages}, {modulationFrequency}, {modulationCorrection}," +
 					$"{hFrom}, {hTo}, {hStep}, {vFrom}, {vTo}, {vStep}, {horizontalOnly})");
 				string str = $"positions=\n";
