@@ -298,6 +298,7 @@ namespace TORDAVAN.General
         public ResultPointReaim(ResultPoint rp) :
             this(rp.Status, rp.Distance, rp.Unit, rp.X, rp.Y, rp.E, rp.X, rp.Y, rp.E, rp.X, rp.Y, rp.E)
         {
+            InvalidE = rp.InvalidE;
         }
     }
 

@@ -30,6 +30,12 @@ namespace TORDAVAN.General.Tests
         }
 
         [Fact]
+        public void ReaimFromPoint_KeepsTheInvalidFlag()
+        {
+            Assert.True(new ResultPointReaim(new ResultPoint(7, 25, Unit.Candela, 2, 3, 40, true)).InvalidE);
+        }
+
+        [Fact]
         public void FlickerAndColorResults()
         {
             var f = new ResultFlicker("F1", 1, 10, 0.1f, 2, new[] { 5, 1, 9 });
