@@ -171,7 +171,7 @@ namespace TORDAVAN.ZensaVik
     
     /// <summary>
     /// Expects the form mantissa, then "E", then a signed three-character exponent such as "+003".
-    /// Input without "E" makes IndexOf return -1, which makes Substring throw.
+    /// Input without "E" or without an exponent is rejected and returns false.
     /// </summary>
     private bool ParseXYZ(string number, out float mantisse, out int exponent)
       {
@@ -180,6 +180,9 @@ namespace TORDAVAN.ZensaVik
       if (string.IsNullOrEmpty(number))
         return false;
       int ePos = number.IndexOf("E");
+      if (ePos < 0)
+        return false;
+      int expLen = Math.Min(4, number.Length - ePos - 1);
       float mantisseV;
       if (float.TryParse(number.Substring(0, ePos), NumberStyles.Float, Util.nfi_us, out mantisseV))
         mantisse = mantisseV;
@@ -189,11 +192,11 @@ namespace TORDAVAN.ZensaVik
         return false;
         }
       int exponentV;
-      if (int.TryParse(number.Substring(ePos+1, 3), out exponentV))
+      if (int.TryParse(number.Substring(ePos+1, expLen), out exponentV))
         exponent = exponentV;
       else
         {
-        Log.WarnFormat("Error parse exponent >>{0}<<", number.Substring(ePos+1, 3));
+        Log.WarnFormat("Error parse exponent >>{0}<<", number.Substring(ePos+1, expLen));
         return false;
         }
       return true;
