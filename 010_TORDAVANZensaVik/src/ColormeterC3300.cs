@@ -58,8 +58,8 @@ namespace TORDAVAN.ZensaVik
       int eTmp = 0;
       if (scanTimer != null)
         eTmp = (int)scanTimer.ElapsedMilliseconds;
-      // Up to three non-empty replies are tried. Empty reads do not count, so this loop keeps
-      // reading until enough data arrives.
+      // Up to three reads are tried. Empty reads count too, so this loop ends even when no
+      // data arrives.
       while (!status && count < 3)
         {
         m_RecvLength = m_Adapter._ReadintoBuffer(m_RecvBuffer, 128);
@@ -68,9 +68,9 @@ namespace TORDAVAN.ZensaVik
           for (int i = 0; i < 3; i++)
             CIE[i] = 0.0f;
           status = true;
-          // The whole 128-byte buffer is decoded, not just m_RecvLength bytes. Only the first four
+          // Only the m_RecvLength bytes just received are decoded. Only the first four
           // fields are parsed, so anything left over in the tail is ignored.
-          string s = Encoding.ASCII.GetString(m_RecvBuffer);
+          string s = Encoding.ASCII.GetString(m_RecvBuffer, 0, m_RecvLength);
           string[] strings = s.Split(',');
           int pos = 0;
           if (status && pos < strings.Length)
@@ -155,8 +155,8 @@ namespace TORDAVAN.ZensaVik
             }
           else
             status = false;
-          count++;
           }
+        count++;
         }
       if (!status)
         return null;

@@ -100,7 +100,10 @@ namespace TORDAVAN.ZensaVik.Tests
             Assert.Equal(s1600[0], s1600[1] & ~0x07);
 
             // the colour meter C3300 answers X, Y, Z and the exponent
-            var c = new ColormeterC3300(Adapter(4, new TextDevice(x => null, () => "1.5,2.5,3.5,2\r\n")));
+            string xyz = "12.5,22.5,32.5,2\r\n";
+            var c = new ColormeterC3300(Adapter(4, new TextDevice(x => null, () => xyz)));
+            Assert.NotNull(c._GetResult());
+            xyz = "1.5,2.5,3.5,2\r\n";                                  // a shorter reply after a longer one
             ResultColor color = (ResultColor)c._GetResult();
             Assert.Equal(new[] { 150f, 250f, 350f }, new[] { color.XC, color.E, color.ZC });
 
