@@ -550,9 +550,9 @@ namespace TORDAVAN.ZensaVik
             if (to < from)
                 speed1 = -speed1;
 
-            // This tests the Vertical field set by the last _Scan, not the vertical parameter, so
-            // the bounds and the device call follow the stored orientation.
-            if(Vertical)
+            // This tests the vertical parameter, so the bounds and the device call follow the
+            // orientation given by the caller.
+            if(vertical)
             {
                 Xlow = xs;
                 Xupp = xs;
@@ -601,7 +601,7 @@ namespace TORDAVAN.ZensaVik
             n++;
 
             return measuredevice._PrepareScanData(xs, ys, to, speed1, n, speed,
-                                           m_XshiftHighRange, m_YshiftHighRange, m_XshiftLowRange, m_YshiftLowRange, Vertical);
+                                           m_XshiftHighRange, m_YshiftHighRange, m_XshiftLowRange, m_YshiftLowRange, vertical);
         }
 
         /// <summary>move to x position</summary>
@@ -835,7 +835,7 @@ namespace TORDAVAN.ZensaVik
                         }//if valid point received
                         // Once a valid point has been seen this turns false, so invalid points
                         // later do not restart the scan.
-                        firstdataset = point.InvalidE;
+                        firstdataset = firstdataset && point.InvalidE;
                     } //if point is not null
                     else
                     {
@@ -1182,9 +1182,9 @@ namespace TORDAVAN.ZensaVik
         public virtual int _StopMoving()
         {
             int retValue = _CheckCtrlUnit();
-            // Only stops when the check passes; on abort the axis keeps mainaxis and is not
-            // stopped here.
-            if (retValue == 1 && mainaxis != null)
+            // Stops the moved axis whatever the check returns; the check result is still
+            // returned to the caller.
+            if (mainaxis != null)
             {
                 mainaxis.Stop();
                 mainaxis = null;
