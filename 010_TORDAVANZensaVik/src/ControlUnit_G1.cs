@@ -132,7 +132,7 @@ namespace TORDAVAN.ZensaVik
         }
       ret = _CheckCtrlUnit();
       // Point data is prepared only if the unit reports OK ('1').
-      if (ret == 1)
+      if (ret == IOAdapter.Status.Ok)
         {
         _m_PreparePointData();
         }
@@ -172,7 +172,7 @@ namespace TORDAVAN.ZensaVik
           }
         }
       ret = _CheckCtrlUnit();
-      if (ret == 1)
+      if (ret == IOAdapter.Status.Ok)
         {
         _m_PreparePointData();
         }
@@ -249,7 +249,7 @@ namespace TORDAVAN.ZensaVik
           }
         }// for
       ret = _CheckCtrlUnit();
-      if (ret == 1)
+      if (ret == IOAdapter.Status.Ok)
         _m_PreparePointData();
       Running = false;
       PositionDone.Set();
@@ -260,7 +260,7 @@ namespace TORDAVAN.ZensaVik
       {
       float to2, to3;
       int ret = _CheckCtrlUnit();
-      if (ret == 1)
+      if (ret == IOAdapter.Status.Ok)
         {
         Hstart = h;
         Vstart = v;
