@@ -382,6 +382,8 @@ namespace TORDAVAN.ZensaVik
 			OnScanStateChanged( true );
 
 			m_Status = base._Scan( h, v, to, step, vertical, speed, measuredevice );
+			if( m_Status != CtrlUnit_Ok )
+				OnScanStateChanged( false );
 			if( m_Status == CtrlUnit_Ok )
 			{
 				float ScanEnd   = ScanStart;
@@ -971,7 +973,7 @@ namespace TORDAVAN.ZensaVik
 					code = (int)ControlUnit.ControlCodes.YActivated;
 					error = "Y at End";
 				}
-				else if ( (realcode & (CtrlUnit_SwitchStop | CtrlUnit_SwitchManual)) != 0 )
+				else if ( (realcode & (CtrlUnit_SwitchStop | CtrlUnit_SwitchManual)) == CtrlUnit_SwitchManual )
 				{
 					code = (int)ControlUnit.ControlCodes.SwitchManual;
 					error = "Switch set to Manual";
