@@ -310,9 +310,9 @@ namespace TORDAVAN.ZensaVik
                     }
                     else
                     {
-                        // Failed reads never end the loop, so a robot that stops answering keeps
-                        // the scan waiting.
-                        stop_scan = false;
+                        // Failed reads end the loop only when an abort was requested, so a robot
+                        // that stops answering keeps the scan waiting until then.
+                        stop_scan = (status == -1);
                     }
                 }
 
@@ -344,10 +344,14 @@ namespace TORDAVAN.ZensaVik
             if (!_DoAbort())
             {
                 int cnt = 0;
-                // Blocks until one read returns at least 35 bytes. A shorter read is discarded,
-                // not appended.
+                // Blocks until one read returns at least 35 bytes or an abort is requested. A
+                // shorter read is discarded, not appended.
                 while (cnt < 35)
                 {
+                    if (_DoAbort())
+                    {
+                        return -1;
+                    }
                     cnt = m_Adapter._ReadintoBuffer(this.RecvBuffer, 36);
                 }
                 if (35 <= cnt)
@@ -406,11 +410,11 @@ namespace TORDAVAN.ZensaVik
                             if (int.TryParse(parts[no].Substring(2, 4).ToUpper(), System.Globalization.NumberStyles.HexNumber, Tools.General.Util.nfi_us, out stat))
                             {
                                 no++;
-                                if ((no < parts.Length) && (5 < parts[no].Length) && (parts[no].Substring(0, 2).ToUpper().Equals("0X")))
+                                if ((no < parts.Length) && (9 < parts[no].Length) && (parts[no].Substring(0, 2).ToUpper().Equals("0X")))
                                 {
                                     long timestamp;
-                                    // Exactly eight hex digits are read, so a shorter field makes
-                                    // Substring throw.
+                                    // Exactly eight hex digits are read, so a shorter field is
+                                    // treated as malformed.
                                     if (long.TryParse(parts[no].Substring(2, 8).ToUpper(), System.Globalization.NumberStyles.HexNumber, Tools.General.Util.nfi_us, out timestamp))
                                     {
                                         long timedelta = timestamp - this.m_LastTimeStamp;
