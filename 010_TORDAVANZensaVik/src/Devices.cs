@@ -557,10 +557,10 @@ namespace TORDAVAN.ZensaVik {
         #region Voltage- and Current-Source objects
 
         public override float _ReadI() {
+            m_LastCurrent = 0.0f;
             const int maxLoopCount = 10;
             int loopCount = 0;
-            // The loop ends on the first good parse; a null reply ends it at once and keeps
-            // whatever was last parsed, which may be 0 from a failed TryParse.
+            // The loop ends on the first good parse; a null reply ends it at once and gives 0.
             while (loopCount < maxLoopCount)
             {
                 ++loopCount;
@@ -589,6 +589,7 @@ namespace TORDAVAN.ZensaVik {
             return m_LastCurrent;
         }
         public override float _ReadU() {
+            m_LastVoltage = 0.0f;
             const int maxLoopCount = 10;
             int loopCount = 0;
             while (loopCount < maxLoopCount)
@@ -618,6 +619,7 @@ namespace TORDAVAN.ZensaVik {
         }
 
         public override float _ReadP(float defaultpower) {
+            bool valueIsOkay = false;
             const int maxLoopCount = 10;
             int loopCount = 0;
             while (loopCount < maxLoopCount)
@@ -640,18 +642,21 @@ namespace TORDAVAN.ZensaVik {
                 {
                     string recv = System.Text.Encoding.ASCII.GetString(response, 0, count);
                     if (float.TryParse(recv, System.Globalization.NumberStyles.Float, Tools.General.Util.nfi_us, out m_LastPower))
+                    {
+                        valueIsOkay = true;
                         break;
+                    }
                 }
             }
 
-            // loopCount equals 10 both when all ten tries fail and when the tenth try succeeds, so
-            // a success on the last try still returns the default.
-            if (maxLoopCount <= loopCount)
+            // The default is returned unless one of the tries gave a value that parsed.
+            if (!valueIsOkay)
                 return defaultpower;
             else
                 return m_LastPower;
         }
         public override float _ReadPF(float defaultpowerfactor) {
+            bool valueIsOkay = false;
             const int maxLoopCount = 10;
             int loopCount = 0;
             while (loopCount < maxLoopCount)
@@ -674,13 +679,15 @@ namespace TORDAVAN.ZensaVik {
                 {
                     string recv = System.Text.Encoding.ASCII.GetString(response, 0, count);
                     if (float.TryParse(recv, System.Globalization.NumberStyles.Float, Tools.General.Util.nfi_us, out m_LastPowerFactor))
+                    {
+                        valueIsOkay = true;
                         break;
+                    }
                 }
             }
 
-            // Same rule as _ReadP: ten tries used means the default, even if the tenth parse
-            // succeeded.
-            if (maxLoopCount <= loopCount)
+            // Same rule as _ReadP: the default unless one of the tries parsed.
+            if (!valueIsOkay)
                 return defaultpowerfactor;
             else
                 return m_LastPowerFactor;
