@@ -291,13 +291,13 @@ namespace TORDAVAN.ZensaVik
             do
             {
                 // The reply is split on ';'. Field 0 must contain FLI:IDN, and field 1 carries a
-                // version such as 1.2.7. The regex takes only one digit for the revision, so
-                // 1.2.10 parses as revision 1.
+                // version such as 1.2.7. The regex takes all digits of the revision, so
+                // 1.2.10 parses as revision 10.
                 var allId = SendIDN().ToUpperInvariant().Split(';');
                 flickerIdnFound = allId.Length>2 && allId[0].Contains("FLI:IDN");
                 if (flickerIdnFound)
                 {
-                    var idRegex = new Regex(@"\d+\.\d+\.\d");
+                    var idRegex = new Regex(@"\d+\.\d+\.\d+");
                     var plainVersion = idRegex.Match(allId[1]);
                     if (plainVersion.Success)
                     {
