@@ -18,7 +18,7 @@ namespace TORDAVAN.ZensaVik
         public override void SetSpeed(int pDirection, int pSpeed)
         {
             int direction = pDirection;
-            int speed = pSpeed;
+            int speed = pSpeed < 0 ? 0 : pSpeed;
 
             if (direction == 0 || speed <= 0)
             {
