@@ -236,7 +236,7 @@ namespace TORDAVAN.ZensaVik
 			{
 				System.Threading.Thread.VolatileWrite(ref _globalAbort, 0);
 			}
-            m_ControlUnit?._SetAbort(false);
+            m_ControlUnit?._SetAbort(abort);
         }
 
         /// <summary>
