@@ -244,10 +244,16 @@ namespace TORDAVAN.ZensaVik
             {
                 return true;
             }
+            var previousRange = m_LastRange;
             m_LastRange = range;
 
             base._SetDeviceRange(exponent);
-            return _SendCommand(String.Format("R{0}", range));
+            bool sent = _SendCommand(String.Format("R{0}", range));
+            if (!sent)
+            {
+                m_LastRange = previousRange;
+            }
+            return sent;
         }
     }
 }
