@@ -66,7 +66,7 @@ namespace TORDAVAN.ZensaVik
             {
                 m_LevelCount = levelCount;
             }
-            if (1 < m_LevelCount) m_LevelCount = 2;
+            if (m_LevelCount < 2) m_LevelCount = 2;
             m_StepSize = m_MinStepSize;
             m_Level = 0;
             m_LevelDirection = 1;

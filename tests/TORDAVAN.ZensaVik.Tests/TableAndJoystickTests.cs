@@ -25,6 +25,9 @@ namespace TORDAVAN.ZensaVik.Tests
             ResultTable at = (ResultTable)table._GoTo(10, 20, 5);
             Assert.True(at.InitDone);
             Assert.Equal(new[] { 10f, 20f, 5f }, new[] { at.X, at.Y, at.Z });
+            table._IncreaseStepSize(1);                                      // level count 1 means two levels: 0.5, then 5
+            table._MoveXYZstep('X', 1);
+            Assert.Equal(15f, ((ResultTable)table._GetXYZ()).X);
             Assert.Equal(95, ((ResultTable)table._GoTo(10, 60, 5)).Status);  // Y beyond its travel
             table._Close();
         }
