@@ -46,7 +46,7 @@ namespace TORDAVAN.ZensaVik
                 {
                     measure = 0.0f;
                 }
-                if (1.0 < this.m_Shunt) measure = (float)(measure * this.m_Shunt);
+                if (1.0 < this.m_Shunt) measure = (float)(measure / this.m_Shunt);
             }
             m_Adapter._Local();
             return measure;

@@ -37,9 +37,9 @@ namespace TORDAVAN.ZensaVik.Tests
             MultiMeter_KeithleyMM2K direct = new MultiMeter_KeithleyMM2K(adapter, 0);
             Assert.Equal(0.05f, direct._MeasureU(), 5);
             Assert.Equal(0.025f, direct._MeasureI(), 5);
-            // above 1 the shunt is a factor: the current is the voltage times it
+            // above 1 the shunt is a resistance: the current is the voltage across it divided by it
             MultiMeter_KeithleyMM2K shunt = new MultiMeter_KeithleyMM2K(adapter, 100);
-            Assert.Equal(5f, shunt._MeasureI(), 4);
+            Assert.Equal(0.0005f, shunt._MeasureI(), 6);
         }
 
         [Fact]
