@@ -184,8 +184,8 @@ namespace TORDAVAN.ZensaVik
 
         public int _Write(byte[] Buffer, int bytesToSend)
         {
-            // The lock keeps a command and its trailing CR from interleaving with writes from
-            // other threads, but only within each _Write call.
+            // The lock keeps writes from other threads apart; _SendText holds it across a command
+            // and its trailing CR.
             lock (this)
             {
                 return m_Adapter._Write(Buffer, 0, bytesToSend);
@@ -204,9 +204,12 @@ namespace TORDAVAN.ZensaVik
                 // The text is sent as ISO-8859-1, then a single CR is sent separately by reusing
                 // the first byte of the same buffer.
                 byte[] buffer = Encoding.GetEncoding("iso-8859-1").GetBytes(text);
-                _Write(buffer, buffer.Length);
-                buffer[0] = 13;   /* CR */
-                return _Write(buffer, 1);
+                lock (this)
+                {
+                    _Write(buffer, buffer.Length);
+                    buffer[0] = 13;   /* CR */
+                    return _Write(buffer, 1);
+                }
             }
             return 0;
         }
@@ -337,6 +340,8 @@ namespace TORDAVAN.ZensaVik
 
         private void ReadTimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
+            var state = m_receiveState;
+            if (state == ReceiveStateType.DeviceID || state == ReceiveStateType.GetStatus) return;
             _GetLastError();
         }
 
