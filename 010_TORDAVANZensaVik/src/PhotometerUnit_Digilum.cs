@@ -213,8 +213,11 @@ namespace TORDAVAN.ZensaVik
 
                 if (sbits != StatusByteFlags.Success) // seek fault conditions
                 {
-                    // Only a single flag raises an error; combined bits, e.g. overflow with low
-                    // battery, match no case and count as a good measurement.
+                    // Combined bits are reduced to one flag: device faults come before overflow.
+                    if ((sbits & (StatusByteFlags.LocalOp | StatusByteFlags.ThermNOK | StatusByteFlags.NoHead | StatusByteFlags.LowBatt | StatusByteFlags.HardErr)) != 0)
+                        sbits = StatusByteFlags.HardErr;
+                    else if ((sbits & StatusByteFlags.Overflow) != 0)
+                        sbits = StatusByteFlags.Overflow;
                     switch (sbits)
                     {
                         case StatusByteFlags.LocalOp:   //·    local operation; monitor not available
@@ -270,9 +273,8 @@ namespace TORDAVAN.ZensaVik
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("CL ");
-            // The factor is appended with the current culture, so the decimal sign follows system
-            // settings.
-            sb.Append(factor);
+            // The factor is appended with the invariant culture, so the decimal sign is a point.
+            sb.Append(factor.ToString(System.Globalization.CultureInfo.InvariantCulture));
             return _SendCommand(sb.ToString());
         }
 

@@ -163,6 +163,8 @@ namespace TORDAVAN.ZensaVik.Tests
                 Assert.Equal(123.4f, v.E, 2);
                 status = "0008";                             // overload
                 Assert.Equal((int)ProtocolConstants.Status.PHT_OVERLOAD, digilum._GetResult().Status);
+                status = "0048";                             // overload with low battery
+                Assert.Equal((int)ProtocolConstants.Status.PHT_SENSOR_BUSY, digilum._GetResult().Status);
                 lock (peer.Commands)
                     Assert.Equal(new[] { "SV", "MB A", "ST", "ST" }, peer.Commands.GetRange(0, 4));
             }
