@@ -60,6 +60,7 @@ namespace TORDAVAN.ZensaVik
         protected AngleSensorType m_AngleSensor = AngleSensorType.PM360;
 
         private int m_ActiveStepSize = 0;
+        private bool m_ActiveVertical = false;
 
         protected override float DefaultMaxMantisse
         {
@@ -142,12 +143,16 @@ namespace TORDAVAN.ZensaVik
             int exponent;
             bool hposNeg = false;
             bool vposNeg = false;
+            bool overloadOffset = false;
 
             if (float.TryParse(charr[0].Substring(0, indexE), System.Globalization.NumberStyles.Float, Tools.General.Util.nfi_us, out mantisse))
             {
                 // Overload check
                 if (MaxMantisse < OverloadMantisse && OverloadMantisse <= mantisse)
+                {
+                    overloadOffset = true;
                     mantisse -= OverloadMantisse;
+                }
             }
 
             indexE++;
@@ -156,9 +161,9 @@ namespace TORDAVAN.ZensaVik
 
             m_Eval = _m_CheckValue(mantisse, exponent);
             m_Eval = _m_CalibrateValue(m_Eval);
-            // This compares the mantissa after the overload offset has been removed, e.g. 16.2
-            // against 16.383 is not an overload.
-            bool overloadMantisse = m_MaxMantisse < mantisse;
+            // An overload is flagged when the device marked it with the offset, or when the
+            // mantissa after removing the offset is above the maximum.
+            bool overloadMantisse = overloadOffset || m_MaxMantisse < mantisse;
 
             if (m_TimeScan)
             {
@@ -336,9 +341,8 @@ namespace TORDAVAN.ZensaVik
         //select trigger depending on selected stepsize from gui and define the related code byte
         public virtual void _SetStep(bool vertical, int stepsize)
         {
-            // The trigger byte is sent only when the step size changes; the vertical flag is not
-            // remembered, so switching axis with the same step size sends nothing.
-            if (m_ActiveStepSize != stepsize)
+            // The trigger byte is sent only when the step size or the axis changes.
+            if (m_ActiveStepSize != stepsize || m_ActiveVertical != vertical)
             {
                 byte stepCode;
 
@@ -373,6 +377,7 @@ namespace TORDAVAN.ZensaVik
                 m_Adapter._Write(bytarr0, 0, 1);
 
                 m_ActiveStepSize = stepsize;
+                m_ActiveVertical = vertical;
             }
         }
 
