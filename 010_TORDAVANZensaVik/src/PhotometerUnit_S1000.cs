@@ -46,9 +46,8 @@ namespace TORDAVAN.ZensaVik
                 {
                     string strMant = answer.Substring(0, indexE);
                     indexE++;
-                    // The exponent is taken as exactly three characters after 'E'; a shorter
-                    // answer makes Substring throw.
-                    string strCode = answer.Substring(indexE, 3);
+                    // The exponent is taken as at most three characters after 'E'.
+                    string strCode = answer.Substring(indexE, Math.Min(3, answer.Length - indexE));
 
                     int exponent;
                     float.TryParse(strMant, System.Globalization.NumberStyles.Float, Tools.General.Util.nfi_us, out mantisse);
