@@ -74,11 +74,17 @@ namespace TORDAVAN.ZensaVik
 
             int loop = 0;
             _SetElapsedMilliseconds();
-            // Up to three reads until at least 14 bytes arrive; a shorter last read is still
+            // Up to three reads, appended, until at least 14 bytes arrive; fewer bytes are still
             // decoded.
+            byte[] chunk = new byte[128];
             while (m_RecvLength < 14 && loop < 3)
             {
-                m_RecvLength = m_Adapter._ReadintoBuffer(m_RecvBuffer, 128);
+                int n = m_Adapter._ReadintoBuffer(chunk, 128 - m_RecvLength);
+                if (0 < n)
+                {
+                    Array.Copy(chunk, 0, m_RecvBuffer, m_RecvLength, n);
+                    m_RecvLength += n;
+                }
                 loop++;
             }
 
