@@ -106,6 +106,7 @@ namespace TORDAVAN.ZensaVik
             SB.Length = 0;
             SB.Append("SOURCE:VOLT ");
             SB.Append(volt.ToString("0.0000", Util.nfi_us));
+            SB.Append(_commandClose);
             m_Adapter._Write(System.Text.Encoding.ASCII.GetBytes(SB.ToString()), 0, SB.Length);
             _timeStampWrite = DateTime.Now;
         }
@@ -114,6 +115,7 @@ namespace TORDAVAN.ZensaVik
             SB.Length = 0;
             SB.Append("SOURCE:CURR ");
             SB.Append(amps.ToString("0.0000", Util.nfi_us));
+            SB.Append(_commandClose);
             m_Adapter._Write(System.Text.Encoding.ASCII.GetBytes(SB.ToString()), 0, SB.Length);
             _timeStampWrite = DateTime.Now;
         }
