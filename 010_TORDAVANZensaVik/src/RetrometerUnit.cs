@@ -115,8 +115,8 @@ namespace TORDAVAN.ZensaVik
         private readonly Stopwatch m_LampTimer = new Stopwatch();
 
         /// <summary>
-        /// Returns the milliseconds already elapsed since the lamp came on while that is still
-        /// below the configured wait; otherwise stops the timer and reports 0 for both values.
+        /// Returns the milliseconds still remaining of the configured wait since the lamp came on
+        /// while that wait has not passed; otherwise stops the timer and reports 0 for both values.
         /// </summary>
         public override int _MsecsToWaitBeforeMeasurement(out int totalMsecs, out string message)
         {
@@ -127,7 +127,7 @@ namespace TORDAVAN.ZensaVik
                 var mSecs = (int)m_LampTimer.ElapsedMilliseconds;
                 if (mSecs < totalMsecs)
                 {
-                    return mSecs;
+                    return totalMsecs - mSecs;
                 }
 
                 m_LampTimer.Reset();

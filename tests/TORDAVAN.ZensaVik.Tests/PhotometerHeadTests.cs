@@ -179,7 +179,7 @@ namespace TORDAVAN.ZensaVik.Tests
             Assert.True(r1000._OpenMeasurement());                       // lamp on
             int waited = r1000._MsecsToWaitBeforeMeasurement(out int total, out string message);
             Assert.Equal(1000, total);
-            Assert.InRange(waited, 0, 999);
+            Assert.InRange(waited, 500, 1000);                          // what is left of the warm-up
             Assert.Equal(125f, ((ResultValue)r1000._GetResult()).E, 1);
             Assert.False(r1000._CloseMeasurement());                     // lamp off
             // command byte = range + head (0x10 for head 2) + lamp off (0x40)
