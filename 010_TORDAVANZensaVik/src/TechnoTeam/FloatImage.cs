@@ -48,7 +48,7 @@ namespace TORDAVAN.ZensaVik.TechnoTeam
 
             // One factor is used for both axes, which is valid because the aspect ratio was kept
             // above; the mapping is nearest-neighbour by flooring.
-            double fac = Info.Columns / (double)width;
+            double fac = Math.Min(Info.Columns / (double)width, Info.Lines / (double)height);
 
             double ma = Math.Log(max);
             // A non-positive maximum has no usable log scale, so the bitmap is left blank in that
