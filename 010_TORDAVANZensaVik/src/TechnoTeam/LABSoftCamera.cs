@@ -321,7 +321,9 @@ namespace TORDAVAN.ZensaVik.TechnoTeam
 
             try
             {
-                var fullCameraPath = Path.Combine(Path.Combine(CameraFolderPath, CameraID), LensID);
+                var fullCameraPath = Path.Combine(Path.Combine(
+                    string.IsNullOrWhiteSpace(CameraFolderPath) ? @"C:\TechnoTeam\LabSoft\Camera" : CameraFolderPath, 
+                    CameraID), LensID);
 
                 Log.Info("Camera folder: " + fullCameraPath);
                 _camera = new LabSoftCamera(fullCameraPath);
