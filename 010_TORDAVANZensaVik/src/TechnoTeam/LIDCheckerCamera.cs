@@ -61,10 +61,10 @@ namespace TORDAVAN.ZensaVik.TechnoTeam
                     if (imageInfo.IsValid())
                     {
                         Log.DebugFormat("ImageInfo: {0}", imageInfo);
-                        // Capture can run for the whole max integration time, so the read timeout
-                        // is raised to at least 30 s; larger values are cast to int before
-                        // doubling, so 4.7 gives 8, not 9.4.
-                        m_Client.ReceiveTimeout = Math.Max(30000, (int)maxintegrationtime * 2);
+                        // Capture can run for the whole max integration time per shot, so the read
+                        // timeout is raised to at least 30 s, or twice the max integration time in
+                        // milliseconds for each shot.
+                        m_Client.ReceiveTimeout = Math.Max(30000, (int)(maxintegrationtime * 1000) * 2 * (averages > 0 ? averages : 1));
                         // A non-positive averages value is sent as one shot, so the server always
                         // gets a shot count of at least 1.
                         if (CaptureLIDImage(stream, stream, averages > 0? averages: 1, minExposure, maxintegrationtime, timeRatio, true))
