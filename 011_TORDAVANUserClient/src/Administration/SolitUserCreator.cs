@@ -198,7 +198,7 @@ namespace TORDAVAN.UserClient.Administration
                 throw new UserCreationException("'Configuration\\Reports' not found in new user");
             }
 
-            PermissionHelper.IsReadable(reportOptions);
+            PermissionHelper.VerifyIsReadable(reportOptions);
             ObjectID id = NewUser._Repository.Copy(reportOptions.ObjectID, NewUser._DefaultACLID, false, ObjectID.Null);
             reports.Objects.Append(VELNENEX.Core.Standard.DictionaryClassID, id);
         }
