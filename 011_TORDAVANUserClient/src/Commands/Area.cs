@@ -1750,9 +1750,9 @@ namespace TORDAVAN.UserClient.Commands
             {
                 var matchResult = new CommandMatchResult(target, new List<Command> { source }, relativezero);
 
-                // An exact match copies the stored source grid unchanged. Only the extrema are
-                // refreshed, and nothing is interpolated.
-                if (matchResult.MatchRating == MatchRatings.Exact)
+                // An exact match over the same window copies the stored source grid unchanged. Only
+                // the extrema are refreshed, and nothing is interpolated.
+                if (matchResult.MatchRating == MatchRatings.Exact && source.FromH == target.FromH && source.ToH == target.ToH && source.FromV == target.FromV && source.ToV == target.ToV)
                 {
                     if (source.Data.Data != null)
                     {
@@ -1947,7 +1947,7 @@ namespace TORDAVAN.UserClient.Commands
                     // When the stored maximum lies outside the target window, extrema are
                     // recomputed on a temporary copy limited to the target window at the source
                     // step. Otherwise the source extrema are reused directly.
-                    if (target.maxHPosition < target.FromH || target.maxHPosition > target.ToH || target.maxVPosition < target.FromV || target.maxVPosition > target.ToV)
+                    if (source.maxHPosition < target.FromH || source.maxHPosition > target.ToH || source.maxVPosition < target.FromV || source.maxVPosition > target.ToV)
                     {
                         var suitableArea = _Repository.Copy<Area>(ObjectID);
                         suitableArea.FromH = target.FromH;

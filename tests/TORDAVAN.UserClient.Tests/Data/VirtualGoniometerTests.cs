@@ -123,5 +123,24 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Same(measured, match.BestSourceCommandCandidate);
             Assert.Empty(gradient.CanConvert((Cmd.Command)gradient, target, new float[] { 0, 0 }));
         }
+
+        [Fact]
+        public void Area_converted_to_a_maximum_takes_the_maximum_inside_the_maximum_window()
+        {
+            var area = CreateArea();
+            // the grid's extremes: 25 at H 2, V 1 and 1 at H -2, V -1
+            area.maxValue = 25; area.maxHPosition = 2; area.maxVPosition = 1;
+            area.minValue = 1; area.minHPosition = -2; area.minVPosition = -1;
+            var maximum = Repository.create<Cmd.Maximum>(Cmd.Maximum._ClassID, false);
+            maximum.FromH = -2; maximum.ToH = 0;
+            maximum.FromV = -1; maximum.ToV = 1;
+
+            Assert.True(area.Convert(area, maximum, new float[] { 0, 0 }, area.Scope, area.Scope));
+
+            // inside H -2..0 the largest value is 10 * 2 + 2 + 1 = 23 at H 0, V 1
+            Assert.Equal(23f, maximum.maxValue, 3);
+            Assert.Equal(0f, maximum.maxHPosition, 3);
+            Assert.Equal(1f, maximum.maxVPosition, 3);
+        }
     }
 }
