@@ -447,9 +447,10 @@ namespace TORDAVAN.UserClient.Commands
 				// set fluctuation
 				float measuredVoltage;
 				float measuredPulseVoltage;
-				// The returned bool is ignored, so a failed voltage setting does not stop the run.
-				// The measured values are then 0 and are stored as such in the partial result.
-				PrepareIECVoltageFluctuation(c, voltage, f, out measuredVoltage, out measuredPulseVoltage);
+				// A failed voltage setting stops the run, so no result is stored without the
+				// requested modulation.
+				if (!PrepareIECVoltageFluctuation(c, voltage, f, out measuredVoltage, out measuredPulseVoltage))
+					return -1;
 
 				// Ranging is repeated after each voltage change with the stored range, so a fixed
 				// range is re-applied, and auto range is re-run, for every modulation step.
