@@ -178,11 +178,9 @@ namespace TORDAVAN.UserClient.Commands
                             res = goni._MeasureScan(From, To, At - alrdeg, dist, axis, Speed, true) as ResultData;
                             if (res != null)
                             {
-                                // This overwrites m_Scan with the side scan. Data still holds the
-                                // primary scan packed above.
-                                m_Scan = res.Data as ScanData;
-
-                                ms = new ScanData(m_Scan, goni.Scope);
+                                // The side scan is evaluated on its own copy; m_Scan and Data
+                                // still hold the primary scan.
+                                ms = new ScanData(res.Data as ScanData, goni.Scope);
 
                                 if (_CalculateGradient(ms, Smooth, out sharpness, out xp, out yp))
                                 {
@@ -196,9 +194,7 @@ namespace TORDAVAN.UserClient.Commands
                             res = goni._MeasureScan(From, To, At + alrdeg, dist, axis, Speed, true) as ResultData;
                             if (res != null)
                             {
-                                m_Scan = res.Data as ScanData;
-
-                                ms = new ScanData(m_Scan, goni.Scope);
+                                ms = new ScanData(res.Data as ScanData, goni.Scope);
 
                                 if (_CalculateGradient(ms, Smooth, out sharpness, out xp, out yp))
                                 {
