@@ -277,7 +277,8 @@ namespace TORDAVAN.UserClient.Commands
 			{
 				var sorted = SortGradients(filteredgrads);
 				AnalyseGradients(sorted);
-				TableString = BuildTableString();
+				if (State == CommandState.csDone) { TableString = BuildTableString(); }
+				else { RangeResult = 0f; TableString = ""; }
 
 			}
 			else
@@ -478,12 +479,13 @@ namespace TORDAVAN.UserClient.Commands
 
 				var directions = gradients.Select(g => g.Direction).ToList();
 				ObjectID direction = ObjectID.Null;
-				// Each early return below leaves State at csExecuting and the per-gradient lists
-				// partly filled, and BuildTableString still runs afterwards on whatever is set.
+				// Each early return below sets State to csError with the per-gradient lists
+				// partly filled; Execute then writes an empty table.
 				if (!AllSame(directions, out direction))
 				{
 					allvertical = null;
 					Log.Warn("directions are not all the same");
+					State = CommandState.csError;
 					return;
 				}
 				if (direction == Direction.Horizontal) { allvertical = false; }
@@ -494,6 +496,7 @@ namespace TORDAVAN.UserClient.Commands
 				if (!AllSame(smooth, out samebool))
 				{
 					Log.Warn("smooths are not all the same");
+					State = CommandState.csError;
 					return;
 				}
 
@@ -501,6 +504,7 @@ namespace TORDAVAN.UserClient.Commands
 				if (!AllSame(cutofftypes, out var cutofftype))
 				{
 					Log.Warn("cutofftypes are not all the same");
+					State = CommandState.csError;
 					return;
 				}
 
@@ -537,8 +541,11 @@ namespace TORDAVAN.UserClient.Commands
 				Passed = RangeResult < RangeTolerance;
 				State = CommandState.csDone;
 
-				var fithorizontal = MathNet.Numerics.Fit.Line(ats.Select(f => (double)f).ToArray(), vCutoffPositions.Select(f => (double)f).ToArray());
-				var fitvertical = MathNet.Numerics.Fit.Line(ats.Select(f => (double)f).ToArray(), hCutoffPositions.Select(f => (double)f).ToArray());
+				if (ats.Count >= 2)
+				{
+					var fithorizontal = MathNet.Numerics.Fit.Line(ats.Select(f => (double)f).ToArray(), vCutoffPositions.Select(f => (double)f).ToArray());
+					var fitvertical = MathNet.Numerics.Fit.Line(ats.Select(f => (double)f).ToArray(), hCutoffPositions.Select(f => (double)f).ToArray());
+				}
 			}
 
 			catch (Exception ex)
