@@ -138,12 +138,14 @@ namespace TORDAVAN.UserClient.Commands
           Passed = VerticalRange < VerticalRangeTolerance;
         }
 
-        // Fit.Line needs at least two points; with a single gradient it may throw after State is
-        // already csDone, and the catch then sets csError.
+        // Fit.Line needs at least two points, so the fits run only with two or more gradients.
         State = CommandState.csDone;
 
-        (double Intercept, double Slope) fitH = MathNet.Numerics.Fit.Line(gradAts.Select(f=>(double)f).ToArray(), cutoffHs.Select(f => (double)f).ToArray()); // y=  a + bx
-        (double Intercept, double Slope) fitV = MathNet.Numerics.Fit.Line(gradAts.Select(f=>(double)f).ToArray(), cutoffVs.Select(f => (double)f).ToArray());
+        if (gradAts.Count > 1)
+        {
+          (double Intercept, double Slope) fitH = MathNet.Numerics.Fit.Line(gradAts.Select(f=>(double)f).ToArray(), cutoffHs.Select(f => (double)f).ToArray()); // y=  a + bx
+          (double Intercept, double Slope) fitV = MathNet.Numerics.Fit.Line(gradAts.Select(f=>(double)f).ToArray(), cutoffVs.Select(f => (double)f).ToArray());
+        }
       }
       catch (Exception e)
       {
