@@ -246,10 +246,11 @@ namespace TORDAVAN.UserClient.Commands
             Result m = Result.Empty;
             var tt = target.GetType();
             var methodinfo = GetType().GetMethod("Measure", new Type[] { tt, typeof(float[])});
-            if (methodinfo == null)
+            if (methodinfo == null || methodinfo.GetParameters()[0].ParameterType == typeof(Command))
             {
                 Log.Error(string.Format("No \"Measure\"-method found to invoke for target={0}", tt));
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 Log.Warn(string.Format("Measure of {0} of type {1} is not supported so far", target, target.GetType()));
                 m = Result.Empty;
             }
