@@ -109,9 +109,18 @@ namespace TORDAVAN.UserClient.Commands
 				}
 
 				// compute hdr result
+				// Only the last pass can be null, since a null scan ends the loop; drop it from all lists.
+				if (measures.Count > 0 && measures[measures.Count - 1] == null)
+				{
+					int lastIndex = measures.Count - 1;
+					measures.RemoveAt(lastIndex);
+					scanValues.RemoveAt(lastIndex);
+					maxValues.RemoveAt(lastIndex);
+				}
 				int length = 0;
-				// The point count comes from the first pass. A mismatch in later passes is only
-				// logged and not rejected.
+				bool lengthsMatch = true;
+				// The point count comes from the first pass. A mismatch in later passes is
+				// logged and ends the command with an error.
 				if (scanValues.Count > 0)
 				{
 					length = scanValues[0].Length;
@@ -120,8 +129,16 @@ namespace TORDAVAN.UserClient.Commands
 						if (scanValues[k].Length != length)
 						{
 							Log.Error($"Lengths of scanvalues do not match!");
+							lengthsMatch = false;
 						}
 					}
+				}
+				if (scanValues.Count == 0 || !lengthsMatch)
+				{
+					Log.Error("No usable scan data for HDR result");
+					laborGoniometer._Ranging(Datatypes.Range.getRange(defaultRange));
+					m_ExecuteState = CommandState.csError;
+					return StopExecuting(laborGoniometer);
 				}
 				Log.Debug("Computing HDR result");
 				int scanCount = measures.Count;
