@@ -219,17 +219,20 @@ namespace TORDAVAN.UserClient.Commands
             int idx = 1;
 
             bool bContinue = true;
-            // Because the angle is accumulated in float, the last point can be missed when
-            // rounding pushes v just past vMax. For example, 0.1 added repeatedly does not land
-            // exactly on 1.0.
-            for (float v = vMin; bContinue && ((idx < 10000) && ((0 < vStep && v <= vMax) || (0 > vStep && v >= vMax))); v += vStep)
+            // Each angle is computed from its start and step count in decimal instead of being
+            // accumulated in float, so the last point is not missed through rounding.
+            int iv = 0;
+            for (float v = vMin; bContinue && ((idx < 10000) && ((0 < vStep && v <= vMax) || (0 > vStep && v >= vMax))); v = (float)((decimal)vMin + ++iv * (decimal)vStep))
             {
                 m_Placeholder.Remove("V");
                 // A fixed "." decimal separator keeps file names the same on every culture; on a
                 // German system, for example, 12.5 would otherwise become "12,5".
                 m_Placeholder.Add("V", v.ToString(m_DotNumberFormat));
-                for (float h = hMin; bContinue && ((idx < 10000) && ((0 < hStep && h <= hMax) || (0 > hStep && h >= hMax))); ++idx, h += hStep)
+                int ih = 0;
+                float hLast = hMin;
+                for (float h = hMin; bContinue && ((idx < 10000) && ((0 < hStep && h <= hMax) || (0 > hStep && h >= hMax))); ++idx, h = (float)((decimal)hMin + ++ih * (decimal)hStep))
                 {
+                    hLast = h;
                     m_Placeholder.Remove("H");
                     m_Placeholder.Add("H", h.ToString(m_DotNumberFormat));
                     m_Placeholder.Remove("Sequence");
@@ -240,10 +243,10 @@ namespace TORDAVAN.UserClient.Commands
                     bool exists1 = new System.IO.FileInfo(filename1).Exists;
                     retVal.Add(new SequencePosition() { H = h, V = v, Filename = filename1, FileExists = exists1 });
                 }
-                 // Swaps the H bounds and negates the step, which makes the next row run back
-                 // toward where this row started.
+                 // Starts the next row at the last H reached in this row and negates the step,
+                 // which makes the next row run back toward where this row started.
                  float h1 = hMin;
-                hMin = hMax;
+                hMin = hLast;
                 hMax = h1;
                 hStep = -hStep;
             }
@@ -349,7 +352,7 @@ namespace TORDAVAN.UserClient.Commands
                     logical = gonio.LogicalDevice;
                     // The goniometer's measure device is temporarily switched to the camera. The
                     // previous logical device is kept so it can be restored after the loop; it is
-                    // not restored on the early return for a null image.
+                    // also restored on the early return for a null image.
                     gonio._SetMeasureDevice(Camera, ObjectID.Null);
                 }
 
@@ -359,15 +362,17 @@ namespace TORDAVAN.UserClient.Commands
                 for (var i = 0; i < positions.Count; i++)
                 {
                     var pos = positions[i];
+                    bool saved = false;
 
                     Log.Debug(string.Format("gonio._GotoPosition({0}, {1});", pos.H, pos.V));
-                    // gonio is null when labor is not an ILaborGoniometer, and this call has no
-                    // guard for that case.
-                    gonio._GotoPosition(pos.H, pos.V);
+                    // gonio is null when labor is not an ILaborGoniometer; the capture then
+                    // happens without moving.
+                    gonio?._GotoPosition(pos.H, pos.V);
                     var img = camera.CaptureHDRLuminanceImage(MaxExposure, TimeRatio, 1, 10 , ModulationFrequency);
                     if (img == null)
                     {
                         Log.Warn("LuminanceImage is null");
+                        if (gonio != null && logical.IsValid()) gonio._SetMeasureDevice(logical, ObjectID.Null);
                         return StopExecuting(labor);
                     }
 
@@ -390,7 +395,7 @@ namespace TORDAVAN.UserClient.Commands
                                     }
                                     Log.InfoFormat("INFO: (" + this.GetType().Name + ".Execute) Save camera image : " + camera.Name + " to " + imgDestination);
                                     // save luminance image
-                                    b = camera.SaveCapturedLuminanceOrColorImage(imgDestination);
+                                    saved = camera.SaveCapturedLuminanceOrColorImage(imgDestination);
                                 }
                                 catch (Exception ex)
                                 {
@@ -407,9 +412,10 @@ namespace TORDAVAN.UserClient.Commands
                     {
                         Log.Warn($"the target directory {new System.IO.FileInfo(pos.Filename).Directory} does not exist");
                     }
+                    b &= saved;
                 }
-                // Only the result of the last save decides between csDone and csAbort. Positions
-                // that were skipped or failed earlier in the loop do not change the outcome.
+                // Every position must be saved for csDone; a position that was skipped or failed
+                // anywhere in the loop gives csAbort.
                 success = b;
                 if (success) m_ExecuteState = CommandState.csDone; else m_ExecuteState = CommandState.csAbort;
                 if (gonio != null && logical.IsValid()) gonio._SetMeasureDevice(logical, ObjectID.Null);

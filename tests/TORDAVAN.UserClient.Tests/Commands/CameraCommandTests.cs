@@ -92,6 +92,25 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
         }
 
         [Fact]
+        public void LumImageSequence_runs_each_next_row_back_over_the_h_positions_of_the_first()
+        {
+            var sequence = _f.Create<LumImageSequence>(LumImageSequence._ClassID);
+            sequence.Camera = SimulatedCamera.ScreenCameraID;
+            sequence.HMin = 0f; sequence.HMax = 3f; sequence.HStep = 2f;
+            sequence.VMin = 0f; sequence.VMax = 1f; sequence.VStep = 1f;
+            sequence.MaxExposure = 100f; sequence.TimeRatio = 3f;
+            sequence.FilePrefix = "Lum";
+            sequence.Filename = Path.Combine(_dir, "{Prefix}_{Sequence}_{H}_{V}.txt");
+
+            Assert.Equal(CommandState.csDone, sequence.Execute(_f.Lab));
+
+            // H 0 and 2 at V 0, then 2 and 0 at V 1 (the H bound 3 is never reached)
+            foreach (var name in new[] { "Lum_0001_0_0.pf", "Lum_0002_2_0.pf", "Lum_0003_2_1.pf", "Lum_0004_0_1.pf" })
+                Assert.True(File.Exists(Path.Combine(_dir, name)), name);
+            Assert.Equal(4, Directory.GetFiles(_dir).Length);
+        }
+
+        [Fact]
         public void SaveCameraImage_writes_the_last_capture_and_aborts_without_one()
         {
             var save = _f.Create<SaveCameraImage>(SaveCameraImage._ClassID);
