@@ -398,7 +398,7 @@ namespace TORDAVAN.UserClient.Commands
 
                                     useSymmetry = true;
                                 }
-                                else if (max < hsecond.M_Val)
+                                else if (hfirst.M_Val < max)
                                 {
                                     hfirst.M_Val = max;
                                     hfirst.H_Pos = fixedHTo;
@@ -754,7 +754,7 @@ namespace TORDAVAN.UserClient.Commands
                 minHPosition = maxHPosition;
                 minVPosition = maxVPosition;
             }
-            return laborResult;
+            return AbortCommand() ? Datatypes.CommandState.csAbort : laborResult;
         }
 
         bool MeasurementCombination.ICommandTypeFilterTarget.IsIncludedInTypeFilter(MeasurementCombination.CommandTypeFilter filter)
@@ -864,9 +864,9 @@ namespace TORDAVAN.UserClient.Commands
                 Log.Info(string.Format("Virtually measuring {0} from {1}", target.GetType(), GetType()));
                 if (VirtualGoniometer.MatchingHelper.Contains((VirtualGoniometer.IHaveAreaInterval)source, (VirtualGoniometer.IHaveAreaInterval)target, relativezero))
                 {
-                    if (target.GetHorizontalInterval().Contains(source.maxHPosition + relativezero[0]))
+                    if (target.GetHorizontalInterval().Shift(relativezero[0]).Contains(source.maxHPosition))
                     {
-                        if (target.GetVerticalInterval().Contains(source.maxVPosition + relativezero[1]))
+                        if (target.GetVerticalInterval().Shift(relativezero[1]).Contains(source.maxVPosition))
                         {
                             result.Add(new VirtualGoniometer.MatchMessage("source contains target and Maximum is within target range", VirtualGoniometer.MatchRatings.InRange));
                             // An exact match requires all four shifted bounds to equal the source
