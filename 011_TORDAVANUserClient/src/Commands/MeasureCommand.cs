@@ -180,10 +180,10 @@ namespace TORDAVAN.UserClient.Commands {
               int msecsTotal;
               string messageSuffix;
               int msecsLeft = measureDevice.MsecsToWaitBeforeMeasurement(out msecsTotal, out messageSuffix);
-              // The wait dialog is shown only when a wait time is configured and part of it has
-              // already passed. The wait is then reset so the next measurement does not show the
+              // The wait dialog is shown only when a wait time is configured and part of it is
+              // still left. The wait is then reset so the next measurement does not show the
               // dialog again.
-              if (0 < msecsTotal && msecsLeft<msecsTotal) {
+              if (0 < msecsTotal && 0 < msecsLeft) {
                 labor._MessageWaitDialog(LaborStatus.WaitForMeasureDevice, msecsTotal, msecsLeft, messageSuffix);
                 measureDevice.ResetWaitBeforeMeasurement();
               }
