@@ -456,7 +456,6 @@ namespace TORDAVAN.UserClient.Commands
                 // ReSharper disable once RedundantNameQualifier
                 Bulb = VELNENEX.Core.ObjectID.Null;
                 Stabilize = ObjectID.Null;
-                return;
             }
             else
             {
@@ -620,7 +619,7 @@ namespace TORDAVAN.UserClient.Commands
         /// These are the sub-commands run by this measurement, the stabilization first and the
         /// program second, which is also the order of execution.
         /// </summary>
-        public override IPropertyBase[] _SubCommands => new IPropertyBase[] { _prop_Stabilize, _m_prop_Program };
+        public override IPropertyBase[] _SubCommands => new IPropertyBase[] { _prop_Stabilize, _prop_Program };
 
         public override IContainerValueProperty<ObjectID> GetContainer()
         {
@@ -782,8 +781,8 @@ namespace TORDAVAN.UserClient.Commands
                 if (bulb != null)
                 {
                     bulb._ImportLimesATF(context, lampAtf);
+                    Bulb = bulb.ObjectID;
                 }
-                Bulb = bulb.ObjectID;
             }
 
             LimesATFprogram proog = sample.Program;
