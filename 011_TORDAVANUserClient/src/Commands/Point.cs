@@ -342,10 +342,16 @@ namespace TORDAVAN.UserClient.Commands
                 "Measure",
                 new[] { targetType, typeof(float[]) });
 
+            if (mi != null && mi.GetParameters()[0].ParameterType == typeof(Command))
+            {
+                mi = null;
+            }
+
             if (mi == null)
             {
                 Log.Error($"No \"Measure\"-method found to invoke for target={targetType}");
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 Log.Warn($"Measure of {target} of type {target.GetType()} is not supported so far");
                 result = Result.Empty;
             }
@@ -412,7 +418,7 @@ namespace TORDAVAN.UserClient.Commands
 
         /// <summary>
         /// Reflection dispatch on the exact runtime types of source and target. With no matching
-        /// overload, it returns an empty list after logging and breaking into the debugger.
+        /// overload, it returns an empty list after logging and breaking into an attached debugger.
         /// </summary>
         public List<MatchMessage> CanConvert(Command source, Command target, float[] relativezero)
         {
@@ -432,10 +438,16 @@ namespace TORDAVAN.UserClient.Commands
                     , typeof(float[])
                 });
 
+            if (mi != null && mi.GetParameters()[0].ParameterType == typeof(Command) && mi.GetParameters()[1].ParameterType == typeof(Command))
+            {
+                mi = null;
+            }
+
             if (mi == null)
             {
                 Log.Error($"No \"CanConvert\"-method found to invoke for source={sourceType} and target={targetType}");
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 Log.Warn($"CanConvert from {source} of type {source.GetType()} to {target} of type {target.GetType()} is not supported so far");
                 MatchMessage = [];
             }
