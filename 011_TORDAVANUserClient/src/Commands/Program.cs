@@ -416,7 +416,7 @@ namespace TORDAVAN.UserClient.Commands
                             ResultDistance = 3.16f;
                             return;
                         }
-
+                        return;
                     }
                     // Reached only when no earlier branch returned. A RETRO name gives McdProLx
                     // here, while _SetScope maps RETRO to CdProQm.
