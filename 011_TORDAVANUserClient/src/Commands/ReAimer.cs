@@ -106,7 +106,7 @@ namespace TORDAVAN.UserClient.Commands
 
 				double cx, cy;
 				// First offset is the radius vector turned by the start angle; the rotation flag
-				// only affects this first turn.
+				// sets the direction of this and every later turn.
 				Geometrie.TurnVector(ReaimRadius,
 				                     0,
 				                     ReaimStart,
@@ -221,7 +221,7 @@ namespace TORDAVAN.UserClient.Commands
 					                     ReaimStep,
 					                     out cx,
 					                     out cy,
-					                     false);
+					                     ReaimRotation);
 				}
 
 				ret = new ResultPointReaim(0,
