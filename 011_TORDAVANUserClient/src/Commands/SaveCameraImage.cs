@@ -71,6 +71,8 @@ namespace TORDAVAN.UserClient.Commands
 						oldGonioMeasureCamera = gonio.LogicalDevice;
 						gonio._SetMeasureDevice(Camera, ObjectID.Null);
 					}
+					try
+					{
 					float H = 17.03f;
                     float V = 4.01f;
                     // Keys are case sensitive, so {desktop} in a file name does not match.
@@ -108,12 +110,19 @@ namespace TORDAVAN.UserClient.Commands
 					{
 						m_ExecuteState = Datatypes.CommandState.csAbort;
 					}
-
-					if(gonio != null)
+					}
+					catch(Exception ex)
 					{
-						// Restoring is skipped if the save throws, leaving the camera set as
-						// measuring device.
-						gonio._SetMeasureDevice(oldGonioMeasureCamera, ObjectID.Null);
+						Log.Error(string.Format("({0}.Execute) Save Camera Image failed", GetType().Name), ex);
+						m_ExecuteState = Datatypes.CommandState.csError;
+					}
+					finally
+					{
+						if(gonio != null)
+						{
+							// The previous measuring device is restored even if the save throws.
+							gonio._SetMeasureDevice(oldGonioMeasureCamera, ObjectID.Null);
+						}
 					}
 
 				}
