@@ -952,10 +952,11 @@ namespace TORDAVAN.UserClient.Commands
 			Result result = Result.Empty;
 			System.Type targetType = target.GetType();
 			MethodInfo methodInfo = this.GetType().GetMethod("Measure", new[] { targetType, typeof(float[]) });
-			if (methodInfo == null)
+			if (methodInfo == null || methodInfo.GetParameters()[0].ParameterType == typeof(Command))
 			{
 				Log.Error($"No \"Measure\"-method found to invoke for target={targetType}");
-				System.Diagnostics.Debugger.Break();
+				if (System.Diagnostics.Debugger.IsAttached)
+					System.Diagnostics.Debugger.Break();
 				Log.Warn($"Measure of {target} of type {target.GetType()} is not supported so far");
 				result = Result.Empty;
 			}
@@ -1131,7 +1132,7 @@ namespace TORDAVAN.UserClient.Commands
 						// check if they are in range
 						if ((target_relative_v >= source.From) && (target_relative_v <= source.To))
 						{
-							ResolutionCompareResults resolutionCompareResults = MatchingHelper.CheckResolution(source.From, source.To, source.Step, target_relative_h);
+							ResolutionCompareResults resolutionCompareResults = MatchingHelper.CheckResolution(source.From, source.To, source.Step, target_relative_v);
 							MatchRatings rating = MatchingHelper.GetResolutionMatchRating(resolutionCompareResults);
 							matchMessages.Add(new MatchMessage($"horizontal scan source is at h(={target_relative_h}) and contains v(={target_relative_v}) in range({source.From} to {source.To})", rating, ResolutionCompareResults.SlightlyHigher, resolutionCompareResults));
 						}
@@ -1244,10 +1245,11 @@ namespace TORDAVAN.UserClient.Commands
 			System.Type targetType = target.GetType();
 
 			MethodInfo methodInfo = this.GetType().GetMethod("CanConvert", new[] { sourceType, targetType, typeof(float[]) });
-			if (methodInfo == null)
+			if (methodInfo == null || methodInfo.GetParameters()[0].ParameterType == typeof(Command))
 			{
 				Log.Error($"No \"CanConvert\"-method found to invoke for source={sourceType} and target={targetType}");
-				System.Diagnostics.Debugger.Break();
+				if (System.Diagnostics.Debugger.IsAttached)
+					System.Diagnostics.Debugger.Break();
 				Log.Warn($"CanConvert from {source} of type {sourceType} to {target} of type {targetType} is not supported so far");
 
 				matchMessages = new List<MatchMessage>();
@@ -1270,7 +1272,7 @@ namespace TORDAVAN.UserClient.Commands
 				// check unit and distance
 				if (MatchingHelper.Contains(source, target, relativezero) == true)
 				{
-					Single epsilon = -1.0f;
+					Single epsilon = Single.Epsilon;
 					// Take golden interval for same distance measurements
 					// copy data
 					ScanData sourceData = (ScanData)BlockData.TryUnpack(source.Data, null);
