@@ -79,6 +79,7 @@ namespace TORDAVAN.UserClient.Commands
                 Log.Warn(string.Format("No parent GOCLMeasurement found for object {0}", ObjectID));
                 return StopExecuting(labor);
             }
+            ObjectID devorig = ObjectID.Null;
             try
             {
                 Log.Info("Preparing measurement");
@@ -90,7 +91,7 @@ namespace TORDAVAN.UserClient.Commands
                     return StopExecuting(labor);
                 }
 
-                ObjectID devorig = ObjectID.Null;
+                devorig = ObjectID.Null;
                 if (null != labgon)
                 {
                     devorig = labgon.LogicalDevice;
@@ -443,6 +444,10 @@ namespace TORDAVAN.UserClient.Commands
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
+                m_ExecuteState = CommandState.csError;
+                ILaborGoniometer labgonErr = labor as ILaborGoniometer;
+                if (null != labgonErr && devorig != ObjectID.Null)
+                    labgonErr._SetMeasureDevice(devorig, ObjectID.Null);
                 return StopExecuting(labor);
             }
         }
@@ -551,6 +556,20 @@ namespace TORDAVAN.UserClient.Commands
             }
 
             GOCLMeasurement parentMeasurement = (GOCLMeasurement)_FindParent<GOCLMeasurement>();
+            if (null == parentMeasurement)
+            {
+                Object prog = ((IComplexProperty)_Repository.BaseRepository.TryGetObject(Parent)).ObjectValue;
+                if (null != prog && prog.GetType() == typeof(Program))
+                {
+                    Log.Info("parent GOCLMeasurement found in parent program");
+                    parentMeasurement = prog._FindParent<GOCLMeasurement>();
+                }
+            }
+            if (null == parentMeasurement)
+            {
+                Log.Warn(string.Format("No parent GOCLMeasurement found for object {0}", ObjectID));
+                return StopExecuting(labor);
+            }
 
 
             //get our new checker info
@@ -575,6 +594,12 @@ namespace TORDAVAN.UserClient.Commands
 
             EnsureCameraNotNull();
             ICameraDevice curCam = labor._PhysicalDevice<Object>(new ObjectID("a236fed7-571e-41dc-8bee-68f1ba599049")) as ICameraDevice;
+            if (null == curCam)
+            {
+                Log.Error("Cannot find physical camera device");
+                m_ExecuteState = CommandState.csError;
+                return StopExecuting(labor);
+            }
             testDistance = curCam.TestDistance;
             ICameraDevice cameradev = GetCameraSimulator(labor);
             if (null == cameradev)
@@ -637,7 +662,7 @@ namespace TORDAVAN.UserClient.Commands
                 results.First().WaitForComputation(1000, 20);
                 using (Mat luminanceMat = L2I.ProcessLuminanceImage(lif.LuminanceImage, CameraCalibration, ScreenCalibration, results.First(), PhotometryCalibration, systemOfPlanes, false, 5))
                 {
-                    IntensityDistribution id = L2I.Mat2Distribution(luminanceMat, HeadlampCalibration, systemOfPlanes);
+                    IntensityDistribution id = L2I.Mat2Distribution(luminanceMat, results.First(), systemOfPlanes);
                     ELVIFEN.GeneralPhotometry.Spatial.IO.Formats.PF pf = id.IntensityDistributionToPF();
                     ((TTCameraSimulator)cameradev).LIDImageFile = pf;
                 }
@@ -707,7 +732,7 @@ namespace TORDAVAN.UserClient.Commands
                     results[i].WaitForComputation(1000, 20);
                     using (Mat luminanceMat = L2I.ProcessLuminanceImage(lif.LuminanceImage, CameraCalibration, ScreenCalibration, results[i], PhotometryCalibration, systemOfPlanes, false, 5))
                     {
-                        intensityDistribution = L2I.Mat2Distribution(luminanceMat, HeadlampCalibration, systemOfPlanes);
+                        intensityDistribution = L2I.Mat2Distribution(luminanceMat, results[i], systemOfPlanes);
                         ELVIFEN.GeneralPhotometry.Spatial.IO.Formats.PF pf = intensityDistribution.IntensityDistributionToPF();
                         cam.LIDImageFile = pf;
 
@@ -738,6 +763,8 @@ namespace TORDAVAN.UserClient.Commands
                         bool valid = cameras[i].IsDataValid;
                     }
                     //release allocated memory for headlampCalibrationResult
+                    results_hashes_to_delete.Remove(results[i].GetHashCode());
+                    SGIDs[i].HeadlampCalibration = null;
                     results[i] = null;
                     GC.Collect();
 
