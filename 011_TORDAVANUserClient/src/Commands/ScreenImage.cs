@@ -492,6 +492,7 @@ namespace TORDAVAN.UserClient.Commands
 			catch (System.Exception exc)
 			{
 				Log.Error(exc.Message, exc);
+				m_ExecuteState = CommandState.csError;
 				return StopExecuting(labor);
 			}
 		}
