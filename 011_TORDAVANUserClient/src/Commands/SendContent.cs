@@ -50,9 +50,8 @@ namespace TORDAVAN.UserClient.Commands
 						Byte[] data;
 						int rlen;
 						int timeout = 2000;// ms
-						// The decoded command may hold at most 32 bytes; longer content throws an
-						// index error.
-						byte[] data2 = new byte[32];
+						// The decoded command never holds more bytes than Content has characters.
+						byte[] data2 = new byte[Content.Length];
 						int count = 0;
 						DecodeStateType state = DecodeStateType.normal;
 						int pos = 0;

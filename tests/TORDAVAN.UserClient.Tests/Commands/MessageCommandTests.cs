@@ -32,5 +32,14 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
             Assert.Equal("Send 1 41-5C-42-0D", _f.Lab.Log[1]);
             Assert.Equal("Close 1", _f.Lab.Log[2]);
         }
+
+        [Fact]
+        public void Send_content_sends_content_of_more_than_32_bytes()
+        {
+            var cmd = _f.Create<SendContent>(SendContent._ClassID);
+            cmd.Content = new string('A', 40);
+            Assert.Equal(CommandState.csDone, cmd.Execute(_f.Lab));
+            Assert.Equal("Send 1 " + BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes(cmd.Content)), _f.Lab.Log[1]);
+        }
     }
 }
