@@ -532,6 +532,7 @@ namespace TORDAVAN.UserClient.Commands
 					// on a hardware run the flag is cleared again only when the run continues.
 					if (finished || this.AbortCommand())
 					{
+						finished = true;
 						_Application._MessageLoopStop();
 					}
 					else
@@ -589,11 +590,11 @@ namespace TORDAVAN.UserClient.Commands
 							return null;
 						_measuredBurnInValues = _measuredBurnIn.GetAllValues().ToArray();
 						// The last positive value marks how far the recorded curve reaches; with
-						// no positive value this is -1 and the lookup that follows fails.
+						// no positive value this is -1 and every run time counts as beyond the curve.
 						int lastvalidindex = Array.FindLastIndex(_measuredBurnInValues, value => value > 0);
 						lastvalue = _measuredBurnInValues.Last();
 						_burnInMilliseconds = GenerateMilliseconds(this.SampleTime, this.StabilizeTime);
-						LastValidMillisecond = _burnInMilliseconds[lastvalidindex];
+						LastValidMillisecond = lastvalidindex >= 0 ? _burnInMilliseconds[lastvalidindex] : -1f;
 
 						// The first exact zero is taken as the end of the measured part; with no
 						// zero the whole block counts as measured.
