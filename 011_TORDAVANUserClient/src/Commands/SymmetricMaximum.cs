@@ -86,7 +86,8 @@ namespace TORDAVAN.UserClient.Commands
 			if (scan != null) m_pScanBufLeftRight = scan.Data as ScanData;
 			if (m_pScanBufLeftRight == null)
 			{
-				return CommandState.csError;
+				m_ExecuteState = CommandState.csError;
+				return StopExecuting(gonio);
 			}
 			// from right to left
 			ScanData m_pScanBufRightLeft = null;
@@ -94,7 +95,8 @@ namespace TORDAVAN.UserClient.Commands
 			if (scan != null) m_pScanBufRightLeft = scan.Data as ScanData;
 			if (m_pScanBufRightLeft == null)
 			{
-				return CommandState.csError;
+				m_ExecuteState = CommandState.csError;
+				return StopExecuting(gonio);
 			}
 			// add the two scans to get the mean value
 			int length = m_pScanBufLeftRight.Length;
