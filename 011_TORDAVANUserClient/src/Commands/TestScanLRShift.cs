@@ -145,7 +145,7 @@ namespace TORDAVAN.UserClient.Commands
 			return CommandState.csError;
 		}
 		/// <summary>
-		/// Always returns done, even when a scan fails and no data or offset is produced.
+		/// Returns done when both scans produce data, otherwise error.
 		/// </summary>
 		private ObjectID _SingleScanShift(ILaborGoniometer gonio, float from, float to, float at, float step, bool vertical, ObjectID speed)
 		{
@@ -234,7 +234,7 @@ namespace TORDAVAN.UserClient.Commands
 				Data = multiScanBlock.Pack();
 			}
 
-			return CommandState.csDone;
+			return (pScanData0 != null && pScanData1 != null) ? CommandState.csDone : CommandState.csError;
 		}
 
 		#region export excel data
