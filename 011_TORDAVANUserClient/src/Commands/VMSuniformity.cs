@@ -357,9 +357,10 @@ namespace TORDAVAN.UserClient.Commands
                     attempts = 0;
                     while ((retry == true) && (attempts < 10))
                     {
-                        value = gonio._Measure(false, true, null) as General.ResultValue;
-                        if (value != null)
+                        General.ResultValue totalValue = gonio._Measure(false, true, null) as General.ResultValue;
+                        if (totalValue != null)
                         {
+                            value = totalValue;
                             if (0.00001 < value.E)
                             {
                                 this.TotalResult = value.E;
@@ -377,10 +378,13 @@ namespace TORDAVAN.UserClient.Commands
                     // taken at the start.
                     this.maxValue = this.TotalResult;
 
-                    // value comes from the last measurement attempt; if every attempt returned no
-                    // result, it is null here.
-                    TORDAVAN.UserClient.Data.Blocks.FloatData measureData = new TORDAVAN.UserClient.Data.Blocks.FloatData(value.Distance, value.Unit, results);
-                    this.Data = measureData.Pack();
+                    // value comes from the last measurement that returned a result; if no attempt
+                    // returned one, it is null here.
+                    if (value != null)
+                    {
+                        TORDAVAN.UserClient.Data.Blocks.FloatData measureData = new TORDAVAN.UserClient.Data.Blocks.FloatData(value.Distance, value.Unit, results);
+                        this.Data = measureData.Pack();
+                    }
 
                     // CLOSE
 
