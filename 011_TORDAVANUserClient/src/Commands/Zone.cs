@@ -317,12 +317,12 @@ namespace TORDAVAN.UserClient.Commands
                 float dv = (float)(Math.Abs(ToH - FromH) * 0.05);
 
 
-                float left = FromH - dh;
-                float right = ToH + dh;
-                // top and bottom are taken from FromV and ToV as given, so with FromV > ToV they
-                // swap meaning. The rectangle still covers the range.
-                float top = FromV - dv;
-                float bottom = ToV + dv;
+                float left = Math.Min(FromH, ToH) - dh;
+                float right = Math.Max(FromH, ToH) + dh;
+                // top and bottom are taken from the smaller and larger of FromV and ToV, so they
+                // keep their meaning whatever the scan direction.
+                float top = Math.Min(FromV, ToV) - dv;
+                float bottom = Math.Max(FromV, ToV) + dv;
 
 
 
