@@ -238,8 +238,8 @@ namespace TORDAVAN.UserClient.Converter
                             float valueMax = float.MinValue;
                             // The box covers the last ToleranceIndex samples, ending at
                             // SampleIndex. If ToleranceIndex is larger than SampleIndex + 1,
-                            // iStart is negative.
-                            int iStart = i - en.ToleranceIndex;
+                            // iStart is held at 0.
+                            int iStart = System.Math.Max(0, i - en.ToleranceIndex);
                             for (int j = iStart; j < i; j++)
                             {
                                 if (en[j] < valueMin)
@@ -326,6 +326,7 @@ namespace TORDAVAN.UserClient.Converter
                     BlobData retBlob = new BlobData("image/bitmap");
                     System.IO.MemoryStream mem = new System.IO.MemoryStream();
                     retVal.Save(mem, System.Drawing.Imaging.ImageFormat.Bmp);
+                    retVal.Dispose();
                     retBlob.Data = mem.ToArray();
                     return retBlob;
                 }
