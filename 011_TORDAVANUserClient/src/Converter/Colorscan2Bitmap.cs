@@ -70,9 +70,10 @@ namespace TORDAVAN.UserClient.Converter
 
             //start
             int nextStep = 0;
-            // X starts at From, not at minX, so a scan where From is greater than To has its
-            // points run leftward past zero.
+            // X starts at From, not at minX, and moves toward To, so a scan where From is greater
+            // than To is drawn from right to left.
             float startX = cs.From;
+            float stepX = (cs.From <= cs.To) ? System.Math.Abs(stepS) : -System.Math.Abs(stepS);
             pts[nextStep].X = (float)((startX - minX) * factorX);
             pts[nextStep].Y = (float)(cs.MaxValue * factorY);
             nextStep++;
@@ -82,7 +83,7 @@ namespace TORDAVAN.UserClient.Converter
                 pts[nextStep].X = (float)((startX - minX) * factorX);
                 pts[nextStep].Y = (float)((cs.MaxValue - cs[i]) * factorY);
                 nextStep++;
-                startX += stepS;
+                startX += stepX;
             }
             //now the fag end
             pts[nextStep].X = (float)((startX - minX) * factorX);
@@ -107,6 +108,7 @@ namespace TORDAVAN.UserClient.Converter
             System.IO.MemoryStream streamMem = new System.IO.MemoryStream();
             bitmap.Save(streamMem, System.Drawing.Imaging.ImageFormat.Bmp);
             blob.Data = streamMem.ToArray();
+            bitmap.Dispose();
             return blob;
         }
         
