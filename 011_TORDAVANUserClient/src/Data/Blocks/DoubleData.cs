@@ -221,6 +221,11 @@ namespace TORDAVAN.UserClient.Data.Blocks
 		        return;
 		    }
 
+			if (this._array == null)
+			{
+				return;
+			}
+
 			this._array.Multiply(factor);
 		}
 
