@@ -200,6 +200,10 @@ namespace TORDAVAN.UserClient.Data.Blocks
             {
                 throw new UnpackException("Unexpected IO exception", ex);
             }
+            catch (System.IO.InvalidDataException ex)
+            {
+                throw new UnpackException("Invalid data", ex);
+            }
             return result;
         }
 
