@@ -41,6 +41,17 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Copy_of_an_irregular_grid_keeps_its_positions()
+        {
+            var grid = new GridData(new float[] { 0, 1, 2, 5 }, new float[] { 0, 1 }, 10, ResultUnit.Candela);
+            grid[0, 1] = 7;
+            var copy = new GridData(grid, null);
+            Assert.Equal(1f, copy.XPos(1));
+            Assert.Equal(7f, copy.InterpolatedValueAt(1f, 0f), 4);
+            Assert.Equal(grid.IsSphere, copy.IsSphere);
+        }
+
+        [Fact]
         public void Grids_are_combined_on_the_common_positions()
         {
             GridData a = Grid();

@@ -151,26 +151,26 @@ namespace TORDAVAN.UserClient.Data.Blocks
         {
             get
             {
-                // XMin already includes _localOffsetX, and the offset is added again here, so a
-                // nonzero local offset is counted twice. The position is also derived from the
-                // step rather than from _xPositions, so it is exact only on regular grids.
-                return (float)Math.Round(XMin + XIndexOfMinValue * XStep, anglerounddecimals) + _localOffsetX;
+                // XMin already includes _localOffsetX, so the offset is not added again here.
+                // The position is also derived from the step rather than from _xPositions, so
+                // it is exact only on regular grids.
+                return (float)Math.Round(XMin + XIndexOfMinValue * XStep, anglerounddecimals);
             }
         }
         public float MinY
         {
-             get { return (float)Math.Round(YMin + YIndexOfMinValue * YStep, anglerounddecimals) + _localOffsetY; }
+             get { return (float)Math.Round(YMin + YIndexOfMinValue * YStep, anglerounddecimals); }
         }
         public float MaxX
         {
             get
             {
-                return (float)Math.Round(XMin + XIndexOfMaxValue * XStep, anglerounddecimals) + _localOffsetX;
+                return (float)Math.Round(XMin + XIndexOfMaxValue * XStep, anglerounddecimals);
             }
         }
         public float MaxY
         {
-            get { return (float)Math.Round(YMin + YIndexOfMaxValue * YStep, anglerounddecimals) + _localOffsetY; }
+            get { return (float)Math.Round(YMin + YIndexOfMaxValue * YStep, anglerounddecimals); }
         }
 
         public int XIndexOfMinValue { get; private set; }
@@ -276,11 +276,10 @@ namespace TORDAVAN.UserClient.Data.Blocks
         {
             if (extendEdges)
             {
-                // The upper clamp bound is the count, not count-1, so an index of XCount or YCount
-                // can remain; the indexer then returns 0 for it. Convolution edges therefore mix
-                // in a zero.
-                xIndex = Tools.Math.Limits.Clamp(xIndex, 0, XCount);
-                yIndex = Tools.Math.Limits.Clamp(yIndex, 0, YCount);
+                // The indices are clamped to the last valid column and row, so convolution edges
+                // repeat the edge values.
+                xIndex = Tools.Math.Limits.Clamp(xIndex, 0, Math.Max(0, XCount - 1));
+                yIndex = Tools.Math.Limits.Clamp(yIndex, 0, Math.Max(0, YCount - 1));
             }
             return this[yIndex, xIndex];
         }
@@ -411,12 +410,18 @@ namespace TORDAVAN.UserClient.Data.Blocks
                 targetDistance = scope.TargetDistance;
                 targetUnit = scope.TargetUnit;
             }
-            // The grid is rebuilt from the average steps rather than copying the source positions,
-            // so an irregular source can produce a different number of points. The copy loops
-            // below assume the counts match.
+            // The grid is initialized from the average steps, then the source positions and
+            // offsets are copied, so the copy loops below see the same counts as the source.
             Initialize(source.XMin, source.XMax, source.AverageXStep,
                        source.YMin, source.YMax, source.AverageYStep,
                        false, targetDistance, targetUnit);
+            _xPositions = source._xPositions.ToArray();
+            ScanLines = new ScanLine[source.ScanLines.Length];
+            _localOffsetX = source._localOffsetX;
+            _localOffsetY = source._localOffsetY;
+            IsSphere = source.IsSphere;
+            Name = source.Name;
+            DateTime = source.DateTime;
             if (scope != null)
             {
                 for (int i = 0; i < source.ScanLines.Length; i++)
