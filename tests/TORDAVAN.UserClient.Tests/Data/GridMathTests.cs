@@ -99,6 +99,17 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(2f, ratio.GetInterpolatedValueAt(0f), 4);
         }
         [Fact]
+        public void Scan_set_over_the_whole_line_and_on_a_copy_updates_the_extremes()
+        {
+            var scan = new ScanData(-2, 2, 0, 1, false, 25, ResultUnit.Candela);
+            scan.Set(new float[] { 0, 5, 10, 5, 0 });
+            Assert.Equal(10f, scan.MaxValue);
+
+            var copy = new ScanData(scan, null);
+            copy.Set(new float[] { 1, 2, 3, 2, 1 });
+            Assert.Equal(3f, copy.MaxValue);
+        }
+        [Fact]
         public void Colour_scan_sample_gives_position_tristimulus_and_colour_temperature()
         {
             var scan = new ColorScanData(-1, 1, 2, 1, true, 25, ResultUnit.Candela);

@@ -65,7 +65,7 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.True(scan.IsVertical);
             Assert.Equal(2f, scan.At);
             Assert.Equal(3, scan.Length);
-            Assert.Equal(new[] { 8f, 9f, 12f }, new[] { scan[0], scan[1], scan[2] });
+            Assert.Equal(new[] { 12f, 9f, 8f }, new[] { scan[0], scan[1], scan[2] });   // ascending V = 1, 2, 3
         }
     }
 }

@@ -290,6 +290,7 @@ namespace TORDAVAN.UserClient.Data.Blocks
         /// The target scope, or null for an unchanged copy
         /// </param>
         public ScanData(ScanData source, Scope scope)
+            : this()
         {
             if (source == null)
                 return;
@@ -654,10 +655,13 @@ namespace TORDAVAN.UserClient.Data.Blocks
                                 ex.Length, Scan.ChannelCount, Scan.ElementCount, minCount, i, j, id, ie);
             }
 
-            // When the input filled the whole line this returns before UpdateMinMax, so min and
-            // max are only refreshed when padding was added.
+            // When the input filled the whole line no padding is needed, so min and max are
+            // refreshed before returning.
             if (Scan.ElementCount <= minCount)
+            {
+                UpdateMinMax();
                 return;
+            }
 
             for (i = minCount; i < Scan.ElementCount; i++)
             {
@@ -1143,9 +1147,10 @@ namespace TORDAVAN.UserClient.Data.Blocks
                             float.TryParse(sy, NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                             float.TryParse(sz, NumberStyles.Float, CultureInfo.InvariantCulture, out float z);
 
-                            // Only the third column is stored, in file order; rows before the
+                            // Only the third column is stored, in file order (mirrored for a
+                            // reversed range); rows before the
                             // RESULT row would fail because sd is still null.
-                            sd[dataIdx] = z;
+                            sd[sd.IsReverse ? sd.Length - 1 - dataIdx : dataIdx] = z;
                             dataIdx++;
                         }
                     }
@@ -1298,7 +1303,7 @@ namespace TORDAVAN.UserClient.Data.Blocks
                     {
                         // On leaving, the remaining grid points up to the current position are
                         // filled by linear interpolation before reading stops.
-                        float interpolateAt = lastPos;
+                        float interpolateAt = (signum < 0 ? sd.To : sd.From) + (count - 1) * signedStep;
                         while (count < sd.Length && 0.009 < Math.Abs(pos - interpolateAt))
                         {
                             interpolateAt += signedStep;
@@ -1342,9 +1347,9 @@ namespace TORDAVAN.UserClient.Data.Blocks
                         float interpolateAt = scanFrom - signedStep;
 
                         // Grid points are filled by linear interpolation between the previous and
-                        // current reading until the grid reaches the current position within
-                        // 0.009.
-                        while (0.009 < Math.Abs(pos - interpolateAt))
+                        // current reading until the next grid point would pass the current
+                        // position by more than 0.009.
+                        while ((pos - interpolateAt - signedStep) * signum >= -0.009)
                         {
                             interpolateAt += signedStep;
 
@@ -1354,9 +1359,10 @@ namespace TORDAVAN.UserClient.Data.Blocks
                     }
                     else
                     {
-                        float interpolateAt = lastPos;
+                        // The next grid point follows the last one written, not the last reading.
+                        float interpolateAt = (signum < 0 ? sd.To : sd.From) + (count - 1) * signedStep;
 
-                        while (0.009 < Math.Abs(pos - interpolateAt))
+                        while ((pos - interpolateAt - signedStep) * signum >= -0.009)
                         {
                             interpolateAt += signedStep;
 
@@ -1377,6 +1383,17 @@ namespace TORDAVAN.UserClient.Data.Blocks
 
                 if (!firstSet)
                     firstSet = true;
+            }
+
+            // values were written in scan order; a backward scan is stored ascending
+            if (sd != null && signum < 0)
+            {
+                for (int i = 0, k = sd.Length - 1; i < k; i++, k--)
+                {
+                    float t = sd[i];
+                    sd[i] = sd[k];
+                    sd[k] = t;
+                }
             }
 
             sd?.UpdateMinMax();
