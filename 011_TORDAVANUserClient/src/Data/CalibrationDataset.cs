@@ -950,11 +950,16 @@ namespace TORDAVAN.UserClient.Data
                         }
                     }
                 }
-                // When no parser recognised the file, TypeString keeps its previous value. The
-                // later lines still set operator, timestamp and name and report success.
+                // When no parser recognised the file, the object's fields are left untouched and
+                // false is returned.
                 if (calibrationresult != null)
                 {
                     TypeString = calibrationresult.GetType().Name;
+                }
+                else
+                {
+                    Log.Warn($"Calibrationfile {Path.GetFileName(filename)} was not recognised");
+                    return res;
                 }
                 // The operator is set only when the main-user alias resolves. Otherwise the
                 // previous Operator value stays.
