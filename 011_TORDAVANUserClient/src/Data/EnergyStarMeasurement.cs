@@ -445,7 +445,7 @@ namespace TORDAVAN.UserClient.Data
     /// and is exactly 8 bytes long. Any other content, including a record from an older layout,
     /// yields null instead of an exception.
     /// </summary>
-    public (float IndexResult, float PercentResult)? ParseFlickerAcceptability()
+    public (float PercentResult, float FrequencyResult)? ParseFlickerAcceptability()
     {
       if (this.FlickerAcceptability.IsEmpty)
         return null;
@@ -458,10 +458,10 @@ namespace TORDAVAN.UserClient.Data
       if (this.FlickerAcceptability.Data.Length != (sizeof(float) + sizeof(float)))
         return null;
       // Reads the two floats at offsets 0 and 4, the same layout that RecalculateFlicker writes.
-      float i = BitConverter.ToSingle(this.FlickerAcceptability.Data, 0);
+      float p = BitConverter.ToSingle(this.FlickerAcceptability.Data, 0);
       float f = BitConverter.ToSingle(this.FlickerAcceptability.Data, sizeof(float));
 
-      return (i, f);
+      return (p, f);
     }
 
   }
