@@ -113,7 +113,10 @@ namespace TORDAVAN.UserClient.Data
                 function.Y[i - 1] = (float)fftAmplitudes[i];
             }
             // The spectrum is scaled so its largest amplitude is 100.
-            function.Multiply((float)(100 / function.Y.Max()));
+            if (function.Y.Max() > 0)
+            {
+                function.Multiply((float)(100 / function.Y.Max()));
+            }
             if (function.YScaleLogarithmic)
             {
                 for (int i = 0; i < function.Y.Length; i++)
@@ -193,8 +196,7 @@ namespace TORDAVAN.UserClient.Data
             function.YlabelPositions = new[] { 0f, 0.2f, 0.4f, 0.6f, 0.8f, 1.0f }; // Range [0;1]
             function.XLabel = "Time";
             function.YLabel = "Normalized light output";
-            // With FrequencyProperty zero this is infinity and the tick positions are not
-            // meaningful.
+            // With FrequencyProperty zero this is infinity and no tick positions are set.
             double timeAxisSeconds = 8000 / FrequencyProperty;
             // The axis span is split into a power of ten and a mantissa in [1,10), e.g. 8000/100 =
             // 80 gives 10 and 8.
@@ -210,7 +212,7 @@ namespace TORDAVAN.UserClient.Data
             else if (timeAxisSeconds <= 3.5) { divisor = 0.5; }
             else if (timeAxisSeconds <= 6.5) { divisor = 1.0; }
 
-            int countPosition = ((int)Math.Ceiling(timeAxisSeconds / divisor) + 1);
+            int countPosition = double.IsNaN(timeAxisSeconds) ? 0 : ((int)Math.Ceiling(timeAxisSeconds / divisor) + 1);
             function.XlabelPositions = new float[countPosition];
             for (int i = 0; i < countPosition; i++)
             {
