@@ -132,10 +132,10 @@ namespace TORDAVAN.UserClient.Data
         /// <param name="factor">The scale of the new FloatArray object</param>
         public FloatArray(int esize, FloatArray fa, float factor = 1.0f)
         {
-            // The channel count is taken from fa, but the main channel is not copied, so the copy
-            // always uses channel 0.
+            // The channel count and the main channel are taken from fa.
             if ((null != fa) && (0 < esize))
             {
+                _indexOfMainChannel = fa.IndexOfMainChannel;
                 _values = new float[fa.ChannelCount, esize];
                 for (int i = 0; i < ChannelCount; i++)
                 {
@@ -218,8 +218,8 @@ namespace TORDAVAN.UserClient.Data
         public float InterpolatedValueAt(int index, float t, bool extrapolateOutOfBounds = false)
         {
             // An empty table returns 0 without checking index. When storage is absent,
-            // ElementCount is -1, so the checks fall through to the array access.
-            if (0 == ElementCount)
+            // ElementCount is -1, which is treated as empty as well.
+            if (ElementCount <= 0)
             { return 0.0f; }
             var value0 = _values[_indexOfMainChannel, index];
             // With a single element, the lone value is returned for any t.
@@ -374,6 +374,8 @@ namespace TORDAVAN.UserClient.Data
         /// </summary>
         public void Multiply(double factor)
         {
+            if (null == _values)
+            { return; }
             for (int i = 0; i < _values.GetLength(0); i++)
             {
                 for (int j = 0; j < _values.GetLength(1); j++)
