@@ -218,6 +218,10 @@ namespace TORDAVAN.UserClient.Data.PolyWorks
 				var wheelfrontrightPosition = SetFilePoint3DToVELNENEXObject(vehicle, "Wheel Front Right", vehicle.WheelFrontRightPosition);
 				var wheelrearleftPosition = SetFilePoint3DToVELNENEXObject(vehicle, "Wheel Rear Left", vehicle.WheelRearLeftPosition);
 				var wheelrearrightPosition = SetFilePoint3DToVELNENEXObject(vehicle, "Wheel Rear Right", vehicle.WheelRearRightPosition);
+				if (vehicle.WheelFrontLeftPosition.IsNull() && wheelFrontLeftPosition != null) vehicle.WheelFrontLeftPosition = wheelFrontLeftPosition.ObjectID;
+				if (vehicle.WheelFrontRightPosition.IsNull() && wheelfrontrightPosition != null) vehicle.WheelFrontRightPosition = wheelfrontrightPosition.ObjectID;
+				if (vehicle.WheelRearLeftPosition.IsNull() && wheelrearleftPosition != null) vehicle.WheelRearLeftPosition = wheelrearleftPosition.ObjectID;
+				if (vehicle.WheelRearRightPosition.IsNull() && wheelrearrightPosition != null) vehicle.WheelRearRightPosition = wheelrearrightPosition.ObjectID;
 
 				// The offset is the heading of the line from the rear axle centre to the front
 				// axle centre; rotating by its negative aligns the vehicle with that axis.
@@ -241,6 +245,10 @@ namespace TORDAVAN.UserClient.Data.PolyWorks
 				//L2I
 				Point3D highBeamLeftPosition = SetFilePoint3DToVELNENEXObject(vehicle, "High Beam Left", vehicle.LeftHighBeamRAWPosition);
 				Point3D highBeamRightPosition = SetFilePoint3DToVELNENEXObject(vehicle, "High Beam Right", vehicle.RightHighBeamRAWPosition);
+				if (vehicle.LeftLowBeamRAWPosition.IsNull() && lowBeamLeftPosition != null) vehicle.LeftLowBeamRAWPosition = lowBeamLeftPosition.ObjectID;
+				if (vehicle.RightLowBeamRAWPosition.IsNull() && lowBeamRightPosition != null) vehicle.RightLowBeamRAWPosition = lowBeamRightPosition.ObjectID;
+				if (vehicle.LeftHighBeamRAWPosition.IsNull() && highBeamLeftPosition != null) vehicle.LeftHighBeamRAWPosition = highBeamLeftPosition.ObjectID;
+				if (vehicle.RightHighBeamRAWPosition.IsNull() && highBeamRightPosition != null) vehicle.RightHighBeamRAWPosition = highBeamRightPosition.ObjectID;
 
 				// Rotated lamp points are written to the regular lamp position IDs in the main
 				// repository, not the temporary one.
