@@ -66,6 +66,27 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Quoted_names_with_a_comma_are_read()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "pw_" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file,
+                "\"Object\" , \"Control\" , \"Measured\"\r\n" +
+                "\"Wheel Front Left (+0,8)\" , \"X\" ,  2500.5\r\n" +
+                "\"Wheel Front Left (+0,8)\" , \"Y\" ,  800\r\n" +
+                "\"Wheel Front Left (+0,8)\" , \"Z\" ,  1.5\r\n");
+            try
+            {
+                var wheel = PolyWorksCSV.FromFile(file).FindPolyWorksObject<PolyWorksPoint>("Wheel Front Left (+0,8)");
+                Assert.Equal(2500.5, wheel.X);
+                Assert.Equal(800, wheel.Y);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Vehicle_takes_its_angle_and_shift_from_the_report()
         {
             var vehicle = Repository.create<Vehicle>(Vehicle._ClassID, false);

@@ -92,9 +92,9 @@ namespace TORDAVAN.UserClient.Data.PolyWorks
 			try
 			{
 				Log.Debug($"PolyWorksContentEntry FromLine({line})");
-				// StringSplitOptions.None keeps empty fields, so positions stay aligned with the
-				// three columns.
-				var elements = line.Split(new string[] { PolyWorksContentEntry.ElementSplitter }, StringSplitOptions.None);
+				// Empty fields are kept and separators inside quotes are ignored, so positions stay
+				// aligned with the three columns.
+				var elements = SplitOutsideQuotes(line, PolyWorksContentEntry.ElementSplitter);
 				if (elements.Length >= PolyWorksContentEntry.ExpectedElementCount)
 				{
 					// Lines whose object name mentions statistics are summary rows and produce no
@@ -102,8 +102,8 @@ namespace TORDAVAN.UserClient.Data.PolyWorks
 					if (!elements[0].Contains("Statistics"))
 					{
 						var i = 0;
-						var objectname = elements[i++];
-						var control = elements[i++];
+						var objectname = elements[i++].Trim().Trim('"');
+						var control = elements[i++].Trim().Trim('"');
 						Log.Debug($"parsing elements[{i}]=" + elements[i]);
 						// Parsed as decimal first, then narrowed to double.
 						double value = (double)ELVIFEN.Tools.Data.Parsing.FindParse<decimal>(elements[i++]);
@@ -125,6 +125,28 @@ namespace TORDAVAN.UserClient.Data.PolyWorks
 			}
 			// Null means the line was skipped or failed to parse; callers must check before use.
 			return retval;
+		}
+
+		private static string[] SplitOutsideQuotes(string line, string splitter)
+		{
+			var parts = new System.Collections.Generic.List<string>();
+			var inQuotes = false;
+			var start = 0;
+			for (int i = 0; i < line.Length; i++)
+			{
+				if (line[i] == '"')
+				{
+					inQuotes = !inQuotes;
+				}
+				else if (!inQuotes && !string.IsNullOrEmpty(splitter) && string.CompareOrdinal(line, i, splitter, 0, splitter.Length) == 0)
+				{
+					parts.Add(line.Substring(start, i - start));
+					start = i + splitter.Length;
+					i = start - 1;
+				}
+			}
+			parts.Add(line.Substring(start));
+			return parts.ToArray();
 		}
 		#endregion Methods
 	}
