@@ -106,6 +106,11 @@ namespace TORDAVAN.UserClient.Data
                     m_Index = 0;
                     m_Values[m_Index] = nextValue;
                     m_Index++;
+                    if (m_Index == m_Values.Length)
+                    {
+                        m_Index = 0;
+                        m_Full = true;
+                    }
                 }
             }
             else
