@@ -299,8 +299,9 @@ namespace TORDAVAN.UserClient.Devices
         return;
       }
 
-      // The handler removes itself once completion arrives. Each call adds a new subscription, so
-      // calling twice before completion attaches the handler twice.
+      // The handler removes itself once completion arrives. Any earlier subscription is removed
+      // first, so calling twice before completion still attaches the handler only once.
+      _prop_Completion.ValueChanged -= _prop_Completion_ValueChanged;
       _prop_Completion.ValueChanged += _prop_Completion_ValueChanged;
 
       // Command is assigned only after the handler is attached, so a completion that follows
