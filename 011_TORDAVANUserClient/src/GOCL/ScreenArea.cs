@@ -1252,9 +1252,9 @@ namespace TORDAVAN.UserClient.GOCL
             try
             {
                 var cropped = datareturn;
-                // Cropping happens only when the requested window reaches beyond the distribution
-                // on some side. A window that lies fully inside is left uncropped.
-                if (fromH < hmin || toH > hmax || fromV < vmin || toV > vmax)
+                // Cropping happens whenever the requested window differs from the distribution
+                // on some side. A window that matches it exactly is left uncropped.
+                if (fromH != hmin || toH != hmax || fromV != vmin || toV != vmax)
                 {
                     Log.Info("Cropping distribution");
                     cropped = CropOperators.CropAzimuthAndPolar(id, fromV, toV, fromH, toH, true);

@@ -42,6 +42,19 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Area_grid_is_cropped_to_a_window_inside_the_distribution()
+        {
+            using (var db = new TORDAVAN.UserClient.Tests.Combination.CombinationDatabase())
+            {
+                var area = db.Repository.create<TORDAVAN.UserClient.Commands.Area>(TORDAVAN.UserClient.Commands.Area._ClassID, false);
+                GridData grid = ScreenArea.GenerateGridFromIntensityDistribution(area, Distribution(), -1, 1, 0.5f, -2, 2, 0.5f, 25);
+                Assert.Equal(9, grid.XCount);
+                Assert.Equal(5, grid.YCount);
+                Assert.Equal(-2f, grid.XMin);
+            }
+        }
+
+        [Fact]
         public void Angle_list_is_rotated_and_rounded_to_its_own_decimals()
         {
             AngleList rotated = ScreenArea.RotateAngleList(new AngleList(-0.1, 0.1, 5), 0.25f);
