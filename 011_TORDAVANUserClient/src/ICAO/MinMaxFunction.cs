@@ -119,7 +119,7 @@ namespace TORDAVAN.UserClient.ICAO
 
       // Only a positive minimum gives a ratio. For min 2 and max 8 the ratio is 4. Any minimum of
       // zero or below, as well as the empty sentinel, gives 0.
-      if (0 < minValue) Ratio = maxValue / minValue;
+      if (0 < valueCount && 0 < minValue) Ratio = maxValue / minValue;
       else Ratio = 0f;
     }
 
