@@ -201,6 +201,10 @@ namespace TORDAVAN.UserClient.ImportPrograms
                         // Assumes every column name is at least one character long. An empty name
                         // would throw here.
                         char lastChar = columnName[columnName.Length - 1];
+                        if (lastChar != fil && filamentList.Contains(lastChar))
+                        {
+                            continue;
+                        }
                         if (filamentList.Contains(lastChar))
                         {
                             // Replace changes every occurrence of the character, not just the last
@@ -219,7 +223,7 @@ namespace TORDAVAN.UserClient.ImportPrograms
                             if ((standardbulb as ComplexValue)._ComplexType._FieldNameTable.TryGetValue(fieldName, out cf))
                             {
                                 // Every filament's bulb receives all non-suffixed columns. For
-                                // suffixed columns, only the entry whose suffix matches a filament
+                                // suffixed columns, only the entry whose suffix matches this filament
                                 // is imported, and the whole row is scanned again for each
                                 // filament.
                                 cf._ImportMDB(cf._PropertyInfo.GetValue(standardbulb) as IPropertyBase, columnName, m_Context);
