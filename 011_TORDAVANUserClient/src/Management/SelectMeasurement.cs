@@ -211,7 +211,7 @@ namespace TORDAVAN.UserClient.Management
                                                 // The progress counter restarts after each match, so
                                                 // ticks count objects scanned since the last result.
                                                 m_ObjectCount = 0;
-                                                if (MaxCount >= ValidCount)                         // not reached max exit
+                                                if (MaxCount > ValidCount)                          // not reached max exit
                                                 {
                                                     break;
                                                 }

@@ -48,5 +48,25 @@ namespace TORDAVAN.UserClient.Tests.CommandJobs
 
             Assert.Equal(new List<ObjectID> { wanted.ObjectID }, found);
         }
+
+        [Fact]
+        public void Search_stops_at_the_maximum_count()
+        {
+            var root = _f.Create<Dictionary>(Dictionary._ClassID);
+            ObjectID customer = ObjectID.New();
+            for (int i = 0; i < 3; i++)
+                Stored(root, customer, new DateTime(2024, 5, 2, 10 + i, 0, 0));
+
+            var search = _f.Create<SelectMeasurement>(SelectMeasurement._ClassID);
+            search.ResetProperties();
+            search.Customer = customer;
+            search.DateFrom = new DateTime(2024, 5, 1);
+            search.DateUntil = new DateTime(2024, 5, 3);
+            search.Reset(root.ObjectID, 2);
+
+            var found = search.InternHandler().TakeWhile(id => id.IsValid()).Where(id => id != search.ObjectID).ToList();
+
+            Assert.Equal(2, found.Count);
+        }
     }
 }
