@@ -29,6 +29,13 @@ namespace TORDAVAN.UserClient.Tests.Combination
             Assert.Equal("MUL(2.5; VAR0)", Parser.Parse("2,5A").ToString());
         }
 
+        [Fact]
+        public void Right_operand_of_a_subtraction_keeps_its_brackets()
+        {
+            Assert.Equal("A − (B − C)", Parser.Parse("A-(B-C)").ToString(Node.StringMode.Pretty));
+            Assert.Equal("A÷(B÷2)", Parser.Parse("A/(B/2)").ToString(Node.StringMode.Pretty));
+        }
+
         [Theory]
         [InlineData("A+", typeof(MissingOperandException), 1)]
         [InlineData("A+(B", typeof(MissingClosedParanthesisException), 4)]

@@ -344,10 +344,14 @@ namespace TORDAVAN.UserClient.MeasurementCombination.Formulas.ExpressionTree
 
             var childString = child.ToFormulaString(mode, formatProvider);
 
-            // Brackets are used when the child binds weaker, always in Verbatim mode for non-leaf
+            // Brackets are used when the child binds weaker (or equally, as the right operand of a
+            // subtraction or division), always in Verbatim mode for non-leaf
             // children, and always around a negation. For example A×(B − C) in Pretty mode, and
             // (A×B) − C in Verbatim mode.
             var brackets = child.OperatorPrecedence < OperatorPrecedence
+                || ((this is SubtractionNode || this is DivisionNode)
+                    && child.OperatorPrecedence == OperatorPrecedence
+                    && ReferenceEquals(child, Children[1]))
                 || (mode == StringMode.Verbatim && !child.IsLeaf)
                 || child.IsUnaryPrefixOperator;
             // Always put brackets around unary negation, because we
