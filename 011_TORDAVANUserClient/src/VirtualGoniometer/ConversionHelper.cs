@@ -849,7 +849,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             if (!filename.ToLower().EndsWith(".ies"))
             {
                 int index=filename.LastIndexOf(".");
-                if(index>filename.Length-6)
+                if(index>=0 && index>filename.LastIndexOfAny(new char[] { '\\', '/' }) && index>filename.Length-6)
                 {
                     filename = filename.Substring(0,index) + ".ies";
                 }
