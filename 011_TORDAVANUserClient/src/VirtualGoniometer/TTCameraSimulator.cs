@@ -39,7 +39,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             this.Name = "LMK Simulator";
         }
 
-        private double[] _angularSize = new double[] { -10, 10, -10, 10 };
+        private double[] _angularSize = new double[] { -10, 10, 0.1, -10, 10, 0.1 };
 
         public float ModulationFrequency { get; set; }
 
