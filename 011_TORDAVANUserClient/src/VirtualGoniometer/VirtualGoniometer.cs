@@ -418,7 +418,7 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
 			// change the stored position.
 			get { return new float[2] { AbsolutePosition[0] - RelativeZero[0], AbsolutePosition[1] - RelativeZero[1] }; }
 			private set {
-                float[] valueCorrected = new float[2] { value[0] - RelativeZero[0], value[1] - RelativeZero[1] };
+                float[] valueCorrected = new float[2] { value[0] + RelativeZero[0], value[1] + RelativeZero[1] };
                 AbsolutePosition = valueCorrected;
 			}
 		}
@@ -785,6 +785,13 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             int notinrangecounter = 0;
             int notimplementedcounter = 0;
             int unknowncounter = 0;
+
+            if (MatchResults == null)
+            {
+                CanConvertPercentage = 0F;
+                CanConvertResult = false;
+                return false;
+            }
 
             GetMatchResultsCounts(MatchResults, out ignoredcounter, out metacounter, out exactcounter, out inrangecounter, out sufficientresolutioncounter, out insufficientresolutioncounter, out notinrangecounter, out notimplementedcounter, out unknowncounter);
  
@@ -1457,14 +1464,14 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
                         if (converterId != ObjectID.Null)
                         {
                             commandscollection[commandIndex] = converterId._TryGet<Command>(SourceRepository);
-                            commandscollection[commandIndex].Reset();
+                            commandscollection[commandIndex]?.Reset();
                         }
                     }
                 }
                 else
                 {
                     commandscollection = new Commands.Command[] { command };
-                    command.Reset();
+                    command?.Reset();
                 }
             }
         }
@@ -2259,9 +2266,9 @@ namespace TORDAVAN.UserClient.VirtualGoniometer
             float[] rz = this.RelativeZero;
             if (rz == null)
                 return false;
-            // The new zero is the absolute position plus the old zero. With absolute (5, 3) and
-            // zero (1, 1) it becomes (6, 4).
-            _SetAsRelativeZero(absoluteActualPosition.X + rz[0], absoluteActualPosition.Y + rz[1]);
+            // The new zero is the absolute position. With absolute (5, 3) and
+            // zero (1, 1) it becomes (5, 3).
+            _SetAsRelativeZero(absoluteActualPosition.X, absoluteActualPosition.Y);
             return true;
         }
 

@@ -107,6 +107,23 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Moves_and_a_new_relative_zero_are_relative_to_the_current_zero()
+        {
+            var source = Repository.create<Cmd.Measurement>(Cmd.Measurement._ClassID, false);
+            source.Program = CreateProgram(CreateArea()).ObjectID;
+            var vg = new VirtualGoniometer.VirtualGoniometer(source, CreateProgram(CreatePoint("P", 0, 0)));
+
+            vg._SetAsRelativeZero(1, 2);
+            vg._GotoPosition(3, 4);
+            Assert.Equal(new[] { 4f, 6f }, vg.AbsolutePosition);
+            Assert.Equal(new[] { 3f, 4f }, vg.RelativePosition);
+
+            vg._SetActualPosAsRelativeZero();
+            Assert.Equal(new[] { 4f, 6f }, vg.RelativeZero);
+            Assert.Equal(new[] { 0f, 0f }, vg.RelativePosition);
+        }
+
+        [Fact]
         public void Licence_plate_point_takes_the_measured_point_and_not_the_gradient_evaluation_beside_it()
         {
             var measured = Repository.create<Cmd.PointOnLicensePlate>(Cmd.PointOnLicensePlate._ClassID, false);
