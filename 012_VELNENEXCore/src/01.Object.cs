@@ -1045,7 +1045,7 @@ namespace VELNENEX.Core
             // The target is registered so that a later access change re-evaluates it through
             // DoAccessChangedEvent.
             m_AccessChangedTargets.Add(target);
-            return _Property._Object.IsWriteable();
+            return _Property._Object.IsReadable();
         }
 
         /// <summary>
