@@ -70,9 +70,9 @@ namespace VELNENEX.Core
 			add
 			{
 				m_Changed += value;
-				// Subscribing to Changed is enough to start tracking the Read and Write
-				// containers, even before either bit set has been built.
-				EnableEventHandler();
+				// Subscribing to Changed builds both bit sets, which also starts tracking the
+				// Read and Write containers.
+				BitSet<int> read = _Read, write = _Write;
 			}
 			remove
 			{

@@ -36,5 +36,25 @@ namespace VELNENEX.Core.Tests
                 Assert.False(prop.IsReadable(other._Rights._Allowed));
             }
         }
+
+        [Fact]
+        public void Acl_entries_added_after_a_change_subscription_keep_the_earlier_ones()
+        {
+            using (var db = new TestDatabase())
+            {
+                Application app = db.Open();
+                IRepository repository = app._Repository.BaseRepository;
+                Dictionary folder = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "Watched");
+                Dictionary other = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "Other");
+
+                ACL acl = repository.create<ACL>(Standard.ACLClassID, false);
+                acl.Read.Append(Standard.IdentifierClassID, ToolVelnenex);
+                folder.ACL = acl.ObjectID;
+                acl.Changed += sender => { };
+                acl.Read.Append(Standard.IdentifierClassID, other.ObjectID);
+
+                Assert.True(folder._ObjectProperty.IsReadable(app._User._Rights._Allowed));
+            }
+        }
     }
 }
