@@ -51,5 +51,28 @@ namespace VELNENEX.Core.Tests
                 Assert.Throws<NameAlreadyInUseException>(() => again.Create());
             }
         }
+
+        [Fact]
+        public void Acl_manager_with_no_acl_clears_the_acl()
+        {
+            using (var db = new TestDatabase())
+            {
+                IRepository repository = db.Open()._Repository.BaseRepository;
+                Dictionary folder = repository._Root._Create<Dictionary>(Standard.DictionaryClassID, "Cleared");
+                folder.Group = folder.ObjectID;
+                Dictionary child = folder._Create<Dictionary>(Standard.DictionaryClassID, "Leaf");
+                child.Group = child.ObjectID;
+                ACL own = repository.create<ACL>(Standard.ACLClassID, false);
+                own.Read.Append(Standard.IdentifierClassID, ToolVelnenex);
+                own.Write.Append(Standard.IdentifierClassID, ToolVelnenex);
+                folder.ACL = own.ObjectID;
+                child.ACL = own.ObjectID;
+
+                Assert.True(new AclManager(child, null).Apply());
+                Assert.True(child.ACL.IsNull());
+                Assert.True(new AclManager(folder, null) { IncludeSubobjects = true }.Apply());
+                Assert.True(folder.ACL.IsNull());
+            }
+        }
     }
 }

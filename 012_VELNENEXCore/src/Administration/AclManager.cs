@@ -97,8 +97,8 @@ namespace VELNENEX.Core.Administration
             if (!Target._ObjectProperty.IsWriteable())
                 return false;
 
-            // Assumes NewACL is not null.
-            Target.ACL = NewACL.ObjectID;
+            // A null NewACL clears the object's ACL.
+            Target.ACL = NewACL?.ObjectID ?? ObjectID.Null;
             return true;
         }
 
