@@ -594,10 +594,10 @@ namespace VELNENEX.Core
         /// </summary>
         public static Application _Load(IRepository repository, User user, Options commandlineoptions)
         {
-            // Will throw if the inner _Load returns null, because the options are assigned without
-            // a null check.
+            // The options are assigned only when the inner _Load returns an application.
             var application = _Load(repository, user, commandlineoptions.Application, commandlineoptions.Root, commandlineoptions.Standalone);
-            application.CommandlineOptions = commandlineoptions;
+            if (application != null)
+                application.CommandlineOptions = commandlineoptions;
             return application;
         }
 
@@ -753,7 +753,7 @@ namespace VELNENEX.Core
                 }
 
                 // Also true when this application derives from the required type.
-                return this.GetType() == applicationType || this.GetType().IsSubclassOf(applicationType);
+                return applicationType != null && (this.GetType() == applicationType || this.GetType().IsSubclassOf(applicationType));
             }
 
             // Implementations without the attribute are usable by every application.
