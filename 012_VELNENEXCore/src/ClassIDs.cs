@@ -119,7 +119,19 @@ namespace VELNENEX.Core
                 return;
             }
 
-            foreach (Type ct in asm.GetTypes())
+            Type[] types = null;
+
+            try
+            {
+                types = asm.GetTypes();
+            }
+            catch
+            {
+                Console.WriteLine("ERROR Can't read types from assembly {0}.", fileName);
+                return;
+            }
+
+            foreach (Type ct in types)
             {
                 if (ct.IsClass)
                 {
