@@ -62,7 +62,7 @@ namespace VELNENEX.Core.ConnectionConfiguration
         /// </summary>
         private void LogReplacementValue<T>(string name, T userValue, T masterValue) where T : IEquatable<T>
         {
-            if (!userValue.Equals(masterValue))
+            if (!Equals(userValue, masterValue))
             {
                 Log.Debug($"Layered {name}: {userValue} --> {masterValue}");
             }
