@@ -63,7 +63,10 @@ namespace VELNENEX.Core
             if (targetIndex == null)
                 return;
 
-            targetIndex.Index = this.Increment (objectID);
+            var nextIndex = this.Increment (objectID);
+
+            if (nextIndex != 0)
+                targetIndex.Index = nextIndex;
         }
 
         /// <summary>
