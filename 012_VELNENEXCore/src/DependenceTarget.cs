@@ -92,7 +92,7 @@ namespace VELNENEX.Core
             m_DependenceSources = null;
         }
 
-        public void Invalidate()
+        public virtual void Invalidate()
         {
         }
 
