@@ -115,9 +115,10 @@ namespace VELNENEX.Core
                 kv._prop_Key.ValueChanged -= kv_Key_ValueChanged;
                 kv._prop_Value.ValueChanged -= kv_Value_ValueChanged;
 
-                // Removes by key without checking that the entry belongs to this KeyValue, so a
-                // duplicate-key sibling's entry can be dropped.
-                if (KeyValueMap.ContainsKey(kv.Key))
+                // Removes by key only when the entry belongs to this KeyValue, so a
+                // duplicate-key sibling's entry is kept.
+                KeyValue indexed;
+                if (KeyValueMap.TryGetValue(kv.Key, out indexed) && indexed.ObjectID.Equals(kv.ObjectID))
                 {
                     KeyValueMap.Remove(kv.Key);
                 }
