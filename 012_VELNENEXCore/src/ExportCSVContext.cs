@@ -111,6 +111,7 @@ namespace VELNENEX.Core
             {
 
                 Log.ErrorFormat("(ExportCSVContext) {0}\n{1}", ex.Message, ex.StackTrace);
+                throw;
             }
         }
 
