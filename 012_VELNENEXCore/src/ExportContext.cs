@@ -382,6 +382,7 @@ namespace VELNENEX.Core {
                 Writer.WriteEndElement();
                 Writer.WriteEndElement();
                 Writer.Close();
+                m_Stream.Close();
                 _OpenFile(m_FilePath);
                 Writer.WriteComment(string.Format(" continue from {0} ", prevFile));      
               }
