@@ -53,5 +53,18 @@ namespace VELNENEX.Core.Tests
                 Assert.Equal(0, ((ExpressionDelegate<int>)result.Delegate)(null, null));
             }
         }
+
+        [Fact]
+        public void Number_with_a_d_exponent_is_read_as_double()
+        {
+            using (var db = new TestDatabase())
+            {
+                IRepository repository = db.Open()._Repository.BaseRepository;
+                ComplexType dictionaryClass = repository.tryGet<ComplexType>(Standard.DictionaryClassID);
+
+                Parser.Result result = new Parser("2d3 + 0.5").ParseExpression(repository, dictionaryClass, repository.StandardDoubleType);
+                Assert.Equal(2000.5, ((ExpressionDelegate<double>)result.Delegate)(null, null));
+            }
+        }
     }
 }

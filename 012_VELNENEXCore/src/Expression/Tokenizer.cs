@@ -296,7 +296,7 @@ namespace VELNENEX.Core.Expression
       }
       else if(Token == Token.DConst)
       {
-        if(Double.TryParse(ID.ToString(),System.Globalization.NumberStyles.Float, Types.Type.nfi_us, out DValue))
+        if(Double.TryParse(ID.ToString().Replace('d', 'e').Replace('D', 'e'),System.Globalization.NumberStyles.Float, Types.Type.nfi_us, out DValue))
         {
           // Any finite double within float range is downgraded to FConst, so precision beyond
           // float can be lost here.
