@@ -183,13 +183,14 @@ namespace VELNENEX.Core {
     public void Unregister(ObjectID memberID) {
       GroupMemberInfo groupMemberInfo;
       if (Member.TryGetValue(memberID, out groupMemberInfo)) {
-        // Both the current object name and the dispose step depend on finding the member here. For
-        // an object that is gone, the name falls back to "".
+        // Both the stored member name and the dispose step depend on finding the member here. The
+        // stored name is the name-table key; the object name, or "", is only a fallback.
         if (!Member.Remove(memberID)) {
           Console.WriteLine("ERROR: (GroupInfo.Unregister) Unable to remove ID: {0} from \"Member(s)\"", memberID);
         }
         var memberObject = m_Repository.tryGet<Object>(memberID);
-        var memberName = (memberObject != null) ? memberObject.Name : "";
+        var memberName = !string.IsNullOrEmpty(groupMemberInfo.Name) ? groupMemberInfo.Name
+          : ((memberObject != null) ? memberObject.Name : "");
         NameTable.Remove(memberName, groupMemberInfo, true);
         groupMemberInfo.Dispose();
 
