@@ -188,6 +188,7 @@ namespace VELNENEX.Core
                 // on every read.
                 if (m_Member == null)
                 {
+                    this.ResetMember();
                     m_Member = this.Collect();
                 }
 
