@@ -19,6 +19,9 @@ namespace VELNENEX.Core
         {
         }
 
+        [System.Runtime.InteropServices.DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Index is clamped to 0..Count-1, so any int selects an image; returns null when there are
         /// no images or the chosen one lacks a MIME type or data.
@@ -81,7 +84,11 @@ namespace VELNENEX.Core
                     // FromHandle does not take ownership of the handle, so disposing the returned
                     // icon does not free it.
                     System.IntPtr hIcon = bitmap.GetHicon();
-                    icon = System.Drawing.Icon.FromHandle(hIcon);
+                    using (System.Drawing.Icon tmp = System.Drawing.Icon.FromHandle(hIcon))
+                        icon = (System.Drawing.Icon)tmp.Clone();
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        DestroyIcon(hIcon);
+                    bitmap.Dispose();
                 }
             }
 
