@@ -383,7 +383,7 @@ namespace VELNENEX.Core {
                                         continue;
                                     if (trimfldname.StartsWith (";")) // skip comment lines
                                         continue;
-                                    if (table.ContainsKey (trimfldname))
+                                    if (table.ContainsKey (trimfldname.ToUpper ()))
                                         continue; // key allready defined
                                     string[] stringpart = fielddata.Value.Split (new char[] { ':' });
                                     if (stringpart.Length < 1)
@@ -1142,7 +1142,7 @@ namespace VELNENEX.Core {
             ObjectID ColorID = ObjectID.Null;
             bool result = false;
             if (_symbol == ImportSymbol.Ident) {
-                if (_ImportTable.ContainsKey (_ID)) {
+                if (_ImportTable.ContainsKey (_ID) && _ImportTable[_ID] != null) {
                     ColorID = _ImportTable[_ID].ObjectID;
                 }
             } else if (_symbol == ImportSymbol.Sconst) {
@@ -1974,7 +1974,9 @@ namespace VELNENEX.Core {
                 _NextSymbol ();
                 switch (_symbol) {
                     case ImportSymbol.Ident:
-                        _ImportListEntry l = _ImportTable[_ID];
+                        _ImportListEntry l;
+                        if (!_ImportTable.TryGetValue (_ID, out l))
+                            _Error ("OBJNOTFND Object not found :" + _ID);
                         if (l != null) {
                             IObjectProperty prop = this.m_Repository.TryGetObject (l.ObjectID);
                             if (prop != null && prop.ObjectValue._IsInstanceOf (Standard.ObjectTypeID)) {
@@ -2228,6 +2230,7 @@ namespace VELNENEX.Core {
                     return this.ImportObjectDefinition (followers);
 
                 default:
+                    _NextSymbol ();
                     break;
             }
 
