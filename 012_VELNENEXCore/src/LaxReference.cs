@@ -61,9 +61,9 @@ namespace VELNENEX.Core
 
         public bool Collected
         {
-            // Also true for a strong reference whose weak part was never created, since
-            // m_WeakReference is null then.
-            get { return (((m_StrongReference == null) && (m_WeakReference != null) && !m_WeakReference.IsAlive) || (m_WeakReference == null)); }
+            // Also true when neither a strong nor a weak reference is set, as after
+            // assigning null.
+            get { return (((m_StrongReference == null) && (m_WeakReference != null) && !m_WeakReference.IsAlive) || ((m_StrongReference == null) && (m_WeakReference == null))); }
         }
 
         /// <summary>
