@@ -390,7 +390,12 @@ namespace VELNENEX.Core
 
             // The result of a full copy is the collection, which points at the copied root and
             // carries the new ACL.
-            this.FullCopyCollection.Reference = this.FinalCopy(objID);
+            ObjectID rootID = this.FinalCopy(objID);
+            if (rootID.IsNull())
+            {
+                return Standard.NullObjectID;
+            }
+            this.FullCopyCollection.Reference = rootID;
             this.FullCopyCollection.ACL = NewACL;
 
             return this.FullCopyCollection.ObjectID;
