@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -111,7 +112,7 @@ namespace VELNENEX.Core
             var secretArguments = string.Join("|", _passwordArgumentNames) + "=";
             var options = new Tools.General.OptionSet()
                 .Add("?|help", x => Help = (x != null))
-                .Add("args|arguments=", x => Arguments = x)
+                .Add("args|arguments=", x => Arguments = x.Trim('"'))
                 .Add("a|application=", x => Application = x.Trim('"'))
                 .Add("basedir=", x => Basedir = x.Trim('"'))
                 .Add("briefdialog|brief", x => BriefDialog = (x != null))
@@ -198,9 +199,7 @@ namespace VELNENEX.Core
                 if (!string.IsNullOrEmpty(args))
                 {
                     Log.DebugFormat("IniCode '{0}' found in file '{1}'", IniCode, file);
-                    // Splits on single spaces without quote handling, unlike SplitOptions, so a
-                    // quoted value with spaces is broken into several arguments.
-                    var argsList = args.Split(' ');
+                    var argsList = SplitOptions(args, ' ');
                     Extra = options.Parse(argsList);
                     return;
                 }
@@ -334,7 +333,7 @@ namespace VELNENEX.Core
                 {
                     // Password arguments are logged as [REDACTED]; other arguments are logged in
                     // full.
-                    Log.InfoFormat("Application args[{0}] from file: {1}", i, IsPasswordArgument(argsFile[i]) ? "[REDACTED]" : argsFile[i]);
+                    Log.InfoFormat("Application args[{0}] from file: {1}", i, IsSecretArgument(argsFile, i) ? "[REDACTED]" : argsFile[i]);
                 }
                 return argsFile;
             }
@@ -393,7 +392,7 @@ namespace VELNENEX.Core
                 }            
                 line = StringTool.SimplifyWhiteSpace(line);
                 var lineArgs = SplitOptions(line, ' ');
-                Log.DebugFormat("Using args file line {0}: {1}", lineCount, string.Join(" ", Array.ConvertAll(lineArgs, a => IsPasswordArgument(a) ? "[REDACTED]" : a)));
+                Log.DebugFormat("Using args file line {0}: {1}", lineCount, string.Join(" ", lineArgs.Select((a, idx) => IsSecretArgument(lineArgs, idx) ? "[REDACTED]" : a)));
                 return lineArgs;
             }
             return null;
@@ -515,12 +514,38 @@ namespace VELNENEX.Core
             argument = StringTool.RemoveWhiteSpace(argument);
             foreach (var passwordArgument in _passwordArgumentNames)
             {
-                if (argument.StartsWith("-" + passwordArgument + "=", StringComparison.InvariantCultureIgnoreCase))
+                foreach (var prefix in new[] { "-", "--", "/" })
                 {
-                    return true;
+                    foreach (var separator in new[] { "=", ":" })
+                    {
+                        if (argument.StartsWith(prefix + passwordArgument + separator, StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            return true;
+                        }
+                    }
                 }
             }
             return false;
+        }
+
+        private static bool IsSecretArgument(string[] args, int index)
+        {
+            return IsPasswordArgument(args[index]) || (index > 0 && IsPasswordOptionName(args[index - 1]));
+        }
+
+        private static bool IsPasswordOptionName(string argument)
+        {
+            if (string.IsNullOrEmpty(argument))
+            {
+                return false;
+            }
+            var trimmed = argument.Trim();
+            var name = trimmed.TrimStart('-', '/');
+            if (name.Length == trimmed.Length)
+            {
+                return false;
+            }
+            return Array.Exists(_passwordArgumentNames, n => string.Equals(n, name, StringComparison.InvariantCultureIgnoreCase));
         }
     }
 }

@@ -34,5 +34,30 @@ namespace VELNENEX.Core.Tests
                 }
             }
         }
+
+        [Fact]
+        public void Quoted_paths_with_spaces_are_kept_whole()
+        {
+            using (var db = new TestDatabase())
+            {
+                string argsFile = Path.Combine(db.Directory, "start args.txt");
+                File.WriteAllLines(argsFile, new[] { "-u=FileUser" });
+                var forms = System.Type.GetType("System.Windows.Forms.Application, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
+                string iniDir = Path.GetDirectoryName((string)forms.GetProperty("ExecutablePath").GetValue(null));
+                string iniFile = Path.Combine(iniDir, "options.ini");
+                File.WriteAllText(iniFile, "[ARGLIST]\nLAB=-basedir=\"lab data\\db\" -host=labserver\n");
+                try
+                {
+                    var options = new Options("-args=\"" + argsFile + "\" -i=LAB");
+                    Assert.Equal("FileUser", options.User);
+                    Assert.Equal("lab data\\db", options.Basedir);
+                    Assert.Equal("labserver", options.Host);
+                }
+                finally
+                {
+                    File.Delete(iniFile);
+                }
+            }
+        }
     }
 }
