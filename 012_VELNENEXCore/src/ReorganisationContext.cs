@@ -126,6 +126,7 @@ namespace VELNENEX.Core
                 m_Group = o.Group;
 
                 this.ProcessObject(objID);
+                this.ProcessObjects();
             }
             catch (Exception e)
             {
