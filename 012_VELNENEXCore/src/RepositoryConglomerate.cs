@@ -256,7 +256,7 @@ namespace VELNENEX.Core
 
             Log.InfoFormat("RepositoryConglomerate.CreateLocal called.");
     
-            return MainRepository.CreateLocal(classID, newObjectID, newObject,  reason, initModified, Object._ObjectFlags.mObjectPresent);
+            return MainRepository.CreateLocal(classID, newObjectID, newObject,  reason, initModified, flags);
 
         }
 
