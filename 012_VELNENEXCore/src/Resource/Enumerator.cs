@@ -164,6 +164,11 @@ namespace VELNENEX.Core.Resource
             // Location.ToolName is used as the path to the configuration dictionary inside the
             // tool.
             Dictionary container = GetConfiguration<Dictionary>(tool, Location.ToolName, ref target);
+            // As in Descriptor, a class ID is a key below the configuration dictionary.
+            if (candidateClassID.IsValid())
+            {
+                container = FindKeyValue<Dictionary>(container, candidateClassID);
+            }
             if (container != null)
             {
                 ContainerObserverSite dictionaryObserver = DictionaryObserverSite.Create(container);
