@@ -385,7 +385,7 @@ namespace VELNENEX.Core.Resource
                     new ValueChangedEventHandler(KeyValue_KeyChanged);
                 kv._prop_Value.ValueChanged -=
                     new ValueChangedEventHandler(KeyValue_ValueChanged);
-                if (kv.Key.IsValid() && KeyValueMap.ContainsKey(kv.Key))
+                if (kv.Key.IsValid() && KeyValueMap.ContainsKey(kv.Key) && ReferenceEquals(KeyValueMap[kv.Key], kv))
                 {
                     KeyValueMap.Remove(kv.Key);
                 }
@@ -497,7 +497,7 @@ namespace VELNENEX.Core.Resource
                 target.OnTargetChanged();
             }
 
-            if ((ip != null && m_NameCandidates.TryGetValue(ip.Value, out target)))
+            if ((ip != null && ip.Value != null && m_NameCandidates.TryGetValue(ip.Value, out target)))
             {
                 target.OnTargetChanged();
             }
