@@ -71,6 +71,8 @@ namespace VELNENEX.Core.Storage.Message
 			else if (!repository.BaseRepository._ChildRepositories.TryGetValue(RepositoryID, out destationRepository))
 			{
 				Console.WriteLine("ERROR: ({0}.ProcessMessage) Repository: {1} not found !", this.GetType().Name, this.RepositoryID);
+				client.Write(new CopyResponse(ObjectID.Null, this.RepositoryID, ObjectID.Null).ToArray());
+				return;
 			}
 
 			ObjectID newID = destationRepository.Copy(this.ID, this.NewACLID, this.FullCopy, this.ExcludeID);
