@@ -66,6 +66,10 @@ namespace VELNENEX.Core.Storage.Message
 						client.Write(new ResponseNotFound().ToArray());
 					}
 				}
+				else
+				{
+					client.Write(new ResponseNotFound().ToArray());
+				}
 			}
 		}
 	}
