@@ -32,7 +32,11 @@ namespace VELNENEX.Core.Storage.Message
 			if (RepositoryID == repository._RepositoryID)
 				effectiveRepo = repository;
 			else if (!repository.BaseRepository._ChildRepositories.TryGetValue(RepositoryID, out effectiveRepo))
+			{
 				Console.WriteLine("ERROR: ({0}.ProcessMessage) Repository: {1} not found !", this.GetType().Name, RepositoryID);
+				client.Write(new SearchObjectResponse(ObjectID.Null, RepositoryID, Status.ID.RepositoryNotFound).ToArray());
+				return;
+			}
 
 
 			ObjectID resultObjectID = effectiveRepo.SearchObject(ID, MaxCount);
