@@ -39,6 +39,8 @@ namespace VELNENEX.Core.Storage
 		public void ThreadProcedure()
 		{
 			DoneEvent.Reset();
+			try
+			{
 			Log.InfoFormat("Start Copy blobs from {0} files", Source.HighestFileNo);
 
 			ZipSerializationContext dstFile = new ZipSerializationContext(Destination.Create(), false);
@@ -107,8 +109,11 @@ namespace VELNENEX.Core.Storage
 			Log.InfoFormat("Copied {0} blobs in {1}", count, BinaryFileAdapter.hhmmss(sweatch.ElapsedMilliseconds));
 
 			dstFile.Close();
-
-			DoneEvent.Set();
+			}
+			finally
+			{
+				DoneEvent.Set();
+			}
 		}
 
 		public void WaitThreadDone()
