@@ -600,11 +600,14 @@ public class Tool : Identifier, ICapped, Resource.IResourceProvider
     {
         var infoDict = config._Create<Dictionary>(Standard.DictionaryClassID, "Info");
         infoDict.ACL = _ACL_RW;
-        var dbInfo = infoDict._Create<DatabaseInfo>(DatabaseInfo._ClassID, "DatabaseInfo");
-        // The creation time and a new GUID are set on every call; calling this again on an
-        // existing database overwrites them.
-        dbInfo.DatabaseCreationDate = DateTime.Now;
-        dbInfo.DatabaseID = Guid.NewGuid().ToString();
+        var dbInfo = infoDict._Create<DatabaseInfo>(DatabaseInfo._ClassID, "DatabaseInfo", out var newDbInfoCreated);
+        // The creation time and a new GUID are set only when the info object is created; an
+        // existing database keeps them.
+        if (newDbInfoCreated)
+        {
+            dbInfo.DatabaseCreationDate = DateTime.Now;
+            dbInfo.DatabaseID = Guid.NewGuid().ToString();
+        }
         var asm = Assembly.GetEntryAssembly();
         // The entry assembly is null when run from unmanaged hosts, so product fields stay unset
         // then.

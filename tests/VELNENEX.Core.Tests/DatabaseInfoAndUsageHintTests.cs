@@ -42,6 +42,25 @@ namespace VELNENEX.Core.Tests
         }
 
         [Fact]
+        public void Initializing_a_tool_again_keeps_the_database_identity()
+        {
+            using (var db = new TestDatabase())
+            {
+                Application app = db.Open();
+                IRepository repository = app._Repository.BaseRepository;
+                Tool tool = repository.TryGet<Tool>(new ObjectID("bbea4aef-7e5b-4c7d-bf37-56f482e2fcfb"));
+                tool._InitializeConfiguration(repository);
+                DatabaseInfo dbInfo = tool._Configuration._Locate("Info", "DatabaseInfo") as DatabaseInfo;
+                string databaseID = dbInfo.DatabaseID;
+                var created = dbInfo.DatabaseCreationDate;
+
+                tool._InitializeConfiguration(repository);   // e.g. after a tool version change
+                Assert.Equal(databaseID, dbInfo.DatabaseID);
+                Assert.Equal(created, dbInfo.DatabaseCreationDate);
+            }
+        }
+
+        [Fact]
         public void Usage_hints_are_read_from_the_class_of_a_stored_type()
         {
             using (var db = new TestDatabase())
