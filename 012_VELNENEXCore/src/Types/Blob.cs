@@ -225,9 +225,9 @@ namespace VELNENEX.Core.Types
 
             if (srcValueProperty != null && dstValueProperty != null)
             {
-                // Clone gives the copy a new BlobID, so source and target never share an ID after
-                // a local copy.
-                dstValueProperty.Value = srcValueProperty.Value.Clone();
+                // Clone gives the copy a new BlobID. A reference keeps its ID, since only the ID
+                // leads to its stored data.
+                dstValueProperty.Value = srcValueProperty.Value.IsReference ? srcValueProperty.Value : srcValueProperty.Value.Clone();
             }
 
             return null;
@@ -243,6 +243,7 @@ namespace VELNENEX.Core.Types
                 int read;
                 while (stream.Length < length && (read = reader.ReadContentAsBase64(buffer, 0, (int)Math.Min(buffer.Length, length - stream.Length))) > 0)
                     stream.Write(buffer, 0, read);
+                while (reader.ReadContentAsBase64(buffer, 0, buffer.Length) > 0) { }
                 return stream.ToArray();
             }
         }
