@@ -701,7 +701,10 @@ namespace VELNENEX.Core.Types
       {
         Log.WarnFormat("(_FieldsModified) while buildng FieldIDTable.");
       }
-      // Clearing both tables is enough, because both getters rebuild lazily from AllFields.
+      // Clearing both tables and the cached base and root types is enough, because the getters
+      // rebuild lazily from BaseType and AllFields.
+      _m_BaseType = null;
+      _m_RootType = null;
       _m_FieldIDTable = null;
       _m_FieldNameTable = null;
     }
