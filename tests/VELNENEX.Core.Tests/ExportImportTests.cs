@@ -96,6 +96,32 @@ namespace VELNENEX.Core.Tests
         }
 
         [Fact]
+        public void Element_after_an_empty_element_is_imported_into_its_own_place()
+        {
+            using (var db = new TestDatabase())
+            {
+                Application app = db.Open();
+                IRepository repository = app._Repository.BaseRepository;
+                Dictionary root = repository._Root;
+                ObjectID catalogID = ObjectID.New();
+                System.Guid fieldID = System.Guid.NewGuid();
+                string file = Path.Combine(db.Directory, "catalog.xml");
+                File.WriteAllText(file,
+                    "<VELNENEX Version=\"1.0\" Main=\"" + catalogID + "\">" +
+                    "<Object ID=\"" + catalogID + "\" Class=\"" + FieldCatalog._ClassID + "\" Name=\"Catalog\">" +
+                    "<Field Name=\"Fields\"><Container><Element/>" +
+                    "<Element><FieldReference Class=\"" + Standard.DictionaryClassID + "\" Field=\"" + fieldID + "\"/></Element>" +
+                    "</Container></Field></Object></VELNENEX>");
+
+                Assert.NotNull(ImportContextHelper.ImportXML(app, repository, root, root._prop_Objects, ObjectID.Null, file));
+                FieldCatalog catalog = repository.tryGet<FieldCatalog>(catalogID);
+                Assert.Equal(2, catalog.Fields.Count);
+                Assert.Equal(System.Guid.Empty, catalog.Fields[0].FieldID);
+                Assert.Equal(fieldID, catalog.Fields[1].FieldID);
+            }
+        }
+
+        [Fact]
         public void Import_of_a_missing_file_fails_and_appends_nothing()
         {
             using (var db = new TestDatabase())

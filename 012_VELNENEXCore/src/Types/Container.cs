@@ -607,9 +607,9 @@ namespace VELNENEX.Core.Types
                 Type type;
                 if (typeID.IsValid())
                 {
-                    // When the ID is valid, this dereferences container, so this branch assumes a
-                    // non-null container.
-                    type = container._Repository.TryGet<Type>(typeID);
+                    // When the ID is valid, the type is looked up in the container's repository,
+                    // or in the context's repository when there is no container.
+                    type = (container != null ? container._Repository : context.Repository).TryGet<Type>(typeID);
                 }
                 else
                 {
@@ -630,9 +630,13 @@ namespace VELNENEX.Core.Types
             }
             else
             {
-                // An empty <Element/> still appends a default element, but reports no creation, so
-                // the caller does not advance its index.
-                container.Extend(typeID);
+                // An empty <Element/> still appends a default element and reports the creation, so
+                // the caller advances its index.
+                if (container != null)
+                {
+                    container.Extend(typeID);
+                    created = true;
+                }
                 context.Reader.Read();
             }
 
