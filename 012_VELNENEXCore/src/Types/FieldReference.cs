@@ -169,14 +169,14 @@ namespace VELNENEX.Core.Types
 		}
 
 		/// <summary>
-		/// Calls ReadContentAsBoolean on the reader before checking for the element, so the reader
-		/// has already been advanced when the node is inspected.
+		/// Notes whether the element is empty before checking for the element; the reader is not
+		/// advanced until the node has been inspected.
 		/// </summary>
 		public		override	bool			_RemoteImport(ImportContext context,
 														Detail detailHead,
 														Detail detail)
 		{
-			bool			isEmptyElement = context.Reader.ReadContentAsBoolean();
+			bool			isEmptyElement = context.Reader.IsEmptyElement;
 			if (context.Reader.NodeType == XmlNodeType.Element && context.Reader.Name == "FieldReference")
 			{
 				Data			data;
