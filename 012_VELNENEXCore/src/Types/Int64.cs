@@ -58,11 +58,13 @@ namespace VELNENEX.Core.Types
 
     public override void _Serialize(SerializationContext context, IPropertyBase prop, System.IO.BinaryWriter output)
     {
-      // Nothing is written for a missing property, so a reader expecting eight bytes would then
-      // lose alignment.
+      // A missing property is written as a zero value, so a reader expecting eight bytes keeps
+      // its alignment.
       var longValue = prop as IValueProperty<long>;
       if (longValue != null)
         output.Write(longValue.Value);
+      else
+        output.Write(0L);
     }
 
     public override IPropertyBase _LocalCopy(LocalCopyContext context, IPropertyBase source, IRepository dstRepository, IPropertyBase target)
