@@ -71,11 +71,11 @@ namespace VELNENEX.Core.Types
         var valueProperty = classBuilder.DefineProperty("_prop_"+localField.Name, PropertyAttributes.HasDefault, valuePropType, null);
         var reflectionValuePropertyGetter = classBuilder.DefineMethod
           ("get__prop_"+localField.Name,
-           MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract,
+           MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract,
            valuePropType, System.Type.EmptyTypes);
         var reflectionValuePropertySetter = classBuilder.DefineMethod
           ("set__prop_"+localField.Name,
-           MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract,
+           MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract,
            null, new System.Type[] { valuePropType });
         valueProperty.SetGetMethod(reflectionValuePropertyGetter);
         valueProperty.SetSetMethod(reflectionValuePropertySetter);
@@ -86,11 +86,11 @@ namespace VELNENEX.Core.Types
         var textProperty = classBuilder.DefineProperty(localField.Name, PropertyAttributes.HasDefault, csPropretyType, null);
         var reflectionTextGetter = classBuilder.DefineMethod
           ("get_"+localField.Name,
-           MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract, 
+           MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract, 
            csPropretyType, System.Type.EmptyTypes);
         var reflectionTextSetter = classBuilder.DefineMethod
           ("set_"+localField.Name,
-           MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract, 
+           MethodAttributes.Public | MethodAttributes.SpecialName | MethodAttributes.HideBySig | MethodAttributes.Virtual | MethodAttributes.Abstract, 
            null, new System.Type[] { csPropretyType });
 
         textProperty.SetGetMethod(reflectionTextGetter);
