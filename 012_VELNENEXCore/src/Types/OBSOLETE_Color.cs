@@ -49,6 +49,13 @@ namespace VELNENEX.Core.Types
                 // hex string in AARRGGBB order
                 string str_color=context.Reader.ReadContentAsString();
 
+                // No text means the colour was exported as empty.
+                if(str_color.Length==0)
+                {
+                    value._Value=Color.Empty;
+                    return context.Reader.EOF;
+                }
+
                 // The string needs at least eight hex digits. A shorter one throws here.
                 byte A=byte.Parse(str_color.Substring(0,2), System.Globalization.NumberStyles.HexNumber);
                 byte R=byte.Parse(str_color.Substring(2,2), System.Globalization.NumberStyles.HexNumber);
@@ -169,7 +176,7 @@ namespace VELNENEX.Core.Types
             color=prop as IValueProperty<Color>;
             if(color!=null )
             {
-                // An empty colour writes no text, which _Import then cannot parse.
+                // An empty colour writes no text, which _Import reads back as an empty colour.
                 if(!color.Value.IsEmpty)
                 {
                     context.Writer.WriteValue(color.Value.ToArgb().ToString("X8"));
