@@ -833,7 +833,8 @@ namespace VELNENEX.Core.Types
                     theRoot.BodyLoading = false;
 
                     // Frozen objects are never registered with the group manager.
-                    if((dataSectionModification & Object._ObjectFlags.mFrozen) == 0)
+                    if((dataSectionModification & Object._ObjectFlags.mFrozen) == 0
+                       && GroupManager.GetGroupManager(theRoot._Repository) != null)
                     {
                         if(gmdata != null) {
                             GroupManager.GetGroupManager(theRoot._Repository)
