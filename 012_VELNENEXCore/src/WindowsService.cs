@@ -55,9 +55,10 @@ namespace VELNENEX.Core
 
         protected override void OnStop()
         {
-            // The stop work is marshalled onto the application's thread and returns at once; the
-            // service manager is kept waiting only by the timer's RequestAdditionalTime calls
-            // until savecomplete is set.
+            // The stop work is marshalled onto the application's thread and OnStop waits for it to
+            // finish; meanwhile the timer's RequestAdditionalTime calls keep the service manager
+            // waiting until savecomplete is set.
+            var stopDone = new ManualResetEvent(false);
             m_Application.BeginInvoke(new Action(() =>
             {
                 // Reset before the timer starts so a true value left from an earlier stop or
@@ -84,8 +85,10 @@ namespace VELNENEX.Core
                 Log.Debug("savecomplete = true;");
 
                 DuringStopTimer.Dispose(); 
+                stopDone.Set();
             }));
 
+            stopDone.WaitOne();
             base.OnStop();
 
         }
@@ -111,6 +114,7 @@ namespace VELNENEX.Core
         {
             // Same sequence as OnStop, but it runs the application's shutdown path instead of its
             // stop path.
+            var shutdownDone = new ManualResetEvent(false);
             m_Application.BeginInvoke(new Action(() =>
             {
                 savecomplete = false;
@@ -132,8 +136,10 @@ namespace VELNENEX.Core
                 Log.Debug("savecomplete = true;");
 
                 DuringStopTimer.Dispose(); 
+                shutdownDone.Set();
             }));
 
+            shutdownDone.WaitOne();
             base.OnShutdown();
         }
 
