@@ -1006,8 +1006,8 @@ namespace VELNENEX.Core
 
         /// <summary>
         /// Writes the header attributes, the Defines, then either the dictionary layout or every
-        /// non-external entry in sequence order. Exceptions are only logged, and Close always runs.
-        /// A failed export therefore leaves a truncated file and the caller is not notified.
+        /// non-external entry in sequence order. Exceptions are logged and rethrown, and Close always runs.
+        /// A failed export therefore leaves a truncated file and the caller gets the exception.
         /// Because the stream is closed at the end, a context can run Export only once.
         /// </summary>
         public void Export(List<Entry> sequence, List<ObjectID> topObjects)
@@ -1024,8 +1024,8 @@ namespace VELNENEX.Core
                 {
                     if (!string.IsNullOrEmpty(name.SymbolicName))
                     {
-                        // Dictionary.Add throws on a duplicate ObjectID; that exception is caught
-                        // and logged below, and the export stops.
+                        // Dictionary.Add throws on a duplicate ObjectID; that exception is logged
+                        // and rethrown below, and the export stops.
                         SymbolicNames.Add(name.ObjectID, name);
                     }
                 }
@@ -1112,6 +1112,7 @@ namespace VELNENEX.Core
                                     Writer.WriteEndElement();
                                     Writer.WriteEndElement();
                                     Writer.Close();
+                                    m_Stream.Close();
 
                                     // Whole seconds since the export started, not per file, so
                                     // summing it into msec counts earlier time again.
@@ -1141,6 +1142,7 @@ namespace VELNENEX.Core
             catch (Exception ex)
             {
                 Log.ErrorFormat("(ExportContext) {0}\n{1}", ex.Message, ex.StackTrace);
+                throw;
             }
             finally
             {
@@ -1149,13 +1151,13 @@ namespace VELNENEX.Core
         }
 
         /// <summary>
-        /// With SeparateDicts, each object is identified, ordered and exported on its own. The
-        /// first Export closes this context, so later objects in the list write to a closed writer;
-        /// the failure is caught and logged.
+        /// With SeparateDicts and a single object, that object is identified, ordered and exported
+        /// on its own. Several objects are exported together in one document, since Export closes
+        /// this context.
         /// </summary>
         public void Export(List<ObjectID> objects)
         {
-            if (Options.HasFlag(ExportOptions.SeparateDicts))
+            if (Options.HasFlag(ExportOptions.SeparateDicts) && objects.Count == 1)
             {
                 foreach (ObjectID id in objects)
                 {
