@@ -115,7 +115,8 @@ namespace ELVIFEN.L2I
 
         public static CameraCalibrationResult Calibrate()
         {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
             return null;
         }
     }
