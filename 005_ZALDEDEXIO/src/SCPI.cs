@@ -236,8 +236,8 @@ namespace ZALDEDEX.IO
             switch (Adapter)
             {
                 case ISocketAdapter sa:
-                    // A listening socket is bound to the adapter's address and put into listening
-                    // with a backlog of 1 on each address of matching family.
+                    // A listening socket is bound to the first address of matching family and put
+                    // into listening with a backlog of 1.
                     var listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     foreach (var hostAddress in sa.Uri.HostNameType == UriHostNameType.Dns ? System.Net.Dns.GetHostAddresses(sa.Uri.Host) : new System.Net.IPAddress[] {System.Net.IPAddress.Parse(sa.Uri.Host) })
                     {
@@ -246,6 +246,7 @@ namespace ZALDEDEX.IO
                             listener.Bind(new System.Net.IPEndPoint(hostAddress, sa.Uri.Port));
                             Log.Debug($"Bind({hostAddress})");
                             listener.Listen(1);
+                            break;
                         }
                     }
                     DoReceive = () =>
@@ -271,6 +272,12 @@ namespace ZALDEDEX.IO
                             try
                             {
                                 int bytesReceived = handler.Receive(receiveBuffer);
+                                if (bytesReceived == 0)
+                                {
+                                    handler.Close();
+                                    handler = null;
+                                    continue;
+                                }
                                 return Encoding.ASCII.GetString(receiveBuffer, 0, bytesReceived);
                             }
                             catch (SocketException e)

@@ -72,6 +72,33 @@ namespace ZALDEDEX.IO.Tests
         }
 
         [Fact]
+        public void ScpiServerServesTheNextClientAfterOneCloses()
+        {
+            int port = FreePort();
+            var scpi = TestScpi.Create($"TCP://127.0.0.1:{port}");
+            scpi.RunCTS = new CancellationTokenSource();
+            var run = Task.Run(() => scpi.Run());
+            string Ask()
+            {
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    client.ReceiveTimeout = 3000;
+                    var s = client.GetStream();
+                    Peer.Write(s, "*IDN?\n");
+                    return Peer.ReadTo(s, "\n");
+                }
+            }
+            Assert.Equal("TEST,SCPI,1", Ask());
+            var second = Task.Run(() => Ask());
+            Assert.True(second.Wait(5000));
+            Assert.Equal("TEST,SCPI,1", second.Result);
+            scpi.RunCTS.Cancel();
+            using (var client = new TcpClient("127.0.0.1", port))
+                Peer.Write(client.GetStream(), "*IDN?\n");
+            Assert.True(run.Wait(3000));
+        }
+
+        [Fact]
         public void WebServerServesFilesAndResponders()
         {
             var root = Path.Combine(Path.GetTempPath(), "zaldedex-web-" + Guid.NewGuid().ToString("N"));
