@@ -104,9 +104,8 @@ namespace TORDAVAN.ZensaVik
                 if (0 < indexE)
                 {
                     string strMant = charr[0].Substring(0, indexE);
-                    // The exponent must be exactly three characters after 'E', or Substring
-                    // throws.
-                    string strCode = charr[0].Substring(indexE + 1, 3);
+                    // The exponent is taken as at most three characters after 'E'.
+                    string strCode = charr[0].Substring(indexE + 1, Math.Min(3, charr[0].Length - indexE - 1));
 
                     float mantissa;
                     int exponent;
