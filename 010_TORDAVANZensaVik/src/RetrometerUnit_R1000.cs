@@ -76,11 +76,11 @@ namespace TORDAVAN.ZensaVik
                 // null.
                 if (0 < ind)
                 {
-                    // Parse failures are ignored and leave a value of 0. Exactly three characters
-                    // (sign plus two digits) are taken as the exponent, so a shorter reply throws.
+                    // Parse failures are ignored and leave a value of 0. At most three characters
+                    // (sign plus two digits) are taken as the exponent.
                     Single.TryParse(svalue.Substring(0, ind), NumberStyles.Float, Util.nfi_us, out var mantisse);
                     ind++;  // jump over code position
-                    Int32.TryParse(svalue.Substring(ind, 3), NumberStyles.Integer, Util.nfi_us, out var exponent);
+                    Int32.TryParse(svalue.Substring(ind, Math.Min(3, svalue.Length - ind)), NumberStyles.Integer, Util.nfi_us, out var exponent);
                     m_Eval = _m_CheckValue(mantisse, exponent);
                     return new ResultValue(1, ResultDistance, m_ResultUnit, m_Eval, m_InvalidE);
                 }
