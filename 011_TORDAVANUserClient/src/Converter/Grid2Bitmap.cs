@@ -200,6 +200,7 @@ namespace TORDAVAN.UserClient.Converter
 
                     var fs = new MemoryStream();
                     image.Save(fs, ImageFormat.Bmp);
+                    image.Dispose();
 
                     b.Data = fs.ToArray();
 
