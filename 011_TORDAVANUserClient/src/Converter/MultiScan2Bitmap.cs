@@ -272,6 +272,7 @@ namespace TORDAVAN.UserClient.Converter
 
                     MemoryStream fs = new MemoryStream();
                     image.Save(fs, ImageFormat.Bmp);
+                    image.Dispose();
 
                     b.Data = fs.ToArray();
 
