@@ -40,7 +40,7 @@ namespace VELNENEX.Core.Administration
             bool successfullyAppliedNewAcl;
             if (ApplyNewAcl && PermissionToModify)
             {
-                Object.ACL = newAcl.ObjectID;
+                Object.ACL = newAcl?.ObjectID ?? ObjectID.Null;
                 successfullyAppliedNewAcl = true;
             }
             else
