@@ -53,7 +53,9 @@ namespace VELNENEX.Core
 			add
 			{
 				m_Changed += value;
-				EnableEventHandler();
+				// Subscribing to Changed builds the bit set, which also starts tracking the
+				// Allowed container.
+				BitSet<int> allowed = _Allowed;
 			}
 			remove
 			{
