@@ -971,7 +971,7 @@ namespace TORDAVAN.UserClient.Commands
             // accepts it, the result is Result.Empty.
             var method = this.GetType().GetMethod("Measure", new System.Type[] { type, typeof(float[]) });
 
-            if (method == null)
+            if (method == null || method.GetParameters()[0].ParameterType == typeof(Command))
             {
                 Log.Error($"No \"Measure\"-method found to invoke for target={type}");
                 Log.Warn($"Measure of {target} of type {target.GetType()} is not supported so far");
@@ -1717,7 +1717,7 @@ namespace TORDAVAN.UserClient.Commands
             // The overload is chosen by the runtime types of source and target. An unsupported
             // pair yields an empty option list rather than an exception.
             var method = this.GetType().GetMethod("CanConvert", new System.Type[] { sourceType, targetType, typeof(float[]) });
-            if (method == null)
+            if (method == null || method.GetParameters()[0].ParameterType == typeof(Command))
             {
                 Log.Error($"No \"CanConvert\"-method found to invoke for source={sourceType} and target={targetType}");
                 Log.Warn($"CanConvert from {source} of type {sourceType} to {target} of type {targetType} is not supported so far");

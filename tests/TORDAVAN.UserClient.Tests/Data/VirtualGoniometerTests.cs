@@ -159,5 +159,23 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             Assert.Equal(0f, maximum.maxHPosition, 3);
             Assert.Equal(1f, maximum.maxVPosition, 3);
         }
+
+        [Fact]
+        public void Area_point_and_scan_offer_no_source_for_a_licence_plate_gradient()
+        {
+            var area = CreateArea();
+            var point = CreatePoint("P", 1, 0);
+            var scan = Repository.create<Cmd.Scan>(Cmd.Scan._ClassID, false);
+            var gradient = Repository.create<Cmd.GradientOnLicensePlate>(Cmd.GradientOnLicensePlate._ClassID, false);
+            var zero = new float[] { 0, 0 };
+
+            var match = CommandMatchResult.MatchCommand(gradient, new List<Cmd.Command> { area, point, scan }, zero);
+
+            Assert.Null(match.BestSourceCommandCandidate);
+            Assert.Same(TORDAVAN.General.Result.Empty, area.Measure((Cmd.Command)gradient, zero));
+            Assert.Same(TORDAVAN.General.Result.Empty, point.Measure((Cmd.Command)gradient, zero));
+            Assert.Same(TORDAVAN.General.Result.Empty, scan.Measure((Cmd.Command)gradient, zero));
+            Assert.Same(TORDAVAN.General.Result.Empty, gradient.Measure((Cmd.Command)point, zero));
+        }
     }
 }
