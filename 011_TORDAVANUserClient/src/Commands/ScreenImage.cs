@@ -227,6 +227,7 @@ namespace TORDAVAN.UserClient.Commands
 				return StopExecuting(labor);
 			}
 
+			VELNENEX.Core.ObjectID savedAccessorLDev = VELNENEX.Core.ObjectID.Null;
 			try
 			{
 				ILaborGoniometer laborGon = labor as ILaborGoniometer;
@@ -240,7 +241,6 @@ namespace TORDAVAN.UserClient.Commands
 				// Each phase call reports progress relative to the Final phase.
 				laborGon._UpdateTime((int)ScreenImagePhase.Start, (int)ScreenImagePhase.Final);
 
-				VELNENEX.Core.ObjectID savedAccessorLDev = VELNENEX.Core.ObjectID.Null;
 				if (laborGon != null)
 				{
 					savedAccessorLDev = laborGon.LogicalDevice;
@@ -480,8 +480,8 @@ namespace TORDAVAN.UserClient.Commands
 				}
 				Log.Info("ScreenImage completed");
 
-				// The saved device is only restored on the normal path; early returns and
-				// exceptions leave the camera set as measure device.
+				// The saved device is restored on the normal path and after an exception; early
+				// returns leave the camera set as measure device.
 				if (laborGon != null && savedAccessorLDev != VELNENEX.Core.ObjectID.Null)
 				{
 					Log.Info($"Resetting logical device to {savedAccessorLDev}");
@@ -493,6 +493,8 @@ namespace TORDAVAN.UserClient.Commands
 			{
 				Log.Error(exc.Message, exc);
 				m_ExecuteState = CommandState.csError;
+				if (labor is ILaborGoniometer laborGon && savedAccessorLDev != VELNENEX.Core.ObjectID.Null)
+					laborGon._SetMeasureDevice(savedAccessorLDev, VELNENEX.Core.ObjectID.Null);
 				return StopExecuting(labor);
 			}
 		}
