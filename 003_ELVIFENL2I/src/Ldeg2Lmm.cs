@@ -150,8 +150,8 @@ namespace ELVIFEN.L2I
             var centerdistance = Math.Min(Math.Abs(calibrationtarget.HCenterIndex), Math.Min(Math.Abs(calibrationtarget.VCenterIndex), Math.Min(Math.Abs(calibrationtarget.PatternWidth - calibrationtarget.HCenterIndex), Math.Abs(calibrationtarget.PatternHeight - calibrationtarget.VCenterIndex))));
             // The target rectangle in wall pixels is offset by the margin on both axes, so
             // physical points map inside the margined image.
-            var foisky = PointExtensions.GenerateScaledZeroToOneRectangle2f(wallimageheight, wallimagewidth, outlinemargin, outlinemargin);
-            var wallpixelsfittedomography2marginedpixels = PointExtensions.ComputeHomography(calibrationtarget.OuterPhysicalPoints2D, foisky);
+            var marginedwallrect = PointExtensions.GenerateScaledZeroToOneRectangle2f(wallimageheight, wallimagewidth, outlinemargin, outlinemargin);
+            var wallpixelsfittedomography2marginedpixels = PointExtensions.ComputeHomography(calibrationtarget.OuterPhysicalPoints2D, marginedwallrect);
             var wallpixelsfittedomography2marginedpixelsinv = PointExtensions.InvertHomography(wallpixelsfittedomography2marginedpixels);
             // The physical grid is mapped through the outer-corner homography to be checked
             // against ComputeWallPixels below.
@@ -177,25 +177,25 @@ namespace ELVIFEN.L2I
             if (maxwallpixeldistance > 0.1)
                 throw new ArgumentOutOfRangeException("something is wrong with the wall distance");
 
-            // Grid slots that are zero in either array are dropped in pairs, so peek and
+            // Grid slots that are zero in either array are dropped in pairs, so calibrationpointsu and
             // wallimagecentroidsu stay index-aligned for the residual loop below.
-            PointExtensions.ExtractAllButZero(calibrationpoints, wallimagecentroids, out var peek, out var wallimagecentroidsu);
-            // The camera-to-wall homography is fitted from the detected points; pica holds the
+            PointExtensions.ExtractAllButZero(calibrationpoints, wallimagecentroids, out var calibrationpointsu, out var wallimagecentroidsu);
+            // The camera-to-wall homography is fitted from the detected points; fittedpoints holds the
             // points the fit actually used, which may be fewer than the pairs offered.
-            redistortionHomography = PointExtensions.ComputeHomography(peek, wallimagecentroidsu, out var pica);
+            redistortionHomography = PointExtensions.ComputeHomography(calibrationpointsu, wallimagecentroidsu, out var fittedpoints);
             // The wall-to-camera mapping is the matrix inverse, so the two stored homographies
             // always undo each other.
             cHomography = redistortionHomography.Inverse();
-            Log.Info($"Image to wall homography computed using {pica.Count()} of {wallimagecentroidsu.Count()} points");
+            Log.Info($"Image to wall homography computed using {fittedpoints.Count()} of {wallimagecentroidsu.Count()} points");
 
             var residuals = new List<double>();
             var dx1 = new List<double>();
             var dy1 = new List<double>();
             // Residuals are signed per axis (target minus transformed) so that min, max and mean
             // of dx1 and dy1 can feed the fit statistics below.
-            for (int i = 0; i < peek.Count(); i++)
+            for (int i = 0; i < calibrationpointsu.Count(); i++)
             {
-                var transformed = peek.ElementAt(i).PerspectiveTransform(redistortionHomography);
+                var transformed = calibrationpointsu.ElementAt(i).PerspectiveTransform(redistortionHomography);
                 var target = wallimagecentroidsu.ElementAt(i);
                 residuals.Add(PointExtensions.Distance(target, transformed));
                 dx1.Add(target.X - transformed.X);
@@ -248,14 +248,14 @@ namespace ELVIFEN.L2I
             if (BuildDebugStrings)
             {
                 debugText = PointExtensions.ToExcelString(imagecentroidspoints, "\r\n", "\t");
-                var flwa = Arrays.Flatten2D(imagecentroidspoints, true);
+                var flatpoints = Arrays.Flatten2D(imagecentroidspoints, true);
                 debugText += "\r\n";
                 debugText += "\r\n";
                 debugText += "\r\n";
-                for (int ib = 0; ib < flwa.Length; ib++)
+                for (int ib = 0; ib < flatpoints.Length; ib++)
                 {
-                    if (flwa[ib].HasValue)
-                        debugText += string.Format("{0}\t{1}\r\n", flwa[ib].Value.X, flwa[ib].Value.Y);
+                    if (flatpoints[ib].HasValue)
+                        debugText += string.Format("{0}\t{1}\r\n", flatpoints[ib].Value.X, flatpoints[ib].Value.Y);
                     else
                         debugText += "\r\n";
                 }
@@ -342,15 +342,15 @@ namespace ELVIFEN.L2I
 
             // Every grid slot is transformed, including empty ones at (0,0); the transformed
             // origin is removed so an empty slot does not draw a cross.
-            var foo = calibrationpoints.Cast<Point2f>().PerspectiveTransform(redistortionHomography).ToList();
+            var transformedpoints = calibrationpoints.Cast<Point2f>().PerspectiveTransform(redistortionHomography).ToList();
             var origin = new Point2f(0, 0).PerspectiveTransform(redistortionHomography);
             // List.Remove drops only the first match, so several empty slots still leave crosses
             // at the transformed origin.
-            if (foo.Contains(origin))
-                foo.Remove(origin);
-            for (int i = 0; i < foo.Count; i++)
+            if (transformedpoints.Contains(origin))
+                transformedpoints.Remove(origin);
+            for (int i = 0; i < transformedpoints.Count; i++)
             {
-                wallresultimage.DrawCross(foo[i], (float)(10 * linesize), Scalar.Blue, linesize);
+                wallresultimage.DrawCross(transformedpoints[i], (float)(10 * linesize), Scalar.Blue, linesize);
             }
             if (L2I.SaveImages)
             {
@@ -595,10 +595,10 @@ namespace ELVIFEN.L2I
             var wallhomography = PointExtensions.ComputeHomography(calibrationtarget.OuterPhysicalPoints2D, PointExtensions.GenerateScaledZeroToOneRectangle2f(wallwidthpixels, wallheightpixels, offsetx, offsety));
             var wallimagecentroids = ComputeWallPixels(calibrationtarget, false, wallpixelspermeter, marginm);
 
-            PointExtensions.ExtractAllButZero(referencepointgrid, wallimagecentroids, out var peek, out var wallimagecentroidsu);
-            redistortionHomography = PointExtensions.ComputeHomography(peek, wallimagecentroidsu, out var pica);
+            PointExtensions.ExtractAllButZero(referencepointgrid, wallimagecentroids, out var referencepointsu, out var wallimagecentroidsu);
+            redistortionHomography = PointExtensions.ComputeHomography(referencepointsu, wallimagecentroidsu, out var fittedpoints);
             cHomography = redistortionHomography.Inverse();
-            foreach (var usedpoint in pica)
+            foreach (var usedpoint in fittedpoints)
             {
                 Point pv = (Point)usedpoint;
                 if (pv.X + pv.Y > 0)
@@ -618,17 +618,17 @@ namespace ELVIFEN.L2I
             var laserpoints = undistortedimage.FindLaserCentroids(calibrationtarget.PatternCount, 0.95, 1.1, -1, false).Select(c => new Point2f((float)c.Item1, (float)c.Item2)).ToList();
             var borders = PointExtensions.GetBoundingTrapezoid(laserpoints, new Size());
             var walli = PointExtensions.ClassifyPoints(laserpoints, borders, new Size(calibrationtarget.PatternWidth, calibrationtarget.PatternHeight), 1);
-            var hubel = PointExtensions.ToExcelString(walli, "\r\n", "\t");
-            var flwa = Arrays.Flatten2D(walli, true);
-            hubel += "\r\n";
-            hubel += "\r\n";
-            hubel += "\r\n";
-            for (int ib = 0; ib < flwa.Length; ib++)
+            var debugtext = PointExtensions.ToExcelString(walli, "\r\n", "\t");
+            var flatpoints = Arrays.Flatten2D(walli, true);
+            debugtext += "\r\n";
+            debugtext += "\r\n";
+            debugtext += "\r\n";
+            for (int ib = 0; ib < flatpoints.Length; ib++)
             {
-                if (flwa[ib].HasValue)
-                    hubel += string.Format("{0}\t{1}\r\n", flwa[ib].Value.X, flwa[ib].Value.Y);
+                if (flatpoints[ib].HasValue)
+                    debugtext += string.Format("{0}\t{1}\r\n", flatpoints[ib].Value.X, flatpoints[ib].Value.Y);
                 else
-                    hubel += "\r\n";
+                    debugtext += "\r\n";
             }
             undistortedimage.SaveAsPF(System.IO.Path.Combine(System.IO.Path.GetTempPath() + "VeLAS", "wallimage.undistorted.pf"));
 
@@ -649,10 +649,10 @@ namespace ELVIFEN.L2I
                 var fy = (double)iy / (calibrationtarget.PatternHeight - 1);
                 wallresultimage.Line(0, (int)Math.Round(calibrationtarget.PhysicalWallRect.Height * fy * wallpixelspermeter, 0) + outlinemargin, wallresultimage.Width, (int)Math.Round(calibrationtarget.PhysicalWallRect.Height * fy * wallpixelspermeter, 0) + outlinemargin, new Scalar(0, 255, 0), linesize, LineTypes.Link8);
             }
-            var foo = imagecentroids.PerspectiveTransform(redistortionHomography);
-            for (int i = 0; i < foo.Count(); i++)
+            var transformedcentroids = imagecentroids.PerspectiveTransform(redistortionHomography);
+            for (int i = 0; i < transformedcentroids.Count(); i++)
             {
-                wallresultimage.DrawCross(foo.ElementAt(i), 30, Scalar.Blue, 2);
+                wallresultimage.DrawCross(transformedcentroids.ElementAt(i), 30, Scalar.Blue, 2);
             }
             if (L2I.SaveImages)
                 wallresultimage.SaveImage(System.IO.Path.Combine(System.IO.Path.GetTempPath() + "VeLAS", "Ldeg2Lmm.Calibrate.5.wallimage.png"));
@@ -708,14 +708,14 @@ namespace ELVIFEN.L2I
                     if (calibrationtarget.PhysicalPoints2D[ix, iy].X + calibrationtarget.PhysicalPoints2D[ix, iy].Y != 0)
                     {
                         var pos = calibrationtarget.PhysicalPoints2D[ix, iy];
-                        var xx = pos - posmin;
+                        var offset = pos - posmin;
                         if (putzeroincenter)
-                            xx = pos - center;
+                            offset = pos - center;
                         // Both axes are negated, so a physical coordinate below the first outer
                         // corner lands at a positive pixel; for example 1.5 m below at 100 px/m
                         // gives pixel 150 before the margin.
-                        var zu = new Point2f(-xx.X, -xx.Y) * wallpixelspermeter;
-                        dst[ix, iy] = zu;
+                        var pixel = new Point2f(-offset.X, -offset.Y) * wallpixelspermeter;
+                        dst[ix, iy] = pixel;
                         // A zero margin adds nothing, so the check only skips the addition.
                         if (marginm > 0)
                             dst[ix, iy] += new Point2f(outlinemargin, outlinemargin);
@@ -764,9 +764,9 @@ namespace ELVIFEN.L2I
             double epsilon = 0.01;
             TermCriteria criteria = new TermCriteria(CriteriaTypes.Count, maxiterations, epsilon);
             List<Point2f> result = null;
-            var okdfzg = new List<double>();
-            var moin = new List<double>();
-            var maxix = 0.0;
+            var compactnesses = new List<double>();
+            var compactnessjumps = new List<double>();
+            var maxjump = 0.0;
             int maxnumberofclusters = 0;
             int mindex = numberofincidences / 2;
             double compactnessbase = 0;
@@ -775,22 +775,22 @@ namespace ELVIFEN.L2I
                 Log.Info(string.Format("KMeans {0} of {1}", i, numberofincidences + 1));
                 compactnessbase = Kmeans.KMeans(t, LaserPixels, i, criteria, out result, false);
 
-                okdfzg.Add(compactnessbase);
-                if (okdfzg.Count > 1)
+                compactnesses.Add(compactnessbase);
+                if (compactnesses.Count > 1)
                 {
-                    var len = okdfzg.Count;
+                    var len = compactnesses.Count;
                     try
                     {
                         // The chosen count is the one with the largest jump in log10 compactness
                         // between neighbouring counts; a non-positive compactness makes the
                         // logarithm undefined and is only logged.
-                        var delta = Math.Abs(Math.Log10(okdfzg[len - 1]) - Math.Log10(okdfzg[len - 2]));
-                        if (delta > maxix)
+                        var delta = Math.Abs(Math.Log10(compactnesses[len - 1]) - Math.Log10(compactnesses[len - 2]));
+                        if (delta > maxjump)
                         {
-                            maxix = delta;
+                            maxjump = delta;
                             maxnumberofclusters = i;
                         }
-                        moin.Add(delta);
+                        compactnessjumps.Add(delta);
                     }
                     catch (Exception e1)
                     {
@@ -799,7 +799,7 @@ namespace ELVIFEN.L2I
                 }
                 else
                 {
-                    moin.Add(0);
+                    compactnessjumps.Add(0);
                 }
             }
             numberOfClusters = maxnumberofclusters;
@@ -811,9 +811,9 @@ namespace ELVIFEN.L2I
                 {
                     sb.AppendLine(i.ToString() + "\t0");
                 }
-                for (int i = 0; i < okdfzg.Count; i++)
+                for (int i = 0; i < compactnesses.Count; i++)
                 {
-                    sb.AppendLine((i + mindex).ToString() + "\t" + okdfzg[i] + "\t" + moin[i]);
+                    sb.AppendLine((i + mindex).ToString() + "\t" + compactnesses[i] + "\t" + compactnessjumps[i]);
                 }
                 sb.ToString();
             }
@@ -835,22 +835,22 @@ namespace ELVIFEN.L2I
                 System.Windows.Clipboard.SetText(sb2.ToString());
             }
 
-            Size2f pnnp = new Size2f(Math.Abs(calibrationtarget.OuterPhysicalPoints[2].X - calibrationtarget.OuterPhysicalPoints[1].X), Math.Abs(calibrationtarget.OuterPhysicalPoints[1].Y - calibrationtarget.OuterPhysicalPoints[0].Y));
+            Size2f outersize = new Size2f(Math.Abs(calibrationtarget.OuterPhysicalPoints[2].X - calibrationtarget.OuterPhysicalPoints[1].X), Math.Abs(calibrationtarget.OuterPhysicalPoints[1].Y - calibrationtarget.OuterPhysicalPoints[0].Y));
             var wallimagegeometry = calibrationtarget.PhysicalWallRect;
             Point2d[] dst = new Point2d[4];
             if (outlinemargin > 0)
             {
-                dst = new Point2d[] { new Point2d(marginm * wallpixelspermeter, marginm * wallpixelspermeter + pnnp.Height * wallpixelspermeter),
+                dst = new Point2d[] { new Point2d(marginm * wallpixelspermeter, marginm * wallpixelspermeter + outersize.Height * wallpixelspermeter),
                                       new Point2d(marginm * wallpixelspermeter, marginm * wallpixelspermeter),
-                                      new Point2d(marginm * wallpixelspermeter + pnnp.Width * wallpixelspermeter, marginm * wallpixelspermeter),
-                                      new Point2d(marginm * wallpixelspermeter + pnnp.Width * wallpixelspermeter, marginm * wallpixelspermeter + pnnp.Height * wallpixelspermeter) };
+                                      new Point2d(marginm * wallpixelspermeter + outersize.Width * wallpixelspermeter, marginm * wallpixelspermeter),
+                                      new Point2d(marginm * wallpixelspermeter + outersize.Width * wallpixelspermeter, marginm * wallpixelspermeter + outersize.Height * wallpixelspermeter) };
             }
             else
             {
-                dst = new Point2d[] { new Point2d(0, pnnp.Height * wallpixelspermeter),
+                dst = new Point2d[] { new Point2d(0, outersize.Height * wallpixelspermeter),
                                       new Point2d(0, 0),
-                                      new Point2d(pnnp.Width * wallpixelspermeter, 0),
-                                      new Point2d(pnnp.Width * wallpixelspermeter, pnnp.Height * wallpixelspermeter) };
+                                      new Point2d(outersize.Width * wallpixelspermeter, 0),
+                                      new Point2d(outersize.Width * wallpixelspermeter, outersize.Height * wallpixelspermeter) };
             }
 
             var kmeas_x = Kmeans.KMeansClustered(clustercentres.Select(p => p.X).ToArray(), calibrationtarget.PatternWidth);
@@ -875,7 +875,7 @@ namespace ELVIFEN.L2I
                 }
             }
 
-            var pointcrost = pointarray[0, calibrationtarget.PatternHeight - 1];
+            var pointleftbottom = pointarray[0, calibrationtarget.PatternHeight - 1];
             var pointlefttop = pointarray[0, 0];
             var pointrightbottom = pointarray[calibrationtarget.PatternWidth - 1, calibrationtarget.PatternHeight - 1];
             var pointrightop = pointarray[calibrationtarget.PatternWidth - 1, 0];
@@ -884,7 +884,7 @@ namespace ELVIFEN.L2I
             var srcAreaPoints = minAreaRect.Points().ToPoint2d();
             var src = new Point2d[]
             {
-                pointcrost.ToPoint2d(),
+                pointleftbottom.ToPoint2d(),
                 pointlefttop.ToPoint2d(),
                 pointrightop.ToPoint2d(),
                 pointrightbottom.ToPoint2d()
@@ -894,10 +894,10 @@ namespace ELVIFEN.L2I
             // wall rectangle with its margin.
             cHomography = Cv2.FindHomography(src, dst, HomographyMethods.Ransac).To2dDoubleArray();
 
-            Size wallimagesize = new Size((int)Math.Round((pnnp.Width * wallpixelspermeter), 0), (int)Math.Round((pnnp.Height * wallpixelspermeter), 0));
+            Size wallimagesize = new Size((int)Math.Round((outersize.Width * wallpixelspermeter), 0), (int)Math.Round((outersize.Height * wallpixelspermeter), 0));
             if (outlinemargin > 0)
             {
-                wallimagesize = new Size((int)Math.Round((pnnp.Width * wallpixelspermeter + 2 * (marginm * wallpixelspermeter)), 0), (int)Math.Round(pnnp.Height * wallpixelspermeter + 2 * (marginm * wallpixelspermeter), 0));
+                wallimagesize = new Size((int)Math.Round((outersize.Width * wallpixelspermeter + 2 * (marginm * wallpixelspermeter)), 0), (int)Math.Round(outersize.Height * wallpixelspermeter + 2 * (marginm * wallpixelspermeter), 0));
             }
 
             var warpedimage = Convert(calibrationimage, cHomography, wallimagesize);
@@ -915,11 +915,11 @@ namespace ELVIFEN.L2I
                 var fx = (double)ix / (calibrationtarget.PatternWidth - 1);
                 if (outlinemargin > 0)
                 {
-                    undistortedimage.Line((int)Math.Round(pnnp.Width * fx * wallpixelspermeter + marginm * wallpixelspermeter, 0), 0, (int)Math.Round(pnnp.Width * fx * wallpixelspermeter + marginm * wallpixelspermeter, 0), warpedimage2.Height, new Scalar(0, 0, 255), linesize, LineTypes.Link8);
+                    undistortedimage.Line((int)Math.Round(outersize.Width * fx * wallpixelspermeter + marginm * wallpixelspermeter, 0), 0, (int)Math.Round(outersize.Width * fx * wallpixelspermeter + marginm * wallpixelspermeter, 0), warpedimage2.Height, new Scalar(0, 0, 255), linesize, LineTypes.Link8);
                 }
                 else
                 {
-                    undistortedimage.Line((int)Math.Round(pnnp.Width * fx * wallpixelspermeter, 0), 0, (int)Math.Round(pnnp.Width * fx * wallpixelspermeter, 0), warpedimage2.Height, new Scalar(0, 0, 255), linesize, LineTypes.Link8);
+                    undistortedimage.Line((int)Math.Round(outersize.Width * fx * wallpixelspermeter, 0), 0, (int)Math.Round(outersize.Width * fx * wallpixelspermeter, 0), warpedimage2.Height, new Scalar(0, 0, 255), linesize, LineTypes.Link8);
 
                 }
 
@@ -930,11 +930,11 @@ namespace ELVIFEN.L2I
                 var fy = (double)iy / (calibrationtarget.PatternHeight - 1);
                 if (outlinemargin > 0)
                 {
-                    undistortedimage.Line(0, (int)Math.Round(pnnp.Height * fy * wallpixelspermeter + marginm * wallpixelspermeter, 0), warpedimage2.Width, (int)Math.Round(pnnp.Height * fy * wallpixelspermeter + marginm * wallpixelspermeter, 0), new Scalar(0, 255, 0), linesize, LineTypes.Link8);
+                    undistortedimage.Line(0, (int)Math.Round(outersize.Height * fy * wallpixelspermeter + marginm * wallpixelspermeter, 0), warpedimage2.Width, (int)Math.Round(outersize.Height * fy * wallpixelspermeter + marginm * wallpixelspermeter, 0), new Scalar(0, 255, 0), linesize, LineTypes.Link8);
                 }
                 else
                 {
-                    undistortedimage.Line(0, (int)Math.Round(pnnp.Height * fy * wallpixelspermeter, 0), warpedimage2.Width, (int)Math.Round(pnnp.Height * fy * wallpixelspermeter, 0), new Scalar(0, 255, 0), linesize, LineTypes.Link8);
+                    undistortedimage.Line(0, (int)Math.Round(outersize.Height * fy * wallpixelspermeter, 0), warpedimage2.Width, (int)Math.Round(outersize.Height * fy * wallpixelspermeter, 0), new Scalar(0, 255, 0), linesize, LineTypes.Link8);
                 }
             }
             var pointsfeed2 = clustercentres.ToArray().ToPoint2d();
