@@ -359,12 +359,12 @@ namespace ELVIFEN.L2I.Calibrations
                 }
             }
             var isize = (float)intvalues[0];
-            var patw = (int)intvalues[3];
-            var path = (int)intvalues[4];
+            var patternwidth = (int)intvalues[3];
+            var patternheight = (int)intvalues[4];
             var pspac = (float)intvalues[1];
             var lspac = (float)intvalues[2];
-            var lasercenterw = (patw - 1) / 2;
-            var lasercenterh = (path - 1) / 2;
+            var lasercenterw = (patternwidth - 1) / 2;
+            var lasercenterh = (patternheight - 1) / 2;
             if (intvalues.Length > 5)
             {
                 lasercenterw = (int)intvalues[5];
@@ -372,11 +372,11 @@ namespace ELVIFEN.L2I.Calibrations
             }
             if (type == "ScannedSingleLaser")
             {
-                returnvalue = new WallCalibrationPatterns.ScannedSingleLaser(patw, path, lasercenterw, lasercenterh, pspac, lspac, isize);
+                returnvalue = new WallCalibrationPatterns.ScannedSingleLaser(patternwidth, patternheight, lasercenterw, lasercenterh, pspac, lspac, isize);
             }
             else if (type == "DOELaserPattern")
             {
-                returnvalue = new WallCalibrationPatterns.DOELaserPattern(patw, path, lasercenterw, lasercenterh, pspac, isize);
+                returnvalue = new WallCalibrationPatterns.DOELaserPattern(patternwidth, patternheight, lasercenterw, lasercenterh, pspac, isize);
             }
 
             return returnvalue;
@@ -433,8 +433,8 @@ namespace ELVIFEN.L2I.Calibrations
             List<double[]> rvecs = new List<double[]>();
             List<double[]> tvecs = new List<double[]>();
             SolvePnPMethod solvepnpflags = SolvePnPMethod.Iterative;
-            var foo = Math.Min(detectedcalibrationpoints.GetLength(0), detectedcalibrationpoints.GetLength(1)) / 2;
-            for (int i = 0; i < foo; i++)
+            var ringcount = Math.Min(detectedcalibrationpoints.GetLength(0), detectedcalibrationpoints.GetLength(1)) / 2;
+            for (int i = 0; i < ringcount; i++)
             {
                 try
                 {
