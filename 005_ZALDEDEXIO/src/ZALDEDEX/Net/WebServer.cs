@@ -174,7 +174,7 @@ namespace ZALDEDEX.Net {
 		/// Per-request worker: logs the identity, raises Connect, dispatches /name/... to a registered
 		/// responder or serves a file, and always closes the output stream.
 		/// </summary>
-		protected void aggaTest(Object c) {
+		protected void HandleRequest(Object c) {
 			HttpListenerContext ctx = c as HttpListenerContext;
 
             if(ctx.User != null) {
@@ -242,7 +242,7 @@ namespace ZALDEDEX.Net {
 					// listener, which ends this loop with a logged error.
 					while(Listener.IsListening) {
 						ThreadPool.QueueUserWorkItem(
-								new WaitCallback(aggaTest),
+								new WaitCallback(HandleRequest),
 								Listener.GetContext());
 						// get context waits
 					}
