@@ -154,8 +154,8 @@ namespace VELNENEX.Core
 					{
 						// The object named by the root Tool's _Bypass always gets read access,
 						// whatever the Read list holds.
-						IObjectProperty enopo = rep.tryGetObject(tool._Bypass);
-						if (enopo != null)	_m_Read[enopo.EnumValue] = true ;
+						IObjectProperty bypassObject = rep.tryGetObject(tool._Bypass);
+						if (bypassObject != null)	_m_Read[bypassObject.EnumValue] = true ;
 					}
 
 					// Hooks the handlers only after the set exists, so later container changes
@@ -179,8 +179,8 @@ namespace VELNENEX.Core
 					Tool tool = rep.tryGet<Tool>(rep.Root);
 					if (tool != null)
 					{
-						IObjectProperty enopo = rep.tryGetObject(tool._Bypass);
-						if (enopo != null)	_m_Write[enopo.EnumValue] = true ;
+						IObjectProperty bypassObject = rep.tryGetObject(tool._Bypass);
+						if (bypassObject != null)	_m_Write[bypassObject.EnumValue] = true ;
 					}
 
 					EnableEventHandler();
