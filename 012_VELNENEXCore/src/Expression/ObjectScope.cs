@@ -52,29 +52,29 @@ namespace VELNENEX.Core.Expression
             member = field;
           if(member == null)
           {
-            int nFrsrtVarMatch;                                  
+            int nBestMatch;                                  
             FunctionBase f = null;
             // A positive result is treated as an imperfect match, so base types are still searched
             // for a better one.
-            nFrsrtVarMatch = scope._SearchFunction(id, parameter, out f);
-            if (nFrsrtVarMatch > 0)
+            nBestMatch = scope._SearchFunction(id, parameter, out f);
+            if (nBestMatch > 0)
             {
               bType = scope as ComplexType;
               if (bType != null)
               {
                 bType = bType._BaseType;
-                while (bType != null && nFrsrtVarMatch > 0)
+                while (bType != null && nBestMatch > 0)
                 {
                   FunctionBase fBase;
                   int nBaseTypeMatch = bType._SearchFunction(id, parameter, out fBase);
                   // Only a strictly lower score replaces the current candidate, so on a tie the
                   // most derived type's function is kept.
-                  if (nBaseTypeMatch < nFrsrtVarMatch)
+                  if (nBaseTypeMatch < nBestMatch)
                   {
-                    nFrsrtVarMatch = nBaseTypeMatch;
+                    nBestMatch = nBaseTypeMatch;
                     f = fBase;
                     // An exact match cannot be improved, so the base-type walk stops here.
-                    if (nFrsrtVarMatch == 0)
+                    if (nBestMatch == 0)
                       break;
                   }
                   bType = bType._BaseType;
@@ -84,7 +84,7 @@ namespace VELNENEX.Core.Expression
 
             // Only an exact match is returned; a near match from any level yields null, as does a
             // null scope.
-            if (nFrsrtVarMatch == 0)
+            if (nBestMatch == 0)
               member = f;
           }
 
