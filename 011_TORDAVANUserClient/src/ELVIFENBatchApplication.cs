@@ -684,8 +684,8 @@ namespace TORDAVAN.UserClient
 					}
 					else if (current is VELNENEX.Core.Dictionary)
 					{
-						IObjectProperty freundP = _Repository.TryGetObject(current.Parent);
-						if (!(freundP.ObjectValue is VELNENEX.Core.Dictionary))
+						IObjectProperty parentProp = _Repository.TryGetObject(current.Parent);
+						if (!(parentProp.ObjectValue is VELNENEX.Core.Dictionary))
 						{
 							string path = current.FullPath();
 							// Only dictionaries whose path shows "!Circle!" are reparented here.
@@ -701,15 +701,15 @@ namespace TORDAVAN.UserClient
 
 				else // ChildParent equals myParent
 				{
-					IObjectProperty freundP = _Repository.TryGetObject(current.Parent);
+					IObjectProperty parentProp = _Repository.TryGetObject(current.Parent);
 					if (current.Group.IsValid())
 					{
 						// An object that is its own group is a group root and is left unchanged.
 						if (!current.Group.Equals(current.ObjectID))
 						{
-							if (!current.Group.Equals(freundP.ObjectValue.Group))
+							if (!current.Group.Equals(parentProp.ObjectValue.Group))
 							{
-								if (!freundP.ObjectValue.Group.IsValid())
+								if (!parentProp.ObjectValue.Group.IsValid())
 								{
 									Log.Info(@"?? Parent OK, Falsche Gruppe : " + current.FullPath());
 
@@ -719,7 +719,7 @@ namespace TORDAVAN.UserClient
 										{
 											if (!current.Group.Equals(current.ObjectID))
 											{
-												if (!(freundP.ObjectValue is VELNENEX.IO.Classes.CompositeDevice))
+												if (!(parentProp.ObjectValue is VELNENEX.IO.Classes.CompositeDevice))
 												{
 													current.Group = ObjectID.Null;
 													Log.Info(@"Dict hat Group, entfernt:" + current.FullPath());
@@ -732,25 +732,25 @@ namespace TORDAVAN.UserClient
 									{
 										// A ColorArea grouped under a copy collection is removed
 										// from it and left without a parent.
-										if (freundP.ObjectValue is VELNENEX.Core.CopyCollection)
+										if (parentProp.ObjectValue is VELNENEX.Core.CopyCollection)
 										{
-											VELNENEX.Core.CopyCollection cc = freundP.ObjectValue as VELNENEX.Core.CopyCollection;
+											VELNENEX.Core.CopyCollection cc = parentProp.ObjectValue as VELNENEX.Core.CopyCollection;
 											StaticTools.RemoveObjectIDFromContainer(cc.Groups, current.ObjectID);
 											Log.Info("!! ColorArea aus CopyCollection entfernt: " + cc.FullPath());
 											current.Parent = ObjectID.Null;
 											corrected++;
 										}
 									}
-									else if (freundP.ObjectValue.Parent.IsValid())
+									else if (parentProp.ObjectValue.Parent.IsValid())
 									{
-										IObjectProperty oldie = _Repository.TryGetObject(freundP.ObjectValue.Parent);
-										if (oldie != null)
+										IObjectProperty grandparentProp = _Repository.TryGetObject(parentProp.ObjectValue.Parent);
+										if (grandparentProp != null)
 										{
 											// Takes the group over to the parent only when the
 											// grandparent already shares it.
-											if (current.Group.Equals(oldie.ObjectValue.Group))
+											if (current.Group.Equals(grandparentProp.ObjectValue.Group))
 											{
-												freundP.ObjectValue.Group = current.Group;
+												parentProp.ObjectValue.Group = current.Group;
 												corrected++;
 											}
 										}
