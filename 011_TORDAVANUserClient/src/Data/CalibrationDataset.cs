@@ -714,10 +714,10 @@ namespace TORDAVAN.UserClient.Data
             return result;
         }
 
-        public static string StringFromBlob(BlobData blobdada)
+        public static string StringFromBlob(BlobData blobData)
         {
             // An empty blob short-circuits to an empty string without decoding or logging.
-            if (blobdada.IsEmpty)
+            if (blobData.IsEmpty)
                 return "";
 
             string jsonstring = "";
@@ -725,7 +725,7 @@ namespace TORDAVAN.UserClient.Data
             {
                 // Decoding assumes UTF-8, matching BlobFromString. Bytes in another encoding come
                 // back garbled rather than failing.
-                string res = Encoding.UTF8.GetString(blobdada.Data);
+                string res = Encoding.UTF8.GetString(blobData.Data);
                 if (string.IsNullOrEmpty(res))
                     Log.Warn($"string was empty");
                 jsonstring = res;
@@ -737,10 +737,10 @@ namespace TORDAVAN.UserClient.Data
             return jsonstring;
         }
 
-        public static byte[] ByteArrayFromBlob(BlobData blobdada)
+        public static byte[] ByteArrayFromBlob(BlobData blobData)
         {
             // The blob's byte array is returned directly, without any copy made here.
-            byte[] bytes = blobdada.Data;
+            byte[] bytes = blobData.Data;
             return bytes;
         }
 
