@@ -450,9 +450,8 @@ namespace TORDAVAN.ZensaVik
         private string AcquireMeasurement(int samplePoints)
         {
             Purge();
-            // Despite the name, this is the sample rate in kHz. samplePoints / soughtTime gives
-            // milliseconds, e.g. 32768 / 526.3 ≈ 62 ms.
-            var soughtTime = GetEffectiveSamplingRate();
+            // samplePoints / samplingRatekHz gives milliseconds, e.g. 32768 / 526.3 ≈ 62 ms.
+            var samplingRatekHz = GetEffectiveSamplingRate();
             const int SinglemeasurementlatLimit = 32768;
             if (samplePoints < SinglemeasurementlatLimit)
             {
@@ -464,7 +463,7 @@ namespace TORDAVAN.ZensaVik
             //Number of chunks to request. If suffient, 1 chunks is min. 
             Log.Info(string.Format("Flicker unit >{0}< start measure: Sample points = {1} -> {2} x {3} = {4}. T = {5} ms -> {6} ms. f = {7:F2} kHz ({8}x oversampling).",
                 _unitName, samplePoints, chunks, SinglemeasurementlatLimit, chunks * SinglemeasurementlatLimit,
-                samplePoints / soughtTime, chunks * SinglemeasurementlatLimit / soughtTime, soughtTime, (int)Math.Pow(2, Oversampling)));
+                samplePoints / samplingRatekHz, chunks * SinglemeasurementlatLimit / samplingRatekHz, samplingRatekHz, (int)Math.Pow(2, Oversampling)));
             // More than one chunk needs FLI:REA, which is available only with firmware 1.2.7 or
             // later. A single chunk uses FLI:GET.
             var continuous = samplePoints > SinglemeasurementlatLimit;
