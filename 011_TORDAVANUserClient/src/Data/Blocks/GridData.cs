@@ -928,9 +928,8 @@ namespace TORDAVAN.UserClient.Data.Blocks
         /// <summary>
         /// Checks if both local offsets are below 0.01 in magnitude.
         /// </summary>
-        public bool OffsetNotZero()
+        public bool OffsetIsZero()
         {
-            // Despite the name, this returns true when both offsets are effectively zero.
             return Math.Abs(_localOffsetX) < 0.01 && Math.Abs(_localOffsetY) < 0.01;
         }
 
