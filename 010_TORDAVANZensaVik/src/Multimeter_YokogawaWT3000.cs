@@ -56,12 +56,12 @@ namespace TORDAVAN.ZensaVik
             sb.Append(":NUMERIC:NORMAL:");
             for (int i = 0; i < m_elements; i++)
             {
-                sb.Append($"ITEM{4 * i + 1} U,{i + 1}; ITEM{4 * i + 2} I,{i + 1}; ITEM{4 * i + 3} P,{i + 1}; ITEM{4 * i + 4} LAMBDA,{i + 1}");
+                sb.Append($"ITEM{m_itemsPerElement * i + 1} U,{i + 1}; ITEM{m_itemsPerElement * i + 2} I,{i + 1}; ITEM{m_itemsPerElement * i + 3} P,{i + 1}; ITEM{m_itemsPerElement * i + 4} LAMBDA,{i + 1}");
                 if (i < m_elements - 1) sb.Append("; ");
             }
             string[] cmds = new string[] {
                 ":NUMERIC:FORMAT ASCII",                // ascii format
-                $":NUMERIC:NORMAL:NUMBER {4 * m_elements}",// 4 values per element (voltage, current, power, power factor)
+                $":NUMERIC:NORMAL:NUMBER {m_itemsPerElement * m_elements}",// 4 values per element (voltage, current, power, power factor)
                 sb.ToString(),                          // configure items of all elements
                 ":INPUT:VOLT:AUTO:ALL ON",              // set adaptive Umessbereich
                 ":INPUT:CURRENT:AUTO:ALL ON"            // set adaptive Imessbereich
@@ -75,7 +75,7 @@ namespace TORDAVAN.ZensaVik
                 System.Threading.Thread.Sleep(100);
             }
             Log.Info($"Init sequence: {setup}");
-            for (int i = 0; i < 4 * m_elements; i++)
+            for (int i = 0; i < m_itemsPerElement * m_elements; i++)
             {
                 m_string = m_Adapter._PromptReadASCII($":NUMERIC:NORMAL:ITEM{i + 1}?", 2000, 0x00);
                 string[] items = m_string.Split(',');
@@ -84,13 +84,13 @@ namespace TORDAVAN.ZensaVik
                     Log.Error($"Initialize failed: Unknown configuration for item {i + 1}: >{m_string}<");
                     return false;
                 }
-                var element = 1 + i / 4;
+                var element = 1 + i / m_itemsPerElement;
                 if (!items[1].EndsWith(element.ToString("F0")))
                 {
                     Log.Error($"Initialize failed: Wrong configuration for item {i + 1}: >{m_string}<. Expected element {element}");
                     return false;
                 }
-                switch (i % 4)
+                switch (i % m_itemsPerElement)
                 {
                     case 0:
                         if (!items[0].EndsWith("U"))
@@ -196,24 +196,24 @@ namespace TORDAVAN.ZensaVik
                 2000,
                 0x00);
             string[] measures = m_string.Split(',');
-            if (measures.Length != 4 * m_elements)
+            if (measures.Length != m_itemsPerElement * m_elements)
             {
-                Log.Error($"Unknown data format. Expected {4 * m_elements} values. Read {measures.Length} values in >{m_string}<.");
+                Log.Error($"Unknown data format. Expected {m_itemsPerElement * m_elements} values. Read {measures.Length} values in >{m_string}<.");
                 return false;
             }
-            float.TryParse(measures[4 * (m_activeElement - 1) + 0],
+            float.TryParse(measures[m_itemsPerElement * (m_activeElement - 1) + 0],
                 NumberStyles.Float,
                 Util.nfi_us,
                 out measureU);
-            float.TryParse(measures[4 * (m_activeElement - 1) + 1],
+            float.TryParse(measures[m_itemsPerElement * (m_activeElement - 1) + 1],
                 NumberStyles.Float,
                 Util.nfi_us,
                 out measureI);
-            float.TryParse(measures[4 * (m_activeElement - 1) + 2],
+            float.TryParse(measures[m_itemsPerElement * (m_activeElement - 1) + 2],
                 NumberStyles.Float,
                 Util.nfi_us,
                 out measureP);
-            float.TryParse(measures[4 * (m_activeElement - 1) + 3],
+            float.TryParse(measures[m_itemsPerElement * (m_activeElement - 1) + 3],
                 NumberStyles.Float,
                 Util.nfi_us,
                 out measureLambda);
