@@ -799,8 +799,8 @@ namespace TORDAVAN.ZensaVik
                 range = result.DeviceRange;
                 if (range >= 100)
                     range = range - 100;
-                if (range < 0)
-                    range = 0;
+                if (range < MinRange)
+                    range = MinRange;
             }
             while (!found && !_abortMeasurement)
             {
@@ -813,7 +813,7 @@ namespace TORDAVAN.ZensaVik
                     range--;
                 else
                     found = true;
-                if (range > 7 || range < 0)
+                if (range > Maxrange || range < MinRange)
                     found = true;
                 if (!found)
                 {
