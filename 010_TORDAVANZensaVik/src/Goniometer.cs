@@ -33,7 +33,7 @@ namespace TORDAVAN.ZensaVik
         public event ShowMessageEventHandler ShowMessage;
 
         /// <summary>
-        /// 5 s for position queries and close, and 30 min for moves and scans.
+        /// 5 s for worker start, position queries and close, and 30 min for moves and scans.
         /// </summary>
         private const int waitshort = 5000;
         private const int waitlong = 30 * 60 * 1000;
@@ -199,7 +199,7 @@ namespace TORDAVAN.ZensaVik
             m_Thread.Start();
             // A Pulse is not remembered, so a command sent before the worker reaches Monitor.Wait
             // is lost. The worker sets m_Done once it is there.
-            m_Done.WaitOne(5000);
+            m_Done.WaitOne(waitshort);
             return true;
         }
 
