@@ -18,8 +18,7 @@ namespace VELNENEX.Core.Tests
                 IRepository repository = db.Open()._Repository.BaseRepository;
                 TextFile file = repository._Root._Create<TextFile>(TextFile._ClassID, "notes.txt");
                 byte[] content = Encoding.ASCII.GetBytes("lamp data");
-                var blob = new Blob.BlobData("text/plain", content);
-                file.Data = blob;
+                file.Data = new Blob.BlobData("text/plain", content);
                 Assert.True(file.Data.ID.IsValid());
                 Assert.Equal(content, file.Data.Data);
                 repository.Save();

@@ -26,8 +26,7 @@ namespace ELVIFEN.Tools.Math
         public static int GetNumberOfDecimalPlaces(decimal value)
         {
             value = System.Math.Abs(value) / 1.000000000000000000000000000000000m;
-            int places = (System.Decimal.GetBits(value)[3] >> 16) & 0xFF;
-            return places;
+            return (System.Decimal.GetBits(value)[3] >> 16) & 0xFF;
         }
     }
 }
