@@ -28,7 +28,7 @@ namespace TORDAVAN.UserClient
 
       // CreateAt finds or creates the root, so a null here means it could not be created; without
       // a root nothing can be linked.
-      var root = user.CreateAt<Dictionary>(ProgramsRootPath, '\\') as Dictionary;
+      var root = user.CreateAt<Dictionary>(ProgramsRootPath, '\\');
       if (root is null)
       {
         Log.Error($@"Cannot find or create '{ProgramsRootPath}' for current user.");
@@ -37,7 +37,7 @@ namespace TORDAVAN.UserClient
 
       // A missing user folder is only logged and does not stop the linking of the shared and
       // factory folders below.
-      var userProgramsFolder = user.CreateAt<Dictionary>(UserProgramsPath, '\\') as Dictionary;
+      var userProgramsFolder = user.CreateAt<Dictionary>(UserProgramsPath, '\\');
       if (userProgramsFolder is null)
       {
         Log.Error($@"Cannot find or create '{UserProgramsPath}' for current user.");

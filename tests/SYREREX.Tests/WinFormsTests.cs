@@ -128,7 +128,7 @@ namespace SYREREX.Tests
                 ctl.Device = new Device(Device.CreateELVIFENDeviceByName("GenericDevice"));
                 ctl.Connect("FNGEN:?Offset=3.25");
                 Assert.Equal(ZALDEDEX.IO.ConnectionState.Connected, ctl.Device.GetProperty("ConnectionState"));
-                Assert.Equal("3.25", ((ZALDEDEX.IO.IComponent)ctl.Device.ELVIFEN42Device).GetDataGeneric().DataObj);
+                Assert.Equal("3.25", ctl.Device.ELVIFEN42Device.GetDataGeneric().DataObj);
                 ctl.Disconnect();
                 Assert.Equal(ZALDEDEX.IO.ConnectionState.Disconnected, ctl.Device.GetProperty("ConnectionState"));
             }

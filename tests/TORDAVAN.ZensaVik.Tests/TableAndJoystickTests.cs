@@ -28,7 +28,7 @@ namespace TORDAVAN.ZensaVik.Tests
             table._IncreaseStepSize(1);                                      // level count 1 means two levels: 0.5, then 5
             table._MoveXYZstep('X', 1);
             Assert.Equal(15f, ((ResultTable)table._GetXYZ()).X);
-            Assert.Equal(95, ((ResultTable)table._GoTo(10, 60, 5)).Status);  // Y beyond its travel
+            Assert.Equal(95, table._GoTo(10, 60, 5).Status);                // Y beyond its travel
             table._Close();
         }
 

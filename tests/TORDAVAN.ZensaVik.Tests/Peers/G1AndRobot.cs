@@ -99,7 +99,7 @@ namespace TORDAVAN.ZensaVik.Tests.Peers
                 double c, g;
                 lock (m_Lock) { Update(); c = m_C; g = m_G; }
                 return Encoding.ASCII.GetBytes(string.Format(CultureInfo.InvariantCulture, "{0:+000.000;-000.000},{1:+000.000;-000.000},0x0001,0x{2:X8}\n",
-                    c, g, (long)m_Clock.ElapsedMilliseconds));
+                    c, g, m_Clock.ElapsedMilliseconds));
             });
         }
 

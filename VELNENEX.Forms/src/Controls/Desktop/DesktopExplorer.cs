@@ -29,7 +29,7 @@ namespace VELNENEX.Forms.Controls.Desktop
             list.Dock = DockStyle.Fill;
             list.Columns.Add("Name");
             list.Columns.Add("Class");
-            Dictionary root = ((IObjectAccess)_Repository).TryGet<Dictionary>(Root);
+            Dictionary root = _Repository.TryGet<Dictionary>(Root);
             if (root != null)
             {
                 foreach (ObjectID id in root.Objects)
