@@ -13,7 +13,7 @@ using Xunit;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 8: LABSoftCamera over the LabSoft stand-in, LIDCheckerCamera against a TCP peer
+    /// LABSoftCamera over the LabSoft stand-in, LIDCheckerCamera against a TCP peer
     /// speaking the LID-Checker server's text protocol.
     /// </summary>
     public class CameraTests

@@ -11,7 +11,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 1, other control units: the goniometer worker with ControlUnit_G1 (one axis active at a
+    /// Other control units: the goniometer worker with ControlUnit_G1 (one axis active at a
     /// time) and with ControlUnit_Roboter (commands and positions on separate adapters); an S1000
     /// head measures.
     /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 5: flicker units on serial peers that send sample blocks of a known waveform; percent
+    /// Flicker units on serial peers that send sample blocks of a known waveform; percent
     /// flicker and flicker index of the received samples in the unit's results.
     /// </summary>
     public class FlickerTests

@@ -15,7 +15,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: the goniometer worker of GOH, built from its configuration, with
+    /// The goniometer worker of GOH, built from its configuration, with
     /// ControlUnit_G2 and PhotometerUnit_G2 on the G2 goniometer peer behind the GPIB server.
     /// </summary>
     public class GoniometerTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 9: a .geo file projected through the native LAPAdapter stand-in, which records what it
+    /// A .geo file projected through the native LAPAdapter stand-in, which records what it
     /// would project (one element per line) in the file named by LAPADAPTER_RECORD.
     /// </summary>
     public class LaserProjectorTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.ZensaVik.Tests
 {
-    /// <summary>Job 6, multimeters: Keithley 2000 (direct and through a shunt factor), Yokogawa WT3000.</summary>
+    /// <summary>Multimeters: Keithley 2000 (direct and through a shunt factor), Yokogawa WT3000.</summary>
     public class MultimeterTests : IDisposable
     {
         private readonly Bus m_Bus = new Bus();

@@ -14,7 +14,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 3: photometer heads on the GPIB bus: autorange of PhotometerUnit (G2 head), the
+    /// Photometer heads on the GPIB bus: autorange of PhotometerUnit (G2 head), the
     /// command bytes of the S1600 and the readings of S1000, U1000, C3300 and the lx-only head.
     /// </summary>
     public class PhotometerHeadTests : IDisposable

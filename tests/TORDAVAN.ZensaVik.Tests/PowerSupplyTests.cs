@@ -10,7 +10,7 @@ using Xunit;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 6: power supplies on the GPIB bus, each against a supply peer that drives a 10 ohm
+    /// Power supplies on the GPIB bus, each against a supply peer that drives a 10 ohm
     /// load: set points written, output switched, voltage and current read back.
     /// </summary>
     public class PowerSupplyTests : IDisposable

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TORDAVAN.ZensaVik.Tests
 {
-    /// <summary>Job 6, PWM generator on a serial peer: replies come only through OnDataReceived.</summary>
+    /// <summary>PWM generator on a serial peer: replies come only through OnDataReceived.</summary>
     public class PwmTests
     {
         [Fact]

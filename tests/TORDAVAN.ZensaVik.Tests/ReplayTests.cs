@@ -9,7 +9,7 @@ using Xunit;
 namespace TORDAVAN.ZensaVik.Tests
 {
     /// <summary>
-    /// Job 4: DriverTest/TestExactAngle replays a recorded G2 photometer stream (one message per
+    /// DriverTest/TestExactAngle replays a recorded G2 photometer stream (one message per
     /// line) through PhotometerUnit_G2 in scan mode, with the angle sensor lookup tables.
     /// </summary>
     public class ReplayTests

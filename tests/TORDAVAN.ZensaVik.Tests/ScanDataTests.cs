@@ -5,7 +5,7 @@ using static TORDAVAN.General.Result;
 
 namespace TORDAVAN.ZensaVik.Tests
 {
-    /// <summary>Job 10: the scan buffer - store, interpolate, reverse, fill.</summary>
+    /// <summary>The scan buffer - store, interpolate, reverse, fill.</summary>
     public class ScanDataTests
     {
         private static ResultPoint Point(float h, float v, float e) => new ResultPoint(1, 25, ResultUnit.Lux, h, v, e);

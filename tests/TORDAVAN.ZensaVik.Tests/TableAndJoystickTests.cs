@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.ZensaVik.Tests
 {
-    /// <summary>Job 7: the moving table over MotionControl axes, and the joystick's events.</summary>
+    /// <summary>The moving table over MotionControl axes, and the joystick's events.</summary>
     public class TableAndJoystickTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tools.Tests
 {
-    // Flicker metrics (011 FlickerResult / EnergyStarMeasurement / IEC63158Result / IEC61547 jobs)
+    // Flicker metrics (011 FlickerResult / EnergyStarMeasurement / IEC63158Result / IEC61547 results)
     // on synthetic light waveforms with known answers.
     public class FlickerTests
     {

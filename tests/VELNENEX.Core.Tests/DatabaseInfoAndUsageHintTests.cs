@@ -7,7 +7,7 @@ using Xunit;
 namespace VELNENEX.Core.Tests
 {
     /// <summary>
-    /// Job 19: the database's product version checked against the application's
+    /// The database's product version checked against the application's
     /// (Application._CheckVersion over Configuration\Info\DatabaseInfo) and the usage hints read
     /// from the classes behind stored types (UsageHintReader).
     /// </summary>

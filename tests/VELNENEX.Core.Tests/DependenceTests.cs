@@ -6,7 +6,7 @@ using Xunit;
 namespace VELNENEX.Core.Tests
 {
     /// <summary>
-    /// Job 19, dependence: a computed field that reads a field of the object another field refers
+    /// Dependence: a computed field that reads a field of the object another field refers
     /// to follows that object's changes, and after the reference moves, the new object's only.
     /// </summary>
     public class DependenceTests

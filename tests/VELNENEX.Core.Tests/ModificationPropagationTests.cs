@@ -8,7 +8,7 @@ using Xunit;
 namespace VELNENEX.Core.Tests
 {
     /// <summary>
-    /// Job 19, change propagation: a change made by one client of a TCP server travels as a
+    /// Change propagation: a change made by one client of a TCP server travels as a
     /// Modification (ValueChanged, Append, Remove) to the server and from there, as a
     /// ModificationAdvise, to another client that has read the object.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace VELNENEX.Core.Tests
 {
     /// <summary>
-    /// Job 6, view export: in an export with separate dictionary files, a KeyValue named "view[...]"
+    /// View export: in an export with separate dictionary files, a KeyValue named "view[...]"
     /// is written by ExportViewContext (names instead of IDs: $class, @object, ~path; Defines only
     /// for named external entries), and the export imports into another database: the objects of
     /// the view's group come back under new IDs.

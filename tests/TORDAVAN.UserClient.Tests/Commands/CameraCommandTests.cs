@@ -14,7 +14,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
     /// <summary>
-    /// issue 9 job 17: camera commands on the laboratory with its simulated camera (LID field
+    /// Camera commands on the laboratory with its simulated camera (LID field
     /// -5..5 degrees in 0.5 steps; screen images of a 1 m x 0.6 m white wall 2 m from the lamp,
     /// 100 px/m), all measuring I(h, v) = 500 + 10 h - 5 v cd.
     /// </summary>

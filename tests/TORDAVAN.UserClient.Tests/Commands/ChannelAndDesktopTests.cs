@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 19 and 21: the client/lab command channel and the desktop pages </summary>
+    /// <summary> The client/lab command channel and the desktop pages </summary>
     public class ChannelAndDesktopTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

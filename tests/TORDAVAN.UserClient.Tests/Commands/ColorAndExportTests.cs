@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 5 and 18: colour point and the Excel export of a measured scan </summary>
+    /// <summary> Colour point and the Excel export of a measured scan </summary>
     public class ColorAndExportTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -17,7 +17,7 @@ using Point = TORDAVAN.UserClient.Commands.Point;
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
     /// <summary>
-    /// issue 9 jobs 12-21, the commands and hooks the other command tests leave out: offsets and
+    /// The commands and hooks the other command tests leave out: offsets and
     /// relative hardware, min/max position, moving table dialog and tele control (headless), flux,
     /// PWM, calibration, wait, HCGL, GOCL, LSV export, report grid, chart info, project/customer pages.
     /// </summary>

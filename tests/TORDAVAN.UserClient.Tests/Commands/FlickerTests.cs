@@ -10,7 +10,7 @@ using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 11: flicker measured by the flicker unit of the laboratory </summary>
+    /// <summary> Flicker measured by the flicker unit of the laboratory </summary>
     public class FlickerTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 7-10: gradient and its evaluation, zone, symmetric maximum, stabilisation variants </summary>
+    /// <summary> Gradient and its evaluation, zone, symmetric maximum, stabilisation variants </summary>
     public class GridSearchStabilizeTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

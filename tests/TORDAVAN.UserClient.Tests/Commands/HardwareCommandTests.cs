@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 12 and 14: positioning, relative zero, power and relays </summary>
+    /// <summary> Positioning, relative zero, power and relays </summary>
     public class HardwareCommandTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 7 (gradient on licence plate over PointOnLicensePlate) and the uniformity over the same points </summary>
+    /// <summary> Gradient on licence plate over PointOnLicensePlate and the uniformity over the same points </summary>
     public class LicensePlateTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

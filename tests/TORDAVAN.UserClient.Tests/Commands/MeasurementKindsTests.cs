@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 1: the measurements with behaviour of their own (VMS offsets, GOCL headlamp selection) </summary>
+    /// <summary> The measurements with behaviour of their own (VMS offsets, GOCL headlamp selection) </summary>
     public class MeasurementKindsTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 1 and 3: a whole measurement run and the input validation before it </summary>
+    /// <summary> A whole measurement run and the input validation before it </summary>
     public class MeasurementTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

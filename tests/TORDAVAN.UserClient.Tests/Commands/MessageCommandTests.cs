@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 16: system messages and escaped content for an external display </summary>
+    /// <summary> System messages and escaped content for an external display </summary>
     public class MessageCommandTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

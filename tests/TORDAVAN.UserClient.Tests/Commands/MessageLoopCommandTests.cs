@@ -12,7 +12,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
     /// <summary>
-    /// issue 9 jobs 10, 13, 16: the commands that work through the application's message loop
+    /// The commands that work through the application's message loop
     /// (stabilisation sampling, Wait, tele control and the moving-table dialog) run the way the laboratory side
     /// runs them: on the loop thread of a ServiceApplication (012, the server side that
     /// Measurement/SetPower test with _IsServerApplication), posted to it with BeginInvoke; each

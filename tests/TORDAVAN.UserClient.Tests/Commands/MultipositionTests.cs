@@ -8,7 +8,7 @@ using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
     /// <summary>
-    /// issue 9 job 4, Multiposition: a grid of rows (vertical positions) of columns (horizontal
+    /// Multiposition: a grid of rows (vertical positions) of columns (horizontal
     /// positions), each cell read on I(h, v) = 500 + 10 h - 5 v cd at 25 m and translated into the
     /// laboratory's scope (lx at 10 m: E = I / 100).
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
     /// <summary>
-    /// issue 9 jobs 4-6, the variants: manual points, re-aim, VMS uniformity, HDR colour point,
+    /// The variants: manual points, re-aim, VMS uniformity, HDR colour point,
     /// colour / HDR colour / L-R shift / time scans, on I(h, v) = 500 + 10 h - 5 v cd.
     /// </summary>
     public class PointAndScanVariantsTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 jobs 2, 4, 6, 8: a stored program of point, scan, area and group run on the laboratory </summary>
+    /// <summary> A stored program of point, scan, area and group run on the laboratory </summary>
     public class ProgramTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 9: maximum search over a peaked distribution </summary>
+    /// <summary> Maximum search over a peaked distribution </summary>
     public class SearchTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

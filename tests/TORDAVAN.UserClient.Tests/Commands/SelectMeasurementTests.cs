@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 20: measurement search through the folders of a repository </summary>
+    /// <summary> Measurement search through the folders of a repository </summary>
     public class SelectMeasurementTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 20: a user from a template (SolitUserCreator.CreateOverride) </summary>
+    /// <summary> A user from a template (SolitUserCreator.CreateOverride) </summary>
     public class UserFromTemplateTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

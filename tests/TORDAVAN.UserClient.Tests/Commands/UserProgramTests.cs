@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TORDAVAN.UserClient.Tests.CommandJobs
 {
-    /// <summary> issue 9 job 20: program folders linked into a user </summary>
+    /// <summary> Program folders linked into a user </summary>
     public class UserProgramTests : IDisposable
     {
         private readonly LabFixture _f = new LabFixture();

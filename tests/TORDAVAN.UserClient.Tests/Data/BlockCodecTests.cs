@@ -9,7 +9,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 1: the BLOB codec packs and unpacks every block type and refuses unknown types and versions.
+    /// The BLOB codec packs and unpacks every block type and refuses unknown types and versions.
     /// </summary>
     public class BlockCodecTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 5: calibration records stored under the main user's Data/Hardware/Calibrations folder,
+    /// Calibration records stored under the main user's Data/Hardware/Calibrations folder,
     /// the newest of a type loaded back.
     /// </summary>
     public class CalibrationTests : IDisposable

@@ -13,7 +13,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Jobs 15 and 16: ConversionHelper (units, channel names, grid and intensity distribution,
+    /// ConversionHelper (units, channel names, grid and intensity distribution,
     /// IES and PF files) and the TTCameraSimulator serving a PF image.
     /// </summary>
     public class ConversionTests : IDisposable

@@ -12,7 +12,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Jobs 5 and 19: the grid BLOB drawn as a grey-scale bitmap (GDI+ under Xvfb) and the laser
+    /// The grid BLOB drawn as a grey-scale bitmap (GDI+ under Xvfb) and the laser
     /// projector configuration blob round trip.
     /// </summary>
     public class ConverterTests : IDisposable

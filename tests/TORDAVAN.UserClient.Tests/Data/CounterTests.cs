@@ -7,7 +7,7 @@ using Cmd = TORDAVAN.UserClient.Commands;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Issue 3, job 19: VELNENEX.Core.Counter numbering the objects that carry an index
+    /// VELNENEX.Core.Counter numbering the objects that carry an index
     /// (IIndexProperty: in the program only 011's CustomMeasurement, so the test lives here).
     /// Numbers are (year - 2000) * 10000 + the running index of the year.
     /// </summary>

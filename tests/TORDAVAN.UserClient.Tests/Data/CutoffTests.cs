@@ -9,7 +9,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 8: cut-off line evaluation of a vertical scan across a light-dark boundary.
+    /// Cut-off line evaluation of a vertical scan across a light-dark boundary.
     /// </summary>
     public class CutoffTests : IDisposable
     {

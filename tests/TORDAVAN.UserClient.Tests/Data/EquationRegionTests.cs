@@ -9,7 +9,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 10: the chromaticity acceptance region. EquationRegion and Equation carry no _ClassID,
+    /// The chromaticity acceptance region. EquationRegion and Equation carry no _ClassID,
     /// so the program knows them only as stored types of the database (an ObjectType naming the
     /// class by AssemblyName/PrebuiltType, Equation as the ComplexType of its Equations container).
     /// The test imports such types as XML (the way the database gets its types), creates a region

@@ -13,7 +13,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 3: text exports of a stored measurement tree (CSV, LSV) and the PF export of an Area.
+    /// Text exports of a stored measurement tree (CSV, LSV) and the PF export of an Area.
     /// </summary>
     public class ExportTests : IDisposable
     {

@@ -9,7 +9,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Jobs 2, 6 and 13: grid CSV/KRS export, SFN scan import, the angle-sensor lookup CSV and
+    /// Grid CSV/KRS export, SFN scan import, the angle-sensor lookup CSV and
     /// the unit type mapping.
     /// </summary>
     public class FileFormatTests : IDisposable

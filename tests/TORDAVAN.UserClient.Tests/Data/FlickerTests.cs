@@ -10,7 +10,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 9: flicker results of a synthetic light waveform with known percent flicker and
+    /// Flicker results of a synthetic light waveform with known percent flicker and
     /// flicker index.
     /// </summary>
     public class FlickerTests : IDisposable

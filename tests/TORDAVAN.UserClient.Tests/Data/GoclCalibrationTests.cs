@@ -15,7 +15,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 17 (the calibrations): a screen area takes its missing calibrations from the user's
+    /// A screen area takes its missing calibrations from the user's
     /// stored CalibrationDataset records, and a capture regenerates the headlamp calibration when
     /// the headlamp position moves the wall offsets. Camera: the simulated screen camera (1 m x
     /// 0.6 m white wall, 100 px/m) on the laboratory measuring I = 500 + 10 h - 5 v cd.

@@ -7,7 +7,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 17 (the part after L2I): an intensity distribution cropped and resampled into the grid
+    /// The part after L2I: an intensity distribution cropped and resampled into the grid
     /// of a screen area, and the rotation of its angle list by the vehicle offset.
     /// </summary>
     public class GoclTests

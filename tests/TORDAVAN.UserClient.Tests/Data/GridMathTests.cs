@@ -6,7 +6,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 7: grid maths checked against values worked out by hand.
+    /// Grid maths checked against values worked out by hand.
     /// </summary>
     public class GridMathTests
     {

@@ -12,7 +12,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 18: ICAO grid-table evaluation of an Area over an elliptic test region.
+    /// ICAO grid-table evaluation of an Area over an elliptic test region.
     /// </summary>
     public class IcaoTests : IDisposable
     {

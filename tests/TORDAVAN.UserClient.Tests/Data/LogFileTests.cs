@@ -6,7 +6,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 2: a scan read back from the goniometer log file (ScanData.ReadFromLogFile).
+    /// A scan read back from the goniometer log file (ScanData.ReadFromLogFile).
     /// </summary>
     public class LogFileTests : IDisposable
     {

@@ -12,7 +12,7 @@ using Cmd = TORDAVAN.UserClient.Commands;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 13: the measurement metadata snapshots (Measurement*Metadata.CopyFrom) as the combiner
+    /// The measurement metadata snapshots (Measurement*Metadata.CopyFrom) as the combiner
     /// takes them: each measurement's metadata copied from the measurement, the result's from the
     /// master measurement (the lowest formula variable), the comment from the combiner input.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 4: a PolyWorks report CSV read into point objects, the car's angle from its wheel
+    /// A PolyWorks report CSV read into point objects, the car's angle from its wheel
     /// centres and the rotation of a 3D point.
     /// </summary>
     public class PolyWorksTests : IDisposable

@@ -12,7 +12,7 @@ using static VELNENEX.Core.Types.Blob;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 19: the scan, colour scan, multi-scan and burn-in BLOB converters (GDI+ under Xvfb).
+    /// The scan, colour scan, multi-scan and burn-in BLOB converters (GDI+ under Xvfb).
     /// The chart converters (Function1D2Bitmap, FlickerAcceptablity2Bitmap) throw TypeLoadException
     /// under Mono (its DataVisualization lacks CustomLabelsCollection) and are not run.
     /// </summary>

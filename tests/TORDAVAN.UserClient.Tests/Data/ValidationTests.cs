@@ -9,7 +9,7 @@ using Cmd = TORDAVAN.UserClient.Commands;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Jobs 11, 12 and 20: the tolerance checker, bulb limits and etalon expiry with the
+    /// The tolerance checker, bulb limits and etalon expiry with the
     /// input-validation exceptions they raise.
     /// </summary>
     public class ValidationTests : IDisposable

@@ -14,7 +14,7 @@ using static TORDAVAN.General.Result;
 namespace TORDAVAN.UserClient.Tests.DataLayer
 {
     /// <summary>
-    /// Job 14: a stored Area measurement re-evaluated for another program by the VirtualGoniometer.
+    /// A stored Area measurement re-evaluated for another program by the VirtualGoniometer.
     /// </summary>
     public class VirtualGoniometerTests : IDisposable
     {
