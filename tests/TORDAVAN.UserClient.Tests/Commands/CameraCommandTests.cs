@@ -11,7 +11,7 @@ using VELNENEX.Core;
 using OpenCvSharp;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// Camera commands on the laboratory with its simulated camera (LID field

@@ -7,7 +7,7 @@ using TORDAVAN.UserClient.Management;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> The client/lab command channel and the desktop pages </summary>
     public class ChannelAndDesktopTests : IDisposable

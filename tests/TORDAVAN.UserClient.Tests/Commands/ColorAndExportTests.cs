@@ -7,7 +7,7 @@ using VELNENEX.Core;
 using VELNENEX.Reports;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Colour point and the Excel export of a measured scan </summary>
     public class ColorAndExportTests : IDisposable

@@ -14,7 +14,7 @@ using VELNENEX.Core;
 using Xunit;
 using Point = TORDAVAN.UserClient.Commands.Point;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// The commands and hooks the other command tests leave out: offsets and

@@ -8,7 +8,7 @@ using VELNENEX.Core;
 using Xunit;
 using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Flicker measured by the flicker unit of the laboratory </summary>
     public class FlickerTests : IDisposable

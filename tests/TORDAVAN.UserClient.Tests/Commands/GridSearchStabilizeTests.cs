@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.Datatypes;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Gradient and its evaluation, zone, symmetric maximum, stabilisation variants </summary>
     public class GridSearchStabilizeTests : IDisposable

@@ -4,7 +4,7 @@ using TORDAVAN.UserClient.Datatypes;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Positioning, relative zero, power and relays </summary>
     public class HardwareCommandTests : IDisposable

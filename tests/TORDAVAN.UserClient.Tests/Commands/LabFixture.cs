@@ -6,7 +6,7 @@ using TORDAVAN.UserClient.Data.Blocks;
 using VELNENEX.Core;
 using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// A standalone database made from 011's initial XML (stored types of the 011 classes and the

@@ -2,7 +2,7 @@ using System;
 using TORDAVAN.UserClient.Commands;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Gradient on licence plate over PointOnLicensePlate and the uniformity over the same points </summary>
     public class LicensePlateTests : IDisposable

@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.Datatypes;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> The measurements with behaviour of their own (VMS offsets, GOCL headlamp selection) </summary>
     public class MeasurementKindsTests : IDisposable

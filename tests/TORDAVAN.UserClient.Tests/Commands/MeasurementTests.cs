@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.InputValidation;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> A whole measurement run and the input validation before it </summary>
     public class MeasurementTests : IDisposable

@@ -3,7 +3,7 @@ using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> System messages and escaped content for an external display </summary>
     public class MessageCommandTests : IDisposable

@@ -9,7 +9,7 @@ using TORDAVAN.UserClient.Devices;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// The commands that work through the application's message loop

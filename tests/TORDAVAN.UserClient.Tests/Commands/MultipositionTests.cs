@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.Datatypes;
 using Xunit;
 using ResultUnit = TORDAVAN.General.Result.ResultUnit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// Multiposition: a grid of rows (vertical positions) of columns (horizontal

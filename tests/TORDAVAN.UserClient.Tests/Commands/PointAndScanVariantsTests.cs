@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.Datatypes;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary>
     /// The variants: manual points, re-aim, VMS uniformity, HDR colour point,

@@ -5,7 +5,7 @@ using TORDAVAN.UserClient.Datatypes;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> A stored program of point, scan, area and group run on the laboratory </summary>
     public class ProgramTests : IDisposable

@@ -3,7 +3,7 @@ using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Datatypes;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Maximum search over a peaked distribution </summary>
     public class SearchTests : IDisposable

@@ -6,7 +6,7 @@ using TORDAVAN.UserClient.Management;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Measurement search through the folders of a repository </summary>
     public class SelectMeasurementTests : IDisposable

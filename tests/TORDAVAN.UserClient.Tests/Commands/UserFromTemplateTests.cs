@@ -6,7 +6,7 @@ using VELNENEX.Core.Access;
 using VELNENEX.Core.Administration;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> A user from a template (SolitUserCreator.CreateOverride) </summary>
     public class UserFromTemplateTests : IDisposable

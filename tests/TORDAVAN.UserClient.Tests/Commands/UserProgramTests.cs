@@ -2,7 +2,7 @@ using System;
 using VELNENEX.Core;
 using Xunit;
 
-namespace TORDAVAN.UserClient.Tests.CommandJobs
+namespace TORDAVAN.UserClient.Tests.CommandTests
 {
     /// <summary> Program folders linked into a user </summary>
     public class UserProgramTests : IDisposable

@@ -7,7 +7,7 @@ using Laboratory;
 using TORDAVAN.UserClient.Commands;
 using TORDAVAN.UserClient.Data;
 using TORDAVAN.UserClient.GOCL;
-using TORDAVAN.UserClient.Tests.CommandJobs;
+using TORDAVAN.UserClient.Tests.CommandTests;
 using VELNENEX.Core;
 using OpenCvSharp;
 using Xunit;
