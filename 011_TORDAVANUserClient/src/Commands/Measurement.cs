@@ -785,27 +785,27 @@ namespace TORDAVAN.UserClient.Commands
                 }
             }
 
-            LimesATFprogram proog = sample.Program;
+            LimesATFprogram atfProgram = sample.Program;
             // A program with a single line is imported as one command and marks the measurement as
             // done. Programs with more lines become a program command. A program with no lines
             // leaves Program unchanged.
-            if (proog != null)
-                if (proog.ProgramLines != null)
-                    if (proog.ProgramLines.Count > 0)
-                        if (proog.ProgramLines.Count > 1)
+            if (atfProgram != null)
+                if (atfProgram.ProgramLines != null)
+                    if (atfProgram.ProgramLines.Count > 0)
+                        if (atfProgram.ProgramLines.Count > 1)
                         {
-                            Command program = context.CreateCommand(proog);
+                            Command program = context.CreateCommand(atfProgram);
                             if (program == null)
                                 return;
-                            program._ImportLimesATF(context, proog);
+                            program._ImportLimesATF(context, atfProgram);
                             Program = program.ObjectID;
                         }
                         else
                         {
-                            Command _program = context.CreateCommand(proog.ProgramLines[0]);
+                            Command _program = context.CreateCommand(atfProgram.ProgramLines[0]);
                             if (_program == null)
                                 return;
-                            _program._ImportLimesATF(context, proog.ProgramLines[0]);
+                            _program._ImportLimesATF(context, atfProgram.ProgramLines[0]);
                             Program = _program.ObjectID;
                             State = CommandState.csDone;
                         }

@@ -28,13 +28,13 @@ namespace TORDAVAN.UserClient.Commands
         public override ObjectID Execute(ILaboratory labor)
         {
             // Other laboratory types skip the toggle and are only passed to StopExecuting.
-            if (labor is ILaborGoniometer goony)
+            if (labor is ILaborGoniometer goniometer)
             {
-                if (StartExecuting(goony))
+                if (StartExecuting(goniometer))
                 {
                     // A toggle, not a set, so running the command twice restores the previous
                     // state.
-                    goony._ToggleRelativeCoordsMirrored();
+                    goniometer._ToggleRelativeCoordsMirrored();
                     m_ExecuteState = CommandState.csDone;
                 }
             }
