@@ -127,7 +127,7 @@ namespace TORDAVAN.UserClient.Commands
         }
         // Log fields are refreshed on every checked sample, even the one that ends the run.
         _burninData.ToleranceIndex = _toleranceChecker.ToleranceIndex;
-        _burninData.ToleranceMedian = _toleranceChecker.Median;
+        _burninData.ToleranceMedian = _toleranceChecker.MidRange;
       }
       return iend;
     }

@@ -10,15 +10,15 @@ namespace TORDAVAN.UserClient.Data
     public class ToleranceChecker
     {
         static private readonly log4net.ILog Log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        public float Median
+        public float MidRange
         {
             get
             {
-                return m_Median;
+                return m_MidRange;
             }
         }
 
-        private float m_Median;
+        private float m_MidRange;
         private float[] m_Values;
         private int m_Index;
         private bool m_Full;
@@ -52,7 +52,7 @@ namespace TORDAVAN.UserClient.Data
                 m_Values[i] = 0.0f;
             m_Tolerance = tolerance;
             m_Index = 0;
-            m_Median = 0.0f;
+            m_MidRange = 0.0f;
             m_Full = false;
             m_Sliding = sliding;
         }
@@ -90,7 +90,7 @@ namespace TORDAVAN.UserClient.Data
                 m_Full = true;
             }
             // No verdict is given until the buffer has been filled once; before that, only min,
-            // max and Median are refreshed.
+            // max and MidRange are refreshed.
             if (m_Full)
             {
                 result = Check();
@@ -121,7 +121,7 @@ namespace TORDAVAN.UserClient.Data
         }
 
         /// <summary>
-        /// Median is actually the midpoint of min and max, not the statistical median; for the
+        /// MidRange is the midpoint of min and max; for the
         /// values 1, 2 and 10 it gives 5.5.
         /// </summary>
         private void SetMinMax()
@@ -142,9 +142,9 @@ namespace TORDAVAN.UserClient.Data
                     m_Max = m_Values[i];
             }
             if (0 < n)
-                m_Median = (m_Min + m_Max) / 2.0f;
+                m_MidRange = (m_Min + m_Max) / 2.0f;
             else
-                m_Median = 0;
+                m_MidRange = 0;
         }
     }
 }
