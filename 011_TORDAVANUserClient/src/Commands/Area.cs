@@ -926,10 +926,10 @@ namespace TORDAVAN.UserClient.Commands
             {
                 double value = 0;
 
-                // Angles are rounded to three decimals, the same as angleroundingdecimals, before
+                // Angles are rounded to angleroundingdecimals decimals before
                 // lookup. The interpolation tuple is ordered (V, H), not (H, V).
-                double inderpolationH = Math.Round(h + relativezero[0], 3);
-                double inderpolationV = Math.Round(v + relativezero[1], 3);
+                double inderpolationH = Math.Round(h + relativezero[0], angleroundingdecimals);
+                double inderpolationV = Math.Round(v + relativezero[1], angleroundingdecimals);
 
                 // A point outside the stored polar and azimuth range throws. The scoped overload
                 // catches the exception and returns Result.Empty instead.
@@ -1001,8 +1001,8 @@ namespace TORDAVAN.UserClient.Commands
 
         public TORDAVAN.General.Result MeasurePoint(float h, float v, float[] relativezero)
         {
-            var t_h = Math.Round(h, 3);
-            var t_v = Math.Round(v, 3);
+            var t_h = Math.Round(h, angleroundingdecimals);
+            var t_v = Math.Round(v, angleroundingdecimals);
             var value = InterpolatePoint(t_h, t_v, relativezero);
             var point = new TORDAVAN.General.ResultPoint(1, Scope.TargetDistance, Scope.TargetUnit, (float)t_h, (float)t_v, (float)value);
             return point;
@@ -1020,8 +1020,8 @@ namespace TORDAVAN.UserClient.Commands
         {
             if (IntensityDistribution == null) return TORDAVAN.General.Result.Empty;
             if (!MatchingHelper.Contains((IHaveAreaInterval)this, (IHaveAreaInterval)target, relativezero)) return TORDAVAN.General.Result.Empty;
-            var t_h = Math.Round(target.H, 3);
-            var t_v = Math.Round(target.V, 3);
+            var t_h = Math.Round(target.H, angleroundingdecimals);
+            var t_v = Math.Round(target.V, angleroundingdecimals);
             var value = 0.0;
             if (IntensityDistribution.ContainsValue(new Tuple<double, double>(t_v + relativezero[1], t_h + relativezero[0])))
                 value = IntensityDistribution[t_v + relativezero[1], t_h + relativezero[0]];
@@ -1054,12 +1054,12 @@ namespace TORDAVAN.UserClient.Commands
                     float[] vangles = new float[grid.YCount];
                     for (int i = 0; i < grid.YCount; i++) //for all rows...
                     {
-                        vangles[i] = (float)Math.Round(target.VRange.From + i * target.VRange.Step, 3); //...create vangle and store for later
+                        vangles[i] = (float)Math.Round(target.VRange.From + i * target.VRange.Step, angleroundingdecimals); //...create vangle and store for later
                     }
                     float[] hangles = new float[grid.XCount];
                     for (int j = 0; j < grid.XCount; j++) //for all columns...
                     {
-                        hangles[j] = (float)Math.Round(target.HRange.From + j * target.HRange.Step, 3); //...create hangle and store for later
+                        hangles[j] = (float)Math.Round(target.HRange.From + j * target.HRange.Step, angleroundingdecimals); //...create hangle and store for later
                     }
 
                     float maxValue = 0;

@@ -144,8 +144,7 @@ namespace TORDAVAN.UserClient.Commands
                 double[] positions;
                 ComputeImagePositions(FromH, ToH, StepH, FromV, ToV, StepV, vehicleoffset, H, V, R, TestDistance, out positions);
 
-                int msgcount = System.Convert.ToInt32(positions.Length);
-                interim = msgcount;
+                interim = positions.Length;
                 labgon._UpdateTime(0, interim + 1); //Initialize progress bar
 
                 HeadlampCalibrationResult[] calibs = new HeadlampCalibrationResult[positions.Length];
