@@ -49,13 +49,13 @@ namespace TORDAVAN.UserClient.Converter
 
             try
             {
-                // The payload holds two 4-byte floats: flicker frequency at offset 0 and percent
-                // flicker at offset 4.
+                // The payload holds two 4-byte floats: percent flicker at offset 0 and flicker
+                // frequency at offset 4.
                 if (src.Data.Length != 8)
                 { return null; }
 
-                float flickerFrequency = BitConverter.ToSingle(src.Data, 0);
-                float percentFlicker = BitConverter.ToSingle(src.Data, 4);
+                float percentFlicker = BitConverter.ToSingle(src.Data, 0);
+                float flickerFrequency = BitConverter.ToSingle(src.Data, 4);
 
                 Chart chart = new Chart();
                 using (chart)
@@ -89,7 +89,7 @@ namespace TORDAVAN.UserClient.Converter
                         // Series are bound to areas by the names "Background", "Acceptance" and
                         // "Legend", and those names are assigned in the Initialize calls above.
                         GenerateBackgroundChart(isoValue, chart, isoColors);
-                        GenerateAcceptabilityChart(percentFlicker, flickerFrequency, lineScale, chart);
+                        GenerateAcceptabilityChart(flickerFrequency, percentFlicker, lineScale, chart);
                         int[] xAxisLabels = { 30, 100, 300, 1000, 3000 };
                         foreach (var x in xAxisLabels)
                         {
