@@ -10,7 +10,7 @@ using Object = VELNENEX.Core.Object;
 namespace TORDAVAN.Start.Tests
 {
     /// <summary>
-    /// The shipped initial database (011_TORDAVANUserClient/data/initial.xml) through VELNENEX.Core
+    /// The shipped initial database (TORDAVAN.UserClient/data/initial.xml) through VELNENEX.Core
     /// alone (no class of 011 is loaded): a standalone database is made from it and opened again.
     /// </summary>
     public class InitialDatabaseTests : IDisposable
@@ -38,11 +38,11 @@ namespace TORDAVAN.Start.Tests
                 var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
                 for (; dir != null; dir = dir.Parent)
                 {
-                    var candidate = Path.Combine(dir.FullName, "011_TORDAVANUserClient", "data", "initial.xml");
+                    var candidate = Path.Combine(dir.FullName, "TORDAVAN.UserClient", "data", "initial.xml");
                     if (File.Exists(candidate))
                         return candidate;
                 }
-                throw new FileNotFoundException("011_TORDAVANUserClient/data/initial.xml not found");
+                throw new FileNotFoundException("TORDAVAN.UserClient/data/initial.xml not found");
             }
         }
 

@@ -6,7 +6,7 @@ namespace VELNENEX.Core.Tests
 {
     /// <summary>
     /// A standalone file database in a fresh temporary folder, created through Application._Load
-    /// from the initial XML shipped in 012_VELNENEXCore/data.
+    /// from the initial XML shipped in VELNENEX.Core/data.
     /// </summary>
     public sealed class TestDatabase : IDisposable
     {
@@ -25,12 +25,12 @@ namespace VELNENEX.Core.Tests
                 var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
                 while (dir != null)
                 {
-                    var candidate = Path.Combine(dir.FullName, "012_VELNENEXCore", "data", "VELNENEX.ini.xml");
+                    var candidate = Path.Combine(dir.FullName, "VELNENEX.Core", "data", "VELNENEX.ini.xml");
                     if (File.Exists(candidate))
                         return candidate;
                     dir = dir.Parent;
                 }
-                throw new FileNotFoundException("012_VELNENEXCore/data/VELNENEX.ini.xml not found above the test folder");
+                throw new FileNotFoundException("VELNENEX.Core/data/VELNENEX.ini.xml not found above the test folder");
             }
         }
 

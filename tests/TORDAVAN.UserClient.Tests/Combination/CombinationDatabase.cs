@@ -8,7 +8,7 @@ namespace TORDAVAN.UserClient.Tests.Combination
 {
     /// <summary>
     /// A standalone file database in a fresh temporary folder, created from the initial XML of 011
-    /// (011_TORDAVANUserClient/data/initial.xml, which holds the stored types of the 011 classes).
+    /// (TORDAVAN.UserClient/data/initial.xml, which holds the stored types of the 011 classes).
     /// </summary>
     public sealed class CombinationDatabase : IDisposable
     {
@@ -53,12 +53,12 @@ namespace TORDAVAN.UserClient.Tests.Combination
                 var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
                 while (dir != null)
                 {
-                    var candidate = Path.Combine(dir.FullName, "011_TORDAVANUserClient", "data", "initial.xml");
+                    var candidate = Path.Combine(dir.FullName, "TORDAVAN.UserClient", "data", "initial.xml");
                     if (File.Exists(candidate))
                         return candidate;
                     dir = dir.Parent;
                 }
-                throw new FileNotFoundException("011_TORDAVANUserClient/data/initial.xml not found above the test folder");
+                throw new FileNotFoundException("TORDAVAN.UserClient/data/initial.xml not found above the test folder");
             }
         }
 

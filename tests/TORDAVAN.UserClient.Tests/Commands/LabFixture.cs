@@ -72,11 +72,11 @@ namespace TORDAVAN.UserClient.Tests.CommandTests
             {
                 for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
                 {
-                    var candidate = Path.Combine(dir.FullName, "011_TORDAVANUserClient", "data", "initial.xml");
+                    var candidate = Path.Combine(dir.FullName, "TORDAVAN.UserClient", "data", "initial.xml");
                     if (File.Exists(candidate))
                         return candidate;
                 }
-                throw new FileNotFoundException("011_TORDAVANUserClient/data/initial.xml not found");
+                throw new FileNotFoundException("TORDAVAN.UserClient/data/initial.xml not found");
             }
         }
 

@@ -16,12 +16,12 @@ import sys
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 MAIN = os.path.normpath(os.path.join(HERE, '..', '..'))
-SOURCES = [('011_TORDAVANUserClient/src', 'TORDAVAN.UserClient.dll'),
+SOURCES = [('TORDAVAN.UserClient/src', 'TORDAVAN.UserClient.dll'),
            ('VELNENEX.IO/src', 'VELNENEX.IO.dll'),
            ('VELNENEX.Reports/src', 'VELNENEX.Reports.dll'),
            ('VELNENEX.Forms/src', 'VELNENEX.Forms.dll'),
            ('stubs/Laboratory', 'Laboratory.dll'),
-           ('012_VELNENEXCore/src', None)]          # 012: only looked up as base classes
+           ('VELNENEX.Core/src', None)]          # 012: only looked up as base classes
 
 T = {'float': '0ac0ac0a-c0ac-0bec-0003-000000000028', 'single': '0ac0ac0a-c0ac-0bec-0003-000000000028',
      'int': '0ac0ac0a-c0ac-0bec-0003-000000000036', 'int32': '0ac0ac0a-c0ac-0bec-0003-000000000036',
