@@ -72,6 +72,8 @@ namespace ZALDEDEX.IO.Tests
 
     public class GpibDriverTests
     {
+        class LuminaireUnit : Unit1600 { public LuminaireUnit() : base(UnitType.Luminaire) { } }
+
         [Fact]
         public void GenericDeviceTriggersAndReadsOnTheBus()
         {
@@ -165,7 +167,8 @@ namespace ZALDEDEX.IO.Tests
         {
             var i1000 = new SimGpibDevice();
             var radio = new SimGpibDevice();
-            using (new GpibSim(new Dictionary<int, SimGpibDevice> { { 6, i1000 }, { 7, radio } }))
+            var lum = new SimGpibDevice();
+            using (new GpibSim(new Dictionary<int, SimGpibDevice> { { 6, i1000 }, { 7, radio }, { 8, lum } }))
             {
                 i1000.Answer("A+12.3456E-3A??,B+01.2345E-3A?\n");     // read by the connect check
                 var sd = new I1000SD();
@@ -193,6 +196,10 @@ namespace ZALDEDEX.IO.Tests
                 Assert.Equal((Calibration.III, TimeConstancy.slow), (u2.Calibration, u2.TimeConstancy));
                 radio.Answer("+2.0000E+01lx?\n");                      // a luminaire unit's answer
                 Assert.Throws<DataFormatException>(() => ru.GetData());
+                lum.Answer("+1.2345E+02cd?\n");
+                var lu = new LuminaireUnit();
+                lu.Connect("GPIB0:///8");
+                Assert.IsType<Quantities.LuminousIntensity>(((Unit1600.Data)lu.LastDataGeneric).Data);
                 Assert.Throws<TimeoutException>(() => sd.GetData());
             }
         }

@@ -66,7 +66,7 @@ namespace ZALDEDEX.IO.ELVIFEN
                     {
                         case UnitType.Luminaire:
                             if (unitStr == "cd")
-                                q = new Irradiance();
+                                q = new LuminousIntensity();
                             else if (unitStr == "lx")
                                 q = new Illuminance();
                             break;

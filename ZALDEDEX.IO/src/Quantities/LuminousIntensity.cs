@@ -1,8 +1,8 @@
 namespace ZALDEDEX.Quantities {
 	/// <summary>
-	/// Reading of a luminaire unit in its "cd" range.
+	/// Luminous intensity in candela.
 	/// </summary>
-	public class Irradiance : Quantity {
+	public class LuminousIntensity : Quantity {
 		public override string Symbol => "cd";
 	}
 }
