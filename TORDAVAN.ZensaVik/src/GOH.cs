@@ -118,9 +118,9 @@ namespace TORDAVAN.ZensaVik
                 float[] vDistances = {0.04f, 0.08f, 0.15f, 0.3f, 0.6f, 1.2f};
                 for (var d = 0; d < hDistances.Length; d++)
                 {
-                    settingAsString = configuration.GetSetting("controlunit", $"hdiff{d + 1}", $"{hDistances[d]}");
+                    settingAsString = configuration.GetSetting("controlunit", $"hdiff{d + 1}", hDistances[d].ToString(Util.nfi_us));
                     float.TryParse(settingAsString, NumberStyles.Float, Util.nfi_us, out hDistances[d]);
-                    settingAsString = configuration.GetSetting("controlunit", $"vdiff{d + 1}", $"{vDistances[d]}");
+                    settingAsString = configuration.GetSetting("controlunit", $"vdiff{d + 1}", vDistances[d].ToString(Util.nfi_us));
                     float.TryParse(settingAsString, NumberStyles.Float, Util.nfi_us, out vDistances[d]);
                 }
 

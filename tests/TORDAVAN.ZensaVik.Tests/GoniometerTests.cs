@@ -82,6 +82,26 @@ namespace TORDAVAN.ZensaVik.Tests
                 goh._Close();
             }
         }
+        /// <summary>Without hdiff/vdiff settings the default step distances hold under a comma culture.</summary>
+        [Fact]
+        public void DefaultStepDistancesUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            GOH goh;
+            try { goh = Build(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            try
+            {
+                float[] defaults = { 0.04f, 0.08f, 0.15f, 0.3f, 0.6f, 1.2f };
+                Assert.Equal(defaults, goh.ControlUnit.m_XAxis.GD.Diff.Skip(1));
+                Assert.Equal(defaults, goh.ControlUnit.m_YAxis.GD.Diff.Skip(1));
+            }
+            finally
+            {
+                goh._Close();
+            }
+        }
         [Fact]
         public void AreaScanRunsItsLinesSerpentineAndTimeScanRelaysMux()
         {
