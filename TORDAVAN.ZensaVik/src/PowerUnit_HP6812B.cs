@@ -194,8 +194,9 @@ namespace TORDAVAN.ZensaVik
         {
 #pragma warning disable CS0168
             // Drains the device error queue so that later checks only see errors caused by this
-            // call; loops for as long as _CheckError reports true.
-            do { } while (_CheckError());
+            // call; loops for as long as _CheckError reports true, for at most maxLoopCount calls.
+            int loopCount = 0;
+            do { loopCount++; } while (_CheckError() && loopCount < maxLoopCount);
 #pragma warning restore CS0168
             _WriteU(voltage);
             if (_CheckError()) return false;

@@ -180,8 +180,9 @@ namespace TORDAVAN.ZensaVik
         {
 #pragma warning disable CS0168
             // Empties the error queue first, one entry per call; stays in the loop while errors
-            // are read or the device does not answer.
-            do { } while (_CheckError());
+            // are read or the device does not answer, for at most maxLoopCount calls.
+            int loopCount = 0;
+            do { loopCount++; } while (_CheckError() && loopCount < maxLoopCount);
 #pragma warning restore CS0168
 
             // _WriteU already checks errors, so this check reads the next queue entry.

@@ -36,6 +36,8 @@ namespace TORDAVAN.ZensaVik.Tests
             public readonly List<string> Commands = new List<string>();
             /// <summary>Without the pulse option "VOLT:MODE PULS" is an error in SYST:ERR?.</summary>
             public bool NoPulseOption;
+            /// <summary>Every SYST:ERR? reads an error.</summary>
+            public bool ErrorsForever;
             private readonly Queue<string> m_Errors = new Queue<string>();
 
             public string Answer(string c)
@@ -53,7 +55,7 @@ namespace TORDAVAN.ZensaVik.Tests
                     case "IOUT?": case "MEAS:CURR:AC?": case "MEAS:CURR?": case "N1": return Number(out_u / 10);
                     case "VOLT:MODE" when w[1] == "PULS" && NoPulseOption: m_Errors.Enqueue("-241,\"Hardware missing\"\n"); return null;
                     case "*IDN?": return "Agilent Technologies,6813C,0,A.01\n";
-                    case "SYST:ERR?": return m_Errors.Count > 0 ? m_Errors.Dequeue() : "+0,\"No error\"\n";
+                    case "SYST:ERR?": return ErrorsForever ? "-100,\"Command error\"\n" : m_Errors.Count > 0 ? m_Errors.Dequeue() : "+0,\"No error\"\n";
                     case ">M0?": return "M0:" + Number(out_u);
                     case ">M1?": return "M1:" + Number(out_u / 10);
                     case "MEAS:POW:AC?": return Number(out_u * out_u / 10);
@@ -187,6 +189,11 @@ namespace TORDAVAN.ZensaVik.Tests
 
             supply.NoPulseOption = true;                   // the device reports the error
             Assert.False(pulses._SetVoltagePulse(12f, 14f, 0.5f, 20f, 3));
+
+            supply.ErrorsForever = true;                   // the error queue never empties
+            System.Threading.Tasks.Task<bool> set = System.Threading.Tasks.Task.Run(() => pulses._SetVoltagePulse(12f, 14f, 0f, 0f, 0));
+            Assert.True(set.Wait(30000));
+            Assert.False(set.Result);
         }
     }
 }
