@@ -9,7 +9,8 @@
 //   [Camera] XFrom=-20 XTo=20 YFrom=10 YTo=-10 Columns=81 Lines=41   field of view in degrees
 //            (column 0 at XFrom, line 0 at YFrom) and pixel counts
 //   [LID]    Columns= Lines= (LID grid, default the camera's), Factor=1 (cd per cd/m²),
-//            Name0=, Name1=, ... names of the LID parameter sets
+//            Name0=, Name1=, ... names of the LID parameter sets, Factor0=, Factor1=, ... the
+//            factor of that set (default Factor)
 // The default root is C:\TechnoTeam\LabSoft\Camera, or the folder in LABSOFT_CAMERA_FOLDER.
 using System;
 using System.Collections.Generic;
@@ -153,7 +154,7 @@ namespace ELVIFEN.TechnoTeam.LabSoftWrapper
             Dictionary<string, string> set = ReadIni(lid2Path, "LID");
             columns = Math.Max(2, (int)Get(set, "Columns", m_Columns));
             lines = Math.Max(2, (int)Get(set, "Lines", m_Lines));
-            double factor = Get(set, "Factor", 1.0);
+            double factor = Get(set, "Factor" + parameterIndex, Get(set, "Factor", 1.0));
             left = (float)Math.Min(LID_XFrom, LID_XTo);
             right = (float)Math.Max(LID_XFrom, LID_XTo);
             bottom = (float)Math.Min(LID_YFrom, LID_YTo);

@@ -24,7 +24,7 @@ namespace TORDAVAN.ZensaVik.Tests
             string root = Path.Combine(Path.GetTempPath(), "labsoft_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "CAM", "LENS"));
             File.WriteAllText(Path.Combine(root, "CAM", "LENS", "lid2.ini"),
-                "[Camera]\nXFrom=-4\nXTo=4\nYFrom=2\nYTo=-2\nColumns=9\nLines=5\n[LID]\nName0=Default\n");
+                "[Camera]\nXFrom=-4\nXTo=4\nYFrom=2\nYTo=-2\nColumns=9\nLines=5\n[LID]\nName0=Default\nName1=Half\nFactor1=2\n");
             LabSoftServer.LightDistribution = (h, v) => 100 + 10 * h + v;   // cd
             try
             {
@@ -54,6 +54,11 @@ namespace TORDAVAN.ZensaVik.Tests
                 Assert.True(camera.SaveCapturedLuminanceOrColorImage(pf));
                 Assert.True(File.Exists(pf));
                 camera.Close();
+
+                LABSoftCamera half = new LABSoftCamera("CAM", "LENS", root, "Half");   // parameter set 1
+                Assert.True(half.Connect());
+                Assert.Equal(31f, half._GetLID(1f, 3f, 1, out info)[0], 1);
+                half.Close();
             }
             finally
             {

@@ -379,6 +379,8 @@ namespace TORDAVAN.ZensaVik.TechnoTeam
             {
                 StringBuilder sb = new StringBuilder();
                 int count = 0;
+                // The sets are numbered from 0; the first index without a name ends the list.
+                while (!string.IsNullOrEmpty(_camera.GetLIDParameterName(count))) count++;
                 if (count > 0)
                 {
                     for (int i = 0; i < count; i++)
