@@ -578,12 +578,12 @@ namespace ELVIFEN.L2I
             if (L2I.SaveImages)
                 rewarpedcentroidimage.SaveImage(System.IO.Path.Combine(System.IO.Path.GetTempPath() + "VeLAS", "Ldeg2Lmm.Calibrate.3.Centroids.rewarped.png"));
 
-            PointExtensions.ClassifyPointsWithoutNull(rewarpedcentroids, trapezoidHomography, calibrationtarget.PatternSize, Math.Min(calibrationtarget.PatternWidth, calibrationtarget.PatternHeight) / 5);
+            var rewarpedcentroidgrid = PointExtensions.ClassifyPointsWithoutNull(rewarpedcentroids, trapezoidHomography, calibrationtarget.PatternSize, Math.Min(calibrationtarget.PatternWidth, calibrationtarget.PatternHeight) / 5);
             var kmeas_x = Kmeans.KMeansClustered(warpedcentroids.Select(p => p.X).ToArray(), calibrationtarget.PatternWidth);
             var kmeas_y = Kmeans.KMeansClustered(warpedcentroids.Select(p => p.Y).ToArray(), calibrationtarget.PatternHeight);
 
-            Point2f[,] centershomographyPoints = new Point2f[calibrationtarget.PatternWidth, calibrationtarget.PatternHeight];
-            var referencepoints = new List<Point2f>();
+            Point2f[,] centershomographyPoints = rewarpedcentroidgrid.PerspectiveTransform(trapezoidHomography, true);
+            var referencepoints = centershomographyPoints.Cast<Point2f>().Where(p => p.X + p.Y != 0).ToList();
             var referencepointgrid = centershomographyPoints.PerspectiveTransform(trapezoidHomographyinv, true);
 
             var wallwidthpixels = (float)((calibrationtarget.OuterPhysicalPoints2D[1].X - calibrationtarget.OuterPhysicalPoints2D[0].X) * wallpixelspermeter);

@@ -68,6 +68,10 @@ namespace ELVIFEN.L2I.Tests
                 Assert.True(result.MeanAbsolutePixelDeviation < 0.002, "mean deviation " + result.MeanAbsolutePixelDeviation);
                 Assert.Equal(6, result.MaxFitErrors.Length);
                 Assert.Equal(9, result.ReferencePoints.Count(p => p.X + p.Y != 0));
+                // the edge-finding variant sorts the same nine spots into the grid
+                var backup = Ldeg2Lmm.CalibrateBackup(image, target, Setup.Camera(), out Mat backupwall, 250, 0.2);
+                AssertMapsOntoWallPixels(backup, target, camera, 250, 0.2);
+                Assert.Equal(9, backup.ReferencePoints.Count);
 
                 // JSON round trip, string, file and stream
                 var back = WallGeometryCalibrationResult.FromJsonString(result.GetJsonString());
