@@ -141,9 +141,8 @@ namespace ELVIFEN.L2I
 
                 Mat lz = new Mat(wallilluminanceimage.Size(), wallilluminanceimage.Type(), Scalar.Black);
                 Cv2.Multiply(wallilluminanceimage, luminancecoefficient, lz);
-                // The result is L = E·q/π. It is not the exact inverse of Convert, which computes
-                // E = L/q, unless the result is scaled by π.
-                ret = lz / Math.PI;
+                // The result is L = E·q, the inverse of Convert, which computes E = L/q.
+                ret = lz;
 
 
             }

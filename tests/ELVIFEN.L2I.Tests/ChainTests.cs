@@ -108,8 +108,8 @@ namespace ELVIFEN.L2I.Tests
                 var e = Lmm2Emm.Convert(l, q);
                 Assert.Equal(20, e.At<double>(0, 0), 9);
                 Assert.Equal(0, e.At<double>(1, 1), 9);
-                // ConvertBack gives E q / pi
-                Assert.Equal(20 * 0.3 / Math.PI, Lmm2Emm.ConvertBack(e, q).At<double>(0, 0), 9);
+                // ConvertBack gives E q, the luminance Convert started from
+                Assert.Equal(6, Lmm2Emm.ConvertBack(e, q).At<double>(0, 0), 9);
             }
 
             // Emm2Imm: I = E d^2 / cos
