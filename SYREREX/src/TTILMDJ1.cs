@@ -132,7 +132,7 @@ namespace SYREREX
                 // sides must change together.
                 var __parameters = new System.Collections.Generic.List<object>
                 {
-                    minExposure, maxExposure, averages, modulationFrequency, false,
+                    minExposure, maxExposure, averages, modulationFrequency, modulationCorrection,
                     hFrom, hTo, hStep, vFrom, vTo, vStep, horizontalOnly
                 };
                 Logger.Log.Debug("Pipe.Write(Parameter List...)");

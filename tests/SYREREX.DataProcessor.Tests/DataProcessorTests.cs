@@ -88,6 +88,25 @@ namespace SYREREX.DataProcessor.Tests
             Assert.Equal("Typ=", Encoding.ASCII.GetString(head));
         }
         [Fact]
+        public void ModulationCorrectionExposesWholePeriods()
+        {
+            // with correction at 1 Hz every exposure lasts a whole second, so the spot's top saturates flat
+            TTILMDJ1 cam = new TTILMDJ1();
+            cam.CalibrationFolder = m_Root;
+            cam.Id = "CAM1:LENS1";
+            float[,] positions = null;
+            Assert.True(cam.Initialize(1, 100, 1, 1f, true, -6f, 6f, 0.5f, -3f, 3f, 0.5f, false, ref positions));
+            for (int i = 0; i < positions.GetLength(0); i++)
+                Assert.True(cam.GetPicture());
+            Assert.True(cam.Stitching(out float minH, out float minV, out float maxH, out float maxV));
+            Assert.True(cam.PhotometerCorrection(0f, 2000f));
+            float[,] lid = null;
+            Assert.True(cam.GetLID(ref lid));
+            int top = 0;
+            foreach (float value in lid) if (value > 1990f) top++;
+            Assert.True(top > 4, top + " points at the top");
+        }
+        [Fact]
         public void FailingCommandEndsTheHelper()
         {
             TTILMDJ1 cam = new TTILMDJ1();
