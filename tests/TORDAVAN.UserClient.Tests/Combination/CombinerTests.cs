@@ -420,15 +420,20 @@ namespace TORDAVAN.UserClient.Tests.Combination
         }
 
         [Fact]
-        public void Groups_pair_only_with_equal_expressions_and_keep_them()
+        public void Groups_pair_only_with_equal_expressions_keep_them_and_combine_their_results()
         {
-            var a = CreateMeasurement("A", CreateGroup("G", "MRmax(\"P1\")"), CreateGroup("H", "MRmax(\"P1\")"));
-            var b = CreateMeasurement("B", CreateGroup("G", "MRmax(\"P1\")"), CreateGroup("H", "2*MRmax(\"P1\")"));
+            Cmd.Group ga = CreateGroup("G", "MRmax(\"P1\")"), gb = CreateGroup("G", "MRmax(\"P1\")");
+            ga.minResult = ga.maxResult = 10;
+            gb.minResult = gb.maxResult = 4;
+            var a = CreateMeasurement("A", ga, CreateGroup("H", "MRmax(\"P1\")"));
+            var b = CreateMeasurement("B", gb, CreateGroup("H", "2*MRmax(\"P1\")"));
 
-            Combiner combiner = Run("A+B", a, b);
+            Combiner combiner = Run("A-B", a, b);
 
             var group = combiner.Result.GetCommands(Repository).OfType<Combined.Group>().Single();
             Assert.Equal("G", group.Name);
+            Assert.Equal(6f, group.MinResult);
+            Assert.Equal(6f, group.MaxResult);
             Assert.Equal("MRmax(\"P1\")", group.MaxGroupResult.Expression);
             Assert.Equal("MRmin(\"P1\")", group.MinGroupResult.Expression);
             Assert.Equal(2, combiner.Warnings.OfType<MissingMatchWarning>().Count());

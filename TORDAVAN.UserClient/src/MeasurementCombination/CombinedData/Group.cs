@@ -81,10 +81,11 @@ namespace TORDAVAN.UserClient.MeasurementCombination.CombinedData
 
             var result = context.Input.TargetRepository.Create<Group>(_ClassID);
 
-            // The combined group is a copy of this group with its expressions; the other group's
-            // results are not merged in, and the operation is not applied.
+            // The combined group is a copy of this group with its expressions, and its results are
+            // combined with the other group's by the operation.
             result.CopyFrom(this);
             result.CopyGroupExpressions(this);
+            result.CombineResults(other, operation, true);
 
             return result;
         }
