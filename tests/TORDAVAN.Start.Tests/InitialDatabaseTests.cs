@@ -85,6 +85,10 @@ namespace TORDAVAN.Start.Tests
             Assert.True(comm._FieldIDTable.ContainsKey(new Guid("b5f4c724-db97-4c6e-b3ed-1589e8e1cad7")));
             Assert.IsType<Dictionary>(root._Find(@"ObmeLix\System\Hardware", '\\'));
 
+            // each meter ID of 011 (DeviceType) finds its own stored instance
+            Assert.Equal("photometer_5_m_lx_slow", repository.TryGet<Object>(TORDAVAN.UserClient.Datatypes.DeviceType.photometer_5_m_lx_slow).Name);
+            Assert.Equal("colormeter_5_m_lx_slow", repository.TryGet<Object>(TORDAVAN.UserClient.Datatypes.DeviceType.colormeter_5_m_lx_slow)?.Name);
+
             // an unknown command fails and the run still saves; the saved database opens again
             app._Run(options);
             Assert.False(app.Succeeded);

@@ -104,11 +104,7 @@ namespace TORDAVAN.UserClient.Datatypes
         public static readonly ObjectID colormeter_316_m_lx_fast = new ObjectID("2ffd8442-4143-4e96-a7d7-a5013c59259c");
         public static readonly ObjectID colormeter_316_m_lx_slow = new ObjectID("ea57f749-2752-4d8c-8add-aa1aae08e85a");
         public static readonly ObjectID colormeter_5_m_lx_fast = new ObjectID("0e587917-361a-4916-a048-abc47d3a7a5c");
-        /// <summary>
-        /// This value is the same string as photometer_5_m_lx_slow, so the two compare equal and
-        /// cannot be told apart by ID.
-        /// </summary>
-        public static readonly ObjectID colormeter_5_m_lx_slow = new ObjectID("e48b02de-e182-4db4-9dbf-ae9c6aec6e3f");
+        public static readonly ObjectID colormeter_5_m_lx_slow = new ObjectID("7aba0c37-3a58-4384-98f3-dbe2a6069dc3");
         public static readonly ObjectID retrometer_1000_012_SAE = new ObjectID("7e4117e5-4711-0bec-0019-000000000001");
         public static readonly ObjectID retrometer_1000_020_ECE = new ObjectID("8909840f-9ec5-478f-8117-a85ebb8a1a34");
         public static readonly ObjectID retrometer_1000_130 = new ObjectID("e77f9e10-5bb2-41b8-b98c-690f230fdbba");
