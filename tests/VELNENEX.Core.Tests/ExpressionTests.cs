@@ -64,6 +64,9 @@ namespace VELNENEX.Core.Tests
 
                 Parser.Result result = new Parser("2d3 + 0.5").ParseExpression(repository, dictionaryClass, repository.StandardDoubleType);
                 Assert.Equal(2000.5, ((ExpressionDelegate<double>)result.Delegate)(null, null));
+
+                result = new Parser("2d3 - 0.5").ParseExpression(repository, dictionaryClass, repository.StandardDoubleType);
+                Assert.Equal(1999.5, ((ExpressionDelegate<double>)result.Delegate)(null, null));
             }
         }
     }

@@ -151,9 +151,7 @@ namespace VELNENEX.Core.Expression
 		public void GenSub(Sub code)
 		{
 
-			// Sub_Ovf throws OverflowException on signed integer overflow, for example
-			// int.MinValue - 1. Add, Mul and Neg wrap around instead.
-			Generator.Emit(OpCodes.Sub_Ovf);
+			Generator.Emit(OpCodes.Sub);
 		}
 		public void GenNeg(Neg code)
 		{
