@@ -69,5 +69,20 @@ namespace VELNENEX.Core.Tests
                 Assert.Equal(1999.5, ((ExpressionDelegate<double>)result.Delegate)(null, null));
             }
         }
+
+        [Fact]
+        public void Double_ceiling_and_floor_keep_double_precision()
+        {
+            using (var db = new TestDatabase())
+            {
+                IRepository repository = db.Open()._Repository.BaseRepository;
+                ComplexType dictionaryClass = repository.tryGet<ComplexType>(Standard.DictionaryClassID);
+
+                Parser.Result result = new Parser("((24).Pow2 + 0.5).Ceiling").ParseExpression(repository, dictionaryClass, repository.StandardDoubleType);
+                Assert.Equal(16777217.0, ((ExpressionDelegate<double>)result.Delegate)(null, null));
+                result = new Parser("((24).Pow2 + 1.5).Floor").ParseExpression(repository, dictionaryClass, repository.StandardDoubleType);
+                Assert.Equal(16777217.0, ((ExpressionDelegate<double>)result.Delegate)(null, null));
+            }
+        }
     }
 }

@@ -158,12 +158,12 @@ namespace VELNENEX.Core.Types
 			return Math.Round(value);
 		}
 
-		public		static	double			_func_Ceiling(float value, IDependenceTarget target)
+		public		static	double			_func_Ceiling(double value, IDependenceTarget target)
 		{
 			return Math.Ceiling(value);
 		}
 
-		public		static	double			_func_Floor(float value, IDependenceTarget target)
+		public		static	double			_func_Floor(double value, IDependenceTarget target)
 		{
 			return Math.Floor(value);
 		}
