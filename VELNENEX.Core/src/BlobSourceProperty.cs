@@ -21,9 +21,10 @@ namespace VELNENEX.Core
 		public override void SetValue(Blob.BlobData value, bool notifyValueChanged, bool pushModification)
 		{
 			var repo = _Repository;
-			// The previous blob is disposed before the new value is written, even when the new
+			// The previous blob is disposed before the new value is written, unless the new
 			// value has the same ID.
-			repo.DisposeBlob(base._Value);
+			if (value.ID != base._Value.ID)
+				repo.DisposeBlob(base._Value);
 
 			if (value.ID.IsValid())
 			{
@@ -81,7 +82,8 @@ namespace VELNENEX.Core
 			set
 			{
 				var repo = _Repository;
-				repo.DisposeBlob(base._Value);
+				if (value.ID != base._Value.ID)
+					repo.DisposeBlob(base._Value);
 
 				if (value.ID.IsValid())
 				{

@@ -35,5 +35,26 @@ namespace VELNENEX.Core.Tests
                 Assert.Equal("text/plain", reopened.Data.MimeType);
             }
         }
+
+        [Fact]
+        public void Setting_a_reference_to_the_held_blob_keeps_the_blob()
+        {
+            using (var db = new TestDatabase())
+            {
+                IRepository repository = db.Open()._Repository.BaseRepository;
+                TextFile file = repository._Root._Create<TextFile>(TextFile._ClassID, "notes.txt");
+                byte[] content = Encoding.ASCII.GetBytes("lamp data");
+                file.Data = new Blob.BlobData("text/plain", content);
+                file.Data = Blob.BlobData.CreateReference(file.Data.ID);
+                file._prop_Data._Value = Blob.BlobData.CreateReference(file.Data.ID);
+                repository.Save();
+
+                string archive = Directory.GetFiles(db.Directory, "*.BLB").Single();
+                using (var zip = new ZipFile(archive))
+                {
+                    Assert.True(zip.FindEntry("B" + file.Data.ID, true) >= 0);
+                }
+            }
+        }
     }
 }
