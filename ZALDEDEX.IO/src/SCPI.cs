@@ -489,7 +489,8 @@ namespace ZALDEDEX.IO
                 {
                     var receivebuffer = DoReceive();
                     Log.Debug($"Received {receivebuffer.ToLiteral()}");
-                    Execute(receivebuffer);
+                    foreach (var message in receivebuffer.Split('\n'))
+                        Execute(message);
                 }
                 catch (TimeoutException)
                 {

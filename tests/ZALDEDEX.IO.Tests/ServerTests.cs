@@ -57,6 +57,7 @@ namespace ZALDEDEX.IO.Tests
 
                 Assert.Equal("TEST,SCPI,1", Ask("*idn?"));
                 Assert.Equal("2.5", Ask("VOLTAGE 2.5;VOLT?"));
+                Assert.Equal("TEST,SCPI,1", Ask("VOLT 2.5\n*IDN?"));
                 Tell("FOO");
                 Tell("VOLT abc");
                 Tell("FAIL");

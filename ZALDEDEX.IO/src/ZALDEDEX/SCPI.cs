@@ -288,7 +288,9 @@ namespace ZALDEDEX {
 					// Get Message
 					string rcv = this.DoReceive();
 					SCPI.Log.Debug($"Received [{Util.ReplaceCtlChars(rcv)}])");
-					this.Execute(rcv);
+					foreach(string message in rcv.Split('\n')) {
+						this.Execute(message);
+					}
 				} catch(TimeoutException) {
 					Log.Debug("Run: TimeoutException");
 				}
