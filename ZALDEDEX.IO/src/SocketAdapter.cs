@@ -124,12 +124,10 @@ namespace ZALDEDEX.IO
         public override void Close()
         {
             Log.Debug($"Close()");
-            if (Socket == null) return;
+            if (Socket == null && Listener == null) return;
             try
             {
-                // In listen mode the connected socket and listener stay open, so Close has no
-                // effect there.
-                if (Listen == 0)
+                if (Socket != null)
                 {
                     if (Socket.Connected)
                     {
@@ -138,6 +136,15 @@ namespace ZALDEDEX.IO
                     }
                     Socket.Close();
                     Socket = null;
+                }
+                // In listen mode the listener goes too, with a peer accepted but not yet taken.
+                if (Listener != null)
+                {
+                    if (ListenerAcceptTask != null && ListenerAcceptTask.Status == TaskStatus.RanToCompletion)
+                        ListenerAcceptTask.Result.Close();
+                    ListenerAcceptTask = null;
+                    Listener.Close();
+                    Listener = null;
                 }
             }
             catch (PlatformNotSupportedException e)

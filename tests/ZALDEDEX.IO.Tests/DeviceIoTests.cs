@@ -94,6 +94,13 @@ namespace ZALDEDEX.IO.Tests
                 Peer.Write(client.GetStream(), "hello\n");
                 Assert.Equal("hello\n", dev.GetData().Data);
             }
+            dev.Link.Adapter.Close();
+            dev.Link.Adapter.Open();
+            using (var client = new TcpClient("127.0.0.1", port))
+            {
+                Peer.Write(client.GetStream(), "again\n");
+                Assert.Equal("again\n", dev.GetData().Data);
+            }
         }
 
         [Fact]
