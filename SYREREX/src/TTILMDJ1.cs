@@ -115,7 +115,7 @@ namespace SYREREX
         }
 
         /// <summary>
-        /// positions is cleared first so callers see null if the exchange throws before the helper
+        /// positions is cleared first so callers see null if the exchange fails before the helper
         /// replies.
         /// </summary>
         public bool Initialize(int minExposure, int maxExposure, int averages, float modulationFrequency, bool modulationCorrection, float hFrom,
@@ -126,7 +126,7 @@ namespace SYREREX
             {
                 //sent complete Initialize to helper exe
                 Logger.Log.Debug("Pipe.Write(DataProcessor.Commands.TTILMD_Initialize)");
-                Pipe.Write(SYREREX.DataProcessor.Commands.TTILMD_Initialize);
+                if (!Pipe.Write(SYREREX.DataProcessor.Commands.TTILMD_Initialize)) return false;
                 Logger.Log.Debug("Create Parameter List");
                 // Element order and boxed types form the parameter contract with the helper. Both
                 // sides must change together.
@@ -136,11 +136,9 @@ namespace SYREREX
                     hFrom, hTo, hStep, vFrom, vTo, vStep, horizontalOnly
                 };
                 Logger.Log.Debug("Pipe.Write(Parameter List...)");
-                Pipe.Write(__parameters);
+                if (!Pipe.Write(__parameters)) return false;
                 Logger.Log.Debug("Pipe.Read(out positions)");
-                // Only an exception thrown during the exchange makes this method return false.
-                Pipe.Read(out positions);
-                return true;
+                return Pipe.Read(out positions);
             }
             catch (Exception ex) { Logger.Log.Error($"GridInitialize {ex.Message}"); log4net.LogManager.Flush(500); }
             return false;
@@ -210,7 +208,7 @@ namespace SYREREX
         }
         /// <summary>
         /// Returns the helper's integer result, or -99 when the command or its parameters could not
-        /// be written.
+        /// be written or no result could be read.
         /// </summary>
         public int CaptureColorHighDyn(string file, double startintegrationtime, double highdynfactor = 3, int multipiccount = 1)
         {
@@ -219,7 +217,7 @@ namespace SYREREX
             // succeeds.
             if (Pipe.Write(SYREREX.DataProcessor.Commands.TTILMD_CaptureColorHighDyn) && Pipe.Write(file, startintegrationtime, highdynfactor, multipiccount))
             {
-                Pipe.Read(out res);
+                if (!Pipe.Read(out res)) res = -99;
             }
             else
             {

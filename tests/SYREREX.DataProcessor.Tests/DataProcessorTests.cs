@@ -116,7 +116,7 @@ namespace SYREREX.DataProcessor.Tests
             Assert.Equal(string.Empty, cam.Id);
             // Initialize needs the camera: the helper fails, ends and closes the pipe
             float[,] positions = null;
-            cam.Initialize(1, 100, 1, 0f, false, -6f, 6f, 0.5f, -3f, 3f, 0.5f, false, ref positions);
+            Assert.False(cam.Initialize(1, 100, 1, 0f, false, -6f, 6f, 0.5f, -3f, 3f, 0.5f, false, ref positions));
             Assert.Null(positions);
             Assert.False(cam.ExtensionAvailable);
         }
