@@ -195,9 +195,8 @@ namespace TORDAVAN.ZensaVik
         /// <returns>XYM</returns>
         public Result _GetXYM()
         {
-            // m_ControlUnit is not checked for null and is null when the control unit adapter did
-            // not open.
-            return m_ControlUnit._ReadXYM();
+            // m_ControlUnit is null when the control unit adapter did not open; then no result.
+            return m_ControlUnit?._ReadXYM();
         }
         
         /// <summary>
@@ -213,7 +212,9 @@ namespace TORDAVAN.ZensaVik
         /// <returns>true = etwas ausgefüllt</returns>
         public bool GetScanBounds(out float xlow, out float ylow, out float xupp, out float yupp, out float xstep, out float ystep, out bool istimescan)
         {
-            return m_ControlUnit._GetScanBounds(out xlow, out ylow, out xupp, out yupp, out xstep, out ystep, out istimescan);
+            xlow = ylow = xupp = yupp = xstep = ystep = 0;
+            istimescan = false;
+            return m_ControlUnit != null && m_ControlUnit._GetScanBounds(out xlow, out ylow, out xupp, out yupp, out xstep, out ystep, out istimescan);
         }
 
         /// <summary>

@@ -143,6 +143,15 @@ namespace TORDAVAN.ZensaVik.Tests
                 goh._Close();
             }
         }
+        /// <summary>A control unit that does not answer at startup leaves GOH without position and scan bounds.</summary>
+        [Fact]
+        public void GohWithoutControlUnitHasNoPositionOrScanBounds()
+        {
+            File.WriteAllText(m_Ini, "[photometer]\naddress=16\n[controlunit]\naddress=25\n");
+            GOH goh = new GOH(m_In, m_Out, new Configuration(m_Ini), 10);
+            Assert.Null(goh._GetXYM());
+            Assert.False(goh.GetScanBounds(out float xlow, out float ylow, out float xupp, out float yupp, out float xstep, out float ystep, out bool time));
+        }
         /// <summary>FUG supply into 10 ohm: U and I set points, output on/off (F), readings N0/N1.</summary>
         private static TextDevice Fug(double[] state)
         {
