@@ -495,9 +495,8 @@ namespace TORDAVAN.ZensaVik
             s_cmd.Append(" ");
             s_cmd.Append(a.ToString("0.00", Tools.General.Util.nfi_us));
             s_cmd.Append("\n");
-            // The acceleration grows by 0.123 on each command sent. It is never reset outside the
-            // constructor, so later moves use larger values.
-            this.m_Acceleration = this.m_Acceleration+0.123f;
+            // The acceleration sent is kept; it does not change from one command to the next.
+            this.m_Acceleration = a;
             // s_cmd.Length is used as the byte count. This matches only because the command is
             // ASCII and one byte per character.
             this.m_SendAdapter._Write(Encoding.ASCII.GetBytes(s_cmd.ToString()), 0, s_cmd.Length);

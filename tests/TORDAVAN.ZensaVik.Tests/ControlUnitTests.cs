@@ -91,6 +91,8 @@ namespace TORDAVAN.ZensaVik.Tests
                 Assert.Contains("moveCGamma 3.00 -2.00 6.00 1.00\n", robot.Commands.Received);
                 ResultPoint p = (ResultPoint)gonio._ReadXYM();
                 Assert.Equal(new[] { 3f, -2f, 125f }, new[] { p.X, p.Y, p.E });
+                Assert.Equal(1, gonio._GoTo(1f, 1f));     // a second move keeps the ramp
+                Assert.Contains("moveCGamma 1.00 1.00 6.00 1.00\n", robot.Commands.Received);
             }
             finally
             {
