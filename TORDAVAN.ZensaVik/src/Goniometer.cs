@@ -342,7 +342,7 @@ namespace TORDAVAN.ZensaVik
 
 		public Result _ReadXYM()
 		{
-			return m_ControlUnit._ReadXYM();
+			return m_ControlUnit?._ReadXYM();
 		}
 
 		/// <summary>
@@ -535,7 +535,9 @@ namespace TORDAVAN.ZensaVik
 
 		public bool _GetScanBounds(out float xlow, out float ylow, out float xupp, out float yupp, out float xstep, out float ystep, out bool istimescan)
 		{
-			return m_ControlUnit._GetScanBounds(out xlow, out ylow, out xupp, out yupp, out xstep, out ystep, out istimescan);
+			xlow = ylow = xupp = yupp = xstep = ystep = 0;
+			istimescan = false;
+			return m_ControlUnit != null && m_ControlUnit._GetScanBounds(out xlow, out ylow, out xupp, out yupp, out xstep, out ystep, out istimescan);
 		}
 
 		public Result _GetElist()

@@ -151,6 +151,8 @@ namespace TORDAVAN.ZensaVik.Tests
             GOH goh = new GOH(m_In, m_Out, new Configuration(m_Ini), 10);
             Assert.Null(goh._GetXYM());
             Assert.False(goh.GetScanBounds(out float xlow, out float ylow, out float xupp, out float yupp, out float xstep, out float ystep, out bool time));
+            Assert.Null(goh._ReadXYM());
+            Assert.False(goh._GetScanBounds(out xlow, out ylow, out xupp, out yupp, out xstep, out ystep, out time));
         }
         /// <summary>FUG supply into 10 ohm: U and I set points, output on/off (F), readings N0/N1.</summary>
         private static TextDevice Fug(double[] state)
