@@ -435,6 +435,9 @@ namespace VELNENEX.Core {
         Writer.Close();
       } catch (Exception x) {
         Log.ErrorFormat("(ExportContext) {0}\n{1}", x.Message, x.StackTrace);
+        Writer.Close();
+        Close();
+        throw;
       }
     }
 

@@ -25,6 +25,11 @@ namespace VELNENEX.Core.Tests
                 export.Close();
                 Assert.Contains("<Object ID=\"" + child.ObjectID + "\"", File.ReadAllText(file));
 
+                // a failed export is thrown to the caller and leaves a closed, well-formed file
+                string missing = Path.Combine(source.Directory, "missing.xml");
+                Assert.ThrowsAny<System.Exception>(() => new ExportContext(repository, missing, false, false).Export(ObjectID.New()));
+                System.Xml.Linq.XDocument.Load(missing);
+
                 Application app2 = target.Open();
                 IRepository repository2 = app2._Repository.BaseRepository;
                 Dictionary root2 = repository2._Root;
