@@ -36,6 +36,10 @@ namespace VELNENEX.Core.Tests
                 entry.Value = other.ObjectID;
                 Assert.True(changes > 0);
                 Assert.Equal(other.ObjectID, descriptor.Value?.ObjectID);
+
+                // the first observer of a key hangs its target below the parent it passes
+                var parent = new ObserverTarget();
+                Assert.Same(parent, DictionaryObserverSite.Create(lab).Observe(ObjectID.New(), parent).Parent);
             }
         }
 

@@ -583,7 +583,7 @@ namespace VELNENEX.Core.Resource
             if (!m_KeyCandidates.TryGetValue(key, out target))
             {
                 KeyValue keyValue = FindKeyValue(key);
-                target = new ObserverKeyValueTarget();
+                target = new ObserverKeyValueTarget(parent);
                 m_KeyCandidates.Add(key, target);
             }
 
