@@ -466,9 +466,7 @@ namespace TORDAVAN.UserClient.Commands
             bool result = false;
             try
             {
-                // Unlike CanConvert, this uses exact float equality, so points that CanConvert
-                // rates as similar can still fail to convert and return false.
-                if (target.H + relativezero[0] == source.H && target.V + relativezero[1] == source.V)
+                if (FloatComparer.AreSimilar(target.H + relativezero[0], source.H, 0.0049751243f) && FloatComparer.AreSimilar(target.V + relativezero[1], source.V, 0.0049751243f))
                 {
                     //get new unit type for converting min and max values
                     float newunit = ((Point)source).maxValue * targetScope.UnitFactor(

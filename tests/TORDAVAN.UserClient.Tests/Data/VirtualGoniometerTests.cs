@@ -161,6 +161,17 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Point_and_scan_converted_to_a_point_apply_the_relative_zero()
+        {
+            var source = CreatePoint("S", 1.3f, 0);
+            source.maxValue = 7;
+            var target = CreatePoint("T", 1.1f, 0);
+            // 1.1 + 0.2 is not exactly 1.3 in float
+            Assert.True(source.Convert(source, target, new float[] { 0.2f, 0 }, source.Scope, source.Scope));
+            Assert.Equal(7f, target.maxValue, 3);
+        }
+
+        [Fact]
         public void Area_point_and_scan_offer_no_source_for_a_licence_plate_gradient()
         {
             var area = CreateArea();
