@@ -1121,8 +1121,8 @@ namespace TORDAVAN.UserClient.Commands
 
 			try
 			{
-				Single target_relative_h = target.H;
-				Single target_relative_v = target.V;
+				Single target_relative_h = target.H + relativezero[0];
+				Single target_relative_v = target.V + relativezero[1];
 
 				if (source._Vertical() == true)
 				{
@@ -1346,14 +1346,14 @@ namespace TORDAVAN.UserClient.Commands
 					// interpolate data
 					Single resultValue = 0.0f;
 
-					if (source.At == target.H)
+					if (source._Vertical() == true)
 					{
-						resultValue = scanData.GetInterpolatedValueAt(target.V);
+						resultValue = scanData.GetInterpolatedValueAt(target.V + relativezero[1]);
 					}
-					// measure scan source inside vertical to/from/step range
+					// measure scan source inside horizontal to/from/step range
 					else
 					{
-						resultValue = scanData.GetInterpolatedValueAt(target.H);
+						resultValue = scanData.GetInterpolatedValueAt(target.H + relativezero[0]);
 					}
 					// unit check and distance check to necessary conversion in target
 					if (targetScope != sourceScope)

@@ -169,6 +169,22 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
             // 1.1 + 0.2 is not exactly 1.3 in float
             Assert.True(source.Convert(source, target, new float[] { 0.2f, 0 }, source.Scope, source.Scope));
             Assert.Equal(7f, target.maxValue, 3);
+
+            // a vertical scan at H 1 over V -2..2: values 1..5
+            var data = new ScanData(-2, 2, 1, 1, true, 25, ResultUnit.Candela);
+            data.Set(new float[] { 1, 2, 3, 4, 5 });
+            var scan = Repository.create<Cmd.Scan>(Cmd.Scan._ClassID, false);
+            scan.From = -2; scan.To = 2; scan.At = 1; scan.Step = 1;
+            scan.ResultUnit = UnitType.Cd; scan.DeviceUnit = UnitType.Cd;
+            scan.Distance = 25; scan.DeviceDistance = 25;
+            scan.Data = data.Pack();
+            var onScan = CreatePoint("P", 0, 0);
+            var zero = new float[] { 1, 1 };
+
+            // with the relative zero (1, 1) the point (0, 0) lies at H 1, V 1 of the scan
+            Assert.Equal(MatchRatings.Exact, scan.CanConvert(scan, onScan, zero).Single().MatchRating);
+            Assert.True(scan.Convert(scan, onScan, zero, scan.Scope, scan.Scope));
+            Assert.Equal(4f, onScan.maxValue, 3);
         }
 
         [Fact]
