@@ -1994,6 +1994,16 @@ namespace TORDAVAN.UserClient.Commands
                     {
                         TORDAVAN.General.ResultPointReaim point = ReAimer.ReaimPoint(res, target.H, target.V, target.Factor, target.lowerLimit, target.upperLimit,
                             MeasureIntensityDistribution, MinStepSize, Abort, SetAbort, 0f, 0f, 0f, false, 0);
+                        if (point != null)
+                        {
+                            target.ReaimMinValue = point.Emin;
+                            target.ReaimMinH = point.Xmin;
+                            target.ReaimMinV = point.Ymin;
+                            target.ReaimMaxValue = point.Emax;
+                            target.ReaimMaxH = point.Xmax;
+                            target.ReaimMaxV = point.Ymax;
+                            target.ReaimDone = true;
+                        }
                     }
                 }
             }

@@ -161,6 +161,22 @@ namespace TORDAVAN.UserClient.Tests.DataLayer
         }
 
         [Fact]
+        public void Area_converted_to_a_failing_point_with_reaim_keeps_the_reaim_result()
+        {
+            var area = CreateArea();
+            var point = CreatePoint("P", 1, 0);
+            point.DoReaim = true;
+            point.lowerLimit = 100;
+
+            Assert.True(area.Convert(area, point, new float[] { 0, 0 }, area.Scope, area.Scope));
+
+            // 14 cd at H 1, V 0 is below 100; the re-aim of the area gives the same reading
+            Assert.True(point.ReaimDone);
+            Assert.Equal(14f, point.ReaimMaxValue, 3);
+            Assert.Equal(1f, point.ReaimMaxH, 3);
+        }
+
+        [Fact]
         public void Point_and_scan_converted_to_a_point_apply_the_relative_zero()
         {
             var source = CreatePoint("S", 1.3f, 0);
